@@ -1,0 +1,5 @@
+using BelteTor;
+
+namespace BelteTor
+{
+}

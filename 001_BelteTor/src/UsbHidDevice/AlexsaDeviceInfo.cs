@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+
+namespace UsbHidDevice
+{
+    public class AlexsaDeviceInfo
+    {
+        public string ParentPath;
+        public List<string> DevicePath = new List<string>();
+        public List<string> PhysicalName = new List<string>();
+        public int Handle513, Handle5132, Handle8;
+        public int FeatureReportLength;
+
+        public AlexsaDeviceInfo(string parent)
+        {
+            ParentPath = parent;
+        }
+
+        public bool Check()
+        {
+            var test = (byte)0;
+            foreach (var item in DevicePath)
+                if (item.Contains("COL06"))
+                    test |= 1;
+                else if (item.Contains("COL03"))
+                    test |= 2;
+                else if (item.Contains("COL04"))
+                    test |= 4;
+
+            // Each of COL06, COL03 and COL04 sets one bit, so 7 means all three appeared;
+            // duplicates or other paths add nothing, and an empty list fails.
+            return (test & 7) == 7;
+        }
+    }
+}
