@@ -4,7 +4,7 @@ using LangLibrary;
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using ToolLib;
+using ToolLibrary;
 
 namespace BelteTor
 {

@@ -3,8 +3,8 @@ using BelteTor.Helpers;
 using LangLibrary;
 using System;
 using System.Collections.Generic;
-using ToolLib;
-using UiLib;
+using ToolLibrary;
+using UiLibrary;
 
 namespace BelteTor
 {

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using ToolLib;
+using ToolLibrary;
 
 namespace BelteTor
 {

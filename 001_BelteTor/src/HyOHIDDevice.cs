@@ -1,4 +1,3 @@
-using LanberioUtility;
 using System;
 using System.Collections.Generic;
 using System.Windows;

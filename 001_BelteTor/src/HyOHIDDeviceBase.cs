@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
-using VELTEREX_COMMON;
 using ToolLibrary;
 using UsbHidDevice;
 

@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Renvevia.Util;
-using ToolLib.Functions;
-using ToolLib.Variables;
 namespace BelteTor
 {
     public class JmDevice : JmDeviceBase

@@ -2,7 +2,7 @@
 
 using System;
 using UsbHidDevice;
-using ToolLib;
+using ToolLibrary;
 using System.IO.Ports;
 using System.Threading;
 using System.Threading.Tasks;
@@ -12,7 +12,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Text;
-using LanberioCustomDll;
 using System.Windows.Media.Animation;
 using System.IO;
 using System.Windows.Threading;

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 using ToolLibrary;
-using ToolLibrary.Files;
 
 namespace BelteTor
 {

@@ -1,4 +1,3 @@
-using LanberioSoft;
 using LangLibrary;
 
 using System;

@@ -10,7 +10,7 @@ using UiLibrary;
 using LangLibrary;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
-using HIDControl;
+using HidControl;
 
 namespace BelteTor
 {

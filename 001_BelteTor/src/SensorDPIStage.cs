@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using ToolLib;
-using ToolLib.Attribute;
+using ToolLibrary;
 using System.Windows.Media.Effects;
 using HidControl;
 using System.Windows;

@@ -1,4 +1,3 @@
-using DeviceLibrary.Device;
 using HidControl;
 using System;
 using System.Collections.Generic;

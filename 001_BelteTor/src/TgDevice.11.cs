@@ -7,9 +7,9 @@ using System.Windows.Media;
 using System.Threading;
 using System.Drawing;
 using System.Drawing.Imaging;
-using ToolLib;
-using UiLib;
-using LangLib;
+using ToolLibrary;
+using UiLibrary;
+using LangLibrary;
 using Color = System.Windows.Media.Color;
 
 namespace BelteTor

@@ -3,33 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Media;
-using Lanberio.Core.Matrix;
-using DeviceBase;
-using DeviceBase.Config;
-using DeviceBase.Led.AdvancedDynamic;
-using DeviceBase.Led.Dynamic;
-using DeviceBase.Led.Strategy.Effect;
-using DeviceBase.Model.Device;
-using DeviceBase.ProfileSystem.Manager;
-using DeviceBase.ProfileSystem.Parse;
-using DeviceBase.Resource;
-using DeviceBase.Sdk;
-using DeviceBase.Sdk.PublicSdk;
-using DeviceBase.Service;
-using DeviceBase.Struct;
-using DeviceBase.Ui.KeyLayout;
 using HidControl;
-using Logger;
-using LogitechGSDK;
-using ToolLib.Communication;
-using ToolLib.Config;
-using ToolLib.CrcCheck;
-using ToolLib.ImageHelper;
-using ToolLib.Log;
-using TranslationLib;
-using UiLib.Control;
-using xPlatformHID.Hid.Hid;
-using static DeviceBase.Ui.KeyLayout.TgMouseKeyLayout;
 
 namespace BelteTor
 {

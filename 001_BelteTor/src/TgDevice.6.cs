@@ -1,10 +1,9 @@
-using HidLibrary;
 using System.Collections.Generic;
 using static BelteTor.TgKeyboard;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using ToolLib;
+using ToolLibrary;
 using System.Runtime.CompilerServices;
 
 namespace BelteTor

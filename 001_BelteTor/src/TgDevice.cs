@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows;
-using ToolLib.Device;
-using UiLib.Led;
-using Common.Enum;
-using ToolLib;
+using ToolLibrary;
 using System.Windows.Media.Effects;
 
 namespace BelteTor

@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.Text;
 
 using ToolLibrary;
-using UiLibrary.Common;
 using System.Windows;
 using System.Windows.Media;
 

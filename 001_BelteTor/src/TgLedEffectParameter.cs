@@ -1,12 +1,11 @@
-using ConverterLibrary;
 using System;
 using System.Collections.Generic;
 using System.Security.AccessControl;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
-using ToolLib;
-using UiLib;
+using ToolLibrary;
+using UiLibrary;
 
 namespace BelteTor
 {

@@ -1,5 +1,5 @@
 using LangLibrary;
-using ToolLib;
+using ToolLibrary;
 
 namespace BelteTor
 {

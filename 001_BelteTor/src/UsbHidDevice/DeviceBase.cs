@@ -1,6 +1,5 @@
 #define UseKeyCmd
 
-using Language;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -35,7 +34,6 @@ namespace UsbHidDevice
 }
 namespace BelteTor
 {
-    using ProfileSerialize;
     using System.Data;
     using System.Drawing.Text;
     using System.Xml.Serialization;

@@ -1,9 +1,9 @@
 using HidControl;
-using LangLib;
+using LangLibrary;
 using System;
 using System.Collections.Generic;
-using UiLib;
-using ToolLib;
+using UiLibrary;
+using ToolLibrary;
 using System.Windows;
 using System.Windows.Controls;
 
