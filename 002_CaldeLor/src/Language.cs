@@ -99,6 +99,14 @@ namespace CaldeLor {
         }
 
         /// <summary>
+        /// Looks a text up by its key string (LangLibrary's LangKey names); a key missing from the
+        /// pack raises KeyNotFoundException, as above.
+        /// </summary>
+        public string GetString(string langKey) {
+            return langParams[langKey];
+        }
+
+        /// <summary>
         /// This joins the texts for several items in the order given. Only the pack named exactly
         /// "English" puts " &amp; " between them, so Left_Button and Right_Button become "Left
         /// Button &amp; Right Button"; other packs join the texts with no separator. Passing no ids
