@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Win32API;
+using HidControl;
 using System.Threading;
 using BelteTor;
 
 namespace UsbHidDevice
 {
-    public class JMUsbHidDevice : UsbHidDeviceBase
+    public class TgUsbHidDevice : UsbHidDeviceBase
     {
         /// <summary>
         /// Enum for Protocol Command Class List
@@ -27,6 +28,7 @@ namespace UsbHidDevice
             CLASS_TEST,
             CLASS_LCD,
             CLASS_FLASH,
+            CLASS_MAGNETIC_AXIS = 13,
             /// <summary>
             /// CLASS_END equals CLASS_TEST, so the LCD and FLASH classes fall after it.
             /// </summary>
@@ -59,6 +61,7 @@ namespace UsbHidDevice
             DEV_CMD_WIRELESS_RSSI,
             DEV_CMD_RF_PROTOCOL_VER,
             DEV_CMD_WIRELESS_PAIR,
+            DEV_CMD_DEVICE_COLOR = 0x27,
         };
 
         /// <summary>
@@ -73,6 +76,12 @@ namespace UsbHidDevice
             KEY_CMD_ANALOG_ACTUATION_POINT,
             KEY_CMD_FN_LOCK,
             KEY_WIN_LOCK_MAC_STATUS,
+            KEY_PERFORMACE,
+            /// <summary>
+            /// No id for the multi-key assignment read shows in the code; it takes the next free
+            /// id of the key class.
+            /// </summary>
+            KEY_CMD_ASSIGN_MULTI,
         };
 
         /// <summary>
@@ -98,6 +107,29 @@ namespace UsbHidDevice
             LED_CMD_FRAME,
             LED_CMD_CAL_DATA,
             LED_CMD_CHARGE_CTRL,
+            LED_CMD_CUSTOM = 0x08,
+        };
+
+        /// <summary>
+        /// Enum for Magnetic Axis (key travel) Command Id List
+        /// </summary>
+        private enum CLASS_MA_CMD_LIST
+        {
+            MA_CMD_KEY_FUNCTION,
+            MA_CMD_NORMAL_TRIGGER,
+            MA_CMD_SINGLE_TRIGGER,
+            MA_CMD_RAPID_TRIGGER,
+            MA_CMD_MT,
+            MA_CMD_TGL,
+            MA_CMD_DKS,
+            MA_CMD_GLOBAL,
+            MA_CMD_ADC_TEST,
+            MA_CMD_TRAVEL_TEST,
+            MA_CMD_TRAVEL_CALIBRATION,
+            /// <summary>
+            /// No id for the per-key ST (SOCD) mode shows in the code; it takes the next free id.
+            /// </summary>
+            MA_CMD_ST,
         };
 
         /// <summary>
@@ -267,11 +299,12 @@ namespace UsbHidDevice
         }
 
         /// <summary>
-        /// Every report is 17 bytes: byte 0 is the report id, byte 1 the target and status (the low
-        /// nibble is status), byte 2 the length, byte 3 the class, byte 4 the command id, byte 5
-        /// the profile, and bytes 7 onward the payload.
+        /// Every report is 65 bytes, the report id and 64 data bytes: byte 0 is the report id, byte 1
+        /// the target and status (the low nibble is status), byte 2 the length, byte 3 the class,
+        /// byte 4 the command id, byte 5 the profile, bytes 7 to 63 the payload (57 bytes, one
+        /// key id each in the largest key-travel batch) and byte 64 the checksum slot.
         /// </summary>
-        public static readonly uint REPORT_SIZE = 0x11;   // 17
+        public static readonly uint REPORT_SIZE = 0x41;   // 65
 
         private volatile byte[] _pkt;
 
@@ -294,6 +327,16 @@ namespace UsbHidDevice
 
         private Mutex _mutex = new Mutex();
 
+        /// <summary>
+        /// Feature-report exchange over the open handle, built by InitHidUsbController.
+        /// </summary>
+        private TgHidUsb _hidUsbControl;
+
+        /// <summary>
+        /// Set for devices that check a checksum in the last report byte (ICheckCRC).
+        /// </summary>
+        public bool IsCheckCRC;
+
         private readonly int BLOCK_SIZE = 16;
 
         /// <summary>
@@ -306,14 +349,14 @@ namespace UsbHidDevice
 
             private int _waitTime;  // recv thread wait time
 
-            private JMUsbHidDevice _jmDevice;
+            private TgUsbHidDevice _jmDevice;
 
             public byte[] Report;
 
             public bool Result;
             
             // the construct handler
-            public CommandParameter(JMUsbHidDevice device, byte[] report, uint size, int waitTime)
+            public CommandParameter(TgUsbHidDevice device, byte[] report, uint size, int waitTime)
             {
                 _jmDevice = device;
                 _size = size;
@@ -330,7 +373,7 @@ namespace UsbHidDevice
             // send the output report and recv the input report
             public void Cmd_Process()
             {
-                // Only full 17-byte reports are sent; any other size fails without touching the
+                // Only full REPORT_SIZE reports are sent; any other size fails without touching the
                 // device.
                 if (_size != REPORT_SIZE)
                 {
@@ -402,12 +445,12 @@ namespace UsbHidDevice
         /// <summary>
         /// Constructor
         /// </summary>
-        public JMUsbHidDevice()
+        public TgUsbHidDevice()
         {
             Handle = -1;
             Manufacturer = "";
             ProductName = "";
-            ReportSize = (ushort)JMUsbHidDevice.REPORT_SIZE;
+            ReportSize = (ushort)TgUsbHidDevice.REPORT_SIZE;
             FilePath = "";
             _pkt = new byte[REPORT_SIZE];
             SetReportData = new byte[REPORT_SIZE];
@@ -418,7 +461,7 @@ namespace UsbHidDevice
         /// Constructor
         /// </summary>
         /// <param name="hidDevice"></param>
-        public JMUsbHidDevice(JMUsbHidDevice hidDevice)
+        public TgUsbHidDevice(TgUsbHidDevice hidDevice)
         {
             Handle = hidDevice.Handle;
             Vid = hidDevice.Vid;
@@ -430,7 +473,7 @@ namespace UsbHidDevice
             Paths = new List<string>(hidDevice.Paths);
             phNames = new List<string>(hidDevice.phNames);
             ParentPath = hidDevice.ParentPath;
-            ReportSize = (ushort)JMUsbHidDevice.REPORT_SIZE;
+            ReportSize = (ushort)TgUsbHidDevice.REPORT_SIZE;
             FilePath = hidDevice.FilePath;
             _pkt = new byte[REPORT_SIZE];
             // The packet contents are copied, but this copy gets its own mutex, so it does not
@@ -440,14 +483,64 @@ namespace UsbHidDevice
             GetReportData = new byte[REPORT_SIZE];
         }
 
+        /// <summary>
+        /// Builds the feature-report exchange over the open handle: TgHidUsb(handle, size,
+        /// timeout, delay, busy polls, sends), as the twin HyUsbHidDeviceOHID builds it. Dongles
+        /// pass their counts; other wired devices only the delay, with TgDeviceBase's default
+        /// counts (SetCounts 1, BusyGetCounts 30).
+        /// </summary>
+        public void InitHidUsbController(int setCounts, int busyGetCounts, int cmdDelay)
+        {
+            _hidUsbControl = new TgHidUsb(Handle, REPORT_SIZE, 2000, cmdDelay, busyGetCounts, setCounts);
+        }
+
+        public void InitHidUsbController(int cmdDelay)
+        {
+            InitHidUsbController(1, 30, cmdDelay);
+        }
+
+        public void Free()
+        {
+            if (_hidUsbControl != null)
+            {
+                _hidUsbControl.Free();
+            }
+        }
+
+        /// <summary>
+        /// Byte 0 takes the report id the device class sets (ReportId) unless the request names
+        /// its own, and ICheckCRC devices get the checksum in the last byte.
+        /// </summary>
+        private void FillReportHeader(byte[] report)
+        {
+            if (report[IDX_REPORT_ID] == 0)
+            {
+                report[IDX_REPORT_ID] = (byte)ReportId;
+            }
+            if (IsCheckCRC)
+            {
+                report[REPORT_SIZE - 1] = CheckSum(report);
+            }
+        }
+
         public bool CmdProcess(ref byte[] report, uint size, int waitTime)
         {
             // Acquire the mutex
             _mutex.WaitOne();
 
+            FillReportHeader(report);
             CommandParameter process = new CommandParameter(this, report, size, waitTime);
 
-            process.Cmd_Process();
+            // Once InitHidUsbController has run, the exchange goes through its feature reports;
+            // without it (wireless devices) through output and input reports.
+            if (_hidUsbControl != null)
+            {
+                process.Result = _hidUsbControl.SetCommand(ref process.Report);
+            }
+            else
+            {
+                process.Cmd_Process();
+            }
 
             // The reply is copied back into the caller's array, so the request bytes in it are
             // replaced by the device's answer.
@@ -460,7 +553,7 @@ namespace UsbHidDevice
         }
 
         /// <summary>
-        /// This sends an output report only, with no read. Its result reports only that the write
+        /// This sends the report only, with no read. Its result reports only that the write
         /// succeeded, not any firmware status.
         /// </summary>
         public bool CmdSet(ref byte[] report, uint size, int waitTime)
@@ -468,9 +561,18 @@ namespace UsbHidDevice
             // Acquire the mutex
             _mutex.WaitOne();
 
+            FillReportHeader(report);
             CommandParameter process = new CommandParameter(this, report, size, waitTime);
 
-            process.CmdSet();
+            // Once InitHidUsbController has run, the report goes out as a feature report.
+            if (_hidUsbControl != null)
+            {
+                process.Result = _hidUsbControl.SetCommandOnly(process.Report);
+            }
+            else
+            {
+                process.CmdSet();
+            }
             // Release the mutex
             _mutex.ReleaseMutex();
             return process.Result;
@@ -491,7 +593,7 @@ namespace UsbHidDevice
             // byte that precedes it.
             _pkt[REPORT_SIZE - 1] = CheckSum(_pkt);
 
-            var res = CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0);
+            var res = CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0);
 
             if (res)
             {
@@ -509,7 +611,7 @@ namespace UsbHidDevice
             return false;
         }
 
-        public bool Get_DFU_Attribute(ref byte[] attr)
+        public bool GetDFUAttribute(ref byte[] attr)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -522,7 +624,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DFU;
             _pkt[4] = (byte)((byte)CLASS_DFU_CMD_LIST.DFU_CMD_ATTRIBU | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -543,7 +645,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_SN(ref byte[] sn)
+        public bool GetSN(ref byte[] sn)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -556,7 +658,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_SN | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -577,7 +679,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_SN(ref string sn_str)
+        public bool GetSN(ref string sn_str)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -590,7 +692,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_SN | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 sn_str = "";
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
@@ -612,7 +714,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_SN(byte[] sn)
+        public bool SetSN(byte[] sn)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -630,7 +732,7 @@ namespace UsbHidDevice
                 _pkt[7 + i] = sn[i];
             }
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -647,7 +749,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_SN(string sn_str)
+        public bool SetSN(string sn_str)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -665,7 +767,7 @@ namespace UsbHidDevice
                 _pkt[7 + i] = (byte)sn_str[i];
             }
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -682,7 +784,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Edition(ref byte sku, ref byte edtion, ref byte vendor_id)
+        public bool GetEdition(ref byte sku, ref byte edtion, ref byte vendor_id)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -695,7 +797,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_EDITION | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -716,7 +818,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Edition(byte sku, byte edtion, byte vendor_id)
+        public bool SetEdition(byte sku, byte edtion, byte vendor_id)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -733,7 +835,7 @@ namespace UsbHidDevice
             _pkt[8] = sku;
             _pkt[9] = vendor_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -750,7 +852,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Device_Mode(ref byte device_mode)
+        public bool GetDeviceMode(ref byte device_mode)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -763,7 +865,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_DEVICE_MODE | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -781,7 +883,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Device_Mode(byte device_mode)
+        public bool SetDeviceMode(byte device_mode)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -796,7 +898,7 @@ namespace UsbHidDevice
 
             _pkt[7] = device_mode;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -814,7 +916,7 @@ namespace UsbHidDevice
         }
 
 
-        public bool Set_Device_Reset(byte reset_type)
+        public bool SetDeviceReset(byte reset_type)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -829,7 +931,7 @@ namespace UsbHidDevice
 
             _pkt[7] = reset_type;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -846,7 +948,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Device_Polling_Rate(ref byte usb_speed, ref byte rate)
+        public bool GetDevicePollingRate(ref byte usb_speed, ref byte rate)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -859,7 +961,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_POLLING_PERIOD | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -878,7 +980,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Device_Polling_Rate(byte usb_speed, byte rate)
+        public bool SetDevicePollingRate(byte usb_speed, byte rate)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -894,7 +996,7 @@ namespace UsbHidDevice
             _pkt[7] = usb_speed;
             _pkt[8] = rate;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -911,7 +1013,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Device_MID(ref byte[] buf, int buf_size)
+        public bool GetDeviceMID(ref byte[] buf, int buf_size)
         {
             // At least 6 bytes are needed, because the MID is copied as 6 bytes from offset 7.
             if (buf_size < 6)
@@ -928,7 +1030,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_MID | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -947,18 +1049,18 @@ namespace UsbHidDevice
             }
         }
 
-        public uint Get_Device_Name(ref byte[] buf, int buf_size)
+        public uint GetDeviceName(ref byte[] buf, int buf_size)
         {
             byte total = 0;
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             byte cmd_id = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_NAME;
 
-            Get_Multi_Pkt_Cmd(0, cmd_class, cmd_id, ref total, ref buf, buf_size);
+            GetMultiPktCmd(0, cmd_class, cmd_id, ref total, ref buf, buf_size);
 
             return total;
         }
 
-        public bool Get_Device_Name(ref string name_str)
+        public bool GetDeviceName(ref string name_str)
         {
             byte total = 0;
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
@@ -966,7 +1068,7 @@ namespace UsbHidDevice
             byte[] buf = new byte[255];
 
             // A 255-byte buffer covers any length that fits in the single total byte.
-            if (Get_Multi_Pkt_Cmd(0, cmd_class, cmd_id, ref total, ref buf, buf.Length))
+            if (GetMultiPktCmd(0, cmd_class, cmd_id, ref total, ref buf, buf.Length))
             {
                 name_str = "";
                 for (int i = 0; i < total; i++)
@@ -980,15 +1082,15 @@ namespace UsbHidDevice
             return false;
         }
 
-        public bool Set_Device_Name(ref byte[] buf, byte name_size)
+        public bool SetDeviceName(ref byte[] buf, byte name_size)
         {
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             byte cmd_id = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_NAME;
 
-            return Set_Multi_Pkt_Cmd(0, cmd_class, cmd_id, name_size, ref buf);
+            return SetMultiPktCmd(0, cmd_class, cmd_id, name_size, ref buf);
         }
 
-        public bool Set_Device_Name(string name_str)
+        public bool SetDeviceName(string name_str)
         {
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             byte cmd_id = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_NAME;
@@ -999,10 +1101,10 @@ namespace UsbHidDevice
                 buf[i] = (byte)name_str[i];
             }
 
-            return Set_Multi_Pkt_Cmd(0, cmd_class, cmd_id, name_str.Length, ref buf);
+            return SetMultiPktCmd(0, cmd_class, cmd_id, name_str.Length, ref buf);
         }
 
-        public bool Get_Dock_SN(ref byte[] sn)
+        public bool GetDockSN(ref byte[] sn)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1015,7 +1117,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_DOCK_SN | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1036,7 +1138,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Dock_SN(byte[] sn)
+        public bool SetDockSN(byte[] sn)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1054,7 +1156,7 @@ namespace UsbHidDevice
                 _pkt[7 + i] = sn[i];
             }
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1072,7 +1174,7 @@ namespace UsbHidDevice
         }
 
 
-        public bool Get_Dock_MID(ref byte[] buf, int buf_size)
+        public bool GetDockMID(ref byte[] buf, int buf_size)
         {
             if (buf_size < 6)
                 return false;
@@ -1088,7 +1190,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_DOCK_MID | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1107,7 +1209,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Dock_Edition(ref byte sku, ref byte edtion, ref byte vendor_id)
+        public bool GetDockEdition(ref byte sku, ref byte edtion, ref byte vendor_id)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1120,7 +1222,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_DOCK_EDITION | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1141,7 +1243,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Dock_Edition(byte sku, byte edtion, byte vendor_id)
+        public bool SetDockEdition(byte sku, byte edtion, byte vendor_id)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1158,7 +1260,7 @@ namespace UsbHidDevice
             _pkt[8] = sku;
             _pkt[9] = vendor_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1175,7 +1277,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Wireless_Connect_Status(ref byte[] buf, int buf_size)
+        public bool GetWirelessConnectStatus(ref byte[] buf, int buf_size)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1188,7 +1290,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_WIRELESS_CONNECT_STATUS | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1213,7 +1315,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Wireless_RSSI(ref byte rssi)
+        public bool GetWirelessRSSI(ref byte rssi)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1226,7 +1328,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_WIRELESS_RSSI | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1244,7 +1346,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_RF_Pair(byte op_code, byte slot)
+        public bool SetRFPair(byte op_code, byte slot)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1262,7 +1364,7 @@ namespace UsbHidDevice
             _pkt[7] = op_code;  /* 0 : un-pair, 1 : pairing */
             _pkt[8] = slot;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1284,13 +1386,13 @@ namespace UsbHidDevice
         /// Key command function.
         /// 
 
-        public uint Get_Key_Id_List(ref byte[] buf, int buf_size)
+        public uint GetKeyIdList(ref byte[] buf, int buf_size)
         {
             byte total = 0;
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
             byte cmd_id = (byte)CLASS_KEY_CMD_LIST.KEY_CMD_ID_LIST;
 
-            Get_Multi_Pkt_Cmd(0, cmd_class, cmd_id, ref total, ref buf, buf_size);
+            GetMultiPktCmd(0, cmd_class, cmd_id, ref total, ref buf, buf_size);
 
             // revised data if need 
             if (total > 0 && buf[0] == 0)
@@ -1302,7 +1404,7 @@ namespace UsbHidDevice
             return total;
         }
 
-        public bool Get_Key_Attri(byte key_id, ref byte type, ref byte purpose, ref byte programable)
+        public bool GetKeyAttribute(byte key_id, ref byte type, ref byte purpose, ref byte programable)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1317,7 +1419,7 @@ namespace UsbHidDevice
 
             _pkt[7] = key_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1338,7 +1440,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Key_Deboucne(ref byte make_time, ref byte make_mask, ref byte break_time, ref byte break_mask)
+        public bool GetKeyDeboucne(ref byte make_time, ref byte make_mask, ref byte break_time, ref byte break_mask)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1351,7 +1453,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
             _pkt[4] = (byte)((byte)CLASS_KEY_CMD_LIST.KEY_CMD_DEBOUNCE | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1373,7 +1475,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Key_Deboucne(byte make_time, byte make_mask, byte break_time, byte break_mask)
+        public bool SetKeyDeboucne(byte make_time, byte make_mask, byte break_time, byte break_mask)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1391,7 +1493,7 @@ namespace UsbHidDevice
             _pkt[9] = make_mask;
             _pkt[10] = break_mask;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1408,7 +1510,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Key_Assign(byte profile_id, byte key_id, byte fn, ref byte func_id, ref byte[] buf, int buf_size)
+        public bool GetKeyAssign(byte profile_id, byte key_id, byte fn, ref byte func_id, ref byte[] buf, int buf_size)
         {
             // Five assignment bytes are copied from offsets 10-14, so buf must hold at least 5.
             if (buf_size < 5)
@@ -1429,7 +1531,7 @@ namespace UsbHidDevice
             _pkt[7] = key_id;
             _pkt[8] = fn;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1454,7 +1556,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Key_Assign(byte profile_id, byte key_id, byte fn, byte func_id, byte[] buf, int buf_size)
+        public bool SetKeyAssign(byte profile_id, byte key_id, byte fn, byte func_id, byte[] buf, int buf_size)
         {
             // Profile 0 is sent as profile 1.
             if (profile_id == 0 )
@@ -1485,7 +1587,7 @@ namespace UsbHidDevice
             _pkt[13] = buf[3];
             _pkt[14] = buf[4];
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1502,7 +1604,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Key_Fn_Status(ref byte fn_status)
+        public bool GetKeyFnStatus(ref byte fn_status)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1515,7 +1617,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
             _pkt[4] = (byte)((byte)CLASS_KEY_CMD_LIST.KEY_CMD_FN_LOCK | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1534,7 +1636,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Key_Fn_Status(byte fn_status)
+        public bool SetKeyFnStatus(byte fn_status)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1549,7 +1651,7 @@ namespace UsbHidDevice
 
             _pkt[7] = fn_status;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1592,18 +1694,18 @@ namespace UsbHidDevice
         /// The buf for return the id list. the max buffer size is 255.
         /// The caller need to check it.
         /// Returns the total number for current button id.
-        public uint Get_Button_Id_List(ref byte[] buf, int buf_size)
+        public uint GetButtonIdList(ref byte[] buf, int buf_size)
         {
             byte total = 0;
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_BUTTON;
             byte cmd_id = (byte)CLASS_BTN_CMD_LIST.BTN_CMD_ID_LIST;
 
-            Get_Multi_Pkt_Cmd(0, cmd_class, cmd_id, ref total, ref buf, buf_size);
+            GetMultiPktCmd(0, cmd_class, cmd_id, ref total, ref buf, buf_size);
 
             return total;
         }
 
-        public bool Get_Button_Attri(byte key_id, ref byte type, ref byte purpose, ref byte programable)
+        public bool GetButtonAttribute(byte key_id, ref byte type, ref byte purpose, ref byte programable)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1618,7 +1720,7 @@ namespace UsbHidDevice
 
             _pkt[7] = key_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1639,7 +1741,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Button_Deboucne(ref byte make_time, ref byte make_mask, ref byte break_time, ref byte break_mask)
+        public bool GetButtonDeboucne(ref byte make_time, ref byte make_mask, ref byte break_time, ref byte break_mask)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1652,7 +1754,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_BUTTON;
             _pkt[4] = (byte)((byte)CLASS_BTN_CMD_LIST.BTN_CMD_DEBOUNCE | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1674,7 +1776,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Button_Deboucne(byte make_time, byte make_mask, byte break_time, byte break_mask)
+        public bool SetButtonDeboucne(byte make_time, byte make_mask, byte break_time, byte break_mask)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1692,7 +1794,7 @@ namespace UsbHidDevice
             _pkt[9] = make_mask;
             _pkt[10] = break_mask;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1709,7 +1811,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Button_Assign(byte profile_id, byte btn_id, byte fn, ref byte func_id, ref byte[] buf, int buf_size)
+        public bool GetButtonAssign(byte profile_id, byte btn_id, byte fn, ref byte func_id, ref byte[] buf, int buf_size)
         {
             if (buf_size < 5)
                 return false;
@@ -1729,7 +1831,7 @@ namespace UsbHidDevice
             _pkt[7] = btn_id;
             _pkt[8] = fn;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1754,7 +1856,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Button_Assign(byte profile_id, byte button_id, byte fn, byte func_id, byte[] buf, int buf_size)
+        public bool SetButtonAssign(byte profile_id, byte button_id, byte fn, byte func_id, byte[] buf, int buf_size)
         {
             if (buf_size < 5)
                 return false;
@@ -1786,7 +1888,7 @@ namespace UsbHidDevice
             _pkt[14] = buf[4];
 
             // A 20 ms wait (30 ms in total, with the fixed extra) comes before the reply is read.
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 20))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 20))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1809,19 +1911,21 @@ namespace UsbHidDevice
         /// The buf for return the id list. the max buffer size is 255.
         /// The caller need to check it.
         /// Returns the total number for current LED id.
-        public uint Get_LED_Id_List(ref byte[] buf, int buf_size)
+        public uint GetLedIdList(ref byte[] buf, int buf_size)
         {
             byte total = 0;
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_LIGHTING;
             byte cmd_id = (byte)CLASS_LIGHTING_CMD_LIST.LED_CMD_ID_LIST;
 
-            Get_Multi_Pkt_Cmd(0, cmd_class, cmd_id, ref total, ref buf, buf_size);
+            GetMultiPktCmd(0, cmd_class, cmd_id, ref total, ref buf, buf_size);
 
             return total;
         }
 
-        public bool Get_Led_Attri(byte led_id, ref byte type, ref byte fps, ref byte matrix_x, ref byte matrix_y, ref List<byte> eff_list)
+        public bool GetLedAttribute(byte led_id, out byte type, out byte fps, out byte matrix_x, out byte matrix_y, out List<byte> eff_list)
         {
+            type = fps = matrix_x = matrix_y = 0;
+            eff_list = new List<byte>();
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
             {
@@ -1835,7 +1939,7 @@ namespace UsbHidDevice
 
             _pkt[7] = led_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1864,7 +1968,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Led_Effect(byte profile_id, byte led_id, ref byte efx_id, ref byte flag, ref byte speed, ref List<byte> color_list)
+        public bool GetLedEffect(byte profile_id, byte led_id, ref byte efx_id, ref byte flag, ref byte speed, ref List<byte> color_list)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1880,7 +1984,7 @@ namespace UsbHidDevice
             _pkt[5] = profile_id;
             _pkt[7] = led_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1909,7 +2013,7 @@ namespace UsbHidDevice
             }            
         }
 
-        public override bool Set_Led_Effect(byte profile_id, byte led_id, byte efx_id, byte flag, byte speed, List<byte> color_list)
+        public bool SetLedEffect(byte profile_id, byte led_id, byte efx_id, byte flag, byte speed, List<byte> color_list)
         {
             // The color list is taken as R,G,B triples. Any count that is not a multiple of 3 is
             // truncated in len but still copied whole.
@@ -1943,7 +2047,7 @@ namespace UsbHidDevice
 
             _pkt[2] = (byte)(5 + color_list.Count);             // expected bRequest
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1960,7 +2064,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Led_Brigtness(byte profile_id, byte led_id, ref byte lvl)
+        public bool GetLedBrigtness(byte profile_id, byte led_id, ref byte lvl)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -1976,7 +2080,7 @@ namespace UsbHidDevice
             _pkt[5] = profile_id;
             _pkt[7] = led_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -1994,7 +2098,7 @@ namespace UsbHidDevice
             }
         }
 
-        public override bool Set_Led_Brigtness(byte profile_id, byte led_id, byte lvl)
+        public bool SetLedBrigtness(byte profile_id, byte led_id, byte lvl)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2011,7 +2115,7 @@ namespace UsbHidDevice
             _pkt[7] = led_id;
             _pkt[8] = lvl;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2028,7 +2132,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Led_Frame(ref byte[] buf, int buf_size)
+        public bool SetLedFrame(ref byte[] buf, int buf_size)
         {
             // too large for one report
             if(buf_size > (REPORT_SIZE - (6 + 1)))
@@ -2051,7 +2155,7 @@ namespace UsbHidDevice
                 _pkt[7 + i] = buf[i];
             }
 
-            if (CmdSet(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdSet(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 return true;
             }
@@ -2062,7 +2166,7 @@ namespace UsbHidDevice
         /// <param name="matrix">set target LED's RGB matrix</param>
         /// <param name="m_X">matrix x axis</param>
         /// <param name="m_Y">matrix y axis</param>
-        public bool Set_Led_Frame_By_Row(byte region_id, System.Windows.Media.Color[,] matrix, byte m_X, byte m_Y)
+        public bool SetLedFrameByRow(byte region_id, System.Windows.Media.Color[,] matrix, byte m_X, byte m_Y)
         {
             // An empty matrix or a zero dimension is refused before anything is sent.
             if (matrix.Length == 0 || m_X == 0 || m_Y == 0)
@@ -2123,7 +2227,7 @@ namespace UsbHidDevice
 
                     _pkt[2] = (byte)(6 + length * 3);     // expected bRequest
 
-                    if (!CmdSet(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+                    if (!CmdSet(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
                     {
                         return false;
                     }
@@ -2139,7 +2243,7 @@ namespace UsbHidDevice
         /// <param name="matrix">set target LED's RGB matrix</param>
         /// <param name="m_X">matrix x axis</param>
         /// <param name="m_Y">matrix y axis</param>
-        public bool Set_Led_Frame(byte region_id, System.Windows.Media.Color[,] matrix, byte m_X, byte m_Y)
+        public bool SetLedFrame(byte region_id, System.Windows.Media.Color[,] matrix, byte m_X, byte m_Y)
         {
             if (matrix.Length == 0 || m_X == 0 || m_Y == 0)
                 return false;
@@ -2187,7 +2291,7 @@ namespace UsbHidDevice
 
                     buf[2] = (byte)(6 + length * 3); // byte bReqLeorgth
 
-                    if (!CmdSet(ref buf, JMUsbHidDevice.REPORT_SIZE, 0))
+                    if (!CmdSet(ref buf, TgUsbHidDevice.REPORT_SIZE, 0))
                     {
                         return false;
                     }
@@ -2202,7 +2306,7 @@ namespace UsbHidDevice
         /// <param name="matrix">set target LED's RGB matrix</param>
         /// <param name="m_X">matrix x axis</param>
         /// <param name="m_Y">matrix y axis</param>
-        public bool Set_Led_Frame_Single(byte region_id, System.Windows.Media.Color[,] matrix, byte m_X, byte m_Y)
+        public bool SetLedFrameSingle(byte region_id, System.Windows.Media.Color[,] matrix, byte m_X, byte m_Y)
         {
             if (matrix.Length == 0 || m_X == 0 || m_Y == 0)
                 return false;
@@ -2258,7 +2362,7 @@ namespace UsbHidDevice
 
                     _pkt[2] = (byte)(6 + length * 3);     // expected bRequest
 
-                    if (!CmdSet(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+                    if (!CmdSet(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
                     {
                         return false;
                     }
@@ -2274,13 +2378,12 @@ namespace UsbHidDevice
         /// <param name="matrix">set target LED's RGB matrix</param>
         /// <param name="m_X">matrix x axis</param>
         /// <param name="m_Y">matrix y axis</param>
-        public bool Set_Led_Frame_ALL(byte region_id, System.Windows.Media.Color[,] matrix, byte m_X, byte m_Y, int delay = 0)
+        public bool SetLedFrameAll(byte region_id, System.Windows.Media.Color[,] matrix, byte m_X, byte m_Y, int delay = 0)
         {
             if (matrix.Length == 0 || m_X == 0 || m_Y == 0)
                 return false;
 
-            // The mode value 0x03 selects a single fill color. That color is taken from the red
-            // channel of the first cell, for all three bytes.
+            // The mode value 0x03 selects a single fill color, the color of the first cell.
             byte fd_value = 0x03;
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2297,10 +2400,10 @@ namespace UsbHidDevice
 
             //color
             _pkt[9] = matrix[0, 0].R;
-            _pkt[10] = matrix[0, 0].R;
-            _pkt[11] = matrix[0, 0].R;
+            _pkt[10] = matrix[0, 0].G;
+            _pkt[11] = matrix[0, 0].B;
 
-            if (!CmdSet(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (!CmdSet(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 return false;
             }
@@ -2308,7 +2411,7 @@ namespace UsbHidDevice
             return true;
         }
 
-        public bool Get_Led_Cal(byte led_id, ref byte cal_r, ref byte cal_g, ref byte cal_b)
+        public bool GetLedCal(byte led_id, ref byte cal_r, ref byte cal_g, ref byte cal_b)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2323,7 +2426,7 @@ namespace UsbHidDevice
 
             _pkt[7] = led_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2344,7 +2447,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Led_Cal(byte led_id, byte cal_r, byte cal_g, byte cal_b)
+        public bool SetLedCal(byte led_id, byte cal_r, byte cal_g, byte cal_b)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2362,7 +2465,7 @@ namespace UsbHidDevice
             _pkt[9] = cal_g;
             _pkt[10] = cal_b;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2379,7 +2482,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Led_Charge_Indicator_Ctrl(byte profile_id, byte led_id, ref byte charge_indicator)
+        public bool GetLedChargeIndicatorCtrl(byte profile_id, byte led_id, ref byte charge_indicator)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2395,7 +2498,7 @@ namespace UsbHidDevice
             _pkt[5] = profile_id;
             _pkt[7] = led_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2414,7 +2517,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Led_Charge_Indicator_Ctrl(byte profile_id, byte led_id, byte charge_indicator)
+        public bool SetLedChargeIndicatorCtrl(byte profile_id, byte led_id, byte charge_indicator)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2432,7 +2535,7 @@ namespace UsbHidDevice
             _pkt[8] = charge_indicator;
 
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2452,7 +2555,7 @@ namespace UsbHidDevice
         ////////////////////////////////////////////////////////////////////////////////////////////////
         // Sensor command function.
         // 
-        public bool Get_Sensor_Attri(ref byte sensor_id, ref byte mode_id, ref uint dpi_max, ref byte dpi_step, ref bool support_lfited)
+        public bool GetSensorAttribute(ref byte sensor_id, ref byte mode_id, ref uint dpi_max, ref byte dpi_step, ref bool support_lfited)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2465,7 +2568,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
             _pkt[4] = (byte)((byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_ATTRIBUTE | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2489,7 +2592,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Sensor_Status(byte sensor_id, ref byte lifted_status)
+        public bool GetSensorStatus(byte sensor_id, ref byte lifted_status)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2504,7 +2607,7 @@ namespace UsbHidDevice
 
             _pkt[7] = sensor_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2523,7 +2626,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Sensor_Lifted_Indicator_Ctrl(byte profile_id, byte sensor_id, ref byte lifted_indicator_ctrl)
+        public bool GetSensorLiftedIndicatorCtrl(byte profile_id, byte sensor_id, ref byte lifted_indicator_ctrl)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2539,7 +2642,7 @@ namespace UsbHidDevice
             _pkt[5] = profile_id;
             _pkt[7] = sensor_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2558,7 +2661,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Sensor_Lifted_Indicator_Ctrl(byte profile_id, byte sensor_id, byte lifted_indicator_ctrl)
+        public bool SetSensorLiftedIndicatorCtrl(byte profile_id, byte sensor_id, byte lifted_indicator_ctrl)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2575,7 +2678,7 @@ namespace UsbHidDevice
             _pkt[7] = sensor_id;
             _pkt[8] = lifted_indicator_ctrl;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2592,7 +2695,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Sensor_Lifted_Setting(byte profile_id, byte sensor_id, ref byte distance)
+        public bool GetSensorLiftedSetting(byte profile_id, byte sensor_id, ref byte distance)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2608,7 +2711,7 @@ namespace UsbHidDevice
             _pkt[5] = profile_id;
             _pkt[7] = sensor_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2627,7 +2730,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Sensor_Lifted_Setting(byte profile_id, byte sensor_id, byte distance)
+        public bool SetSensorLiftedSetting(byte profile_id, byte sensor_id, byte distance)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2644,7 +2747,7 @@ namespace UsbHidDevice
             _pkt[7] = sensor_id;
             _pkt[8] = distance;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2661,7 +2764,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Sensor_Lifted_Setting_V2(byte sensor_id, byte mode, ref byte distanceL, ref byte distanceH, ref byte[] data)
+        public bool GetSensorLiftedSettingV2(byte sensor_id, byte mode, ref byte distanceL, ref byte distanceH, ref byte[] data)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2677,7 +2780,7 @@ namespace UsbHidDevice
             _pkt[7] = sensor_id;
             _pkt[8] = mode;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2702,7 +2805,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Sensor_Lifted_Setting_V2(byte sensor_id, byte mode, byte distanceL, byte distanceH, byte[] data)
+        public bool SetSensorLiftedSettingV2(byte sensor_id, byte mode, byte distanceL, byte distanceH, byte[] data)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2726,7 +2829,7 @@ namespace UsbHidDevice
                 System.Buffer.BlockCopy(data, 0, _pkt, 11, data.Length);
             }
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2743,7 +2846,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Sensor_Manual_Calibration(byte sensor_id, byte stage, ref byte[] data)
+        public bool GetSensorManualCalibration(byte sensor_id, byte stage, ref byte[] data)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2759,7 +2862,7 @@ namespace UsbHidDevice
             _pkt[7] = sensor_id;
             _pkt[8] = stage;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2778,7 +2881,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Sensor_Manual_Calibration(byte sensor_id, byte stage, byte[] data)
+        public bool SetSensorManualCalibration(byte sensor_id, byte stage, byte[] data)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2796,7 +2899,7 @@ namespace UsbHidDevice
 
             Buffer.BlockCopy(data, 0, _pkt, 9, data.Length);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2813,7 +2916,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Sensor_Dpi_Cfg(byte profile_id, byte sensor_id, ref byte active_stage, ref List<int> stage_list)
+        public bool GetSensorDpiCfg(byte profile_id, byte sensor_id, ref byte active_stage, ref List<int> stage_list)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2829,7 +2932,7 @@ namespace UsbHidDevice
             _pkt[5] = profile_id;
             _pkt[7] = sensor_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2861,7 +2964,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Sensor_Dpi_Cfg(byte profile_id, byte sensor_id, byte active_stage, List<int> stage_list)
+        public bool SetSensorDpiCfg(byte profile_id, byte sensor_id, byte active_stage, List<int> stage_list)
         {
             // stage_list holds X,Y pairs, with at most 7 stages. Each value is written as 2
             // big-endian bytes, starting at byte 10.
@@ -2891,7 +2994,7 @@ namespace UsbHidDevice
                 _pkt[10 + i * 2 + 1] = (byte)(stage_list[i]);
             }
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2908,7 +3011,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Sensor_Dpi_Active(byte profile_id, byte sensor_id, ref int dpi_x, ref int dpi_y)
+        public bool GetSensorDpiActive(byte profile_id, byte sensor_id, ref int dpi_x, ref int dpi_y)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2924,7 +3027,7 @@ namespace UsbHidDevice
             _pkt[5] = profile_id;
             _pkt[7] = sensor_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2940,7 +3043,7 @@ namespace UsbHidDevice
 
         }
        
-        public bool Set_Get_Sensor_Dpi_Active(byte profile_id, byte sensor_id, int dpi_x, int dpi_y)
+        public bool SetGetSensorDpiActive(byte profile_id, byte sensor_id, int dpi_x, int dpi_y)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2960,7 +3063,7 @@ namespace UsbHidDevice
             _pkt[10] = (byte)(dpi_y >> 8);
             _pkt[11] = (byte)(dpi_y);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -2977,7 +3080,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Sensor_Dpi_Active(byte profile_id, byte sensor_id, int dpi_x, int dpi_y)
+        public bool SetSensorDpiActive(byte profile_id, byte sensor_id, int dpi_x, int dpi_y)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -2998,7 +3101,7 @@ namespace UsbHidDevice
             _pkt[11] = (byte)(dpi_y);
 
             // This is sent without reading a reply, so no firmware status is checked.
-            if (CmdSet(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdSet(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 return true;
             }
@@ -3026,9 +3129,9 @@ namespace UsbHidDevice
             _pkt[10] = (byte)(dpi_y >> 8);
             _pkt[11] = (byte)(dpi_y);
 
-            // This is write-only, like Set_Sensor_Dpi_Active, and uses the temporary-DPI command
+            // This is write-only, like SetSensorDpiActive, and uses the temporary-DPI command
             // id.
-            if (CmdSet(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdSet(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 return true;
             }
@@ -3036,7 +3139,7 @@ namespace UsbHidDevice
             return false;
         }
 
-        public bool Get_Sensor_Fn_Mode(ref byte mode)
+        public bool GetSensorFnMode(ref byte mode)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -3049,7 +3152,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
             _pkt[4] = (byte)((byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_MODE | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -3068,7 +3171,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Sensor_Fn_Mode(byte mode)
+        public bool SetSensorFnMode(byte mode)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -3083,7 +3186,7 @@ namespace UsbHidDevice
 
             _pkt[7] = mode;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -3102,41 +3205,41 @@ namespace UsbHidDevice
 
         /// The buf for return the id list. the max buffer size is 255.
         /// The caller need to check it.
-        public uint Get_Profile_Id_List(ref byte[] buf, int buf_size)
+        public uint GetProfileIdList(ref byte[] buf, uint buf_size)
         {
             byte total = 0;
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_PROFILE;
             byte cmd_id = (byte)CLASS_PROFILE_CMD_LIST.PFL_CMD_ID_LIST;
 
-            Get_Multi_Pkt_Cmd(0, cmd_class, cmd_id, ref total, ref buf, buf_size);
+            GetMultiPktCmd(0, cmd_class, cmd_id, ref total, ref buf, (int)buf_size);
 
             return total;
         }
 
 
-        public uint Get_Profile_Name(byte profile, ref byte[] buf, int buf_size)
+        public uint GetProfileName(byte profile, ref byte[] buf, int buf_size)
         {
             byte total = 0;
             
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_PROFILE;
             byte cmd_id = (byte)CLASS_PROFILE_CMD_LIST.PFL_CMD_NAME;
 
-            Get_Multi_Pkt_Cmd(profile, cmd_class, cmd_id, ref total, ref buf, buf_size);
+            GetMultiPktCmd(profile, cmd_class, cmd_id, ref total, ref buf, buf_size);
 
             return total;
         }
 
-        public bool Set_Profile_Name(byte profile_id, ref byte[] buf, byte name_size)
+        public bool SetProfileName(byte profile_id, ref byte[] buf, byte name_size)
         {
             
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_PROFILE;
             byte cmd_id = (byte)CLASS_PROFILE_CMD_LIST.PFL_CMD_NAME;
 
-            return Set_Multi_Pkt_Cmd(profile_id, cmd_class, cmd_id, name_size, ref buf);
+            return SetMultiPktCmd(profile_id, cmd_class, cmd_id, name_size, ref buf);
         }
 
         /// <param name="profile_id">The profile id of target</param>
-        public override bool Set_Profile_Creat(byte profile_id)
+        public bool SetProfileCreat(byte profile_id)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -3151,7 +3254,7 @@ namespace UsbHidDevice
 
             _pkt[5] = profile_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -3170,7 +3273,7 @@ namespace UsbHidDevice
         }
 
         /// <param name="profile_id">The profile id of target</param>
-        public override bool Set_Profile_Delete(byte profile_id)
+        public bool SetProfileDelete(byte profile_id)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -3185,7 +3288,7 @@ namespace UsbHidDevice
 
             _pkt[5] = profile_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -3204,7 +3307,7 @@ namespace UsbHidDevice
         }
 
         /// <param name="profile_id">Buffer for return the profile id</param>
-        public bool Get_Profile_Active(ref byte profile_id)
+        public override bool GetProfileActive(ref byte profile_id)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -3219,7 +3322,7 @@ namespace UsbHidDevice
 
             _pkt[5] = 0;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -3239,7 +3342,7 @@ namespace UsbHidDevice
         }
 
         /// <param name="profile_id">The profile id of target</param>
-        public override bool Set_Profile_Active(byte profile_id)
+        public override bool SetProfileActive(byte profile_id)
         {
             // Profile 0 is raised to 1 before it is sent.
             if (profile_id < 1) profile_id = 1;
@@ -3256,7 +3359,7 @@ namespace UsbHidDevice
 
             _pkt[5] = profile_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -3272,7 +3375,7 @@ namespace UsbHidDevice
                 return false;
             }
         }
-        public bool Set_Profile_Reset(byte profile_id)
+        public bool SetProfileReset(byte profile_id)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -3287,7 +3390,7 @@ namespace UsbHidDevice
 
             _pkt[5] = profile_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -3305,7 +3408,7 @@ namespace UsbHidDevice
             }
         }
 
-        public uint Get_Macro_Storage_Info(ref int maxMemorry, ref int availableMemory, ref int recyclableMemory)
+        public uint GetMacroStorageInfo(ref int maxMemorry, ref int availableMemory, ref int recyclableMemory)
         {
             byte total = 0;
 
@@ -3323,7 +3426,7 @@ namespace UsbHidDevice
             _pkt[4] = (byte)(cmd_id | GET_CMD | 0);
             _pkt[5] = 0;
            
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -3342,19 +3445,19 @@ namespace UsbHidDevice
 
         /// The buf for return the id list. the max buffer size is 255.
         /// The caller need to check it.
-        public uint Get_Macro_Id_List(ref byte[] buf, int buf_size)
+        public uint GetMacroIdList(ref byte[] buf, uint buf_size)
         {
             byte total = 0;
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_MACRO;
             byte cmd_id = (byte)CLASS_MACRO_CMD_LIST.MCO_CMD_ID_LIST;
 
-            Get_Multi_Pkt_Cmd(0, cmd_class, cmd_id, ref total, ref buf, buf_size);
+            GetMultiPktCmd(0, cmd_class, cmd_id, ref total, ref buf, (int)buf_size);
 
             return total;
         }
 
 
-        public byte Get_Macro_Name(byte macro_id, ref byte[] buf, uint buf_size)
+        public byte GetMacroName(byte macro_id, ref byte[] buf, uint buf_size)
         {
             // A zero-sized buffer returns 0 without sending anything.
             if (buf_size < 1)
@@ -3379,7 +3482,7 @@ namespace UsbHidDevice
             _pkt[5] = 0;
             _pkt[7] = macro_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -3417,7 +3520,7 @@ namespace UsbHidDevice
                 _pkt[9] = (byte)index;
                 _pkt[2] = (byte)(readlength + 3);
 
-                if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+                if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
                 {
                     if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                     {
@@ -3447,7 +3550,7 @@ namespace UsbHidDevice
         }
 
 
-        public byte Get_Macro_Name(byte macro_id, ref string name_str)
+        public byte GetMacroName(byte macro_id, ref string name_str)
         {
             name_str = "";
 
@@ -3470,7 +3573,7 @@ namespace UsbHidDevice
             _pkt[5] = 0;
             _pkt[7] = macro_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -3497,7 +3600,7 @@ namespace UsbHidDevice
                 _pkt[9] = (byte)index;
                 _pkt[2] = (byte)(readlength + 3);
 
-                if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+                if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
                 {
                     if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                     {
@@ -3523,7 +3626,7 @@ namespace UsbHidDevice
             return mcoNameLength;
         }
 
-        public override bool Set_Macro_Name(byte macro_id, ref byte[] buf, byte name_size)
+        public override bool SetMacroName(byte macro_id, byte[] buf, byte name_size)
         {
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_MACRO;
             byte cmd_id = (byte)CLASS_MACRO_CMD_LIST.MCO_CMD_NAME;
@@ -3572,7 +3675,7 @@ namespace UsbHidDevice
 
                 _pkt[2] = (byte)(readlength + 3);
 
-                if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+                if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
                 {
                     if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                     {
@@ -3594,7 +3697,7 @@ namespace UsbHidDevice
         }
 
 
-        public override bool Set_Macro_Name(byte macro_id, ref string name)
+        public override bool SetMacroName(byte macro_id, string name)
         {
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_MACRO;
             byte cmd_id = (byte)CLASS_MACRO_CMD_LIST.MCO_CMD_NAME;
@@ -3645,7 +3748,7 @@ namespace UsbHidDevice
 
                 _pkt[2] = (byte)(readlength + 3);
 
-                if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+                if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
                 {
                     if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                     {
@@ -3666,7 +3769,7 @@ namespace UsbHidDevice
             return true;
         }
 
-        public override bool Creat_Macro(byte macro_id, ref byte[] name, byte name_size, ref byte[] buf, uint buf_size)
+        public override bool CreatMacro(byte macro_id, ref byte[] name, byte name_size, ref byte[] buf, uint buf_size)
         {
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_MACRO;
             byte cmd_id = (byte)CLASS_MACRO_CMD_LIST.MCO_CMD_CREATE;
@@ -3698,7 +3801,7 @@ namespace UsbHidDevice
             _pkt[9] = (byte)(total);
 
 
-            CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0);
+            CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0);
 
 
             //Clear packet buffer.
@@ -3707,9 +3810,9 @@ namespace UsbHidDevice
                 _pkt[j] = 0;
             }
 
-            // The name is written after the create request and before the data. Set_Macro_Name
+            // The name is written after the create request and before the data. SetMacroName
             // clears _pkt itself, so the header bytes are set again below.
-            Set_Macro_Name(macro_id, ref name, name_size);
+            SetMacroName(macro_id, name, name_size);
 
             cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_MACRO;
             cmd_id = (byte)CLASS_MACRO_CMD_LIST.MCO_CMD_MEMORY;
@@ -3745,7 +3848,7 @@ namespace UsbHidDevice
 
                 _pkt[2] = (byte)(readlength + 5);
 
-                if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+                if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
                 {
                     if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                     {
@@ -3766,7 +3869,7 @@ namespace UsbHidDevice
             return true;
         }
 
-        public override bool Write_Macro_Data(byte macro_id, ref byte[] buf, uint buf_size)
+        public bool WriteMacroData(byte macro_id, ref byte[] buf, uint buf_size)
         {
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_MACRO;
             byte cmd_id = (byte)CLASS_MACRO_CMD_LIST.MCO_CMD_MEMORY;
@@ -3774,7 +3877,7 @@ namespace UsbHidDevice
 
             uint total = buf_size;
 
-            // Empty data is refused. Unlike Creat_Macro, any chunk that is not ready ends the
+            // Empty data is refused. Unlike CreatMacro, any chunk that is not ready ends the
             // write with false.
             if (total < 1)
                 return false;
@@ -3817,7 +3920,7 @@ namespace UsbHidDevice
 
                 _pkt[2] = (byte)(readlength + 5);
 
-                if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+                if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
                 {
                     if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                     {
@@ -3838,7 +3941,7 @@ namespace UsbHidDevice
             return true;
         }
 
-        public override bool Delete_Macro(byte macro_id)
+        public override bool DeleteMacro(byte macro_id)
         {
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_MACRO;
             byte cmd_id = (byte)CLASS_MACRO_CMD_LIST.MCO_CMD_DELETE;
@@ -3856,7 +3959,7 @@ namespace UsbHidDevice
             _pkt[5] = 0;
             _pkt[7] = macro_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -3869,7 +3972,7 @@ namespace UsbHidDevice
 
         /// <param name="macro_id"></param>
         /// <param name="size">The size of return data</param>
-        public override byte[] Read_Macro_Data(byte macro_id, ref uint size)
+        public override byte[] ReadMacroData(byte macro_id, ref uint size)
         {
 
             //Clear packet buffer.
@@ -3890,7 +3993,7 @@ namespace UsbHidDevice
 
             // This returns null when the transfer fails. The status byte of this first reply is
             // not checked.
-            if (!CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (!CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 return null;
             }
@@ -3931,7 +4034,7 @@ namespace UsbHidDevice
                 _pkt[11] = (byte)(index);
                 _pkt[2] = (byte)(readlength + 5);
 
-                if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+                if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
                 {
                     if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                     {
@@ -3957,7 +4060,7 @@ namespace UsbHidDevice
             return data;
         }
 
-        public bool Get_Macro_Mini_Delay(ref byte mini_delay)
+        public bool GetMacroMiniDelay(ref byte mini_delay)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -3973,7 +4076,7 @@ namespace UsbHidDevice
             _pkt[3] = cmd_class;
             _pkt[4] = (byte)(cmd_id | 0x80);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -3986,7 +4089,7 @@ namespace UsbHidDevice
             return false;
         }
 
-        public bool Get_Bat_Status(ref byte status, ref byte curr_lvl, ref byte max_lvl, ref byte critial_lvl)
+        public bool GetBatStatus(ref byte status, ref byte curr_lvl, ref byte max_lvl, ref byte critial_lvl)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -3999,7 +4102,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_POWER;
             _pkt[4] = (byte)((byte)CLASS_POWER_CMD_LIST.PWR_CMD_BAT_STATUS | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4020,7 +4123,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Bat_Time2Dim(byte profile_id, ref int time2dim)
+        public bool GetBatTime2Dim(byte profile_id, ref int time2dim)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -4035,7 +4138,7 @@ namespace UsbHidDevice
 
             _pkt[5] = profile_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4055,7 +4158,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Bat_Time2Dim(byte profile_id, int time2dim)
+        public bool SetBatTime2Dim(byte profile_id, int time2dim)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -4073,7 +4176,7 @@ namespace UsbHidDevice
             _pkt[8] = (byte)(time2dim);
 
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4088,7 +4191,7 @@ namespace UsbHidDevice
             return false;
         }
 
-        public bool Get_Bat_Time2Sleep(byte profile_id, ref int time2sleep)
+        public bool GetBatTime2Sleep(byte profile_id, ref int time2sleep)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -4108,7 +4211,7 @@ namespace UsbHidDevice
 
             for (int i = 0; !res && i < retry; i++)
             {
-                res = CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0);
+                res = CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0);
 
                 // The reply must echo this class and command id; a report answering some other
                 // command is treated as a failure rather than read as a sleep time.
@@ -4134,7 +4237,7 @@ namespace UsbHidDevice
             return res;
         }
 
-        public bool Set_Bat_Time2Sleep(byte profile_id, int time2sleep)
+        public bool SetBatTime2Sleep(byte profile_id, int time2sleep)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -4152,7 +4255,7 @@ namespace UsbHidDevice
             _pkt[8] = (byte)(time2sleep >> 8);
             _pkt[9] = (byte)(time2sleep);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4167,7 +4270,7 @@ namespace UsbHidDevice
             return false;
         }
 
-        public bool Get_Bat_Low_Indicator_Ctrl(byte profile_id, ref byte low_bat_indicator_ctrl)
+        public bool GetBatLowIndicatorCtrl(byte profile_id, ref byte low_bat_indicator_ctrl)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -4182,7 +4285,7 @@ namespace UsbHidDevice
 
             _pkt[5] = profile_id;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4201,7 +4304,7 @@ namespace UsbHidDevice
         }
 
 
-        public bool Set_Bat_Low_Indicator_Ctrl(byte profile_id, byte low_bat_indicator_ctrl)
+        public bool SetBatLowIndicatorCtrl(byte profile_id, byte low_bat_indicator_ctrl)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -4217,7 +4320,7 @@ namespace UsbHidDevice
             _pkt[5] = profile_id;
             _pkt[7] = low_bat_indicator_ctrl;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4234,7 +4337,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Get_Bat_Max_Led_Lvl(ref byte max_lvl)
+        public bool GetBatMaxLedLvl(ref byte max_lvl)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -4247,7 +4350,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_POWER;
             _pkt[4] = (byte)((byte)CLASS_POWER_CMD_LIST.PWR_CMD_MAX_LED_BRIGHTNESS | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4265,7 +4368,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Bat_Max_Led_Lvl(byte max_lvl)
+        public bool SetBatMaxLedLvl(byte max_lvl)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -4282,7 +4385,7 @@ namespace UsbHidDevice
 
             // Success here means only that the transfer worked, because the status byte is not
             // checked.
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 return true;
             }
@@ -4290,7 +4393,7 @@ namespace UsbHidDevice
             return false;
         }
 
-        public bool Get_Bat_ADC(ref uint adc)
+        public bool GetBatADC(ref uint adc)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -4303,7 +4406,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_POWER;
             _pkt[4] = (byte)((byte)CLASS_POWER_CMD_LIST.PWR_CMD_ADC | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4318,7 +4421,7 @@ namespace UsbHidDevice
 
         }
 
-        public bool Get_Test_VID_PID(ref int vid, ref int pid)
+        public bool GetTestVIDPID(ref int vid, ref int pid)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -4331,7 +4434,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
             _pkt[4] = (byte)((byte)CLASS_TEST_CMD_LIST.TEST_CMD_USB_VID_PID | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4351,7 +4454,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Test_VID_PID(int vid, int pid)
+        public bool SetTestVIDPID(int vid, int pid)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -4369,7 +4472,7 @@ namespace UsbHidDevice
             _pkt[9] = (byte)(pid >> 8);
             _pkt[10] = (byte)(pid);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4386,18 +4489,18 @@ namespace UsbHidDevice
             }
         }
 
-        public uint Get_Manufacturer_Name(ref byte[] buf, int buf_size)
+        public uint GetManufacturerName(ref byte[] buf, int buf_size)
         {
             byte total = 0;
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
             byte cmd_id = (byte)CLASS_TEST_CMD_LIST.TEST_CMD_MANUFACTURER_STRING;
 
-            Get_Multi_Pkt_Cmd(0, cmd_class, cmd_id, ref total, ref buf, buf_size);
+            GetMultiPktCmd(0, cmd_class, cmd_id, ref total, ref buf, buf_size);
 
             return total;
         }
 
-        public bool Get_Manufacturer_Name(ref string name)
+        public bool GetManufacturerName(ref string name)
         {
             byte total = 0;
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
@@ -4405,7 +4508,7 @@ namespace UsbHidDevice
 
             byte[] buf = new byte[255];
 
-            Get_Multi_Pkt_Cmd(0, cmd_class, cmd_id, ref total, ref buf, buf.Length);
+            GetMultiPktCmd(0, cmd_class, cmd_id, ref total, ref buf, buf.Length);
 
             name = "";
             for (int i = 0; i < total; i++)
@@ -4417,15 +4520,15 @@ namespace UsbHidDevice
             return (total != 0);
         }
 
-        public bool Set_Manufacturer_Name(ref byte[] buf, byte name_size)
+        public bool SetManufacturerName(ref byte[] buf, byte name_size)
         {
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
             byte cmd_id = (byte)CLASS_TEST_CMD_LIST.TEST_CMD_MANUFACTURER_STRING;
 
-            return Set_Multi_Pkt_Cmd(0, cmd_class, cmd_id, name_size, ref buf);
+            return SetMultiPktCmd(0, cmd_class, cmd_id, name_size, ref buf);
         }
 
-        public bool Set_Manufacturer_Name(string name)
+        public bool SetManufacturerName(string name)
         {
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
             byte cmd_id = (byte)CLASS_TEST_CMD_LIST.TEST_CMD_MANUFACTURER_STRING;
@@ -4436,21 +4539,21 @@ namespace UsbHidDevice
                 buf[i] = (byte)name[i];
             }
 
-            return Set_Multi_Pkt_Cmd(0, cmd_class, cmd_id, (byte)buf.Length, ref buf);
+            return SetMultiPktCmd(0, cmd_class, cmd_id, (byte)buf.Length, ref buf);
         }
 
-        public uint Get_Product_Name(ref byte[] buf, int buf_size)
+        public uint GetProductName(ref byte[] buf, int buf_size)
         {
             byte total = 0;
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
             byte cmd_id = (byte)CLASS_TEST_CMD_LIST.TEST_CMD_PRODUCT_STRING;
 
-            Get_Multi_Pkt_Cmd(0, cmd_class, cmd_id, ref total, ref buf, buf_size);
+            GetMultiPktCmd(0, cmd_class, cmd_id, ref total, ref buf, buf_size);
 
             return total;
         }
 
-        public bool Get_Product_Name(ref string name)
+        public bool GetProductName(ref string name)
         {
             byte total = 0;
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
@@ -4458,7 +4561,7 @@ namespace UsbHidDevice
 
             byte[] buf = new byte[255];
 
-            Get_Multi_Pkt_Cmd(0, cmd_class, cmd_id, ref total, ref buf, buf.Length);
+            GetMultiPktCmd(0, cmd_class, cmd_id, ref total, ref buf, buf.Length);
 
             name = "";
             for (int i = 0; i < total; i++)
@@ -4469,15 +4572,15 @@ namespace UsbHidDevice
             return (total != 0);
         }
 
-        public bool Set_Product_Name(ref byte[] buf, byte name_size)
+        public bool SetProductName(ref byte[] buf, byte name_size)
         {
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
             byte cmd_id = (byte)CLASS_TEST_CMD_LIST.TEST_CMD_PRODUCT_STRING;
 
-            return Set_Multi_Pkt_Cmd(0, cmd_class, cmd_id, name_size, ref buf);
+            return SetMultiPktCmd(0, cmd_class, cmd_id, name_size, ref buf);
         }
 
-        public bool Set_Product_Name(string name)
+        public bool SetProductName(string name)
         {
             byte cmd_class = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
             byte cmd_id = (byte)CLASS_TEST_CMD_LIST.TEST_CMD_PRODUCT_STRING;
@@ -4488,10 +4591,10 @@ namespace UsbHidDevice
                 buf[i] = (byte)name[i];
             }
 
-            return Set_Multi_Pkt_Cmd(0, cmd_class, cmd_id, (byte)buf.Length, ref buf);
+            return SetMultiPktCmd(0, cmd_class, cmd_id, (byte)buf.Length, ref buf);
         }
 
-        public bool Get_Test_Production_TimeStamp(ref byte year, ref byte month, ref byte day, ref byte hour, ref byte min)
+        public bool GetTestProductionTimeStamp(ref byte year, ref byte month, ref byte day, ref byte hour, ref byte min)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -4504,7 +4607,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
             _pkt[4] = (byte)((byte)CLASS_TEST_CMD_LIST.TEST_CMD_PRODUCT_TIMESTAMP | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4526,7 +4629,7 @@ namespace UsbHidDevice
                 return false;
             }
         }
-        public bool Get_Test_Production_TimeStamp(ref DateTime time)
+        public bool GetTestProductionTimeStamp(ref DateTime time)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -4539,7 +4642,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
             _pkt[4] = (byte)((byte)CLASS_TEST_CMD_LIST.TEST_CMD_PRODUCT_TIMESTAMP | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4573,7 +4676,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Test_Production_TimeStamp(ref byte year, ref byte month, ref byte day, ref byte hour, ref byte min)
+        public bool SetTestProductionTimeStamp(ref byte year, ref byte month, ref byte day, ref byte hour, ref byte min)
         {
             for (int j = 0; j < REPORT_SIZE; j++)
             {
@@ -4590,7 +4693,7 @@ namespace UsbHidDevice
             _pkt[10] = hour;
             _pkt[11] = min;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4607,7 +4710,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Test_Production_TimeStamp(DateTime time)
+        public bool SetTestProductionTimeStamp(DateTime time)
         {
             for (int j = 0; j < REPORT_SIZE; j++)
             {
@@ -4626,7 +4729,7 @@ namespace UsbHidDevice
             _pkt[10] = (byte)(time.Hour);
             _pkt[11] = (byte)(time.Minute);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4643,7 +4746,7 @@ namespace UsbHidDevice
             }
         }
 
-        private bool Get_Multi_Pkt_Cmd(byte profile, byte cmd_class, byte cmd_id, ref byte total, ref byte[] buf, int buf_size, int delay = 10)
+        private bool GetMultiPktCmd(byte profile, byte cmd_class, byte cmd_id, ref byte total, ref byte[] buf, int buf_size, int delay = 10)
         {
             // A buffer size below 1 fails without contacting the device.
             if (buf_size < 1)
@@ -4728,7 +4831,7 @@ namespace UsbHidDevice
             return true;
         }
 
-        private bool Set_Multi_Pkt_Cmd(byte profile, byte cmd_class, byte cmd_id, int total, ref byte[] buf)
+        private bool SetMultiPktCmd(byte profile, byte cmd_class, byte cmd_id, int total, ref byte[] buf)
         {
             // Zero or negative lengths are rejected before anything is sent.
             if (total < 1)
@@ -4791,7 +4894,7 @@ namespace UsbHidDevice
             return true;
         }
 
-        public bool Get_Win_Lock_And_Mac_Status(ref byte win_lock, ref byte win_mac_status)
+        public bool GetWinLockAndMacStatus(ref byte win_lock, ref byte win_mac_status)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -4804,7 +4907,7 @@ namespace UsbHidDevice
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
             _pkt[4] = (byte)((byte)CLASS_KEY_CMD_LIST.KEY_WIN_LOCK_MAC_STATUS | GET_CMD);
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4824,7 +4927,7 @@ namespace UsbHidDevice
             }
         }
 
-        public bool Set_Win_Lock_And_Mac_Status(byte win_lock, byte win_mac_status)
+        public bool SetWinLockAndMacStatus(byte win_lock, byte win_mac_status)
         {
             //Clear packet buffer.
             for (int j = 0; j < REPORT_SIZE; j++)
@@ -4840,7 +4943,7 @@ namespace UsbHidDevice
             _pkt[7] = win_lock;
             _pkt[8] = win_mac_status;
 
-            if (CmdProcess(ref _pkt, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4867,7 +4970,7 @@ namespace UsbHidDevice
             cmd[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_FLASH;
             cmd[4] = (byte)((byte)CLASS_FLASH_CMD_LIST.FLASH_CMD_ATTRIBUTE | GET_CMD);
 
-            if (CmdProcess(ref cmd, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref cmd, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((cmd[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4904,7 +5007,7 @@ namespace UsbHidDevice
             cmd[4] = (byte)((byte)CLASS_FLASH_CMD_LIST.FLASH_CMD_TABLE_ACCESS | GET_CMD);
             cmd[5] = targetId;
 
-            if (CmdProcess(ref cmd, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref cmd, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((cmd[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -4986,7 +5089,7 @@ namespace UsbHidDevice
 
             cmd[5] = targetId;
 
-            if (CmdProcess(ref cmd, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref cmd, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((cmd[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -5016,7 +5119,7 @@ namespace UsbHidDevice
             cmd[10] = addr[2];
             cmd[11] = addr[3];
 
-            if (CmdProcess(ref cmd, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref cmd, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((cmd[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -5046,7 +5149,7 @@ namespace UsbHidDevice
             cmd[10] = addr[2];
             cmd[11] = addr[3];
 
-            if (CmdProcess(ref cmd, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref cmd, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((cmd[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -5067,7 +5170,7 @@ namespace UsbHidDevice
 
             cmd[1] = (byte)0x0;
             // The length is 5 address and op bytes plus the data. The data must fit after byte 12
-            // of the 17-byte report.
+            // of the 65-byte report.
             cmd[2] = (byte)(data.Length + 5);
             cmd[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_FLASH;
             cmd[4] = (byte)(CLASS_FLASH_CMD_LIST.FLASH_CMD_MEMORY_ACCESS);
@@ -5078,7 +5181,7 @@ namespace UsbHidDevice
             cmd[11] = addr[3];
             Buffer.BlockCopy(data, 0, cmd, 12, data.Length);
 
-            if (CmdProcess(ref cmd, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref cmd, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((cmd[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -5105,7 +5208,7 @@ namespace UsbHidDevice
             // Byte 8 is 1 for isApp and 0 otherwise. Byte 7 stays 0.
             cmd[8] = (byte)(isApp?1:0);
 
-            if (CmdProcess(ref cmd, JMUsbHidDevice.REPORT_SIZE, 0))
+            if (CmdProcess(ref cmd, TgUsbHidDevice.REPORT_SIZE, 0))
             {
                 if ((cmd[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
@@ -5118,6 +5221,527 @@ namespace UsbHidDevice
             }
 
             return false;
+        }
+
+        public bool GetDeviceColor(ref byte color)
+        {
+            //Clear packet buffer.
+            for (int j = 0; j < REPORT_SIZE; j++)
+            {
+                _pkt[j] = 0;
+            }
+
+            _pkt[1] = this._selTargetDev;
+            _pkt[2] = (byte)0x01;
+            _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
+            _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_DEVICE_COLOR | GET_CMD);
+
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
+            {
+                if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
+                {
+                    color = _pkt[7];
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        public bool GetPerformaceStatus(ref byte status)
+        {
+            //Clear packet buffer.
+            for (int j = 0; j < REPORT_SIZE; j++)
+            {
+                _pkt[j] = 0;
+            }
+
+            _pkt[1] = this._selTargetDev;
+            _pkt[2] = (byte)0x01;
+            _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
+            _pkt[4] = (byte)((byte)CLASS_KEY_CMD_LIST.KEY_PERFORMACE | GET_CMD);
+
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
+            {
+                if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
+                {
+                    status = _pkt[7];
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// GetKeyAssign for several keys in one request: from byte 7 one 8-byte record per key,
+        /// laid out as GetKeyAssign's payload (key id, fn layer, function id, 5 data bytes). The
+        /// function ids come back in func_ids and the data, 5 bytes a key, in buf. At most 7 keys
+        /// fit in a report.
+        /// </summary>
+        public bool GetKeyAssignMulti(byte profile_id, byte[] key_ids, byte fn, ref byte[] func_ids, ref byte[] buf)
+        {
+            // too large for one report
+            if (key_ids.Length * 8 > REPORT_SIZE - (IDX_PAYLOAD_BASE + 1))
+                return false;
+
+            //Clear packet buffer.
+            for (int j = 0; j < REPORT_SIZE; j++)
+            {
+                _pkt[j] = 0;
+            }
+
+            _pkt[1] = this._selTargetDev;
+            _pkt[2] = (byte)(key_ids.Length * 8);
+            _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
+            _pkt[4] = (byte)((byte)CLASS_KEY_CMD_LIST.KEY_CMD_ASSIGN_MULTI | GET_CMD);
+
+            _pkt[5] = profile_id;
+            for (int i = 0; i < key_ids.Length; i++)
+            {
+                _pkt[7 + i * 8] = key_ids[i];
+                _pkt[8 + i * 8] = fn;
+            }
+
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
+            {
+                if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
+                {
+                    for (int i = 0; i < key_ids.Length; i++)
+                    {
+                        func_ids[i] = _pkt[9 + i * 8];
+                        Buffer.BlockCopy(_pkt, 10 + i * 8, buf, i * 5, 5);
+                    }
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Stores the custom frame last sent to the LED region into the profile.
+        /// </summary>
+        public bool SaveCustomLed(byte profile_id, byte led_id)
+        {
+            //Clear packet buffer.
+            for (int j = 0; j < REPORT_SIZE; j++)
+            {
+                _pkt[j] = 0;
+            }
+
+            _pkt[1] = this._selTargetDev;
+            _pkt[2] = (byte)0x01;
+            _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_LIGHTING;
+            _pkt[4] = (byte)(CLASS_LIGHTING_CMD_LIST.LED_CMD_CUSTOM);
+
+            _pkt[5] = profile_id;
+            _pkt[7] = led_id;
+
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
+            {
+                if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        ///////////////////////////////////////////////////////////////////////////////////////////////
+        /// Magnetic axis (key travel) command function.
+        /// 
+        /// A request lists its keys from byte 7 as records: the key id followed by the key's value
+        /// bytes (left zero in a read and filled by the reply), the way GetKeyAttribute and
+        /// GetKeyAssign follow the key id with its values. Byte 2 is the records' length, 57 bytes
+        /// at most. Travels and delays are single bytes on the first travel firmware (ITgTravel)
+        /// and big-endian 16-bit values on the later ones (ITgTravelV2/V3, the ...V2 methods).
+
+        private bool MaCmdHeader(CLASS_MA_CMD_LIST cmd_id, byte cmd_type, int size)
+        {
+            // too large for one report
+            if (size > REPORT_SIZE - (IDX_PAYLOAD_BASE + 1))
+                return false;
+
+            //Clear packet buffer.
+            for (int j = 0; j < REPORT_SIZE; j++)
+            {
+                _pkt[j] = 0;
+            }
+
+            _pkt[1] = this._selTargetDev;
+            _pkt[2] = (byte)size;
+            _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_MAGNETIC_AXIS;
+            _pkt[4] = (byte)((byte)cmd_id | cmd_type);
+
+            return true;
+        }
+
+        private bool MaCmdProcess()
+        {
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
+            {
+                return ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY);
+            }
+
+            return false;
+        }
+
+        private bool MaGetRecords(CLASS_MA_CMD_LIST cmd_id, byte[] keys, int value_size, byte[] values)
+        {
+            int rec = value_size + 1;
+            if (!MaCmdHeader(cmd_id, GET_CMD, keys.Length * rec))
+                return false;
+
+            for (int i = 0; i < keys.Length; i++)
+            {
+                _pkt[IDX_PAYLOAD_BASE + i * rec] = keys[i];
+            }
+
+            if (!MaCmdProcess())
+                return false;
+
+            for (int i = 0; i < keys.Length; i++)
+            {
+                Buffer.BlockCopy(_pkt, IDX_PAYLOAD_BASE + i * rec + 1, values, i * value_size, value_size);
+            }
+            return true;
+        }
+
+        private bool MaSetRecords(CLASS_MA_CMD_LIST cmd_id, byte[] keys, int value_size, byte[] values)
+        {
+            int rec = value_size + 1;
+            if (!MaCmdHeader(cmd_id, SET_CMD, keys.Length * rec))
+                return false;
+
+            for (int i = 0; i < keys.Length; i++)
+            {
+                _pkt[IDX_PAYLOAD_BASE + i * rec] = keys[i];
+                Buffer.BlockCopy(values, i * value_size, _pkt, IDX_PAYLOAD_BASE + i * rec + 1, value_size);
+            }
+
+            return MaCmdProcess();
+        }
+
+        private static void PutWord(byte[] buf, int index, int value)
+        {
+            buf[index] = (byte)(value >> 8);
+            buf[index + 1] = (byte)(value);
+        }
+
+        private static ushort GetWord(byte[] buf, int index)
+        {
+            return (ushort)((buf[index] << 8) | buf[index + 1]);
+        }
+
+        /// <summary>
+        /// The travel function of each key (TgKeyTravelFunctionIndex).
+        /// </summary>
+        public bool GetKeyFunction_MA(byte[] keys, ref byte[] functions)
+        {
+            return MaGetRecords(CLASS_MA_CMD_LIST.MA_CMD_KEY_FUNCTION, keys, 1, functions);
+        }
+
+        public bool GetKeyFunction_MA(byte key, ref byte function)
+        {
+            byte[] functions = new byte[1];
+            bool result = GetKeyFunction_MA(new byte[] { key }, ref functions);
+            function = functions[0];
+            return result;
+        }
+
+        /// <summary>
+        /// Puts the keys back to the global trigger travel.
+        /// </summary>
+        public bool SetKeyNoramlTrigger(byte[] keys)
+        {
+            return MaSetRecords(CLASS_MA_CMD_LIST.MA_CMD_NORMAL_TRIGGER, keys, 0, new byte[0]);
+        }
+
+        public bool GetSingleTrigger(byte[] keys, ref byte[] travels)
+        {
+            return MaGetRecords(CLASS_MA_CMD_LIST.MA_CMD_SINGLE_TRIGGER, keys, 1, travels);
+        }
+
+        public bool GetSingleTrigger(byte[] keys, ref ushort[] travels)
+        {
+            byte[] data = new byte[keys.Length * 2];
+            if (!MaGetRecords(CLASS_MA_CMD_LIST.MA_CMD_SINGLE_TRIGGER, keys, 2, data))
+                return false;
+
+            for (int i = 0; i < keys.Length; i++)
+            {
+                travels[i] = GetWord(data, i * 2);
+            }
+            return true;
+        }
+
+        public bool SetSingleTrigger(byte[] keys, byte[] travels)
+        {
+            return MaSetRecords(CLASS_MA_CMD_LIST.MA_CMD_SINGLE_TRIGGER, keys, 1, travels);
+        }
+
+        public bool SetSingleTrigger(byte[] keys, byte travel)
+        {
+            byte[] travels = new byte[keys.Length];
+            for (int i = 0; i < keys.Length; i++)
+            {
+                travels[i] = travel;
+            }
+            return SetSingleTrigger(keys, travels);
+        }
+
+        public bool SetSingleTrigger(byte[] keys, ushort[] travels)
+        {
+            byte[] data = new byte[keys.Length * 2];
+            for (int i = 0; i < keys.Length; i++)
+            {
+                PutWord(data, i * 2, travels[i]);
+            }
+            return MaSetRecords(CLASS_MA_CMD_LIST.MA_CMD_SINGLE_TRIGGER, keys, 2, data);
+        }
+
+        public bool SetSingleTrigger(byte[] keys, ushort travel)
+        {
+            ushort[] travels = new ushort[keys.Length];
+            for (int i = 0; i < keys.Length; i++)
+            {
+                travels[i] = travel;
+            }
+            return SetSingleTrigger(keys, travels);
+        }
+
+        /// <summary>
+        /// First travel firmware: 3 bytes a key, initial, press and release travel, packed into
+        /// one int as byte 0, 1 and 2.
+        /// </summary>
+        public bool GetRTTrigger(byte[] keys, ref int[] travels)
+        {
+            byte[] data = new byte[keys.Length * 3];
+            if (!MaGetRecords(CLASS_MA_CMD_LIST.MA_CMD_RAPID_TRIGGER, keys, 3, data))
+                return false;
+
+            for (int i = 0; i < keys.Length; i++)
+            {
+                travels[i] = data[i * 3] | (data[i * 3 + 1] << 8) | (data[i * 3 + 2] << 16);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Later firmware: initial, press and release travel as three 16-bit values a key, in
+        /// travels[3 * i] to travels[3 * i + 2].
+        /// </summary>
+        public bool GetRTTrigger(byte[] keys, ref ushort[] travels)
+        {
+            byte[] data = new byte[keys.Length * 6];
+            if (!MaGetRecords(CLASS_MA_CMD_LIST.MA_CMD_RAPID_TRIGGER, keys, 6, data))
+                return false;
+
+            for (int i = 0; i < keys.Length * 3; i++)
+            {
+                travels[i] = GetWord(data, i * 2);
+            }
+            return true;
+        }
+
+        public bool SetRTTrigger(byte[] keys, int[] travels)
+        {
+            byte[] data = new byte[keys.Length * 3];
+            for (int i = 0; i < keys.Length; i++)
+            {
+                data[i * 3] = (byte)(travels[i]);
+                data[i * 3 + 1] = (byte)(travels[i] >> 8);
+                data[i * 3 + 2] = (byte)(travels[i] >> 16);
+            }
+            return MaSetRecords(CLASS_MA_CMD_LIST.MA_CMD_RAPID_TRIGGER, keys, 3, data);
+        }
+
+        public bool SetRTTrigger(byte[] keys, int travel)
+        {
+            int[] travels = new int[keys.Length];
+            for (int i = 0; i < keys.Length; i++)
+            {
+                travels[i] = travel;
+            }
+            return SetRTTrigger(keys, travels);
+        }
+
+        /// <summary>
+        /// Later firmware: the one travel triple (initial, press, release) for every key.
+        /// </summary>
+        public bool SetRTTrigger(byte[] keys, ushort[] travel)
+        {
+            byte[] data = new byte[keys.Length * 6];
+            for (int i = 0; i < keys.Length; i++)
+            {
+                PutWord(data, i * 6, travel[0]);
+                PutWord(data, i * 6 + 2, travel[1]);
+                PutWord(data, i * 6 + 4, travel[2]);
+            }
+            return MaSetRecords(CLASS_MA_CMD_LIST.MA_CMD_RAPID_TRIGGER, keys, 6, data);
+        }
+
+        public bool GetGlobalTriggerTravel(ref byte travel)
+        {
+            if (!MaCmdHeader(CLASS_MA_CMD_LIST.MA_CMD_GLOBAL, GET_CMD, 1) || !MaCmdProcess())
+                return false;
+
+            travel = _pkt[7];
+            return true;
+        }
+
+        public bool GetGlobalTriggerTravel(ref ushort travel)
+        {
+            if (!MaCmdHeader(CLASS_MA_CMD_LIST.MA_CMD_GLOBAL, GET_CMD, 2) || !MaCmdProcess())
+                return false;
+
+            travel = GetWord(_pkt, 7);
+            return true;
+        }
+
+        public bool SetGlobalTriggerTravel(byte travel)
+        {
+            if (!MaCmdHeader(CLASS_MA_CMD_LIST.MA_CMD_GLOBAL, SET_CMD, 1))
+                return false;
+
+            _pkt[7] = travel;
+            return MaCmdProcess();
+        }
+
+        public bool SetGlobalTriggerTravel(ushort travel)
+        {
+            if (!MaCmdHeader(CLASS_MA_CMD_LIST.MA_CMD_GLOBAL, SET_CMD, 2))
+                return false;
+
+            PutWord(_pkt, 7, travel);
+            return MaCmdProcess();
+        }
+
+        /// <summary>
+        /// MT record: key id, the two keys and the delay (1 byte; 2 bytes in the V2 form).
+        /// </summary>
+        public bool GetMTFunction(byte key, ref byte key1, ref byte key2, ref short delay)
+        {
+            byte[] data = new byte[3];
+            if (!MaGetRecords(CLASS_MA_CMD_LIST.MA_CMD_MT, new byte[] { key }, 3, data))
+                return false;
+
+            key1 = data[0];
+            key2 = data[1];
+            delay = data[2];
+            return true;
+        }
+
+        public bool GetMTFunctionV2(byte key, ref byte key1, ref byte key2, ref short delay)
+        {
+            byte[] data = new byte[4];
+            if (!MaGetRecords(CLASS_MA_CMD_LIST.MA_CMD_MT, new byte[] { key }, 4, data))
+                return false;
+
+            key1 = data[0];
+            key2 = data[1];
+            delay = (short)GetWord(data, 2);
+            return true;
+        }
+
+        public bool SetMTFunction(byte key, byte key1, byte key2, int delay)
+        {
+            byte[] data = new byte[] { key1, key2, (byte)delay };
+            return MaSetRecords(CLASS_MA_CMD_LIST.MA_CMD_MT, new byte[] { key }, 3, data);
+        }
+
+        public bool SetMTFunctionV2(byte key, byte key1, byte key2, int delay)
+        {
+            byte[] data = new byte[] { key1, key2, 0, 0 };
+            PutWord(data, 2, delay);
+            return MaSetRecords(CLASS_MA_CMD_LIST.MA_CMD_MT, new byte[] { key }, 4, data);
+        }
+
+        /// <summary>
+        /// TGL record: key id, the toggled key and the delay (1 byte; 2 bytes in the V2 form).
+        /// </summary>
+        public bool GetTGLFunction(byte key, ref byte key1, ref short delay)
+        {
+            byte[] data = new byte[2];
+            if (!MaGetRecords(CLASS_MA_CMD_LIST.MA_CMD_TGL, new byte[] { key }, 2, data))
+                return false;
+
+            key1 = data[0];
+            delay = data[1];
+            return true;
+        }
+
+        public bool GetTGLFunctionV2(byte key, ref byte key1, ref short delay)
+        {
+            byte[] data = new byte[3];
+            if (!MaGetRecords(CLASS_MA_CMD_LIST.MA_CMD_TGL, new byte[] { key }, 3, data))
+                return false;
+
+            key1 = data[0];
+            delay = (short)GetWord(data, 1);
+            return true;
+        }
+
+        public bool SetTGLFunction(byte key, byte key1, int delay)
+        {
+            byte[] data = new byte[] { key1, (byte)delay };
+            return MaSetRecords(CLASS_MA_CMD_LIST.MA_CMD_TGL, new byte[] { key }, 2, data);
+        }
+
+        public bool SetTGLFunctionV2(byte key, byte key1, int delay)
+        {
+            byte[] data = new byte[] { key1, 0, 0 };
+            PutWord(data, 1, delay);
+            return MaSetRecords(CLASS_MA_CMD_LIST.MA_CMD_TGL, new byte[] { key }, 3, data);
+        }
+
+        /// <summary>
+        /// DKS record: key id, the four keys, then their four trigger conditions.
+        /// </summary>
+        public bool GetDKSFunction(byte key, ref byte key1, ref byte key2, ref byte key3, ref byte key4, ref byte trigger1, ref byte trigger2, ref byte trigger3, ref byte trigger4)
+        {
+            byte[] data = new byte[8];
+            if (!MaGetRecords(CLASS_MA_CMD_LIST.MA_CMD_DKS, new byte[] { key }, 8, data))
+                return false;
+
+            key1 = data[0];
+            key2 = data[1];
+            key3 = data[2];
+            key4 = data[3];
+            trigger1 = data[4];
+            trigger2 = data[5];
+            trigger3 = data[6];
+            trigger4 = data[7];
+            return true;
+        }
+
+        public bool SetDKSFunction(byte key, byte key1, byte key2, byte key3, byte key4, byte trigger1, byte trigger2, byte trigger3, byte trigger4)
+        {
+            byte[] data = new byte[] { key1, key2, key3, key4, trigger1, trigger2, trigger3, trigger4 };
+            return MaSetRecords(CLASS_MA_CMD_LIST.MA_CMD_DKS, new byte[] { key }, 8, data);
+        }
+
+        /// <summary>
+        /// ST record: key id and its ST mode; mode 0xFF clears the key's ST.
+        /// </summary>
+        public bool GetSTFunction(byte key, ref byte mode)
+        {
+            byte[] modes = new byte[1];
+            bool result = GetSTFunctionMulti(new byte[] { key }, ref modes);
+            mode = modes[0];
+            return result;
+        }
+
+        public bool GetSTFunctionMulti(byte[] keys, ref byte[] modes)
+        {
+            return MaGetRecords(CLASS_MA_CMD_LIST.MA_CMD_ST, keys, 1, modes);
+        }
+
+        public bool SetSTFunction(byte key, byte mode)
+        {
+            return MaSetRecords(CLASS_MA_CMD_LIST.MA_CMD_ST, new byte[] { key }, 1, new byte[] { mode });
         }
     }
 }
