@@ -939,7 +939,6 @@ namespace BelteTor
             if (profile != null)
             {
                 ret = true;
-                if (!IsMacMode)
                 {
                     List<ProfileKeyButtonParam> paramList = profile.ButtonsParam;
                     List<ProfileKeyButtonParam> fnParamList = profile.FnButtonsParam;
@@ -1916,8 +1915,8 @@ namespace BelteTor
             short[] keyIds0 = GetKeyParam((byte)UsbHidDevice.HyUsbHidDevice.LayoutIndex.LAYOUT_FN0, keyInputIds);
             short[] keyIds1 = GetKeyParam((byte)UsbHidDevice.HyUsbHidDevice.LayoutIndex.LAYOUT_FN1, keyInputIds);
             short[] keyModes = GetKeyParam((byte)UsbHidDevice.HyUsbHidDevice.LayoutIndex.LAYOUT_MODE, keyInputIds);
-            short[] keyMacros = GetKeyParam((byte)UsbHidDevice.HyUsbHidDevice.LayoutIndex.LAYOUT_MACRO, keyInputIds);
-            short[] keyMacrosLen = GetKeyParam((byte)UsbHidDevice.HyUsbHidDevice.LayoutIndex.LAYOUT_MACRO_LEN, keyInputIds);
+            short[] keyMacros = GetKeyParam((byte)UsbHidDevice.HyUsbHidDevice.LayoutIndex.LAYOUT_MACROA, keyInputIds);
+            short[] keyMacrosLen = GetKeyParam((byte)UsbHidDevice.HyUsbHidDevice.LayoutIndex.LAYOUT_MACROL, keyInputIds);
             for (int i = 0; i < keyInputIds.Length; i++)
             {
                 // Zero ids are chunk padding and produce no entry. The result list therefore only
@@ -2023,8 +2022,8 @@ namespace BelteTor
                                     HyKeyParams[j].MacroAddress = (short)marco.StartAddress;
                                     byte[] keyids = { HyKeyParams[j].KeyId,HyKeyParams[j].KeyId,HyKeyParams[j].KeyId };
                                     byte[] layoutIndex = { (byte)UsbHidDevice.HyUsbHidDevice.LayoutIndex.LAYOUT_MODE,
-                                                       (byte)UsbHidDevice.HyUsbHidDevice.LayoutIndex.LAYOUT_MACRO,
-                                                       (byte)UsbHidDevice.HyUsbHidDevice.LayoutIndex.LAYOUT_MACRO_LEN};
+                                                       (byte)UsbHidDevice.HyUsbHidDevice.LayoutIndex.LAYOUT_MACROA,
+                                                       (byte)UsbHidDevice.HyUsbHidDevice.LayoutIndex.LAYOUT_MACROL};
                                     short[] values = { (short)KEY_WORK_MODE.KB_MODE_MACRO, (short)marco.StartAddress, marco.MacroLen };
                                     HidDevice.SetSingleKey(keyids, layoutIndex, values);
                                 }

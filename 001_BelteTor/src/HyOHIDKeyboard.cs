@@ -382,9 +382,9 @@ namespace BelteTor
 					{
 						param = Clone<List<ProfileKeyButtonParam>>((ProfileDefalut as HyOHIDKeyboardProfile).MacButtonsParam);
 					}
-					else if (ProfileDefalut is HyKeyboardTravelProfile)
+					else if (ProfileDefalut is HyKeyboardProfile)
 					{
-						param = Clone<List<ProfileKeyButtonParam>>((ProfileDefalut as HyKeyboardTravelProfile).MacButtonsParam);
+						param = Clone<List<ProfileKeyButtonParam>>((ProfileDefalut as HyKeyboardProfile).MacButtonsParam);
 					}
 				}
 				else
@@ -400,9 +400,9 @@ namespace BelteTor
 					{
 						param = Clone<List<ProfileKeyButtonParam>>((ProfileDefalut as HyOHIDKeyboardProfile).MacFnButtonsParam);
 					}
-					else if (ProfileDefalut is HyKeyboardTravelProfile)
+					else if (ProfileDefalut is HyKeyboardProfile)
 					{
-						param = Clone<List<ProfileKeyButtonParam>>((ProfileDefalut as HyKeyboardTravelProfile).MacFnButtonsParam);
+						param = Clone<List<ProfileKeyButtonParam>>((ProfileDefalut as HyKeyboardProfile).MacFnButtonsParam);
 					}
 				}
 				else
@@ -1214,7 +1214,6 @@ namespace BelteTor
 			{
 				result = true;
 
-				if (IsMacMode)
 				{
 					var btns = profile.ButtonsParam;
 					var fnbtns = profile.FnButtonsParam;
@@ -2804,7 +2803,7 @@ namespace BelteTor
 							if (id == param.KeyId)
 							{
 								param.WorkMode = (byte)OHIDWorkModeParam.SINGLE;
-								param.SingleTriggerTravel = (byte)(source1[index] & 0xFF);
+								param.SingleTriggerTravel = travels[index];
 
 								if (isLoadProfile)
 								{
@@ -2825,8 +2824,8 @@ namespace BelteTor
 										HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(id, 2, param.SingleTriggerTravel, param.SingleTriggerTravel));
 									}
 								}
-								index++;
 							}
+							index++;
 						}
 					}
 				}
@@ -2850,7 +2849,7 @@ namespace BelteTor
 							if (id == param.KeyId)
 							{
 								param.WorkMode = (byte)OHIDWorkModeParam.SINGLE;
-								param.SingleTriggerTravel = (byte)(source[index] & 0xFF);
+								param.SingleTriggerTravel = travels[index];
 
 								if (isLoadProfile)
 								{
@@ -2869,8 +2868,8 @@ namespace BelteTor
 										HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(id, (byte)2, param.SingleTriggerTravel, param.SingleTriggerTravel));
 									}
 								}
-								index++;
 							}
+							index++;
 						}
 					}
 				}
@@ -2954,8 +2953,8 @@ namespace BelteTor
 							{
 								param.WorkMode = (byte)OHIDWorkModeParam.DT;
 								param.QuickTriggerPressTravel = (byte)(travels[index] & 0xFF);
-								// The index moves forward only when an id matches, so travels is
-								// read by match count, not by position in checkIds.
+								// The index is the id's position in checkIds, so travels is read
+								// in step with the ids.
 								param.QuickTriggerReleaseTravel = (byte)((travels[index] >> 8) & 0xFF);
 								if (isLoadProfile)
 								{
@@ -3948,7 +3947,7 @@ namespace BelteTor
 				HidDevice.ReloadProfile();
 				GetDeviceSensitivity();
 				// The code waits one second after reloading before the profile lists are rebuilt.
-				TimerEx.Delay(1000);
+				HighPrecisionTimer.Delay2(1000);
 				HyKeyParams = oldKeyParams;
 			}
 			else

@@ -375,7 +375,7 @@ namespace UsbHidDevice
                     {
                         // The wait is the caller's delay plus a 10 ms margin before the first
                         // read. A zero or negative waitTime reads at once.
-                        TimerEx.Sleep(_waitTime + 10);
+                        BelteTor.HighPrecisionTimer.Sleep(_waitTime + 10);
                     }
 
                     // Only the read is retried, up to three attempts, while the write happens
@@ -416,11 +416,10 @@ namespace UsbHidDevice
             /// </summary>
             public void CmdGet()
             {
-                // This path only reads and never writes, for data the device sends on its own. The
-                // read status is not checked, so Report holds whatever the buffer got.
+                // This path only reads and never writes, for data the device sends on its own.
                 uint readSize = 41;                 //临时变量
                 byte[] buff = new byte[REPORT_SIZE];
-                UsbHidCtrl.ReadFileAsync(_hyDevice.Handle, buff, REPORT_SIZE, ref readSize);
+                Result = UsbHidCtrl.ReadFileAsync(_hyDevice.Handle, buff, REPORT_SIZE, ref readSize) == UsbHidCtrl.ReadWriteResult.OK;
                 Buffer.BlockCopy(buff, 0, Report, 0, (int)REPORT_SIZE);
             }
         }
@@ -878,6 +877,9 @@ namespace UsbHidDevice
             if (result)
             {
                 result = report[IDX_DATA] == 0x00;
+                // The reply holds the two rows where the request had them.
+                Array.Copy(report, IDX_DATA + 3, data1, 0, 21);
+                Array.Copy(report, IDX_DATA + 26, data2, 0, 21);
             }
             return result;
         }
@@ -1510,7 +1512,7 @@ namespace UsbHidDevice
                 result = GetKeysAssignUnit(profileId, layout, hyKeys, ref codeList, offset);
                 if (!result) break;
                 // There is a 5 ms gap between chunks before the next command is sent.
-                TimerEx.Delay(5);
+                BelteTor.HighPrecisionTimer.Delay2(5);
                 offset += length;
             }
             return result;
@@ -1896,7 +1898,7 @@ namespace UsbHidDevice
                 Buffer.BlockCopy(key, offset, hyKeys, 0, length);
                 result = SetKeyOneColor(profileId, ledId, hyKeys, color);
                 if (!result) break;
-                TimerEx.Delay(5);
+                BelteTor.HighPrecisionTimer.Delay2(5);
                 offset += length;
             }
             return result;
