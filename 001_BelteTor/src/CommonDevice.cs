@@ -90,7 +90,7 @@ namespace BelteTor
             configFilePath = string.Format("{0}\\config.dat", dataDirectory);
             // Ini is bound to this device's config.dat. GetProfiles and CopyProfiles read the
             // selected profile from it, so this method must run before them.
-            Ini = new IniOperator(configFilePath);
+            Ini = new CaldeLor.CIniFileHandler(configFilePath);
             return true;
         }
 

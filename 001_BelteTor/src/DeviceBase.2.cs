@@ -19,10 +19,10 @@ using System.Windows.Forms;
 namespace BelteTor
 {
     /// <summary>
-    /// The stored value of each mode is its position here, from Normal = 0 to RfPair = 6, so add
+    /// The stored value of each mode is its position here, from Normal = 0 to Advanced = 7, so add
     /// new modes only at the end.
     /// </summary>
-    public enum DeviceMode { Normal, Driver, Dfu, Test, Sleep, Off, RfPair }
+    public enum DeviceMode { Normal, Driver, Dfu, Test, Sleep, Off, RfPair, Advanced }
     /// <summary>
     /// Values are implicit except where set. Off..MediaKeys are 0..8, 9 is skipped, and VendorKey
     /// restarts the count at 10. For example, MacroType1 = 12, DpiStageUp = 16 and TempLedStatic =
@@ -134,6 +134,25 @@ namespace BelteTor
         LcdOperate,
         MapleStoryGameMode,
         SpecialFunction,
+        /// <summary>
+        /// The names the Ld family writes (LdDeviceBase.TogranButtonToLd) for the ids its reverse,
+        /// LdButtonToTogran, produces; they share the values above. AIMING has no reverse there
+        /// and takes DpiOTF1's value.
+        /// </summary>
+        NONE = 0,
+        STANDARD_KEY = 1,
+        WHEEL_UP = 2,
+        WHEEL_DPI_FORWARD = 3,
+        CONSUMER = 6,
+        SHORTCUT_KEY = 8,
+        MACROPM_STANDARD_KEY = 12,
+        MACROPM_ONCE = 13,
+        MACROPM_LOOP = 14,
+        MACROPM_SEQUENCE_KEY = 15,
+        DPI_LOOP = 16,
+        DPI_UP = 17,
+        DPI_SWITCH = 19,
+        AIMING = 20,
     }
     /// <summary>
     /// Text = 12 comes from counting, so the explicit 13..17 continue the sequence without a gap.
@@ -306,7 +325,12 @@ namespace BelteTor
         /// kinds fit between 17 and 0xfd without moving END.
         /// </summary>
         NA, BUTTON, WHEEL, CURSOR, KEY_MAKE, KEY_BREAK, POWER_MAKE, POWER_BREAK, MEDIA_MAKE, MEDIA_BREAK, DELAY_1, DELAY_2, DELAY_3,
-        DELAY_RND, DIGITIZER, BUTTON_MAKE, BUTTON_BREAK, END = 0xfe
+        DELAY_RND, DIGITIZER, BUTTON_MAKE, BUTTON_BREAK, END = 0xfe,
+        /// <summary>
+        /// The Ld family's names for the three delay events (LdDeviceBase.MacroPackageToLdMacro),
+        /// which the Jm and Qf twins handle as DELAY_1, DELAY_2 and DELAY_3.
+        /// </summary>
+        DELAY = DELAY_1, KEY_TIME_MAKE = DELAY_2, KEY_TIME_BREAK = DELAY_3
     }
     /// <summary>
     /// Off = 0 and Ripple = 7, so 1..6 are unassigned. Later members count on from 7, for example
@@ -541,6 +565,8 @@ namespace BelteTor
         MACRO=4, //KB_FUNC_CODE_MACRO
 
         ST=5,   //KB_FUNC_CODE_MT_SST
+
+        DEFAULT = None, //nothing bound (KeyTravelLabelParam.BindingType)
     }
 
     public struct LedBreathingParam
@@ -610,7 +636,7 @@ namespace BelteTor
         //序列号
         string SerialNumber { get; set; }
         //Ini操作
-        IniOperator Ini { get; set; }
+        CaldeLor.CIniFileHandler Ini { get; set; }
         // HID 设备接口
         UsbHidDeviceBase HidDevice { get; set; }
         // 是否使用新的通知机制

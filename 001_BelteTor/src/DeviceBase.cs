@@ -48,7 +48,7 @@ namespace BelteTor
         private string _serialNumber = "";
         private DeviceType _deviceType;
         private FirmwareType _fwType;
-        private IniOperator _ini;
+        private CaldeLor.CIniFileHandler _ini;
         private UsbHidDeviceBase _hidDevice;
         private int _picWidthFront;
         private int _picHeightFront;
@@ -303,7 +303,7 @@ namespace BelteTor
             set { this._fwType = value; }
         }
 
-        public IniOperator Ini
+        public CaldeLor.CIniFileHandler Ini
         {
             get { return _ini; }
             set { _ini = value; }
@@ -959,7 +959,7 @@ namespace BelteTor
                                     // The delay of ScanDelayTime, 300 ms, is spent once for each
                                     // JmDevice in the list before its active state is read again.
                                     // With three such devices, this adds about 0.9 s.
-                                    TimerEx.Sleep(ScanDelayTime);
+                                    HighPrecisionTimer.Sleep(ScanDelayTime);
                                     (dev as JmDevice).IsActive = (dev as JmDevice).CheckActive();
                                 }
 
@@ -1166,7 +1166,7 @@ namespace BelteTor
             profileDirectory = device.profileDirectory;
             macroDirectory = device.macroDirectory;
             configFilePath = device.configFilePath;
-            Ini = new IniOperator(configFilePath);
+            Ini = new CaldeLor.CIniFileHandler(configFilePath);
             return true;
         }
 
@@ -1452,7 +1452,7 @@ namespace BelteTor
                     // added.
                     CreateProfile(p);
                     hdProfiles.Add(CreateProfile(p));
-                    TimerEx.Delay(1);
+                    HighPrecisionTimer.Delay2(1);
                 }
                 catch (Exception)
                 {
@@ -1583,10 +1583,9 @@ namespace BelteTor
 
                         if (!findText)
                         {
-                            // The default function is taken from ButtonsParam at the same index,
-                            // in both this loop and the Fn loop below, with layer 0 here and layer
-                            // 1 there. This assumes the default profile has at least as many
-                            // normal buttons as there are Fn buttons.
+                            // The default function is taken from the default profile at the same
+                            // index: ButtonsParam with layer 0 here, FnButtonsParam with layer 1
+                            // in the Fn loop below.
                             param.Copy(ProfileDefalut.ButtonsParam[i]);
                             SetKeyButtonFunction(param.ToKeyButtonParamBase(i, this), profile, 0, false);
                         }
@@ -1616,7 +1615,7 @@ namespace BelteTor
 
                         if (!findText)
                         {
-                            param.Copy(ProfileDefalut.ButtonsParam[i]);
+                            param.Copy(ProfileDefalut.FnButtonsParam[i]);
                             SetKeyButtonFunction(param.ToKeyButtonParamBase(i,this), profile, 1, false);
                         }
                     }
@@ -1693,7 +1692,7 @@ namespace BelteTor
 
                         if (!findMacro)
                         {
-                            param.Copy(ProfileDefalut.ButtonsParam[i]);
+                            param.Copy(ProfileDefalut.FnButtonsParam[i]);
                             SetKeyButtonFunction(param.ToKeyButtonParamBase(i,this), profile, 1, false);
                         }
                     }
@@ -1744,14 +1743,14 @@ namespace BelteTor
         /// </summary>
         public void StopProfileMonitor()
         {
-            // This blocks until the worker has actually stopped; TimerEx.Delay is called between
-            // the checks of IsBusy.
+            // This blocks until the worker has actually stopped; HighPrecisionTimer.Delay2 is called
+            // between the checks of IsBusy and lets the dispatcher run the completion handler.
             if (null != _profileMonitor && _profileMonitor.IsBusy)
             {
                 _profileMonitor.CancelAsync();
                 while (_profileMonitor.IsBusy)
                 {
-                    TimerEx.Delay(100);
+                    HighPrecisionTimer.Delay2(100);
                 }
             }
         }

@@ -46,7 +46,11 @@ namespace BelteTor
         TGLFunction = 4,
         DKSFunction = 5,
         STFunction = 6,
-        MacroFunction = 7
+        MacroFunction = 7,
+        /// <summary>
+        /// A normal-trigger key uses the global travel, so the key labels call it Global.
+        /// </summary>
+        Global = NormalTrigger
     }
     /// <summary>
     /// Numbered 0 to 5 by position, so the order sets each stored value.
@@ -226,6 +230,12 @@ namespace BelteTor
         GamingGather = 0x0097,//获得特效列表中兼容
         SWAudioDiffusion = 0x0098,
         Other = 0x0099,
+        /// <summary>
+        /// Region types (LedRegionType, TgLedRegion.LedType) rather than effects: 3 is the
+        /// multi-LED matrix region every family lists first, 1 the single-LED region.
+        /// </summary>
+        MULTIMEDIA_REGION = 3,
+        ACTIVE_REGION = 1,
     }
     /// <summary>
     /// Byte codes grouped by high nibble: 0x0x for basic and mouse modes, 0x1x for trigger modes,

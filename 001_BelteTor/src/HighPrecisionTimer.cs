@@ -8,7 +8,7 @@ namespace BelteTor
     public class HighPrecisionTimer
     {
         public static long timerFrequence;
-        [DllImport("kernel32.dll ", EntryPoint = "QueryPerformanceCounter")]
+        [DllImport("kernel32.dll", EntryPoint = "QueryPerformanceCounter")]
         public extern static bool QueryPerformanceCounter(ref long lpPerformanceCount);
         [DllImport("kernel32", EntryPoint = "QueryPerformanceFrequency")]
         public extern static bool QueryPerformanceFrequency(ref long PerformanceFrequency);
@@ -21,6 +21,10 @@ namespace BelteTor
             if (mm <= 0)
             {
                 return;
+            }
+            if (timerFrequence <= 0)
+            {
+                HighPrecisionTimer.QueryPerformanceFrequency(ref timerFrequence);
             }
             long timeStart = 0;
             long timeNow = 0;

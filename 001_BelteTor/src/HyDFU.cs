@@ -27,11 +27,11 @@ namespace BelteTor
 
         public HyDFU()
         {
-            DevType = DeviceBase.DeviceType.Dfu;
+            DevType = DeviceType.Dfu;
         }
         public HyDFU(object deviceObject)
         {
-            DevType = DeviceBase.DeviceType.Dfu;
+            DevType = DeviceType.Dfu;
 
             // If the object is not a HyUsbHidDevice, HidDevice becomes null and the next line
             // throws.

@@ -171,7 +171,7 @@ namespace BelteTor
 
         private void Initialize(object deviceObject)
         {
-            FwType = FirmwareType.Welveren;
+            FwType = FirmwareType.Hy;
             HidDevice = deviceObject as UsbHidDevice.HyUsbHidDevice;
             byte[] devInfo;
 
@@ -294,7 +294,7 @@ namespace BelteTor
 
                 //Create configuration file path
                 configFilePath = string.Format("{0}\\config.dat", dataDirectory);
-                Ini = new IniOperator(configFilePath);
+                Ini = new CaldeLor.CIniFileHandler(configFilePath);
 
                 //Create sensor data diractory
                 if (IsSupportSensor)
@@ -1543,7 +1543,7 @@ namespace BelteTor
             if (File.Exists(filePath))
             {
                 travelProfile = DecodeTravelProfile(filePath);
-                TimerEx.Delay(1);
+                HighPrecisionTimer.Delay2(1);
             }
         }
 
@@ -1551,7 +1551,7 @@ namespace BelteTor
         {
             string filePath = string.Format("{0}\\TravelProfile.{1}", profileDirectory, "xml");
             SaveTravelProfile(HyTravelProfileParam, filePath);
-            TimerEx.Delay(1);
+            HighPrecisionTimer.Delay2(1);
         }
         #endregion
 

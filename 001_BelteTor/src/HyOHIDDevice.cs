@@ -6,6 +6,7 @@ using System.Windows.Media.Effects;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Imaging;
+using LangLibrary;
 
 namespace BelteTor
 {

@@ -385,7 +385,7 @@ namespace BelteTor
             var sn = "";
 
             // The device is given time to settle before it is queried.
-            TimerEx.Sleep(500);
+            HighPrecisionTimer.Sleep(500);
             if (IsSupportQueryMode)
             {
                 // In Esport mode the serial number is not queried, so _isSNReady stays false and
@@ -456,7 +456,7 @@ namespace BelteTor
                     base.CreateDataDirectory(homeDirectiory);
 
                     configFilePath = string.Format(@"{0}\config.dat", dataDirectory);
-                    Ini = new IniOperator(configFilePath);
+                    Ini = new CaldeLor.CIniFileHandler(configFilePath);
 
                     if (IsSupportSensor)
                     {
@@ -657,7 +657,7 @@ namespace BelteTor
                 b = HidDevice.SetProfileId(activeId);
                 HidDevice.ReloadProfile();
                 // The device is given time to finish the reload before anything else uses it.
-                TimerEx.Delay(1000);
+                HighPrecisionTimer.Delay2(1000);
                 // The layout read before the loop is put back, because reading each profile could
                 // have changed HyKeyParams.
                 HyKeyParams = keyParams;
@@ -1789,7 +1789,7 @@ namespace BelteTor
                     fs.Read(orgData, 0, orgData.Length);
                     fs.Close();
                     MacroPackage macroPeakage = new MacroPackage();
-                    var ret = MacroPackage.ByteToMacroPackage(orgData, ref macroPeakage);
+                    var ret = MacroPackage.ByteToMacroPackage(orgData, ref macroPeakage, null);
                     if (ret == 0)
                     {
                         var tgMacro = MacroBase.MacroPakege2MacroBase(macroPeakage);
@@ -2176,7 +2176,7 @@ namespace BelteTor
 			if(System.IO.File.Exists(path))
 			{
                 travelProfile = DecodeTravelProfile(path);
-				ToolLibrary.TimerEx.Delay(100);
+				HighPrecisionTimer.Delay2(100);
 			}
 		}
 
@@ -2232,7 +2232,7 @@ namespace BelteTor
             {
                 bSupport = HidDevice.GetCompetitiveFlag(ref b);
                 if (!bSupport)
-                    TimerEx.Delay(50);
+                    HighPrecisionTimer.Delay2(50);
                 i++;
             } while (!bSupport && i < 5);
             if (bSupport)
@@ -2254,7 +2254,7 @@ namespace BelteTor
             {
                 bSupport = HidDevice.QueryToggleMode(ref toggleMode);
                 if (!bSupport || toggleMode == 0)
-                    TimerEx.Delay(100);
+                    HighPrecisionTimer.Delay2(100);
 				// The device is reopened once after the third failed attempt. There are at most 6
 				// attempts, 100 ms apart.
 				if (!bSupport && i == 2)

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using LangLibrary;
 namespace BelteTor
 {
     public class JmDevice : JmDeviceBase
@@ -12,7 +13,7 @@ namespace BelteTor
 
         private List<byte> _ledRegionType = new List<byte>()
         {
-            LedEffectIndex.MULTIMEDIA_REGION,
+            (byte)LedEffectIndex.MULTIMEDIA_REGION,
         };
 
         private int[] _regionNameLangId = new int[]
@@ -428,14 +429,14 @@ namespace BelteTor
                 region.LedDynamic.AudiovisualizerParam.MatrixBgColor = new Color[region.MatrixX, region.MatrixY];
 
                 // 情景灯
-                if (region.LedType == LedEffectIndex.ACTIVE_REGION)
+                if (region.LedType == (byte)LedEffectIndex.ACTIVE_REGION)
                 {
                     // Active regions take their colour from LedColor at the same index as the
                     // region's position in RegionList.
                     region.LedDynamic.AudiovisualizerParam.RandColor = ((ILedTg)this).LedColor[i];
                 }
                 // 音律灯
-                else if (region.LedType == LedEffectIndex.MULTIMEDIA_REGION)
+                else if (region.LedType == (byte)LedEffectIndex.MULTIMEDIA_REGION)
                 {
                     region.LedDynamic.AudiovisualizerParam.RandColor = LedInterface.GetRandColor();
                 }
@@ -462,7 +463,7 @@ namespace BelteTor
             }
             result = false;
             // Only multimedia regions render a frame. Every other region type returns false.
-            if (region.LedType == LedEffectIndex.MULTIMEDIA_REGION)
+            if (region.LedType == (byte)LedEffectIndex.MULTIMEDIA_REGION)
             {
                 result = SetMultiLedFrame(device, regionSortId, interval, obj);
             }

@@ -137,7 +137,7 @@ namespace BelteTor
 			}
 			base.CreateDataDirectory(homeDirectiory);
 			configFilePath = string.Format("{0}\\config.dat", dataDirectory);
-			Ini = new IniOperator(configFilePath);
+			Ini = new CaldeLor.CIniFileHandler(configFilePath);
 			return true;
 		}
 
@@ -298,8 +298,8 @@ namespace BelteTor
 						if (index <= 0) break;
 						// A two-byte delay is written big-endian into the last two bytes of the
 						// previous slot. Example: 300 gives 0x01 then 0x2C.
-						buf[(index - 1) * 5 + 4] = (byte)(macroData.DelayValue >> 8);
-						buf[(index - 1) * 5 + 5] = (byte)(macroData.DelayValue & 0xff);
+						buf[(index - 1) * 5 + 4] = (byte)((int)macroData.DelayValue >> 8);
+						buf[(index - 1) * 5 + 5] = (byte)((int)macroData.DelayValue & 0xff);
 						break;
 					case (byte)EventIndex.DELAY_3:
 						if (index > 0)
@@ -517,7 +517,7 @@ namespace BelteTor
 		/// <param name="paramData"></param>
 		/// <param name="keyData"></param>
 		/// <param name="newKeyId"></param>
-		protected virtual bool TogranButtonToJm(byte functionId, byte[] data, int keyId, out byte[] paramData, out byte[] keyData, out int newKeyId)
+		protected virtual bool WelverenButtonToJm(byte functionId, byte[] data, int keyId, out byte[] paramData, out byte[] keyData, out int newKeyId)
 		{
 			paramData = new byte[4];
 			keyData = null;
@@ -884,7 +884,7 @@ namespace BelteTor
 			getThread.Start();
 			while(getting)
 			{
-				TimerEx.Delay(100);
+				HighPrecisionTimer.Delay2(100);
 			}
 			return ret;
 		}
@@ -999,7 +999,7 @@ namespace BelteTor
 					{
 						if (param.FunctionId == 0x16)
 						{
-							if (TogranButtonToJm(param.FunctionId, param.Data, param.KeyId, out byte[] data, out byte[] tmpkeyData, out int newKeyId))
+							if (WelverenButtonToJm(param.FunctionId, param.Data, param.KeyId, out byte[] data, out byte[] tmpkeyData, out int newKeyId))
 							{
 								ret = HidDevice.SetButtonAssign((byte)profileOnBoard.ID, newKeyId, data);
 							}
@@ -1007,7 +1007,7 @@ namespace BelteTor
 					}
 					else
 					{
-						if (TogranButtonToJm(param.FunctionId, param.Data, param.KeyId, out byte[] data, out byte[] tmpkeyData, out int newKeyId))
+						if (WelverenButtonToJm(param.FunctionId, param.Data, param.KeyId, out byte[] data, out byte[] tmpkeyData, out int newKeyId))
 						{
 							ret = HidDevice.SetButtonAssign((byte)profileOnBoard.ID, newKeyId, data);
 						}
@@ -1130,9 +1130,7 @@ namespace BelteTor
 						}
 						if (!contains)
 						{
-							// Fn-layer keys also fall back to entries from the normal ButtonsParam
-							// default list, by index.
-							item.Copy(ProfileDefalut.ButtonsParam[i]);
+							item.Copy(ProfileDefalut.FnButtonsParam[i]);
 							SetKeyButtonFunction(item.ToKeyButtonParamBase(i, this), profile, 1);
 						}
 					}
@@ -1163,7 +1161,7 @@ namespace BelteTor
 				{
 					if (lis[index].FunctionId == 0x16)
 					{
-						if (TogranButtonToJm(item.FunctionId, item.Data, item.KeyId, out byte[] data, out byte[] tmpkeyData, out int newKeyId))
+						if (WelverenButtonToJm(item.FunctionId, item.Data, item.KeyId, out byte[] data, out byte[] tmpkeyData, out int newKeyId))
 						{
 							ret = HidDevice.SetButtonAssign((byte)sel_profile_id, newKeyId, data);
 							if (ret)
@@ -1464,7 +1462,7 @@ namespace BelteTor
 				if (item.Compare(device.ProfileDefalut.ButtonsParam[index])) { index++; continue; }
 				if (item.FunctionId == 0x16)
 				{
-					if (((JmDeviceBase)device).TogranButtonToJm(item.FunctionId, item.Data, item.KeyId, out byte[] data, out byte[] tmpkeyData, out int newKeyId))
+					if (((JmDeviceBase)device).WelverenButtonToJm(item.FunctionId, item.Data, item.KeyId, out byte[] data, out byte[] tmpkeyData, out int newKeyId))
 					{
 						bool ret = HidDevice.SetButtonAssign((byte)sel_profile_id, newKeyId, data);
 						if (ret)

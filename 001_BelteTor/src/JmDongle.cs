@@ -271,7 +271,7 @@ namespace BelteTor
 
 				while (_findDeviceBgWorker.IsBusy)
 				{
-					TimerEx.Delay(100);
+					HighPrecisionTimer.Delay2(100);
 				}
 			}
 		}

@@ -3289,7 +3289,7 @@ namespace BelteTor
             }
             rt = false;
             int addr = 0;
-            foreach (JmDeviceBase.KeyUnit key in KeyUnitArray)
+            foreach (KeyUnit key in KeyUnitArray)
             {
                 if (key.Id == keyId)
                 {
@@ -3312,7 +3312,7 @@ namespace BelteTor
             bool rt = false;
             data = new byte[4];
             int addr = 0;
-            foreach (JmDeviceBase.KeyUnit key in KeyUnitArray)
+            foreach (KeyUnit key in KeyUnitArray)
             {
                 if (key.Id == keyId)
                 {
@@ -4478,7 +4478,7 @@ namespace BelteTor
             }
             rt = false;
             int validAddr_1 = 0, validAddr_2 = 0;
-            foreach (JmDeviceBase.KeyUnit key in KeyUnitArray)
+            foreach (KeyUnit key in KeyUnitArray)
             {
                 if (key.Id == keyId_1)
                 {
@@ -4546,7 +4546,7 @@ namespace BelteTor
             }
             rt = false;
             int validAddr = 0;
-            foreach (JmDeviceBase.KeyUnit key in KeyUnitArray)
+            foreach (KeyUnit key in KeyUnitArray)
             {
                 if (key.Id == keyId)
                 {
@@ -4577,7 +4577,7 @@ namespace BelteTor
             }
             rt = false;
             int validAddr = 0;
-            foreach (JmDeviceBase.KeyUnit key in KeyUnitArray)
+            foreach (KeyUnit key in KeyUnitArray)
             {
                 if (key.Id == keyId)
                 {

@@ -176,7 +176,7 @@ namespace BelteTor
                 Directory.CreateDirectory(this.macroDirectory);
             }
             configFilePath = string.Format("{0}\\config.dat", this.dataDirectory);
-            Ini = new IniOperator(configFilePath);
+            Ini = new CaldeLor.CIniFileHandler(configFilePath);
 
             return true;
         }
@@ -279,7 +279,7 @@ namespace BelteTor
         /// is DPI. Any other code leaves functionId at 0. paramData must be at least 19 bytes long
         /// for the macro case.
         /// </summary>
-        public void LdButtonToWelveren(int keyId, byte[] paramData, byte[] keyData, byte[] macroData, out byte functionId, out byte[] param)
+        public void LdButtonToTogran(int keyId, byte[] paramData, byte[] keyData, byte[] macroData, out byte functionId, out byte[] param)
         {
             functionId = 0;
             param = new byte[5];
@@ -381,12 +381,12 @@ namespace BelteTor
         }
 
         /// <summary>
-        /// The reverse of LdButtonToWelveren: it builds the 19-byte firmware record for a function.
+        /// The reverse of LdButtonToTogran: it builds the 19-byte firmware record for a function.
         /// Keys 10 and 11 are refused with newKeyId set to -1; IsUnstorability allows them only a
         /// fixed function. A function with no case here leaves an all-zero record and still returns
         /// true.
         /// </summary>
-        protected bool WelverenButtonToLd(byte functionId, byte[] data, int keyId, out byte[] paramData,out int newKeyId)
+        protected bool TogranButtonToLd(byte functionId, byte[] data, int keyId, out byte[] paramData,out int newKeyId)
         {
             bool correct = true;
             paramData = new byte[19];
@@ -441,7 +441,7 @@ namespace BelteTor
                 {
                     if (macro.MacroId == data[0])
                     {
-                        // The name must match the "Macro{id}" form so LdButtonToWelveren can find
+                        // The name must match the "Macro{id}" form so LdButtonToTogran can find
                         // the macro again. A missing ID leaves the record all zero.
                         string str = string.Format("Macro{0}", macro.MacroId);
                         macroName = System.Text.Encoding.ASCII.GetBytes(str);
@@ -656,7 +656,7 @@ namespace BelteTor
             thread.Start();
             while (getting)
             {
-                TimerEx.Delay(100);
+                HighPrecisionTimer.Delay2(100);
             }
             return ret;
         }
@@ -781,18 +781,18 @@ namespace BelteTor
                             {
                                 if (macroDatas[j].EventId == (byte)EventIndex.DELAY)//延时
                                 {
-                                    preDelay += macroDatas[j].DelayValue;
-                                    sumDelay += macroDatas[j].DelayValue;
+                                    preDelay += (int)macroDatas[j].DelayValue;
+                                    sumDelay += (int)macroDatas[j].DelayValue;
                                 }
                                 else if (macroDatas[j].EventId == (byte)EventIndex.KEY_TIME_MAKE)
                                 {
-                                    preDelay += macroDatas[j].DelayValue;
-                                    sumDelay += macroDatas[j].DelayValue;
+                                    preDelay += (int)macroDatas[j].DelayValue;
+                                    sumDelay += (int)macroDatas[j].DelayValue;
                                 }
                                 else if (macroDatas[j].EventId == (byte)EventIndex.KEY_TIME_BREAK)
                                 {
-                                    preDelay += macroDatas[j].DelayValue;
-                                    sumDelay += macroDatas[j].DelayValue;
+                                    preDelay += (int)macroDatas[j].DelayValue;
+                                    sumDelay += (int)macroDatas[j].DelayValue;
                                 }
                                 else//鼠标移动
                                 {
@@ -911,7 +911,7 @@ namespace BelteTor
                 }
                 if (profile == null)
                 {
-                    profile = CreateProfile(i,  (byte)(i + 1), string.Format("Profile {0}", i));
+                    profile = CreateProfile(i,  (byte)(i + 1), string.Format("Profile {0}", i), true);
                     BackupHarddiskProfile(i, profile);
                 }
             }

@@ -15,7 +15,7 @@ namespace BelteTor
         /// </summary>
         public class LdMacroItem
         {
-            public LdMacroItem(int id, int keyId, UInt16 preDelay, UInt16 postDelay)
+            public LdMacroItem(int id, int keyId, UInt16 preDelay = 0, UInt16 postDelay = 0)
             {
                 ID = id;
                 KeyId = keyId;

@@ -297,7 +297,7 @@ namespace BelteTor
                         // Falls back to key 1 when the reported rate matches no entry in
                         // DictFullSpeed. With the default table a report of 500 gives key 2, and a
                         // report of 250 falls back to key 1.
-                        profile.DpiParam.Rate = (byte)DictFullSpeed[1];
+                        profile.DpiParam.Rate = 1;
                         foreach (KeyValuePair<int, int> item in DictFullSpeed)
                         {
                             if (item.Value == usbSpeed)
@@ -393,7 +393,7 @@ namespace BelteTor
                         // Falls back to key 1 when the reported rate matches no entry in
                         // DictFullSpeed. With the default table a report of 500 gives key 2, and a
                         // report of 250 falls back to key 1.
-                        profile.DpiParam.Rate = (byte)DictFullSpeed[1];
+                        profile.DpiParam.Rate = 1;
                         foreach (KeyValuePair<int, int> item in DictFullSpeed)
                         {
                             if (item.Value == usbSpeed)

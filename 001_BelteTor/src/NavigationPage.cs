@@ -110,7 +110,7 @@ namespace BelteTor
             t.Start();
             while(t.IsCompleted == false)
             {
-                DeviceBase.Delay(10);
+                HighPrecisionTimer.Delay2(10);
             }
 
             // With a null func, PreInit still runs but no switch happens.

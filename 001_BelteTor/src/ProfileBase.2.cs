@@ -179,7 +179,7 @@ namespace BelteTor
         public virtual byte[] DEFAULT_LED_REGION_ID { get { return _defaultLedIds; } }
         #endregion
 
-        public ProfileBase(int id, byte profileId, string name, bool isOnBoard)
+        public ProfileBase(int id, byte profileId, string name, bool isOnBoard = false)
         {
             this.ID = id;
             this.ProfileId = profileId;

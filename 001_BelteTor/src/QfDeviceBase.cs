@@ -16,7 +16,7 @@ namespace BelteTor
     public class QfDeviceBase : DeviceBase
     {      
         #region 成员，属性
-        public QfUsbHidDevice HidDevice;
+        public JmUsbHidDevice HidDevice;
         public delegate void QfDeviceNotification(DeviceBase device, byte[] data);
         public QfDeviceNotification DeviceNotificationAction;
         /// <summary>
@@ -68,13 +68,13 @@ namespace BelteTor
 
         #region 函数
         /// <summary>
-        /// The caller must pass a QfUsbHidDevice. With the 'as' cast, any other type leaves
+        /// The caller must pass a JmUsbHidDevice. With the 'as' cast, any other type leaves
         /// HidDevice null, and the next line then throws.
         /// </summary>
         private void Initialize(object deviceObject)
         {
             FwType = FirmwareType.Qf;
-            HidDevice = deviceObject as QfUsbHidDevice;
+            HidDevice = deviceObject as JmUsbHidDevice;
             //序列号
             SerialNumber = string.Format("{0:X4}{1:X4}", HidDevice.Vid, HidDevice.Pid);
             byte[] buff = new byte[128];
@@ -187,7 +187,7 @@ namespace BelteTor
             configFilePath = string.Format(@"{0}\config.dat", dataDirectory);
             // The config file lives in the per-device directory. It stores the selected profile
             // index that GetProfilesQf reads back at startup.
-            Ini = new IniOperator(configFilePath);
+            Ini = new CaldeLor.CIniFileHandler(configFilePath);
             return true;
         }
         /// <summary>
@@ -381,8 +381,8 @@ namespace BelteTor
                             {
                                 // Big-endian 16-bit delay in offsets +4 and +5 of the previous
                                 // record. A value of 300 is stored as 0x01 then 0x2C.
-                                buf[(index - 1) * 5 + 4] = (byte)(item.DelayValue >> 8);
-                                buf[(index - 1) * 5 + 5] = (byte)(item.DelayValue & 0xff);
+                                buf[(index - 1) * 5 + 4] = (byte)((int)item.DelayValue >> 8);
+                                buf[(index - 1) * 5 + 5] = (byte)((int)item.DelayValue & 0xff);
                             }
                             break;
                         case EventIndex.DELAY_3:
@@ -1117,7 +1117,7 @@ namespace BelteTor
             thd.Start();
             while(isGetting)
             {
-                TimerEx.Delay(100);
+                HighPrecisionTimer.Delay2(100);
             }
             return ret;
         }
@@ -1332,8 +1332,6 @@ namespace BelteTor
                         }
                         if (!find)
                         {
-                            // Fn-layer bindings are reset from the main-layer defaults at the same
-                            // index, and written to layer 1 below.
                             prey.Copy(ProfileDefalut.ButtonsParam[count]);
                             SetKeyButtonFunction(prey.ToKeyButtonParamBase(count, this), profile, 0);
                         }
@@ -1358,7 +1356,7 @@ namespace BelteTor
                         }
                         if (!find)
                         {
-                            prey.Copy(ProfileDefalut.ButtonsParam[count]);
+                            prey.Copy(ProfileDefalut.FnButtonsParam[count]);
                             SetKeyButtonFunction(prey.ToKeyButtonParamBase(count, this), profile, 1);
                         }
                     }

@@ -406,7 +406,7 @@ namespace BelteTor
 						{
 							// Width is MatrixY and height is MatrixX, which is why GetPixel below
 							// takes (column, row).
-							Bitmap bmp_tmp = GdiPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
+							Bitmap bmp_tmp = GIDPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
 							if (bmp_tmp != null)
 								s_bmpCaptureResize = bmp_tmp;
 							return;

@@ -15,7 +15,7 @@ namespace BelteTor
 		/// parser with the audio levels. Always returns true. The device must be a TgKeyboard,
 		/// because the cast here is unchecked and throws for any other device type.
 		/// </summary>
-		public virtual bool MultiLedEffectAudioBloom(DeviceBase.DeviceBase device, TgLedRegion region, ProfileLedParam ledParam, int interval, object obj)
+		public virtual bool MultiLedEffectAudioBloom(DeviceBase device, TgLedRegion region, ProfileLedParam ledParam, int interval, object obj)
 		{
 			// Ring shapes are addressed through this list of middle-key positions, indexed around
 			// MatrixX / 2. Rings reach from MatrixX / 2 - 3 up to MatrixX / 2 + 2, so the list

@@ -11,9 +11,6 @@ namespace BelteTor
         #region 根据配置文件中AvsMode生成LedEffect
 
 
-        public virtual LedEffectIndex[] AvsEffect { get; }
-        public virtual List<Color[]> WaveColorTabel { get; }
-
         /// <summary>
         /// 绘制光效：音频律动光效
         /// </summary>

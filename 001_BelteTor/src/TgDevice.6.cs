@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 
 namespace BelteTor
 {
-    public class TgDevice : TgDeviceBase
+    public partial class TgDevice : TgDeviceBase
     {
         /// <summary>
         /// This builds six stage matrices that grow from the center key outward to the bottom row,

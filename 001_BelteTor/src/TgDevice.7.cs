@@ -337,7 +337,7 @@ namespace BelteTor
                     {
                         // The target size is MatrixY wide by MatrixX high, because rows map to
                         // image lines.
-                        var result = GdiPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
+                        var result = GIDPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
                         if (result != null)
                             s_bmpCaptureResize = result;
                     }));

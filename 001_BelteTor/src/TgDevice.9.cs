@@ -16,7 +16,7 @@ namespace BelteTor
     /// between calls and writes into region.LedFramMatrix. A true return means a new frame was
     /// written; for MultiLedEffectCustom it means a full refresh is due.
     /// </summary>
-    public class TgDevice : TgDeviceBase
+    public partial class TgDevice : TgDeviceBase
     {
         public virtual bool MultiLedEffectSnake(DeviceBase device, TgLedRegion region, ProfileLedParam ledParam, int interval)
         {

@@ -358,7 +358,7 @@ namespace BelteTor
                 configFilePath = string.Format(@"{0}\config.dat", dataDirectory);
                 // Ini must exist before GetProfiles or ProfileSelectedChangedFunc run, because
                 // both read or write the selected profile ID through it.
-                Ini = new ToolLibrary.IniOperator(configFilePath);
+                Ini = new CaldeLor.CIniFileHandler(configFilePath);
 
 
                 if (IsSupportSensor)
@@ -778,12 +778,12 @@ namespace BelteTor
                 }
 
                 // All disk profiles are deleted and rewritten from the merged list.
-                // TimerEx.Delay(1) spaces out the writes.
+                // HighPrecisionTimer.Delay2(1) spaces out the writes.
                 DeleteAllHarddiskProfile(profileDirectory);
                 foreach (ProfileBase profile in ObscProfiles)
                 {
                     BackupHarddiskProfile(profile.ID, profile);
-                    ToolLibrary.TimerEx.Delay(1);
+                    HighPrecisionTimer.Delay2(1);
                 }
             }
             if (this is ITgTravel || this is ITgTravelV2 || this is ITgTravelV3)
@@ -1310,7 +1310,7 @@ namespace BelteTor
             {
                 byte[] idList = new byte[256];
                 // A short pause before listing macros.
-                ToolLibrary.TimerEx.Sleep(20);
+                HighPrecisionTimer.Sleep(20);
                 uint counts = HidDevice.GetMacroIdList(ref idList, (uint)256);
                 for (int i = 0; i < counts; i++)
                 {
@@ -1409,10 +1409,10 @@ namespace BelteTor
             }
             ObservableCollection<MacroBase> macroBoard = ReadMemorryMacros();
             List<string> files;
-            ToolLibrary.FileOperator.FindFiles(out files, this.macroDirectory, MacroBase.FILE_EXT, true, true, false);
+            BelteTor.FileOperator.FindFiles(out files, this.macroDirectory, MacroBase.FILE_EXT, true, true, false);
             foreach (string filename in files)
             {
-                string id = ToolLibrary.FileOperator.GetFileBaseName(filename);
+                string id = BelteTor.FileOperator.GetFileBaseName(filename);
                 using (FileStream fileStream = new FileStream(filename, FileMode.Open))
                 {
                     byte[] macroDate = new byte[fileStream.Length];
@@ -1490,7 +1490,7 @@ namespace BelteTor
                 if ((int)mode == mode_backup && mode_backup == (byte)DeviceMode.Advanced && this is IMutiKeyAssign)
                 {
                     HidDevice.SetDeviceMode((byte)DeviceMode.Normal);
-                    ToolLibrary.TimerEx.Sleep(100);
+                    HighPrecisionTimer.Sleep(100);
                     HidDevice.SetDeviceMode((byte)DeviceMode.Advanced);
                 }
 

@@ -136,7 +136,7 @@ namespace BelteTor
         #endregion
 
         public virtual int[] MatrixIds { get; }
-        public virtual int MaxStarlitCount => 50;
+        public override int MaxStarlitCount => 50;
 
         #region Keyboard::GetKeyValue 根据按键编号 获取Id和Value
         /// <summary>
@@ -1246,7 +1246,7 @@ namespace BelteTor
 
 
                         // A 1 ms pause between per-key device requests.
-                        TimerEx.Delay(1);
+                        HighPrecisionTimer.Delay2(1);
                     }
                 }
             }
@@ -1367,7 +1367,7 @@ namespace BelteTor
                         }
                     }
 
-                    TimerEx.Delay(1);
+                    HighPrecisionTimer.Delay2(1);
                 }
 
 
@@ -1420,7 +1420,7 @@ namespace BelteTor
                         _lisFnKeyParam.Add(FnPkp);
 
 
-                        TimerEx.Delay(1);
+                        HighPrecisionTimer.Delay2(1);
                     }
                 }
             }
@@ -1491,7 +1491,7 @@ namespace BelteTor
                     }
                 }
 
-                TimerEx.Delay(1);
+                HighPrecisionTimer.Delay2(1);
             }
 
             // Only the result of the last batch is returned.

@@ -1004,6 +1004,11 @@ namespace BelteTor
         };
 
         /// <summary>
+        /// Number of entries in LOOP_COLOR (and LOOP_COLOR_STEP).
+        /// </summary>
+        public const int LOOP_COLOR_MAX = 10;
+
+        /// <summary>
         /// Step counts for the loop colours, one per LOOP_COLOR entry; the lists add up to 148
         /// steps per loop.
         /// </summary>

@@ -30,7 +30,7 @@ namespace BelteTor
 
         public override FirmwareType FwType
         {
-            get { return FirmwareType.Welveren; }
+            get { return FirmwareType.Togran; }
         }
 
         public override DeviceType DevType

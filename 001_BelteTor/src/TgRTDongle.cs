@@ -43,7 +43,7 @@ namespace BelteTor
             Byte[] pBuf = new Byte[128];
             Byte[] oldBuf = new Byte[128];
 
-            ToolLibrary.TimerEx.Delay(1000);
+            HighPrecisionTimer.Delay2(1000);
             bool success = HidDevice.GetWirelessConnectStatus(ref pBuf, pBuf.Length);
             Buffer.BlockCopy(pBuf, 0, oldBuf, 0, pBuf.Length);
             // With isFirst true the loop is skipped, so only the single read taken after the
@@ -51,7 +51,7 @@ namespace BelteTor
             for (int i = 0; !isFirst && (pBuf.AsEnumerable().SequenceEqual<Byte>(oldBuf.AsEnumerable())) && i < 8; i++)
             {
                 success = HidDevice.GetWirelessConnectStatus(ref pBuf, pBuf.Length);
-                ToolLibrary.TimerEx.Delay(200);
+                HighPrecisionTimer.Delay2(200);
             }
             // ConnectParam is cleared before success is checked, so a failed read leaves it empty.
             ConnectParam.Clear();
@@ -117,7 +117,7 @@ namespace BelteTor
             for (int i = 0; (pBuf.AsEnumerable().SequenceEqual<Byte>(oldBuf.AsEnumerable())) && i < 8; i++)
             {
                 success = HidDevice.GetWirelessConnectStatus(ref pBuf, pBuf.Length);
-                ToolLibrary.TimerEx.Delay(200);
+                HighPrecisionTimer.Delay2(200);
             }
             ConnectParam.Clear();
             if (success)
@@ -161,7 +161,7 @@ namespace BelteTor
             for (int i = 0; (pBuf.AsEnumerable().SequenceEqual<Byte>(oldBuf.AsEnumerable())) && i < 8; i++)
             {
                 success = HidDevice.GetWirelessConnectStatus(ref pBuf, pBuf.Length);
-                ToolLibrary.TimerEx.Delay(200);
+                HighPrecisionTimer.Delay2(200);
             }
             ConnectParam.Clear();
             if (success)
@@ -217,7 +217,7 @@ namespace BelteTor
             for (int i = 0; (pBuf.AsEnumerable().SequenceEqual<Byte>(oldBuf.AsEnumerable())) && i < 8; i++)
             {
                 success = HidDevice.GetWirelessConnectStatus(ref pBuf, pBuf.Length);
-                ToolLibrary.TimerEx.Delay(200);
+                HighPrecisionTimer.Delay2(200);
             }
             ConnectParam.Clear();
             if (success)

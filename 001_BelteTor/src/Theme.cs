@@ -1,26 +1,27 @@
 using System;
 using System.Windows.Data;
+using ToolLibrary;
 
-namespace BelteTor
+namespace UiLibrary
 {
-    public enum ThemeIndex
+    public enum ThemeColorIndex
     {
         Dark = 0,
-        Light = 1,
+        White = 1,
     }
     public class Theme : NotificationBase
     {
-        public delegate void ThemeChangedEvent(ThemeIndex mode);
+        public delegate void ThemeChangedEvent(ThemeColorIndex mode);
         public ThemeChangedEvent ThemeChanged;
 
         public Theme()
         {
-            Mode = ThemeIndex.Dark;
+            Mode = ThemeColorIndex.Dark;
         }
 
-        private ThemeIndex _mode;
+        private ThemeColorIndex _mode;
 
-        public ThemeIndex Mode
+        public ThemeColorIndex Mode
         {
             get
             {
@@ -46,16 +47,16 @@ namespace BelteTor
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return (ThemeIndex)value == (ThemeIndex)Enum.Parse(typeof(ThemeIndex), parameter.ToString());
+            return (ThemeColorIndex)value == (ThemeColorIndex)Enum.Parse(typeof(ThemeColorIndex), parameter.ToString());
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             if (!(bool)value)
             {
-                return ThemeIndex.Dark;
+                return ThemeColorIndex.Dark;
             }
-            return Enum.Parse(typeof(ThemeIndex), parameter.ToString());
+            return Enum.Parse(typeof(ThemeColorIndex), parameter.ToString());
         }
     }
 }

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using ToolLibrary;
-using UsbHidDevice.Win32API;
+using Win32API;
 
 namespace UsbHidDevice
 {
@@ -1045,19 +1045,19 @@ namespace UsbHidDevice
                     {
                         if ((Report[3] == 0x80) && (Report[5] == 0x02))
                         {
-                            TimerEx.Sleep(200);
+                            HighPrecisionTimer.Sleep(200);
                         }
                         else if ((Report[3] == 0x80) && (Report[5] == 0x05))
                         {
-                            TimerEx.Sleep(250);
+                            HighPrecisionTimer.Sleep(250);
                         }
                         else if ((Report[3] == 0x80) && (Report[5] == 0x03))
                         {
-                            TimerEx.Sleep(100);
+                            HighPrecisionTimer.Sleep(100);
                         }
                         else
                         {
-                            TimerEx.Sleep(25);
+                            HighPrecisionTimer.Sleep(25);
                         }
 
                         rerun++;
@@ -1354,7 +1354,7 @@ namespace UsbHidDevice
                     {
                         if (_waitTime > 0)
                         {
-                            TimerEx.Sleep(_waitTime + 10);
+                            HighPrecisionTimer.Sleep(_waitTime + 10);
                         }
 
                         int waited = 0;
@@ -1376,7 +1376,7 @@ namespace UsbHidDevice
                                 // The wait budget goes up by 20 but the sleep is only 10 ms, so
                                 // EMPTY gives up after about six polls.
                                 waited += 20;
-                                TimerEx.Sleep(10);
+                                HighPrecisionTimer.Sleep(10);
                                 if (waited > 100)
                                 {
                                     DeviceBase.DebugString(string.Format("#### Get Feature Status Fail, Status=0x{0:X2}, Command Info: {1} ", Report[1], CommandInfo(backup[3], cmdId)));
@@ -1388,7 +1388,7 @@ namespace UsbHidDevice
                             else if (status == (int)CMD_STATUS.CMD_S_BUSY)
                             {
                                 waited += 10;
-                                TimerEx.Sleep(10);
+                                HighPrecisionTimer.Sleep(10);
                                 if (waited <= 300)
                                 {
                                     continue;
@@ -1429,7 +1429,7 @@ namespace UsbHidDevice
                             {
                                 DeviceBase.DebugString(string.Format("@@@ Get Feature Status Fail, Status={0}, Command Info: {1}, Set Time={2}, Get Time={3}", Report[1], CommandInfo(Report[3], cmdId), setTime, getTime));
                                 waited += 20;
-                                TimerEx.Sleep(20);
+                                HighPrecisionTimer.Sleep(20);
                                 if (waited > 100)
                                 {
                                     Result = false;
@@ -1716,7 +1716,7 @@ namespace UsbHidDevice
                 {
                     break;
                 }
-                TimerEx.Delay(5);
+                HighPrecisionTimer.Delay2(5);
                 idx += cnt;
             }
 
@@ -1984,7 +1984,7 @@ namespace UsbHidDevice
                 {
                     break;
                 }
-                TimerEx.Delay(5);
+                HighPrecisionTimer.Delay2(5);
                 idx += cnt;
             }
 
