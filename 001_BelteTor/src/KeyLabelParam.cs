@@ -1,6 +1,8 @@
 using LangLibrary;
 using System.Windows;
 using System.Windows.Media;
+using ToolLibrary;
+using UiLibrary;
 
 namespace BelteTor
 {

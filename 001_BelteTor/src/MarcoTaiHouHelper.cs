@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Text;
 using System.Windows.Input;
 using ToolLibrary;
+using UiLibrary;
 using System.Windows.Media;
 using System.Windows;
 
