@@ -413,7 +413,7 @@ namespace BelteTor
 				case LedEffectIndex.CustomFrame3:
 				case LedEffectIndex.CustomFrame4:
 				case LedEffectIndex.CustomFrame5:
-					result = MultiLedEffectCustom(device, region, ledParam, (int)CurrentProfile.ProfileId);
+					result = MultiLedEffectCustom(device, region, ledParam, CurrentProfile.ProfileId);
 					break;
 				case LedEffectIndex.Lap:
 					result = MultiLedEffectLap(device, region, ledParam, interval);

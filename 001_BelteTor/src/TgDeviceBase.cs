@@ -301,7 +301,7 @@ namespace BelteTor
                 {
                     // Packs the first three version bytes big-endian into one value. For example,
                     // bytes 1, 2, 3 give 0x010203 (66051). The remaining five bytes are ignored.
-                    FwVersion = (uint)(fw_version[0] << 16 | fw_version[1] << 8 | fw_version[2]);
+                    FwVersion = (int)(fw_version[0] << 16 | fw_version[1] << 8 | fw_version[2]);
                 }
 
                 bool suppport = this.IsSupportDeviceColor;
@@ -2497,7 +2497,7 @@ namespace BelteTor
                     {
                         // Local state for each key is updated only after the device accepts the
                         // batch.
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.SingleTrigger;
@@ -2523,7 +2523,7 @@ namespace BelteTor
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.SingleTrigger;
@@ -2559,7 +2559,7 @@ namespace BelteTor
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.SingleTrigger;
@@ -2584,7 +2584,7 @@ namespace BelteTor
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.SingleTrigger;
@@ -2623,7 +2623,7 @@ namespace BelteTor
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.SingleTrigger;
@@ -2650,7 +2650,7 @@ namespace BelteTor
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.SingleTrigger;
@@ -2689,7 +2689,7 @@ namespace BelteTor
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.SingleTrigger;
@@ -2716,7 +2716,7 @@ namespace BelteTor
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.SingleTrigger;
@@ -2753,7 +2753,7 @@ namespace BelteTor
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.RapidTrigger;
@@ -2780,7 +2780,7 @@ namespace BelteTor
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.RapidTrigger;
@@ -2819,7 +2819,7 @@ namespace BelteTor
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.RapidTrigger;
@@ -2846,7 +2846,7 @@ namespace BelteTor
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.RapidTrigger;
@@ -2887,7 +2887,7 @@ namespace BelteTor
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.RapidTrigger;
@@ -2916,7 +2916,7 @@ namespace BelteTor
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.RapidTrigger;
@@ -3037,14 +3037,14 @@ namespace BelteTor
             {
                 for (int j = 0; j < MAX_MA_GLOBAL_COUNT; j++)
                 {
-                    keys[j] = hyTravelParams[i * count + j].KeyId;
+                    keys[j] = hyTravelParams[i * MAX_MA_GLOBAL_COUNT + j].KeyId;
                 }
                 result = HidDevice.SetKeyNoramlTrigger(keys);
                 if (result)
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.NormalTrigger;
@@ -3078,7 +3078,7 @@ namespace BelteTor
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.NormalTrigger;
@@ -3122,14 +3122,14 @@ namespace BelteTor
             {
                 for (int j = 0; j < MAX_MA_GLOBAL_COUNT; j++)
                 {
-                    keys[j] = hyTravelParams[i * count + j].KeyId;
+                    keys[j] = hyTravelParams[i * MAX_MA_GLOBAL_COUNT + j].KeyId;
                 }
                 result = HidDevice.SetKeyNoramlTrigger(keys);
                 if (result)
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.NormalTrigger;
@@ -3162,7 +3162,7 @@ namespace BelteTor
                 {
                     for (int j = 0; j < keys.Length; j++)
                     {
-                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                        TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                         if (param != null)
                         {
                             param.TgFunctionIndex = TgKeyTravelFunctionIndex.NormalTrigger;
@@ -3359,14 +3359,14 @@ namespace BelteTor
                 {
                     for (int j = 0; j < MAX_MA_GLOBAL_COUNT; j++)
                     {
-                        keys[j] = hyTravelParams[i * count + j].KeyId;
+                        keys[j] = hyTravelParams[i * MAX_MA_GLOBAL_COUNT + j].KeyId;
                     }
                     result = HidDevice.SetKeyNoramlTrigger(keys);
                     if (result)
                     {
                         for (int j = 0; j < keys.Length; j++)
                         {
-                            TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                            TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                             if (param != null)
                             {
                                 param.TgFunctionIndex = TgKeyTravelFunctionIndex.NormalTrigger;
@@ -3399,7 +3399,7 @@ namespace BelteTor
                     {
                         for (int j = 0; j < keys.Length; j++)
                         {
-                            TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.First(p => p.KeyId == keys[j]);
+                            TgTravelKeyParam param = TgTravelParam.TgTravelKeyParams.FirstOrDefault(p => p.KeyId == keys[j]);
                             if (param != null)
                             {
                                 param.TgFunctionIndex = TgKeyTravelFunctionIndex.NormalTrigger;

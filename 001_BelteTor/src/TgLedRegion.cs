@@ -81,8 +81,8 @@ namespace BelteTor
 
 
         /// <summary>
-        /// This table is keyed by HyLedEffectIndex codes, but some entries use bare numbers (2, 18,
-        /// 19) instead of members. Every key must be distinct after the cast to byte, because a
+        /// This table is keyed by HyLedEffectIndex codes, but some entries use bare numbers (2, 19)
+        /// instead of members. Every key must be distinct after the cast to byte, because a
         /// duplicate throws during type initialization and makes the whole class unusable. Several
         /// effects share one preview image, and "LED_Other" serves as a generic image.
         /// </summary>
@@ -102,7 +102,6 @@ namespace BelteTor
         { (byte) HyLedEffectIndex.SineCurve ,  "LED_Ripple"},
         { (byte) HyLedEffectIndex.SingleSine ,"LED_Other" },
         { (byte) HyLedEffectIndex.DoubleSine,  "LED_LightWave" },
-        { (byte) 18 ,"LED_Other"},
         { (byte) 19 , "LED_Other"},
         { (byte) HyLedEffectIndex.MovePane , "LED_WindowShades" },
         { (byte) HyLedEffectIndex.Raindrop, "LED_RainScene"  },
