@@ -531,8 +531,8 @@ namespace BelteTor
                                             btnParam.FunctionId == FunctionCode.TURBO_MACRO || 
                                             btnParam.FunctionId == FunctionCode.TURBO_KEYBOARD_KEY || 
                                             btnParam.FunctionId == FunctionCode.TURBO_MOUSE_KEY)? System.Windows.Visibility.Visible : System.Windows.Visibility.Hidden;
-            labelParam.ToolTipUnstorability = GetLanguageString(LangKey.Unstorable);
-            labelParam.ToolTipTurbo = GetLanguageString(LangKey.TurboMode);
+            labelParam.ToolTipUnstorability = GetLanguageString((int)LangKey.Unstorable);
+            labelParam.ToolTipTurbo = GetLanguageString((int)LangKey.TurboMode);
             labelParam.KeyId = btnParam.KeyId;
             labelParam.IsEnabled = btnParam.IsEnabled;
             labelParam.Content = btnParam.Name;
