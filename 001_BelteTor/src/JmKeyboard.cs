@@ -3526,7 +3526,8 @@ namespace BelteTor
 
             // Byte 0 at 0x2130 is the device effect index. It selects a 32-byte effect block: the
             // flag, speed and brightness are at 0x2160+32*n, and the color at 0x2164+32*n.
-            if (HidDevice.GetBuffer(0x2130, 0x2135, out tempVar))
+            rt = HidDevice.GetBuffer(0x2130, 0x2135, out tempVar);
+            if (rt)
             {
                 colorList.Clear();
                 byte[] val = new byte[4];
@@ -3580,7 +3581,7 @@ namespace BelteTor
                     speed = efk[1];
                     brightness = efk[2];
                 }
-                if (HidDevice.GetBuffer(i + tempVar[0] * 32, i + 3, out val))
+                if (HidDevice.GetBuffer(i + tempVar[0] * 32, i + tempVar[0] * 32 + 3, out val))
                 {
                     // Colors are read only for flag 7, which means a single fixed color.
                     if (flag == 7)
@@ -3589,7 +3590,7 @@ namespace BelteTor
                     }
                 }
             }
-            return false;
+            return rt;
         }
 
         public virtual Dictionary<int, int> DictHighSpeed

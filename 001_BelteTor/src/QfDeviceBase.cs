@@ -82,7 +82,7 @@ namespace BelteTor
             // Dongles and wired devices register the notification callback here. Wireless devices
             // that are not dongles skip this step, so this instance never receives their reports.
             if (this is IDongle)
-                HidDevice.InitHidUsbController(DeviceNotificationFunc);
+                HidDevice.InitHidUsbController(DeviceNotificationFunc, true);
             else if (!(this is IWireless))
             {
                 HidDevice.InitHidUsbController(DeviceNotificationFunc);
