@@ -6,13 +6,14 @@ namespace HidControl
 {
     /// <summary>
     /// Report exchange over an open HID handle (opened for overlapped I/O). A reader thread reads
-    /// every input report: while a command waits, the first report whose byte 7 (the function
-    /// code) matches the command's is its reply; every other report goes to the notification
-    /// action, unless the controller is paused. One command is in flight at a time.
+    /// every input report: while a command waits, the first report whose function-code byte
+    /// (byte 7 for Ld, another for a family that puts its command elsewhere) matches the
+    /// command's is its reply; every other report goes to the notification action, unless the
+    /// controller is paused. One command is in flight at a time.
     /// </summary>
     public class LdHidUsb
     {
-        private const int IDX_FUNC = 7;
+        private readonly int _funcIndex;
         private const int READ_TIMEOUT = 100;
 
         private readonly int _handle;
@@ -33,8 +34,10 @@ namespace HidControl
         /// <param name="reportSize">Size of every report sent and read.</param>
         /// <param name="notification">Receives the reports that answer no command.</param>
         /// <param name="waitTime">How long a command waits for its reply, in ms.</param>
-        public LdHidUsb(int handle, uint reportSize, Action<byte[]> notification, int waitTime)
+        /// <param name="funcIndex">The byte a reply shares with its command.</param>
+        public LdHidUsb(int handle, uint reportSize, Action<byte[]> notification, int waitTime, int funcIndex = 7)
         {
+            _funcIndex = funcIndex;
             _handle = handle;
             _reportSize = reportSize;
             _notification = notification;
@@ -87,7 +90,7 @@ namespace HidControl
             {
                 lock (_replyLock)
                 {
-                    _waitFunc = report[IDX_FUNC];
+                    _waitFunc = report[_funcIndex];
                     _reply = null;
                     _isWaiting = true;
                     _replyEvent.Reset();
@@ -132,7 +135,7 @@ namespace HidControl
         {
             lock (_replyLock)
             {
-                if (_isWaiting && report[IDX_FUNC] == _waitFunc)
+                if (_isWaiting && report[_funcIndex] == _waitFunc)
                 {
                     _reply = report;
                     _isWaiting = false;

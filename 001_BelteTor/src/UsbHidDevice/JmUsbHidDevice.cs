@@ -10,10 +10,10 @@ namespace UsbHidDevice
     /// HID protocol object of the Jm family (mice, keyboards and their dongles); the Qf family
     /// uses it as well. Reports go through HidControl.LdHidUsb, as LdUsbHidDevice does.
     ///
-    /// Report layout: byte 0 is the report id, byte 7 the command (0x80 set for a read), the
-    /// parameters follow from byte 8; bytes 1 to 6 stay 0. The command sits where LdUsbHidDevice
-    /// puts its function code, the byte by which LdHidUsb pairs a reply with its command, so a
-    /// reply carries the same command byte and its data from byte 8. Button, key and LED
+    /// Report layout, that of the receiver's own report below: byte 0 is the report id, byte 1
+    /// the command (0x80 set for a read), bytes 2 to 5 stay 0, the parameters follow from byte 6.
+    /// A reply carries the same command byte, by which LdHidUsb pairs it with its command, and
+    /// its data from byte 6. Button, key and LED
     /// settings live in the device memory, read and written through the MEMORY command with a
     /// 16-bit little-endian address; the callers give the map (keyboard keys at their table
     /// address, the Fn layer at +512, SOCD and turbo at +0x4000, the LED effect index at 0x2130
@@ -53,8 +53,8 @@ namespace UsbHidDevice
             LCD_INDEX = 0x15,
         }
         private const byte GET_CMD = 0x80;
-        private const int IDX_CMD = 7;
-        private const int IDX_PARAM = 8;
+        private const int IDX_CMD = 1;
+        private const int IDX_PARAM = 6;
         private const byte DEFAULT_REPORT_ID = 0x09;
         /// <summary>
         /// Report size used when the scan leaves ReportSize at 0.
@@ -130,12 +130,20 @@ namespace UsbHidDevice
         {
             _notification = action;
             _isDongle = isDongle;
-            _hidUsbControl = new LdHidUsb(Handle, ReportLength, action, WAIT_MS);
+            _hidUsbControl = new LdHidUsb(Handle, ReportLength, action, WAIT_MS, IDX_CMD);
         }
         public void Free()
         {
             if (_hidUsbControl == null) return;
             _hidUsbControl.Free();
+        }
+        /// <summary>
+        /// Stops the reader too: QfDeviceBase closes the handle without calling Free.
+        /// </summary>
+        public override void CloseDeviceHandle()
+        {
+            Free();
+            base.CloseDeviceHandle();
         }
         public bool IsHandleValid { get { return Handle > 0; } }
         /// <summary>
@@ -153,7 +161,7 @@ namespace UsbHidDevice
                 if (ret && _hidUsbControl != null)
                 {
                     _hidUsbControl.Free();
-                    _hidUsbControl = new LdHidUsb(Handle, ReportLength, _notification, WAIT_MS);
+                    _hidUsbControl = new LdHidUsb(Handle, ReportLength, _notification, WAIT_MS, IDX_CMD);
                 }
             }
             return ret;
@@ -192,7 +200,7 @@ namespace UsbHidDevice
             return SetCommand(ref report);
         }
         /// <summary>
-        /// Reads a setting: request goes to byte 8 onward, and so do the reply's values.
+        /// Reads a setting: request goes to byte 6 onward, and so do the reply's values.
         /// </summary>
         private bool GetValue(JmCommand cmd, out byte[] reply, params byte[] request)
         {
