@@ -16,42 +16,6 @@ namespace BelteTor
     public class TgMouse : TgDevice, IMouse
     {
         /// <summary>
-        /// Button texts by button id; ids 4/6 and 5/7 share the side-button texts and 32 to 39
-        /// have no name of their own.
-        /// </summary>
-        private ButtonIdString[] _standarButtonLanguageIds = new ButtonIdString[]
-        {
-            new ButtonIdString(0, (int)LangKey.Key_179),
-            new ButtonIdString(1, (int)LangKey.Key_283),
-            new ButtonIdString(2, (int)LangKey.Key_284),
-            new ButtonIdString(3, (int)LangKey.Key_285),
-            new ButtonIdString(4, (int)LangKey.Key_731),
-            new ButtonIdString(5, (int)LangKey.Key_730),
-            new ButtonIdString(6, (int)LangKey.Key_731),
-            new ButtonIdString(7, (int)LangKey.Key_730),
-            new ButtonIdString(8, (int)LangKey.Key_216),
-            new ButtonIdString(9, (int)LangKey.Key_215),
-            new ButtonIdString(10, (int)LangKey.Key_289),
-            new ButtonIdString(11, (int)LangKey.Key_290),
-            new ButtonIdString(12, (int)LangKey.Key_291),
-            new ButtonIdString(13, (int)LangKey.Key_292),
-            new ButtonIdString(14, (int)LangKey.Key_180),
-            new ButtonIdString(15, (int)LangKey.Key_221),
-            new ButtonIdString(16, (int)LangKey.Key_223),
-            new ButtonIdString(17, (int)LangKey.Key_224),
-            new ButtonIdString(18, (int)LangKey.Key_225),
-            new ButtonIdString(19, (int)LangKey.Key_226),
-            new ButtonIdString(32, (int)LangKey.Key_179),
-            new ButtonIdString(33, (int)LangKey.Key_179),
-            new ButtonIdString(34, (int)LangKey.Key_179),
-            new ButtonIdString(35, (int)LangKey.Key_179),
-            new ButtonIdString(36, (int)LangKey.Key_179),
-            new ButtonIdString(37, (int)LangKey.Key_179),
-            new ButtonIdString(38, (int)LangKey.Key_179),
-            new ButtonIdString(39, (int)LangKey.Key_179),
-        };
-
-        /// <summary>
         /// Where each button's label sits on the mouse picture; filled by InitButtonLabelPosition.
         /// </summary>
         protected ButtonLablePosition[] LabelPositions = new ButtonLablePosition[0];
@@ -95,19 +59,12 @@ namespace BelteTor
         #endregion
 
         #region Mouse::按键
+        /// <summary>
+        /// The mouse families' button names (MouseBase); button ids are bytes.
+        /// </summary>
         public virtual string GetKeyString(int keyId)
         {
-            // Unknown button ids get the Key_179 text.
-            LangKey langKey = LangKey.Key_179;
-            for (int i = 0; i < _standarButtonLanguageIds.Length; i++)
-            {
-                if (_standarButtonLanguageIds[i].KeyId == keyId)
-                {
-                    langKey = (LangKey)_standarButtonLanguageIds[i].LangId;
-                    break;
-                }
-            }
-            return Language.GetText(langKey);
+            return MouseBase.GetMouseButtonString((byte)keyId);
         }
 
         /// <summary>
