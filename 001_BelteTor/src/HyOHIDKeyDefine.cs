@@ -113,15 +113,20 @@ namespace BelteTor
         PARAM_LAYOUT_KEY_ID_FN = 0x01,
         PARAM_LAYOUT_KEY_ID_F1 = 0x3A,
         PARAM_LAYOUT_KEY_ID_F12 = 0x45,
-        PARAM_LAYOUT_KEY_ID_LEFT_CTRL = 0xE0,
-        PARAM_LAYOUT_KEY_ID_LEFT_ALT = 0xE2,
+        /// <summary>
+        /// The layout names LEFT_CTRL the key that shows Alt in Win mode and GUI in Mac mode and
+        /// swaps with LEFT_GUI in Mac mode (HyOHIDKeyboard.GetFunctionParam, SetAllConfigByProfile),
+        /// which HyKeyboard does with usage 226: so LEFT_CTRL is 0xE2 and LEFT_ALT the 0xE0 key.
+        /// </summary>
+        PARAM_LAYOUT_KEY_ID_LEFT_CTRL = 0xE2,
+        PARAM_LAYOUT_KEY_ID_LEFT_ALT = 0xE0,
         PARAM_LAYOUT_KEY_ID_LEFT_GUI = 0xE3,
         PARAM_LAYOUT_KEY_ID_RIGHT_CTRL = 0xE4,
         /// <summary>
-        /// The Mac names of the left GUI and left Alt usages.
+        /// The Mac names of the LEFT_CTRL key (Cmd in Mac mode) and the LEFT_GUI key (Option).
         /// </summary>
-        PARAM_LAYOUT_KEY_ID_CMD = 0xE3,
-        PARAM_LAYOUT_KEY_ID_LEFT_OPTION = 0xE2,
+        PARAM_LAYOUT_KEY_ID_CMD = 0xE2,
+        PARAM_LAYOUT_KEY_ID_LEFT_OPTION = 0xE3,
     }
 
     /// <summary>

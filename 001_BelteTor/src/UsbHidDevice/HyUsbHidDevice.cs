@@ -4,7 +4,6 @@ using ToolLibrary;
 using System.Windows.Media;
 using System.Collections.Generic;
 using Win32API;
-using static BelteTor.DeviceBase;
 
 namespace UsbHidDevice
 {
@@ -402,7 +401,7 @@ namespace UsbHidDevice
                             {
                                 // After a failed read, Report[1] is still the request's byte, so
                                 // the log shows what was sent rather than a reply.
-                                DebugString(string.Format("===> ReadFile Fail, Status=0x{0:X2}, Command Info: {1}\n",
+                                DebugEx.DebugString(string.Format("===> ReadFile Fail, Status=0x{0:X2}, Command Info: {1}\n",
                                                           Report[1], CommandInfo(0x00, cmd)));
                             }
                         }

@@ -1001,7 +1001,7 @@ namespace UsbHidDevice
                                 rerun = 0;
                                 _hyDevice.ReOpen();
                                 Thread.Sleep(500);
-                                DeviceBase.DebugString(string.Format("===> ReadFile Fail, CMD data=0x{0:X2}, 0x{1:X2}, Command Info: {2}\n", backup[3], backup[5], Thread.CurrentThread.ManagedThreadId));
+                                DebugEx.DebugString(string.Format("===> ReadFile Fail, CMD data=0x{0:X2}, 0x{1:X2}, Command Info: {2}\n", backup[3], backup[5], Thread.CurrentThread.ManagedThreadId));
                                 break;
                             }
 
@@ -1083,14 +1083,13 @@ namespace UsbHidDevice
             }
 
             /// <summary>
-            /// Reads one input report with no request. The read status is not checked, so Result
-            /// stays false.
+            /// Reads one input report with no request.
             /// </summary>
             public void CmdGet()
             {
                 uint cbData = 41;
                 byte[] cr = new byte[REPORT_SIZE];
-                var rv = UsbHidCtrl.ReadFileAsync(_hyDevice.Handle, cr, REPORT_SIZE, ref cbData);
+                Result = UsbHidCtrl.ReadFileAsync(_hyDevice.Handle, cr, REPORT_SIZE, ref cbData) == UsbHidCtrl.ReadWriteResult.OK;
                 Buffer.BlockCopy(cr, 0, Report, 0, (int)REPORT_SIZE);
             }
         }
@@ -2080,8 +2079,8 @@ namespace UsbHidDevice
         }
 
         /// <summary>
-        /// Reads the lock state from report byte 5, which is the echoed order ID position, not byte
-        /// 6 like the other order queries.
+        /// Reads the lock state from report byte 6, after the echoed order ID, like the other order
+        /// queries.
         /// </summary>
         public bool GetWinLockStatus(ref byte status)
         {
@@ -2089,7 +2088,7 @@ namespace UsbHidDevice
             bool rv = QueueOrder(OrderIndex.ORDER_QS_LOCKWIN, out readData);
             if (rv)
             {
-                status = readData[5];
+                status = readData[6];
             }
             return rv;
         }
@@ -3806,12 +3805,12 @@ namespace UsbHidDevice
 
         /// <summary>
         /// The reply holds twelve 32-bit little-endian values starting at report byte 6: six bottom
-        /// values followed by six top values. Example: bytes 10 27 00 00 read as 10000. Both
-        /// outputs are assigned the same array.
+        /// values followed by six top values. Example: bytes 10 27 00 00 read as 10000.
         /// </summary>
         public bool GetTravelAdjustData(ref int[] Bottom, ref int[] Top)
         {
-            Bottom = Top = new int[6];
+            Bottom = new int[6];
+            Top = new int[6];
             bool rv;
             byte[] readData;
             rv = QueueOrder(OrderIndex.ORDER_ADJ_STATUS, out readData);

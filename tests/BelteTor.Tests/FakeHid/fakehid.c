@@ -43,3 +43,6 @@ int32_t HidD_SetFeature(intptr_t handle, uint8_t *report, uint32_t length)
 { return transfer(SET_FEATURE, handle, report, length, 0); }
 int32_t HidD_GetFeature(intptr_t handle, uint8_t *report, uint32_t length)
 { return transfer(GET_FEATURE, handle, report, length, 0); }
+/* winmm.dll: the timer resolution calls around HighPrecisionTimer.Sleep. */
+uint32_t timeBeginPeriod(uint32_t period) { return 0; }
+uint32_t timeEndPeriod(uint32_t period) { return 0; }
