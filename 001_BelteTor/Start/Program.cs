@@ -8,7 +8,7 @@ namespace BelteTor.Start
 {
     /// <summary>
     /// The program's start: hands the product DLLs to the device layer, scans the HID bus, and for
-    /// each device found reads its profiles and lists it on the console.
+    /// each device found reads its hardware and its profiles and lists it on the console.
     /// </summary>
     internal static class Program
     {
@@ -33,9 +33,17 @@ namespace BelteTor.Start
 
             foreach (DeviceBase device in devices)
             {
-                device.CreateDataDirectory(Path.Combine(home, "Data"));
-                device.GetProfiles();
+                device.GetHardWare();
+                bool hasDataDirectory = device.CreateDataDirectory(Path.Combine(home, "Data"));
                 Console.WriteLine("{0}  VID {1:X4}  PID {2:X4}  firmware {3:X}", device.ProductName, device.Vid, device.Pid, device.FwVersion);
+                if (!hasDataDirectory)
+                {
+                    // No serial number was read, so the device has no profile or macro folder.
+                    Console.WriteLine("    no data folder: closed");
+                    device.CloseDevice();
+                    continue;
+                }
+                device.GetProfiles();
                 foreach (ProfileBase profile in device.ObscProfiles)
                 {
                     Console.WriteLine("    profile: {0}", profile.Name);
