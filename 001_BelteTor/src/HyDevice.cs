@@ -6,7 +6,7 @@ using System.Windows.Media.Imaging;
 
 namespace BelteTor
 {
-    public class HyDevice : HyDeviceBase, ILed
+    public class HyDevice : HyDeviceBase
     {
         private const int VA1 = 20;
         private const int VA2 = 150;

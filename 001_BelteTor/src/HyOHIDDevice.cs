@@ -15,7 +15,7 @@ namespace BelteTor
     /// ranges, which derived devices can override through the virtual members, and it turns
     /// lighting, key and profile changes into HID calls.
     /// </summary>
-    public class HyOHIDDevice : HyOHIDDeviceBase, ILed
+    public class HyOHIDDevice : HyOHIDDeviceBase
     {
         private BitmapImage _imgMask;
         private BitmapImage _imgLedOff;

@@ -7,7 +7,7 @@ using System.Windows.Media.Imaging;
 using LangLibrary;
 namespace BelteTor
 {
-    public class JmDevice : JmDeviceBase, ILed
+    public class JmDevice : JmDeviceBase
     {
         private List<TgLedRegion> _regionList = new List<TgLedRegion>();
 

@@ -11,7 +11,7 @@ using System.Windows;
 
 namespace BelteTor
 {
-    public class QfDevice : QfDeviceBase, ILed
+    public class QfDevice : QfDeviceBase
     {
         public VirtualLedEffectFrame VirtualLedEffectFrameFunc
         {

@@ -1,10 +1,10 @@
 namespace BelteTor
 {
     /// <summary>
-    /// TgDevice carries every member of ILedTg, so it is one: the effect code reaches it through
-    /// ILed and ILedTg.
+    /// TgDevice carries every member of ILedTg; a product class with LEDs declares ILed or ILedTg,
+    /// and the effect code reaches it through them.
     /// </summary>
-    public partial class TgDevice : TgDeviceBase, ILedTg
+    public partial class TgDevice : TgDeviceBase
     {
         /// <summary>
         /// Length of the collision light's trail (LedCollisionParam.RunLedIds).

@@ -318,7 +318,7 @@ namespace BelteTor
                         newLed.EffectList = effectList;
                         newLed.LedType = LedRegionType[i];
                         newLed.InitLedDynamicParam();
-                        LedInterface.SortLedEffect(this, i, ref newLed.EffectList);
+                        LedInterface.SortLedEffect((ILed)this, i, ref newLed.EffectList);
                         RegionList.Add(newLed);
                     }
                 }
