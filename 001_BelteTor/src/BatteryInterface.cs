@@ -1,8 +1,7 @@
 namespace BelteTor
 {
     /// <summary>
-    /// Battery helpers for the Tg family (TgKeyboard), whose HID class has the battery status
-    /// command.
+    /// Battery helpers for the families whose HID class has the battery status command.
     /// </summary>
     public static class BatteryInterface
     {
@@ -17,9 +16,14 @@ namespace BelteTor
             bool result = false;
             byte s = 0, curr = 0, max = 0, critical = 0;
             TgDeviceBase tgDevice = battery as TgDeviceBase;
+            HyOHIDDeviceBase hyOhidDevice = battery as HyOHIDDeviceBase;
             if (tgDevice != null && tgDevice.HidDevice != null)
             {
                 result = tgDevice.HidDevice.GetBatStatus(ref s, ref curr, ref max, ref critical);
+            }
+            else if (hyOhidDevice != null && hyOhidDevice.HidDevice != null)
+            {
+                result = hyOhidDevice.HidDevice.GetBatteryStatus(ref s, ref curr, ref max, ref critical);
             }
 
             if (result)
