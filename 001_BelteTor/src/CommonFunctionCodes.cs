@@ -1,24 +1,30 @@
+using BelteTor;
+
 namespace config
 {
     /// <summary>
     /// Function ids of the common (profile-on-disk) mice and keyboards, CommonMouse and
-    /// CommonKeyboard. MOUSE_LEFT_CLICK to MOUSE_SCROLL_RIGHT is a range: left, right, middle,
-    /// back and forward click, then scroll up, down, left and right.
+    /// CommonKeyboard, in the FunctionIndex numbering that their button parameters
+    /// (CommonMouseButtonParam, ButtonParam) and DeviceBase.CheckMacroFunction apply to the same
+    /// ids. MOUSE_LEFT_CLICK to MOUSE_SCROLL_RIGHT is the range of the mouse's click and scroll
+    /// functions, MouseButton to Wheel (the button or the direction is in Data). FunctionIndex has
+    /// no macro turbo: the four TURBO_ names take the four turbo functions that the twin
+    /// LdMouse.SetLabelParam marks.
     /// </summary>
     public static class FunctionCode
     {
-        public const byte FUNC_OFF = 0x00;
-        public const byte MOUSE_LEFT_CLICK = 0x01;
-        public const byte MOUSE_SCROLL_RIGHT = 0x09;
-        public const byte KEYBOARD = 0x10;
-        public const byte MACRO = 0x11;
-        public const byte PROFILE = 0x12;
-        public const byte SPECIAL = 0x13;
-        public const byte WHEEL = 0x14;
-        public const byte TURBO_CLICK = 0x20;
-        public const byte TURBO_KEYBOARD_KEY = 0x21;
-        public const byte TURBO_MACRO = 0x22;
-        public const byte TURBO_MOUSE_KEY = 0x23;
+        public const byte FUNC_OFF = (byte)FunctionIndex.Off;
+        public const byte MOUSE_LEFT_CLICK = (byte)FunctionIndex.MouseButton;
+        public const byte MOUSE_SCROLL_RIGHT = (byte)FunctionIndex.Wheel;
+        public const byte KEYBOARD = (byte)FunctionIndex.CombineKey;
+        public const byte MACRO = (byte)FunctionIndex.MacroType1;
+        public const byte PROFILE = (byte)FunctionIndex.ProfileN;
+        public const byte SPECIAL = (byte)FunctionIndex.SpecialFunction;
+        public const byte WHEEL = (byte)FunctionIndex.Wheel;
+        public const byte TURBO_CLICK = (byte)FunctionIndex.TurboButton;
+        public const byte TURBO_KEYBOARD_KEY = (byte)FunctionIndex.TurboKey;
+        public const byte TURBO_MACRO = (byte)FunctionIndex.TurboWheel;
+        public const byte TURBO_MOUSE_KEY = (byte)FunctionIndex.TurboCursor;
     }
 
     /// <summary>

@@ -136,8 +136,8 @@ namespace BelteTor
         SpecialFunction,
         /// <summary>
         /// The names the Ld family writes (LdDeviceBase.TogranButtonToLd) for the ids its reverse,
-        /// LdButtonToTogran, produces; they share the values above. AIMING has no reverse there
-        /// and takes DpiOTF1's value.
+        /// LdButtonToTogran, produces; they share the values above. AIMING has no reverse there;
+        /// its 20 is DpiStageCycleDown's value.
         /// </summary>
         NONE = 0,
         STANDARD_KEY = 1,
