@@ -756,7 +756,10 @@ namespace BelteTor
                     }
                     else if (hyOHID.GetSideLedEffce(profileId, ledParam.RegionId, ref effect, ref ledParam.Brightness))
                     {
-                        ledParam.ActiveEffect = HyOHIDDeviceBase.HySideLedEffectConvertToHyLedEffect(effect);
+                        // Strip LEDs number their effects as the V2 table the writes use.
+                        ledParam.ActiveEffect = hyOHID.IsStripLed
+                            ? HyOHIDDeviceBase.HyOHIDSideLedEffectConvertToHyLedEffectV2(effect)
+                            : HyOHIDDeviceBase.HySideLedEffectConvertToHyLedEffect(effect);
                     }
                 }
                 else
