@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Xml.Serialization;
 
@@ -45,6 +46,36 @@ namespace BelteTor
             IsMacMode = profile.IsMacMode;
             // Also copies KeyResponseTime.
             CopyKeyButtonParam(profile);
+            // The Mac-mode lists, when both profiles have them (the Hy keyboard profiles).
+            List<ProfileKeyButtonParam>[] source = MacButtonsParams(profile);
+            List<ProfileKeyButtonParam>[] target = MacButtonsParams(this);
+            if (source != null && target != null)
+            {
+                for (int i = 0; i < target.Length; i++)
+                {
+                    target[i].Clear();
+                    target[i].AddRange(ObjectOperator.Clone(source[i]));
+                }
+            }
+        }
+
+        /// <summary>
+        /// MacButtonsParam and MacFnButtonsParam of a Hy or HyOHID keyboard profile; null for a
+        /// profile without Mac-mode lists.
+        /// </summary>
+        private static List<ProfileKeyButtonParam>[] MacButtonsParams(ProfileBase profile)
+        {
+            HyKeyboardProfile hy = profile as HyKeyboardProfile;
+            if (hy != null)
+            {
+                return new[] { hy.MacButtonsParam, hy.MacFnButtonsParam };
+            }
+            HyOHIDKeyboardProfile hyOHID = profile as HyOHIDKeyboardProfile;
+            if (hyOHID != null)
+            {
+                return new[] { hyOHID.MacButtonsParam, hyOHID.MacFnButtonsParam };
+            }
+            return null;
         }
 
         public override void CopyFunctionParam(ProfileBase profile)
