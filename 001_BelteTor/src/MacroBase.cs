@@ -313,11 +313,12 @@ namespace BelteTor
         }
 
         /// <summary>
-        /// ButtonIndex of a button bit (8 is forward, 16 back), for the button's name.
+        /// ButtonIndex of a button bit (bit n is ButtonIndex n + 1: 8 is back, 16 forward), for the
+        /// button's name.
         /// </summary>
         private static readonly ButtonIndex[] s_bitButtons =
         {
-            ButtonIndex.LeftButton, ButtonIndex.RightButton, ButtonIndex.MiddleButton, ButtonIndex.ForwardL, ButtonIndex.BackwardL,
+            ButtonIndex.LeftButton, ButtonIndex.RightButton, ButtonIndex.MiddleButton, ButtonIndex.BackwardL, ButtonIndex.ForwardL,
         };
 
         /// <summary>
