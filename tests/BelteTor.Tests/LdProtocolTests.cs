@@ -234,6 +234,22 @@ namespace BelteTor.Tests {
             }
         }
 
+        [Fact]
+        public void RippleControlAndAngleSnappingSendTheirSwitchInByte9() {
+            using (var dev = new FakeHidDevice()) {
+                var hid = Open(dev);
+                try {
+                    Assert.True(hid.SetSensorRippleControl(0, 0, true));
+                    Assert.True(hid.SetSensorAngleSnapping(0, 0, false));
+                } finally {
+                    hid.Free();
+                }
+                Assert.Equal(2, dev.Written.Count);
+                Assert.Equal(new byte[] { 0x06, 7, 0x90, 0x05, 0x5a, 3, 0, 0xD6, 0x30, 1 }, Bytes(dev.Written[0], 0, 10));
+                Assert.Equal(new byte[] { 0xD4, 0x30, 0 }, Bytes(dev.Written[1], 7, 3));
+            }
+        }
+
         // ---- pairing, notifications and the reader ----
 
         [Fact]

@@ -471,12 +471,23 @@ namespace UsbHidDevice {
         }
 
         public bool SetSensorRippleControl(byte profileId, byte sensorId, bool on) {
-            return false;
-
+            Package package = new Package();
+            package.funcId = (byte)MS_FUNC.SET_RIPPLE_CTRL;
+            package.data_len = 3;
+            package.classId = (byte)ModeId;
+            package.ReportData = package.GetData();
+            package.ReportData[9] = (byte)(on == true ? 0x01 : 0x00);
+            return _hidUsbControl.SetCommand(ref package.ReportData);
         }
 
         public bool SetSensorAngleSnapping(byte profileId, byte sensorId, bool on) {
-            return false;
+            Package package = new Package();
+            package.funcId = (byte)MS_FUNC.SET_ANGLE_SNAPPING;
+            package.data_len = 3;
+            package.classId = (byte)ModeId;
+            package.ReportData = package.GetData();
+            package.ReportData[9] = (byte)(on == true ? 0x01 : 0x00);
+            return _hidUsbControl.SetCommand(ref package.ReportData);
         }
 
         public bool GetSensorMotionSync(byte profileId, byte sensorId, ref bool on) {
