@@ -1160,7 +1160,23 @@ namespace BelteTor
         }
         public bool GetReportRate(byte profileId, ref byte speed, ref byte rate)
         {
-            return false;
+            int usbSpeed = 0;
+            bool result = HidDevice.GetDevicePollingRate(profileId, speed, ref usbSpeed);
+            if (result)
+            {
+                // The rate goes back as its DictFullSpeed key, key 1 when none matches, as
+                // GetMemorryProfile reads it; speed is left as given.
+                rate = 1;
+                foreach (KeyValuePair<int, int> item in DictFullSpeed)
+                {
+                    if (item.Value == usbSpeed)
+                    {
+                        rate = (byte)item.Key;
+                        break;
+                    }
+                }
+            }
+            return result;
         }
         public bool SetSensorDpi(byte profileId, byte activeStage, List<int> dpiLlist, int dpiCount, bool isCustom = true)
         {
