@@ -290,6 +290,7 @@ namespace BelteTor
                     // The device returns two values per stage, so the stage count is half the list
                     // length. Example: 10 values give 5 stages.
                     profile.DpiParam.LevelCount = listDpi.Count / 2;
+                    profile.DpiParam.CopyDpiList(listDpi);
                     int usbSpeed = 0;
                     blResult = HidDevice.GetDevicePollingRate(profileId, 0, ref usbSpeed);
                     if (blResult)
@@ -386,6 +387,7 @@ namespace BelteTor
                     // The device returns two values per stage, so the stage count is half the list
                     // length. Example: 10 values give 5 stages.
                     profile.DpiParam.LevelCount = listDpi.Count / 2;
+                    profile.DpiParam.CopyDpiList(listDpi);
                     int usbSpeed = 0;
                     blResult = HidDevice.GetDevicePollingRate(profileId, 0, ref usbSpeed);
                     if (blResult)
