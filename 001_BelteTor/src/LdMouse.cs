@@ -290,6 +290,7 @@ namespace BelteTor
                     // The device returns two values per stage, so the stage count is half the list
                     // length. Example: 10 values give 5 stages.
                     profile.DpiParam.LevelCount = listDpi.Count / 2;
+                    profile.DpiParam.CopyDpiList(listDpi);
                     int usbSpeed = 0;
                     blResult = HidDevice.GetDevicePollingRate(profileId, 0, ref usbSpeed);
                     if (blResult)
@@ -386,6 +387,7 @@ namespace BelteTor
                     // The device returns two values per stage, so the stage count is half the list
                     // length. Example: 10 values give 5 stages.
                     profile.DpiParam.LevelCount = listDpi.Count / 2;
+                    profile.DpiParam.CopyDpiList(listDpi);
                     int usbSpeed = 0;
                     blResult = HidDevice.GetDevicePollingRate(profileId, 0, ref usbSpeed);
                     if (blResult)
@@ -1160,7 +1162,23 @@ namespace BelteTor
         }
         public bool GetReportRate(byte profileId, ref byte speed, ref byte rate)
         {
-            return false;
+            int usbSpeed = 0;
+            bool result = HidDevice.GetDevicePollingRate(profileId, speed, ref usbSpeed);
+            if (result)
+            {
+                // The rate goes back as its DictFullSpeed key, key 1 when none matches, as
+                // GetMemorryProfile reads it; speed is left as given.
+                rate = 1;
+                foreach (KeyValuePair<int, int> item in DictFullSpeed)
+                {
+                    if (item.Value == usbSpeed)
+                    {
+                        rate = (byte)item.Key;
+                        break;
+                    }
+                }
+            }
+            return result;
         }
         public bool SetSensorDpi(byte profileId, byte activeStage, List<int> dpiLlist, int dpiCount, bool isCustom = true)
         {
