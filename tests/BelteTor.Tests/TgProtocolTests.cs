@@ -119,11 +119,11 @@ namespace BelteTor.Tests {
         // ---- device ----
 
         [Fact]
-        public void FirmwareVersionComesFromReplyBytes6And7() {
+        public void FirmwareVersionIsReadAsThreeBytesOfTheDeviceClass() {
             using (var dev = new FakeHidDevice()) {
                 dev.Reply = req => {
                     byte[] rsp = Status(req, READY);
-                    rsp[6] = 1; rsp[7] = 0x23;
+                    rsp[7] = 1; rsp[8] = 0x02; rsp[9] = 0x35;
                     return rsp;
                 };
                 var hid = Open();
@@ -133,8 +133,8 @@ namespace BelteTor.Tests {
                 } finally {
                     hid.Free();
                 }
-                Assert.Equal(new byte[] { 1, 0x23 }, ver.Take(2));
-                Assert.Equal(0x08, dev.Written[0][0]);
+                Assert.Equal(new byte[] { 1, 0x02, 0x35 }, ver.Take(3));
+                Assert.Equal(new byte[] { 3, 0, 0x80 }, dev.Written[0].Skip(2).Take(3));
             }
         }
 

@@ -584,26 +584,27 @@ namespace UsbHidDevice
 
         public bool GetFirmwareVer(ref byte[] ver)
         {
-            _pkt = new byte[REPORT_SIZE];
-
-            _pkt[0] = 0x08;
-            _pkt[1] = 0x12;
-
-            // This is computed after the header bytes are set, because the checksum covers every
-            // byte that precedes it.
-            _pkt[REPORT_SIZE - 1] = CheckSum(_pkt);
-
-            var res = CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0);
-
-            if (res)
+            //Clear packet buffer.
+            for (int j = 0; j < REPORT_SIZE; j++)
             {
-                // The version comes from reply bytes 6 and 7. This request does not use the class
-                // and id header.
-                ver[0] = _pkt[6];
-                ver[1] = _pkt[7];
+                _pkt[j] = 0;
             }
 
-            return res;
+            _pkt[1] = this._selTargetDev;
+            _pkt[2] = 3;
+            _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
+            _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_FW_VER | GET_CMD);
+
+            // Three BCD bytes from the payload start.
+            if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0) && (_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    ver[i] = _pkt[7 + i];
+                }
+                return true;
+            }
+            return false;
         }
 
         public bool GetHardwareVer(ref byte[] ver)
