@@ -1198,11 +1198,11 @@ namespace BelteTor
                     {
                         if (this is IKeyboard)
                         {
-                            result = HidDevice.SetKeyAssign(this.sel_profile, (byte)item.KeyId, this.sel_fn_layer, (byte)item.FunctionId, item.Data, item.Data.Length);
+                            result = HidDevice.SetKeyAssign(this.sel_profile, (byte)item.KeyId, 0, (byte)item.FunctionId, item.Data, item.Data.Length);
                         }
                         else if (this is IMouse)
                         {
-                            result = HidDevice.SetButtonAssign(this.sel_profile, (byte)item.KeyId, this.sel_fn_layer, (byte)item.FunctionId, item.Data, item.Data.Length);
+                            result = HidDevice.SetButtonAssign(this.sel_profile, (byte)item.KeyId, 0, (byte)item.FunctionId, item.Data, item.Data.Length);
                         }
                         param[index].FunctionId = item.FunctionId;
                         param[index].KeyId = item.KeyId;
@@ -1216,10 +1216,17 @@ namespace BelteTor
                 index = 0;
                 foreach (ProfileKeyButtonParam item in ProfileDefalut.FnButtonsParam)
                 {
-                    // Fn-layer defaults are restored in memory only. No HID command is sent for
-                    // them here.
+                    // Fn-layer keys that differ from the default are sent on layer 1.
                     if (!item.Compare(fnParam[index]))
                     {
+                        if (this is IKeyboard)
+                        {
+                            result = HidDevice.SetKeyAssign(this.sel_profile, (byte)item.KeyId, 1, (byte)item.FunctionId, item.Data, item.Data.Length);
+                        }
+                        else if (this is IMouse)
+                        {
+                            result = HidDevice.SetButtonAssign(this.sel_profile, (byte)item.KeyId, 1, (byte)item.FunctionId, item.Data, item.Data.Length);
+                        }
                         fnParam[index].FunctionId = item.FunctionId;
                         fnParam[index].KeyId = item.KeyId;
                         fnParam[index].Context = string.Format("{0}", item.Context); ;
@@ -1265,11 +1272,11 @@ namespace BelteTor
                     {
                         if (this is IKeyboard)
                         {
-                            result = HidDevice.SetKeyAssign(this.sel_profile, (byte)item.KeyId, this.sel_fn_layer, (byte)item.FunctionId, item.Data, item.Data.Length);
+                            result = HidDevice.SetKeyAssign(this.sel_profile, (byte)item.KeyId, 0, (byte)item.FunctionId, item.Data, item.Data.Length);
                         }
                         else if (this is IMouse)
                         {
-                            result = HidDevice.SetButtonAssign(this.sel_profile, (byte)item.KeyId, this.sel_fn_layer, (byte)item.FunctionId, item.Data, item.Data.Length);
+                            result = HidDevice.SetButtonAssign(this.sel_profile, (byte)item.KeyId, 0, (byte)item.FunctionId, item.Data, item.Data.Length);
                         }
 
                         param[index].FunctionId = item.FunctionId;
@@ -1286,6 +1293,14 @@ namespace BelteTor
                 {
                     if (!item.Compare(fnParam[index]))
                     {
+                        if (this is IKeyboard)
+                        {
+                            result = HidDevice.SetKeyAssign(this.sel_profile, (byte)item.KeyId, 1, (byte)item.FunctionId, item.Data, item.Data.Length);
+                        }
+                        else if (this is IMouse)
+                        {
+                            result = HidDevice.SetButtonAssign(this.sel_profile, (byte)item.KeyId, 1, (byte)item.FunctionId, item.Data, item.Data.Length);
+                        }
                         fnParam[index].FunctionId = item.FunctionId;
                         fnParam[index].KeyId = item.KeyId;
                         fnParam[index].Context = string.Format("{0}", item.Context);
