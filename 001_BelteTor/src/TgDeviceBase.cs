@@ -2446,8 +2446,8 @@ namespace BelteTor
                             }
                             else
                             {
-                                byte RtTravel = (byte)((this as IMultiTrigger).TriggerTravel[0] / (0.01));
-                                byte[] RtTravels = new byte[] { RtTravel };
+                                ushort RtTravel = (ushort)((this as IMultiTrigger).TriggerTravel[0] / (0.01));
+                                ushort[] RtTravels = new ushort[] { RtTravel };
                                 result = HidDevice.SetSingleTrigger(keys, RtTravels);
                             }
 
@@ -3458,12 +3458,12 @@ namespace BelteTor
             }
             else if (this is ITgTravelV2)
             {
-                byte RtTravel = (byte)((this as IMultiTrigger).TriggerTravel[0] / (0.01));
+                ushort RtTravel = (ushort)((this as IMultiTrigger).TriggerTravel[0] / (0.01));
                 result = this.SetMultiKeySingleFunction(keyIDs, RtTravel);
             }
             else if (this is ITgTravelV3)
             {
-                byte RtTravel = (byte)((this as IMultiTrigger).TriggerTravel[0] / (0.005));
+                ushort RtTravel = (ushort)((this as IMultiTrigger).TriggerTravel[0] / (0.005));
                 result = this.SetMultiKeySingleFunction(keyIDs, RtTravel);
             }
         }
