@@ -2905,9 +2905,7 @@ namespace BelteTor
 				{
 					rtCheckIds.Add(param.KeyId);
 					dtTravels.Add((Int16)(param.PressTravel | (param.ReleaseTravel << 8)));
-					// Release travel fills both the press byte and the release byte of the RT
-					// word. Init trigger goes in the low byte.
-					rtTravels.Add(param.InitTrigger | (param.ReleaseTravel << 8) | (param.ReleaseTravel << 16));
+					rtTravels.Add(param.InitTrigger | (param.PressTravel << 8) | (param.ReleaseTravel << 16));
 				}
 			}
 			// Firmware with RT trigger V2 takes 3-byte RT words in batches of MAX_WRITE_RT. Other
