@@ -1142,11 +1142,11 @@ namespace BelteTor
                 {
                     code = (short)HyDeviceBase.HID_MOUSE_BT_MIDDLE;
                 }
-                else if (data[0] == 5)
+                else if (data[0] == 4)
                 {
                     code = (short)HyDeviceBase.HID_MOUSE_BT_BACK;
                 }
-                else if (data[0] == 4)
+                else if (data[0] == 5)
                 {
                     code = (short)HyDeviceBase.HID_MOUSE_BT_FORWARD;
                 }

@@ -1434,14 +1434,11 @@ namespace BelteTor
 				}
 				else if (data[0] == (int)HyOHIDKeyWorkModeCode.HY_OHID_MODE_MOUSE_FORWARD)
 				{
-					// FORWARD maps to BT_BACK and BACK maps to BT_FORWARD, while KeyCodeToKeyData
-					// maps each one to its own name. A round trip therefore swaps the two side
-					// buttons.
-					value = (Int16)HyOHIDDeviceBase.HID_MOUSE_BT_BACK;
+					value = (Int16)HyOHIDDeviceBase.HID_MOUSE_BT_FORWARD;
 				}
 				else if (data[0] == (int)HyOHIDKeyWorkModeCode.HY_OHID_MODE_MOUSE_BACK)
 				{
-					value = (Int16)HyOHIDDeviceBase.HID_MOUSE_BT_FORWARD;
+					value = (Int16)HyOHIDDeviceBase.HID_MOUSE_BT_BACK;
 				}
 			}
 			else if (functionId == (int)HyOHIDKeyWorkMode.HY_OHID_KEY)
