@@ -1322,7 +1322,8 @@ namespace BelteTor
         /// <summary>
         /// Reads the delay event that follows a key or mouse event. 0x0A carries a 1-byte delay,
         /// 0x0B carries 2 bytes, 0x0C carries 3 bytes, and 0x0D takes 200. With no delay event the
-        /// value is 10. id is moved past both events, and pos always grows by 4.
+        /// value is 10. id is moved past both events, and pos always grows by 4. A delay is held
+        /// within the 12 bits GetComboData packs (at most 0xFFF).
         /// </summary>
         private short CheckMacroDelay(short newData, byte[] orgData, ref int pos, ref int id)
         {
@@ -1338,16 +1339,14 @@ namespace BelteTor
                 else if (orgData[id + 2] == 0x0B)
                 {
                     int delayTemp = ((orgData[id + 3] << 8) | orgData[id + 4]);
-                    // The two bytes are combined with OR rather than shifted, so the result never
-                    // exceeds 255. Example: 0x0102 gives 0x02 | 0x01 = 0x03.
-                    newData = (short)(((byte)(delayTemp & 0xFF)) | ((byte)((delayTemp >> 8) & 0xFF)));
+                    newData = (short)Math.Min(delayTemp, 0xFFF);
                     pos += 4;
                     id = id + 5;
                 }
                 else if (orgData[id + 2] == 0x0C)
                 {
-                    int delayTemp = ((orgData[id + 3] << 8) | orgData[id + 4] << 8 | (orgData[id + 5]));
-                    newData = (short)(((byte)(delayTemp & 0xFF)) | ((byte)((delayTemp >> 8) & 0xFF)));
+                    int delayTemp = ((orgData[id + 3] << 16) | orgData[id + 4] << 8 | (orgData[id + 5]));
+                    newData = (short)Math.Min(delayTemp, 0xFFF);
                     pos += 4;
                     id = id + 6;
                 }

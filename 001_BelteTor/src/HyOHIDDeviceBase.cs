@@ -1979,7 +1979,8 @@ namespace BelteTor
                 // The byte after an event selects its delay form: 10 is a one-byte delay, 11 a
                 // two-byte big-endian delay, 12 a three-byte delay, and 13 is a fixed 200.
                 // Anything else falls back to 10 and consumes only the event itself. pos always
-                // advances by one four-byte output unit.
+                // advances by one four-byte output unit. A delay is held within the 14 bits
+                // GetComboDataOHID packs (at most 0x3FFF).
                 if (orgData[id + 2] == 10)
                 {
                     newData = orgData[id + 3];
@@ -1989,15 +1990,13 @@ namespace BelteTor
                 else if (orgData[id + 2] == 11)
                 {
                     // Example: bytes 0x01 0x2C give a delay of 300.
-                    newData = (short)((orgData[id + 3] << 8) | (orgData[id + 4]));
+                    newData = (short)Math.Min((orgData[id + 3] << 8) | (orgData[id + 4]), 0x3FFF);
                     pos += 4;
                     id += 5;
                 }
                 else if (orgData[id + 2] == 12)
                 {
-                    // The first two bytes are both shifted by 8 and the result is cut to a short,
-                    // so large three-byte values do not survive intact.
-                    newData = (short)((orgData[id + 3] << 8) | (orgData[id + 4] << 8) | (orgData[id + 5]));
+                    newData = (short)Math.Min((orgData[id + 3] << 16) | (orgData[id + 4] << 8) | (orgData[id + 5]), 0x3FFF);
                     pos += 4;
                     id += 6;
                 }
