@@ -319,6 +319,16 @@ namespace BelteTor.Tests {
         }
 
         [Fact]
+        public void LiveKeyTestIsTheKeyDataReportCommandWithSwitchAndDelay() {
+            using (var dev = new FakeHidDevice()) {
+                dev.Reply = Answer(rsp => { });
+                Assert.True(Open().SetKeyMonitor(1, 20));
+                Assert.Equal(new byte[] { 2, 0x9A }, dev.Written[0].Skip(2).Take(2));
+                Assert.Equal(new byte[] { 1, 20 }, dev.Written[0].Skip(5).Take(2));
+            }
+        }
+
+        [Fact]
         public void LedEffectIsReadIntoHyLedParam() {
             using (var dev = new FakeHidDevice()) {
                 dev.Reply = Answer(rsp => {

@@ -2094,12 +2094,11 @@ namespace UsbHidDevice
         }
 
         /// <summary>
-        /// Sends open and delay directly as the order payload, so open occupies the order ID
-        /// position.
+        /// Switches the key data report (live key test) on or off, with its delay.
         /// </summary>
         public bool SetKeyMonitor(byte open, byte delay)
         {
-            InitCmd(CmdWrite((byte)CommandIndex.CMD_ORDER));
+            InitCmd(CmdWrite((byte)CommandIndex.CMD_KEY_DATA_REPORT));
 
             _package.Data = new byte[2];
             _package.Data[0] = open;
