@@ -1964,8 +1964,9 @@ namespace UsbHidDevice
         }
 
         /// <summary>
-        /// Sends the same colour in chunks of up to 14 keys, with a 5 ms delay between requests,
-        /// and stops at the first failure. An empty key array sends nothing and returns false.
+        /// Sends the same colour in chunks of up to 12 keys (12 × 5 = 60 payload bytes), with a
+        /// 5 ms delay between requests, and stops at the first failure. An empty key array sends
+        /// nothing and returns false.
         /// </summary>
         public bool SetAllKeysOneColor(byte profileId, byte ledId, byte[] key, System.Windows.Media.Color color)
         {
@@ -1975,7 +1976,7 @@ namespace UsbHidDevice
             int idx = 0;
             while (idx < total)
             {
-                int cnt = total - idx >= 14 ? 14 : total - idx;
+                int cnt = total - idx >= MAX_RT_KEY ? MAX_RT_KEY : total - idx;
                 byte[] keyNew = new byte[cnt];
                 System.Buffer.BlockCopy(key, idx, keyNew, 0, cnt);
                 result = SetKeyOneColor(profileId, ledId, keyNew, color);
