@@ -1434,14 +1434,11 @@ namespace BelteTor
 				}
 				else if (data[0] == (int)HyOHIDKeyWorkModeCode.HY_OHID_MODE_MOUSE_FORWARD)
 				{
-					// FORWARD maps to BT_BACK and BACK maps to BT_FORWARD, while KeyCodeToKeyData
-					// maps each one to its own name. A round trip therefore swaps the two side
-					// buttons.
-					value = (Int16)HyOHIDDeviceBase.HID_MOUSE_BT_BACK;
+					value = (Int16)HyOHIDDeviceBase.HID_MOUSE_BT_FORWARD;
 				}
 				else if (data[0] == (int)HyOHIDKeyWorkModeCode.HY_OHID_MODE_MOUSE_BACK)
 				{
-					value = (Int16)HyOHIDDeviceBase.HID_MOUSE_BT_FORWARD;
+					value = (Int16)HyOHIDDeviceBase.HID_MOUSE_BT_BACK;
 				}
 			}
 			else if (functionId == (int)HyOHIDKeyWorkMode.HY_OHID_KEY)
@@ -2905,9 +2902,7 @@ namespace BelteTor
 				{
 					rtCheckIds.Add(param.KeyId);
 					dtTravels.Add((Int16)(param.PressTravel | (param.ReleaseTravel << 8)));
-					// Release travel fills both the press byte and the release byte of the RT
-					// word. Init trigger goes in the low byte.
-					rtTravels.Add(param.InitTrigger | (param.ReleaseTravel << 8) | (param.ReleaseTravel << 16));
+					rtTravels.Add(param.InitTrigger | (param.PressTravel << 8) | (param.ReleaseTravel << 16));
 				}
 			}
 			// Firmware with RT trigger V2 takes 3-byte RT words in batches of MAX_WRITE_RT. Other
