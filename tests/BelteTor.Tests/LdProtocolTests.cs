@@ -256,6 +256,23 @@ namespace BelteTor.Tests {
         }
 
         [Fact]
+        public void ReportThatCompletesTheReadAsItTimesOutIsHandedOn() {
+            using (var dev = new FakeHidDevice()) {
+                byte[] dpiChanged = new byte[62];
+                dpiChanged[0] = 0x06; dpiChanged[7] = 0xC5;
+                var notified = new BlockingCollection<byte[]>();
+                var hid = Open(dev, notification: notified.Add);
+                try {
+                    dev.Late.Add(dpiChanged);
+                    Assert.True(notified.TryTake(out byte[] report, 2000));
+                    Assert.Equal(dpiChanged, report);
+                } finally {
+                    hid.Free();
+                }
+            }
+        }
+
+        [Fact]
         public void PauseDropsNotificationsUntilResumed() {
             using (var dev = new FakeHidDevice()) {
                 var notified = new BlockingCollection<byte[]>();

@@ -11,7 +11,7 @@ namespace BelteTor.Tests {
     /// </summary>
     public sealed class FakeHidDevice : IDisposable {
         public const int Handle = 0x100;
-        private const int WRITE = 0, READ = 1, SET_FEATURE = 2, GET_FEATURE = 3;
+        private const int WRITE = 0, READ = 1, SET_FEATURE = 2, GET_FEATURE = 3, LATE = 4;
 
         private delegate int TransferFn(int kind, IntPtr handle, IntPtr buffer, uint size, out uint done);
 
@@ -27,6 +27,8 @@ namespace BelteTor.Tests {
         /// <summary>The report read back for a written one; null answers nothing.</summary>
         public Func<byte[], byte[]> Reply = report => null;
         public readonly BlockingCollection<byte[]> Input = new BlockingCollection<byte[]>();
+        /// <summary>Reports that arrive only as a pending read times out and is cancelled.</summary>
+        public readonly BlockingCollection<byte[]> Late = new BlockingCollection<byte[]>();
 
         public FakeHidDevice() {
             lock (s_lock) {
@@ -58,7 +60,8 @@ namespace BelteTor.Tests {
                     return 1;
                 case READ:
                 case GET_FEATURE:
-                    if (!dev.Input.TryTake(out report, kind == READ ? 20 : 0)) return 0;
+                case LATE:
+                    if (!(kind == LATE ? dev.Late : dev.Input).TryTake(out report, kind == READ ? 20 : 0)) return 0;
                     Marshal.Copy(report, 0, buffer, (int)Math.Min(size, (uint)report.Length));
                     done = size;
                     return 1;
