@@ -48,6 +48,28 @@ namespace BelteTor.Tests {
         }
 
         [Fact]
+        public void RepliesAreReadInReportsOfTheInputReportLength() {
+            using (var dev = new FakeHidDevice()) {
+                dev.Reply = req => {
+                    byte[] rsp = new byte[64];
+                    Array.Copy(req, rsp, req.Length);
+                    rsp[10] = 0xE8; rsp[11] = 0x03;
+                    return rsp;
+                };
+                var hid = new LdUsbHidDevice { Handle = FakeHidDevice.Handle, InputReportLength = 64 };
+                hid.InitHidUsbController(report => { });
+                int rate = 0;
+                try {
+                    Assert.True(hid.GetDevicePollingRate(0, 0, ref rate));
+                } finally {
+                    hid.Free();
+                }
+                Assert.Equal(1000, rate);
+                Assert.Equal(62, dev.Written.Single().Length);
+            }
+        }
+
+        [Fact]
         public void WirelessPollingRateGoesWithClassZero() {
             using (var dev = new FakeHidDevice()) {
                 var hid = Open(dev, mode: LdUsbHidDevice.DeviceReportModeID.Wireless);

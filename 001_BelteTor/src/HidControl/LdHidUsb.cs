@@ -18,6 +18,7 @@ namespace HidControl
 
         private readonly int _handle;
         private readonly uint _reportSize;
+        private readonly uint _inputSize;
         private readonly int _waitTime;
         private readonly object _commandLock = new object();
         private readonly object _replyLock = new object();
@@ -31,15 +32,17 @@ namespace HidControl
         private byte[] _reply;
 
         /// <param name="handle">Open handle of the collection.</param>
-        /// <param name="reportSize">Size of every report sent and read.</param>
+        /// <param name="reportSize">Size of every report sent.</param>
         /// <param name="notification">Receives the reports that answer no command.</param>
         /// <param name="waitTime">How long a command waits for its reply, in ms.</param>
         /// <param name="funcIndex">The byte a reply shares with its command.</param>
-        public LdHidUsb(int handle, uint reportSize, Action<byte[]> notification, int waitTime, int funcIndex = 7)
+        /// <param name="inputSize">Size of every report read, the collection's input report length (0: reportSize).</param>
+        public LdHidUsb(int handle, uint reportSize, Action<byte[]> notification, int waitTime, int funcIndex = 7, uint inputSize = 0)
         {
             _funcIndex = funcIndex;
             _handle = handle;
             _reportSize = reportSize;
+            _inputSize = (inputSize > 0) ? inputSize : reportSize;
             _notification = notification;
             _waitTime = waitTime;
             _isRunning = true;
@@ -116,9 +119,9 @@ namespace HidControl
         {
             while (_isRunning)
             {
-                byte[] buffer = new byte[_reportSize];
+                byte[] buffer = new byte[_inputSize];
                 uint read = 0;
-                UsbHidCtrl.ReadWriteResult rv = UsbHidCtrl.ReadFileAsync(_handle, buffer, _reportSize, ref read, READ_TIMEOUT);
+                UsbHidCtrl.ReadWriteResult rv = UsbHidCtrl.ReadFileAsync(_handle, buffer, _inputSize, ref read, READ_TIMEOUT);
                 if (rv == UsbHidCtrl.ReadWriteResult.OK)
                 {
                     Dispatch(buffer);

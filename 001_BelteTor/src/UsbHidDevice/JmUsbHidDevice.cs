@@ -109,6 +109,7 @@ namespace UsbHidDevice
             Usage = hidDevice.Usage;
             UsagePage = hidDevice.UsagePage;
             ReportSize = hidDevice.ReportSize;
+            InputReportLength = hidDevice.InputReportLength;
             ReportId = hidDevice.ReportId;
             Paths = new List<string>(hidDevice.Paths);
             phNames = new List<string>(hidDevice.phNames);
@@ -130,7 +131,7 @@ namespace UsbHidDevice
         {
             _notification = action;
             _isDongle = isDongle;
-            _hidUsbControl = new LdHidUsb(Handle, ReportLength, action, WAIT_MS, IDX_CMD);
+            _hidUsbControl = new LdHidUsb(Handle, ReportLength, action, WAIT_MS, IDX_CMD, InputReportLength);
         }
         public void Free()
         {
@@ -161,7 +162,7 @@ namespace UsbHidDevice
                 if (ret && _hidUsbControl != null)
                 {
                     _hidUsbControl.Free();
-                    _hidUsbControl = new LdHidUsb(Handle, ReportLength, _notification, WAIT_MS, IDX_CMD);
+                    _hidUsbControl = new LdHidUsb(Handle, ReportLength, _notification, WAIT_MS, IDX_CMD, InputReportLength);
                 }
             }
             return ret;

@@ -45,7 +45,7 @@ namespace UsbHidDevice {
         public void InitHidUsbController(Action<Byte[]>action) {
             // The controller is built from the current Handle, so the handle must be opened before
             // this call; 500 is passed as the controller's wait value.
-            _hidUsbControl = new LdHidUsb(Handle,REPORT_SIZE,action,500);
+            _hidUsbControl = new LdHidUsb(Handle,REPORT_SIZE,action,500,7,InputReportLength);
         }
         public void SetNotificationAction(Action<Byte[]> action) {
             if (_hidUsbControl == null) return;

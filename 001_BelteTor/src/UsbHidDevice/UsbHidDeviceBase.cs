@@ -47,6 +47,10 @@ namespace UsbHidDevice
         public ushort Usage { get; set; }
         public ushort UsagePage { get; set; }
         public ushort ReportSize { get; set; }
+        /// <summary>
+        /// InputReportByteLength of the collection: the size every read must have.
+        /// </summary>
+        public ushort InputReportLength { get; set; }
         public int ReportId { get; set; }
         public string Manufacturer { get; set; }
         public string ProductName { get; set; }
@@ -268,6 +272,7 @@ namespace UsbHidDevice
             hidObject.Usage = hid.Usage;
             hidObject.UsagePage = hid.UsagePage;
             hidObject.ReportSize = (hid.OutputReportLength > 0) ? hid.OutputReportLength : hid.FeatureReportLength;
+            hidObject.InputReportLength = hid.InputReportLength;
             hidObject.Manufacturer = hid.Manufacturer;
             hidObject.ProductName = hid.Product;
             hidObject.FilePath = hid.Path;

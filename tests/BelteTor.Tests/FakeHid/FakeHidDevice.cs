@@ -61,7 +61,8 @@ namespace BelteTor.Tests {
                 case READ:
                 case GET_FEATURE:
                 case LATE:
-                    if (!(kind == LATE ? dev.Late : dev.Input).TryTake(out report, kind == READ ? 20 : 0)) return 0;
+                    // A buffer shorter than the report fails, as on Windows (shorter than InputReportByteLength).
+                    if (!(kind == LATE ? dev.Late : dev.Input).TryTake(out report, kind == READ ? 20 : 0) || report.Length > size) return 0;
                     Marshal.Copy(report, 0, buffer, (int)Math.Min(size, (uint)report.Length));
                     done = size;
                     return 1;
