@@ -11,8 +11,8 @@ namespace UsbHidDevice
     /// <summary>
     /// One HID device as the protocol classes see it: its identity, the collection it talks
     /// through (FilePath, opened into Handle, -1 when closed) and the paths of every collection
-    /// under the same parent (Paths, phNames). The statics find the devices on the bus, group
-    /// their collections by parent, open the collection each family talks through and build the
+    /// of the same USB device (Paths, phNames). The statics find the devices on the bus, group
+    /// their collections by USB device, open the collection each family talks through and build the
     /// product objects. Paths are kept in upper case, as the collection checks ("COL05") and the
     /// dongle path comparisons expect. Handles are opened for overlapped I/O, except the
     /// feature-report dongle collection of the OHID family, which is reopened without it.
@@ -59,7 +59,8 @@ namespace UsbHidDevice
         /// </summary>
         public string FilePath { get; set; }
         /// <summary>
-        /// Device ID of the parent node that the collections of this device share.
+        /// Device ID of the USB device that the collections of this device share (for a composite
+        /// device, the parent of its interface nodes).
         /// </summary>
         public string ParentPath { get; set; }
         /// <summary>
@@ -242,7 +243,7 @@ namespace UsbHidDevice
         }
 
         /// <summary>
-        /// The HID collections on the bus, grouped by parent node: one group per device.
+        /// The HID collections on the bus, grouped by USB device: one group per device.
         /// </summary>
         private static List<List<UsbHidCtrl.HidInterface>> GetDeviceGroups()
         {
