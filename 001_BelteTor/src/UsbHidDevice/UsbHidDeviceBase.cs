@@ -300,10 +300,10 @@ namespace UsbHidDevice
 
         /// <summary>
         /// Builds the protocol object of the type's family and opens the collection it uses:
-        /// Tg: the vendor-defined collection carrying feature and output reports; Hy/HyOHID: the 0xFFA0
+        /// Tg: the vendor-defined collection carrying feature reports; Hy/HyOHID: the 0xFFA0
         /// collection (0xFF00 in DFU mode, and the consumer collection for the OHID dongle, which
         /// talks in feature reports); Ld: 0xFF13; Jm: COL05 of the COL05/COL06 pair
-        /// (JmDeviceInfo); Qf: the vendor-defined collection it writes and reads (QfDeviceInfo).
+        /// (JmDeviceInfo); Qf: the vendor-defined collection it writes and reads.
         /// Other types (CommonDevice) get a plain object that opens nothing.
         /// </summary>
         private static UsbHidDeviceBase CreateHidObject(Type type, List<UsbHidCtrl.HidInterface> group, out UsbHidCtrl.HidInterface hid)
@@ -314,10 +314,11 @@ namespace UsbHidDevice
 
             if (typeof(TgDeviceBase).IsAssignableFrom(type))
             {
-                // Its commands go out as feature reports (TgHidUsb) or output reports, so a
-                // collection carrying both comes first.
-                hid = group.Where(h => h.UsagePage >= 0xFF00 && (h.FeatureReportLength > 0 || h.OutputReportLength > 0))
-                           .OrderByDescending(h => (h.FeatureReportLength > 0 ? 1 : 0) + (h.OutputReportLength > 0 ? 1 : 0))
+                // Its commands go out as feature reports (TgHidUsb), before that as output
+                // reports, so a collection with feature reports is needed and one carrying both
+                // comes first.
+                hid = group.Where(h => h.UsagePage >= 0xFF00 && h.FeatureReportLength > 0)
+                           .OrderByDescending(h => h.OutputReportLength > 0 ? 1 : 0)
                            .FirstOrDefault();
                 hidObject = new TgUsbHidDevice();
             }
@@ -349,7 +350,9 @@ namespace UsbHidDevice
             }
             else if (typeof(LdDeviceBase).IsAssignableFrom(type))
             {
-                hid = FindCollection(group, LdUsbHidDevice.USAGE_PAGE, LdUsbHidDevice.USAGE);
+                // It writes output reports (LdHidUsb).
+                hid = group.FirstOrDefault(h => h.UsagePage == LdUsbHidDevice.USAGE_PAGE && h.Usage == LdUsbHidDevice.USAGE &&
+                                                h.OutputReportLength > 0);
                 hidObject = new LdUsbHidDevice();
             }
             else if (typeof(JmDeviceBase).IsAssignableFrom(type))
@@ -361,23 +364,10 @@ namespace UsbHidDevice
             }
             else if (typeof(QfDeviceBase).IsAssignableFrom(type))
             {
-                hid = group.FirstOrDefault(h => h.UsagePage >= 0xFF00 && h.InputReportLength > 0 &&
-                                                (h.OutputReportLength > 0 || h.FeatureReportLength > 0));
-                if (hid == null)
-                {
-                    return null;
-                }
-                // One collection carries both directions, so it is the read and the write handle.
-                QfDeviceInfo info = new QfDeviceInfo(parent);
-                int handle = Open(hid.Path, flags);
-                info.HandleWrite = info.HandleRead = (handle == -1) ? 0 : handle;
-                if (!info.Check())
-                {
-                    return null;
-                }
+                // One collection carries both directions: it writes output reports (LdHidUsb)
+                // and reads the replies.
+                hid = group.FirstOrDefault(h => h.UsagePage >= 0xFF00 && h.InputReportLength > 0 && h.OutputReportLength > 0);
                 hidObject = new JmUsbHidDevice();
-                hidObject.Handle = handle;
-                return hidObject;
             }
             else
             {
