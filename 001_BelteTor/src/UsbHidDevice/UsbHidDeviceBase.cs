@@ -206,15 +206,16 @@ namespace UsbHidDevice
         }
 
         /// <summary>
-        /// Replaces devices with the devices whose collection is still on the bus. Closing the
-        /// removed ones is left to the caller.
+        /// Closes the devices whose collection is gone from the bus and replaces devices with the
+        /// others.
         /// </summary>
         public static void DeviceRemove(ref ObservableCollection<DeviceBase> devices)
         {
             HashSet<string> present = new HashSet<string>(UsbHidCtrl.GetHidInterfaces().Select(h => h.Path),
                                                           StringComparer.OrdinalIgnoreCase);
-            devices = new ObservableCollection<DeviceBase>(
-                devices.Where(d => string.IsNullOrEmpty(d.DevicePath) || present.Contains(d.DevicePath)));
+            List<DeviceBase> gone = devices.Where(d => !string.IsNullOrEmpty(d.DevicePath) && !present.Contains(d.DevicePath)).ToList();
+            gone.ForEach(d => d.CloseDevice());
+            devices = new ObservableCollection<DeviceBase>(devices.Except(gone));
         }
 
         /// <summary>
