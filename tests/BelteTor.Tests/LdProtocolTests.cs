@@ -172,6 +172,25 @@ namespace BelteTor.Tests {
         }
 
         [Fact]
+        public void MacroContinuationsWaitForNoReplyAndTheirAnswersAreNotHandedOn() {
+            using (var dev = new FakeHidDevice()) {
+                var notified = new BlockingCollection<byte[]>();
+                var hid = Open(dev, notification: notified.Add);
+                // A continuation is answered by a report that shares no byte 7 with it.
+                dev.Reply = req => req[3] == 0x05 ? (byte[])req.Clone() : new byte[62];
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                try {
+                    Assert.True(hid.SetButtonAssignMacro(0, 4, Enumerable.Range(0, 120).Select(i => (byte)(i + 1)).ToArray()));
+                    Assert.True(watch.ElapsedMilliseconds < 900);
+                    Assert.False(notified.TryTake(out byte[] report, 500));
+                } finally {
+                    hid.Free();
+                }
+                Assert.Equal(3, dev.Written.Count);
+            }
+        }
+
+        [Fact]
         public void ShortMacroGoesInOneReport() {
             using (var dev = new FakeHidDevice()) {
                 var hid = Open(dev);

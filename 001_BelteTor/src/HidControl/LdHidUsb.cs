@@ -8,8 +8,9 @@ namespace HidControl
     /// Report exchange over an open HID handle (opened for overlapped I/O). A reader thread reads
     /// every input report: while a command waits, the first report whose function-code byte
     /// (byte 7 for Ld, another for a family that puts its command elsewhere) matches the
-    /// command's is its reply; every other report goes to the notification action, unless the
-    /// controller is paused. One command is in flight at a time.
+    /// command's is its reply; a report sent without waiting takes the next other report as its
+    /// answer; every other report goes to the notification action, unless the controller is
+    /// paused. One command is in flight at a time.
     /// </summary>
     public class LdHidUsb
     {
@@ -30,6 +31,7 @@ namespace HidControl
         private bool _isWaiting;
         private byte _waitFunc;
         private byte[] _reply;
+        private int _unanswered;
 
         /// <param name="handle">Open handle of the collection.</param>
         /// <param name="reportSize">Size of every report sent.</param>
@@ -115,6 +117,28 @@ namespace HidControl
             }
         }
 
+        /// <summary>
+        /// Sends report without waiting for a reply; the next report that answers no command is
+        /// taken as its answer and dropped, not handed on. False when the write fails.
+        /// </summary>
+        public bool SetCommandOnly(byte[] report)
+        {
+            if (!_isRunning)
+            {
+                return false;
+            }
+
+            lock (_commandLock)
+            {
+                lock (_replyLock)
+                {
+                    _unanswered++;
+                }
+                uint written = 0;
+                return UsbHidCtrl.WriteFileAsync(_handle, report, _reportSize, ref written, _waitTime);
+            }
+        }
+
         private void ReadLoop()
         {
             while (_isRunning)
@@ -143,6 +167,11 @@ namespace HidControl
                     _reply = report;
                     _isWaiting = false;
                     _replyEvent.Set();
+                    return;
+                }
+                if (_unanswered > 0)
+                {
+                    _unanswered--;
                     return;
                 }
             }

@@ -341,7 +341,8 @@ namespace UsbHidDevice {
                         package.ReportData[1] = (byte)left;
                         package.ReportData[2] = (byte)ModeId;
                         Buffer.BlockCopy(data, i, package.ReportData, 3, left);
-                        _hidUsbControl.SetCommand(ref package.ReportData);
+                        // Its byte 7 is payload, which no reply echoes: it waits for none.
+                        _hidUsbControl.SetCommandOnly(package.ReportData);
                         i += left;
                     }
                     state++;
