@@ -124,11 +124,11 @@ namespace BelteTor
         {
             if (HidDevice != null)
             {
-                HidDevice.Free();
-                // Only a device that is not wireless closes its handle, since a wireless device
-                // shares the HID controller it did not open.
+                // Only a device that is not wireless frees its controller and closes its handle,
+                // since a wireless device shares the HID controller it did not open.
                 if (!IsWirelessDevice)
                 {
+                    HidDevice.Free();
                     HidDevice.CloseDeviceHandle();
                 }
             }

@@ -341,6 +341,23 @@ namespace BelteTor.Tests {
         }
 
         [Fact]
+        public void ReOpenOnAWirelessCopyLeavesTheSharedControllerToTheDongle() {
+            using (var dev = new FakeHidDevice()) {
+                dev.Reply = req => (byte[])req.Clone();
+                var dongle = Open(dev, isDongle: true);
+                // JmDongle.ScanDevice: each wireless device gets a copy of the dongle's object.
+                var copy = new JmUsbHidDevice(dongle) { Pid = 0x1234 };
+                try {
+                    copy.ReOpen();
+                    Assert.True(dongle.SetProfileActive(1));
+                } finally {
+                    copy.Free();
+                    dongle.Free();
+                }
+            }
+        }
+
+        [Fact]
         public void CheckSumIs0x55MinusTheSumOfAllButTheLastByte() {
             // A fixed key-data table of JmDeviceBase, with its stored checksum.
             Assert.Equal(0xcb, JmUsbHidDevice.CheckSum(new byte[] { 0x02, 0x82, 0xe2, 0x00, 0x42, 0xe2, 0x00, 0x00 }));

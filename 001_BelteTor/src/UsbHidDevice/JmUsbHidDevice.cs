@@ -76,6 +76,7 @@ namespace UsbHidDevice
         private LdHidUsb _hidUsbControl;
         private Action<byte[]> _notification;
         private bool _isDongle;
+        private bool _isCopy;
         private byte _devType;
 
         /// <summary>
@@ -118,6 +119,7 @@ namespace UsbHidDevice
             _hidUsbControl = hidDevice._hidUsbControl;
             _notification = hidDevice._notification;
             _isDongle = hidDevice._isDongle;
+            _isCopy = true;
         }
         #endregion
 
@@ -148,12 +150,13 @@ namespace UsbHidDevice
         }
         public bool IsHandleValid { get { return Handle > 0; } }
         /// <summary>
-        /// Opens the path again and rebuilds the controller on the new handle.
+        /// Opens the path again and rebuilds the controller on the new handle. A copy neither
+        /// frees nor replaces the controller it shares: only the object it was copied from does.
         /// </summary>
         public bool ReOpen()
         {
             bool ret = false;
-            if (Handle > 0)
+            if (Handle > 0 && !_isCopy)
             {
                 Win32API.UsbHidCtrl.CloseHandle(Handle);
                 Handle = Win32API.UsbHidCtrl.CreateFile(FilePath, 0xC0000000, 0x03,
