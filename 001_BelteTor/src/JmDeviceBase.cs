@@ -61,7 +61,9 @@ namespace BelteTor
 		public Action<ushort, ushort> DeviceNotificationAction;
 		public void DeviceNotification(byte[] data)
 		{
-			if(this is JmDongle)
+			// Only the receiver's link-lost report (0x09, EEPROM_DEVICE_LIST 3, byte 6 = 0) removes
+			// the connected devices; late replies and link-up reports come here too.
+			if(this is JmDongle && data[0] == 0x09 && data[1] == 0x03 && data[6] == 0)
 			{
 				JmDongle dongle =(JmDongle)this;
 				if(dongle.WirelessDeviceChangedNotifycation!=null)
