@@ -46,25 +46,24 @@ namespace BelteTor.Tests {
         // ---- device ----
 
         [Fact]
-        public void FirmwareVersionsOfDeviceAndReceiverComeHighByteFirst() {
+        public void FirmwareVersionIsAskedWithTheReport8FrameAndComesHighByteFirst() {
             using (var dev = new FakeHidDevice()) {
                 dev.Reply = req => {
                     byte[] rsp = (byte[])req.Clone();
-                    rsp[6] = req[6] == 0 ? (byte)0x01 : (byte)0x02; rsp[7] = 0x23;
+                    rsp[6] = 0x01; rsp[7] = 0x23;
                     return rsp;
                 };
                 var hid = Open(dev);
-                byte[] ver = new byte[2], dongleVer = new byte[2];
+                byte[] ver = new byte[2];
                 try {
                     Assert.True(hid.GetFirmwareVer(ref ver));
-                    Assert.True(hid.GetDongleFirmwareVer(ref dongleVer));
                 } finally {
                     hid.Free();
                 }
                 Assert.Equal(new byte[] { 0x01, 0x23 }, ver);
-                Assert.Equal(new byte[] { 0x02, 0x23 }, dongleVer);
-                Assert.Equal(0x09, dev.Written[0][0]);
-                Assert.Equal(0x81, dev.Written[0][1]);
+                // Report 0x08, 0x12 in byte 1, 0x55 - 0x1A in the last byte of the 17-byte frame.
+                Assert.Equal(new byte[] { 0x08, 0x12, 0x00 }, dev.Written[0].Take(3));
+                Assert.Equal(0x3B, dev.Written[0][16]);
             }
         }
 

@@ -20,9 +20,9 @@ namespace UsbHidDevice
     /// with 32-byte effect blocks from 0x2160, the report rate at 0x24C0; mouse button records at
     /// 0x60 + 4 * (key - 1)). The memory is that of the active profile.
     ///
-    /// Only report id 0x09 and DEVICE_LIST (3) are shown by the code: the receiver's own report
-    /// that QfDeviceBase handles is report 0x09 with EEPROM_DEVICE_LIST (3) in byte 1 and the
-    /// connection state in byte 6. No code shows the other command ids: they are numbered in
+    /// Beside the firmware frame (GetFirmwareVer), only report id 0x09 and DEVICE_LIST (3) are
+    /// shown by the code: the receiver's own report that QfDeviceBase handles is report 0x09
+    /// with EEPROM_DEVICE_LIST (3) in byte 1 and the connection state in byte 6. No code shows the other command ids: they are numbered in
     /// order here.
     /// </summary>
     public class JmUsbHidDevice : UsbHidDeviceBase
@@ -30,7 +30,6 @@ namespace UsbHidDevice
         #region 参数
         private enum JmCommand : byte
         {
-            FIRMWARE_VERSION = 0x01,
             DEVICE_INFO = 0x02,
             DEVICE_LIST = 0x03,
             PROFILE = 0x04,
@@ -61,6 +60,7 @@ namespace UsbHidDevice
         /// </summary>
         public static readonly uint REPORT_SIZE = 64;
         private const int WAIT_MS = 500;
+        private const int FRAME_SIZE = 17;
 
         private const int LED_EFFECT_ADDRESS = 0x2130;
         private const int LED_BLOCK_ADDRESS = 0x2160;
@@ -234,25 +234,31 @@ namespace UsbHidDevice
         #endregion
 
         #region 设备
+        /// <summary>
+        /// The one Jm frame the first version of this code shows: report 0x08, 0x12 in byte 1 and
+        /// the checksum in the last byte of a 17-byte report. The version comes in reply bytes 6
+        /// and 7, high byte first.
+        /// </summary>
         public bool GetFirmwareVer(ref byte[] ver)
         {
-            return GetVersion(0, ref ver);
-        }
-        public bool GetDongleFirmwareVer(ref byte[] ver)
-        {
-            return GetVersion(1, ref ver);
-        }
-        /// <summary>
-        /// target 0 is the device, 1 the receiver. The version comes high byte first.
-        /// </summary>
-        private bool GetVersion(byte target, ref byte[] ver)
-        {
-            bool ret = GetValue(JmCommand.FIRMWARE_VERSION, out byte[] reply, target);
+            byte[] report = new byte[ReportLength];
+            report[0] = 0x08;
+            report[IDX_CMD] = 0x12;
+            report[FRAME_SIZE - 1] = CheckSum(report, 0, FRAME_SIZE);
+            bool ret = SetCommand(ref report);
             if (ret)
             {
-                Buffer.BlockCopy(reply, IDX_PARAM, ver, 0, Math.Min(ver.Length, reply.Length - IDX_PARAM));
+                ver[0] = report[6];
+                ver[1] = report[7];
             }
             return ret;
+        }
+        /// <summary>
+        /// The receiver answers the same frame on its own collection.
+        /// </summary>
+        public bool GetDongleFirmwareVer(ref byte[] ver)
+        {
+            return GetFirmwareVer(ref ver);
         }
         public bool GetDeviceInfo(ref byte cid, ref byte mid, ref byte type)
         {
