@@ -68,6 +68,33 @@ namespace BelteTor.Tests {
         }
 
         [Fact]
+        public void EachReportGoesOnTheCollectionItsLengthFitsAndIsAnsweredThere() {
+            using (var dev42 = new FakeHidDevice())
+            using (var dev17 = new FakeHidDevice(FakeHidDevice.Handle + 1)) {
+                dev42.Reply = req => (byte[])req.Clone();
+                dev17.Reply = req => {
+                    byte[] rsp = (byte[])req.Clone();
+                    rsp[6] = 0x01; rsp[7] = 0x23;
+                    return rsp;
+                };
+                // The scan opens both collections of the COL05/COL06 pair, known by their output lengths.
+                var info = new JmDeviceInfo("") { Handle17 = FakeHidDevice.Handle + 1, InputReportLength_17 = 17 };
+                var hid = new JmUsbHidDevice { Handle = FakeHidDevice.Handle, ReportSize = 42, DeviceInfo = info };
+                hid.InitHidUsbController(r => { });
+                byte[] ver = new byte[2];
+                try {
+                    Assert.True(hid.GetFirmwareVer(ref ver));
+                    Assert.True(hid.WriteLCDPrepare(1, 0, 320, 240, 0x012345, 100, 4));
+                } finally {
+                    hid.Free();
+                }
+                Assert.Equal(new byte[] { 0x01, 0x23 }, ver);
+                Assert.Equal(17, dev17.Written.Single().Length);
+                Assert.Equal(0x13, dev42.Written.Single()[1]);
+            }
+        }
+
+        [Fact]
         public void DeviceInfoGivesCidMidAndType() {
             using (var dev = new FakeHidDevice()) {
                 dev.Reply = req => {

@@ -8,6 +8,10 @@ namespace UsbHidDevice {
         public int Handle17;
         public int Handle42;
         public int FeatureReportLength;
+        /// <summary>
+        /// Input report length of the FilePath_17 collection, the size of its reads.
+        /// </summary>
+        public int InputReportLength_17;
         public string FilePath_17;
         public string FilePath_42;
         public List<String> DevicePath = new List<String>();

@@ -74,10 +74,17 @@ namespace UsbHidDevice
         private static readonly byte[] KEYBOARD_EFFECTS = new byte[] { 5, 26, 29, 3, 4, 2, 21, 25, 8, 9, 1, 151 };
 
         private LdHidUsb _hidUsbControl;
+        private LdHidUsb _hidUsbControl17;
         private Action<byte[]> _notification;
         private bool _isDongle;
         private bool _isCopy;
         private byte _devType;
+
+        /// <summary>
+        /// The COL05/COL06 pair of a Jm device, null for the one collection of Qf: Handle42 is
+        /// Handle, Handle17 takes the reports of the 17-byte frame.
+        /// </summary>
+        public JmDeviceInfo DeviceInfo;
 
         /// <summary>
         /// Screen attributes of an LCD keyboard.
@@ -116,7 +123,9 @@ namespace UsbHidDevice
             phNames = new List<string>(hidDevice.phNames);
             ParentPath = hidDevice.ParentPath;
             FilePath = hidDevice.FilePath;
+            DeviceInfo = hidDevice.DeviceInfo;
             _hidUsbControl = hidDevice._hidUsbControl;
+            _hidUsbControl17 = hidDevice._hidUsbControl17;
             _notification = hidDevice._notification;
             _isDongle = hidDevice._isDongle;
             _isCopy = true;
@@ -134,9 +143,14 @@ namespace UsbHidDevice
             _notification = action;
             _isDongle = isDongle;
             _hidUsbControl = new LdHidUsb(Handle, ReportLength, action, WAIT_MS, IDX_CMD, InputReportLength);
+            if (DeviceInfo != null && DeviceInfo.Handle17 > 0)
+            {
+                _hidUsbControl17 = new LdHidUsb(DeviceInfo.Handle17, FRAME_SIZE, action, WAIT_MS, IDX_CMD, (uint)DeviceInfo.InputReportLength_17);
+            }
         }
         public void Free()
         {
+            if (_hidUsbControl17 != null) _hidUsbControl17.Free();
             if (_hidUsbControl == null) return;
             _hidUsbControl.Free();
         }
@@ -146,26 +160,38 @@ namespace UsbHidDevice
         public override void CloseDeviceHandle()
         {
             Free();
+            if (DeviceInfo != null)
+            {
+                if (DeviceInfo.Handle17 > 0) Win32API.UsbHidCtrl.CloseHandle(DeviceInfo.Handle17);
+                DeviceInfo.Handle17 = DeviceInfo.Handle42 = -1;
+            }
             base.CloseDeviceHandle();
         }
         public bool IsHandleValid { get { return Handle > 0; } }
         /// <summary>
-        /// Opens the path again and rebuilds the controller on the new handle. A copy neither
-        /// frees nor replaces the controller it shares: only the object it was copied from does.
+        /// Opens the path (and the pair's other collection) again and rebuilds the controllers on
+        /// the new handles. A copy neither frees nor replaces the controller it shares: only the
+        /// object it was copied from does.
         /// </summary>
         public bool ReOpen()
         {
             bool ret = false;
             if (Handle > 0 && !_isCopy)
             {
-                Win32API.UsbHidCtrl.CloseHandle(Handle);
+                bool isStarted = _hidUsbControl != null;
+                CloseDeviceHandle();
                 Handle = Win32API.UsbHidCtrl.CreateFile(FilePath, 0xC0000000, 0x03,
                         IntPtr.Zero, 0x03, 0x40000000, IntPtr.Zero);
-                ret = Handle != -1;
-                if (ret && _hidUsbControl != null)
+                if (DeviceInfo != null)
                 {
-                    _hidUsbControl.Free();
-                    _hidUsbControl = new LdHidUsb(Handle, ReportLength, _notification, WAIT_MS, IDX_CMD, InputReportLength);
+                    DeviceInfo.Handle42 = Handle;
+                    DeviceInfo.Handle17 = Win32API.UsbHidCtrl.CreateFile(DeviceInfo.FilePath_17, 0xC0000000, 0x03,
+                        IntPtr.Zero, 0x03, 0x40000000, IntPtr.Zero);
+                }
+                ret = Handle != -1;
+                if (ret && isStarted)
+                {
+                    InitHidUsbController(_notification, _isDongle);
                 }
             }
             return ret;
@@ -190,12 +216,14 @@ namespace UsbHidDevice
             return report;
         }
         /// <summary>
-        /// Sends the report; the reply comes back in it.
+        /// Sends the report on the collection whose output length it has (a 17-byte frame on
+        /// Handle17 when the device has one); the reply comes back in it from there.
         /// </summary>
         private bool SetCommand(ref byte[] report)
         {
-            if (_hidUsbControl == null) return false;
-            return _hidUsbControl.SetCommand(ref report);
+            LdHidUsb control = (_hidUsbControl17 != null && report.Length == FRAME_SIZE) ? _hidUsbControl17 : _hidUsbControl;
+            if (control == null) return false;
+            return control.SetCommand(ref report);
         }
         private bool SetValue(JmCommand cmd, params byte[] values)
         {
@@ -241,7 +269,7 @@ namespace UsbHidDevice
         /// </summary>
         public bool GetFirmwareVer(ref byte[] ver)
         {
-            byte[] report = new byte[ReportLength];
+            byte[] report = new byte[(_hidUsbControl17 != null) ? FRAME_SIZE : ReportLength];
             report[0] = 0x08;
             report[IDX_CMD] = 0x12;
             report[FRAME_SIZE - 1] = CheckSum(report, 0, FRAME_SIZE);

@@ -303,7 +303,7 @@ namespace UsbHidDevice
         /// Builds the protocol object of the type's family and opens the collection it uses:
         /// Tg: the vendor-defined collection carrying feature reports; Hy/HyOHID: the 0xFFA0
         /// collection (0xFF00 in DFU mode, and the consumer collection for the OHID dongle, which
-        /// talks in feature reports); Ld: 0xFF13; Jm: COL05 of the COL05/COL06 pair
+        /// talks in feature reports); Ld: 0xFF13; Jm: both collections of the COL05/COL06 pair
         /// (JmDeviceInfo); Qf: the vendor-defined collection it writes and reads.
         /// Other types (CommonDevice) get a plain object that opens nothing.
         /// </summary>
@@ -360,8 +360,28 @@ namespace UsbHidDevice
             {
                 JmDeviceInfo info = new JmDeviceInfo(parent);
                 info.DevicePath.AddRange(group.Select(h => h.Path));
-                hid = info.Check() ? group.First(h => h.Path.Contains("COL05")) : null;
-                hidObject = new JmUsbHidDevice();
+                // Both collections of the pair write output reports (LdHidUsb) and are known by
+                // their lengths: the shorter takes the 17-byte frame, the longer (Handle) the others.
+                List<UsbHidCtrl.HidInterface> pair = group.Where(h => h.OutputReportLength > 0 &&
+                                                                      (h.Path.Contains("COL05") || h.Path.Contains("COL06")))
+                                                          .OrderBy(h => h.OutputReportLength).ToList();
+                hid = (info.Check() && pair.Count > 1) ? pair.Last() : null;
+                if (hid == null)
+                {
+                    return null;
+                }
+                info.FilePath_17 = pair[0].Path;
+                info.FilePath_42 = hid.Path;
+                info.InputReportLength_17 = pair[0].InputReportLength;
+                info.Handle17 = Open(info.FilePath_17, flags);
+                info.Handle42 = Open(info.FilePath_42, flags);
+                JmUsbHidDevice jm = new JmUsbHidDevice { DeviceInfo = info, Handle = info.Handle42 };
+                if (info.Handle17 == -1 || info.Handle42 == -1)
+                {
+                    jm.CloseDeviceHandle();
+                    return null;
+                }
+                return jm;
             }
             else if (typeof(QfDeviceBase).IsAssignableFrom(type))
             {

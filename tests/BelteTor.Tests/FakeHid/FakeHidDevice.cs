@@ -19,7 +19,7 @@ namespace BelteTor.Tests {
         private static extern void fakehid_register(TransferFn fn);
 
         private static readonly object s_lock = new object();
-        private static FakeHidDevice s_current;
+        private static readonly List<FakeHidDevice> s_devices = new List<FakeHidDevice>();
         private static readonly TransferFn s_transfer = Transfer;
 
         /// <summary>Every report written (output or feature), in order.</summary>
@@ -30,23 +30,28 @@ namespace BelteTor.Tests {
         /// <summary>Reports that arrive only as a pending read times out and is cancelled.</summary>
         public readonly BlockingCollection<byte[]> Late = new BlockingCollection<byte[]>();
 
-        public FakeHidDevice() {
+        private readonly int _handle;
+
+        /// <param name="handle">The handle it answers on: another collection has another one.</param>
+        public FakeHidDevice(int handle = Handle) {
             lock (s_lock) {
                 fakehid_register(s_transfer);
-                s_current = this;
+                _handle = handle;
+                s_devices.Add(this);
             }
         }
 
         public void Dispose() {
             lock (s_lock) {
-                if (s_current == this) s_current = null;
+                s_devices.Remove(this);
             }
         }
 
         private static int Transfer(int kind, IntPtr handle, IntPtr buffer, uint size, out uint done) {
             done = 0;
-            FakeHidDevice dev = s_current;
-            if (dev == null || handle.ToInt64() != Handle) return 0;
+            FakeHidDevice dev;
+            lock (s_lock) dev = s_devices.FindLast(d => d._handle == handle.ToInt64());
+            if (dev == null) return 0;
             byte[] report;
             switch (kind) {
                 case WRITE:
