@@ -241,17 +241,21 @@ namespace BelteTor.Tests {
         // ---- LED and LCD ----
 
         [Fact]
-        public void KeyboardEffectWritesItsBlockColourAndIndex() {
+        public void EffectOfAnyDeviceTypeWritesTheBlockColourAndIndexOfItsTableEntry() {
             using (var dev = new FakeHidDevice()) {
                 var device = new JmMemory();
                 dev.Reply = device.Reply;
-                var hid = Open(dev, devType: 1);
+                // Type 0: mice, and QfDeviceBase, which never sets one.
+                var hid = Open(dev, devType: 0);
                 try {
                     // Effect 26 is device index 1 (the table JmKeyboard.GetLedEffect reads back).
                     Assert.True(hid.SetLedEffect(0, 0, 26, 0x64, 7, 2, new List<byte> { 0xFF, 0x80, 0x00 }));
+                    // 27 has no index: as a block index it would land on the report rate (0x24C0).
+                    Assert.False(hid.SetLedEffect(0, 0, 27, 0x64, 7, 2, null));
                 } finally {
                     hid.Free();
                 }
+                Assert.Equal(0, device.Memory[0x24C0]);
                 // flag, speed, brightness, 0x55 - their sum.
                 Assert.Equal(new byte[] { 7, 2, 0x64, 0xE8 }, device.Memory.Skip(0x2160 + 32).Take(4));
                 Assert.Equal(new byte[] { 0xFF, 0x80, 0x00 }, device.Memory.Skip(0x2164 + 32).Take(3));

@@ -197,7 +197,7 @@ namespace UsbHidDevice
             return ret;
         }
         /// <summary>
-        /// 0 for a mouse, 1 for a keyboard. Keyboards number their LED effects by the table of
+        /// 0 for a mouse, 1 for a keyboard. Every type numbers its LED effects by the table of
         /// KEYBOARD_EFFECTS.
         /// </summary>
         public void SetDevType(byte devType)
@@ -466,19 +466,15 @@ namespace UsbHidDevice
         #region 灯光
         /// <summary>
         /// Writes the effect block (flag, speed, brightness, checksum), the colours after it and
-        /// then the effect index, so the device switches to a complete effect. A keyboard effect
-        /// id is turned into its device index; an id without one is refused.
+        /// then the effect index, so the device switches to a complete effect. The effect id of
+        /// any device type is turned into its device index; an id without one is refused.
         /// </summary>
         public bool SetLedEffect(byte profileId, byte regionId, byte effectId, byte brightness, byte flag, byte speed, List<byte> colorList)
         {
-            int index = effectId;
-            if (_devType == 1)
+            int index = Array.IndexOf(KEYBOARD_EFFECTS, effectId);
+            if (index < 0)
             {
-                index = Array.IndexOf(KEYBOARD_EFFECTS, effectId);
-                if (index < 0)
-                {
-                    return false;
-                }
+                return false;
             }
             byte[] block = new byte[] { flag, speed, brightness, 0 };
             block[3] = CheckSum(block);
