@@ -3606,7 +3606,8 @@ namespace BelteTor
         public bool GetReportRate(ref byte id)
         {
             byte[] values;
-            if (HidDevice.GetBuffer(0x24C0, 0x24C1, out values))
+            bool ret = HidDevice.GetBuffer(0x24C0, 0x24C1, out values);
+            if (ret)
             {
 
                 // The report-rate id is the position of the device value among the dictionary's
@@ -3625,7 +3626,7 @@ namespace BelteTor
                     }
                 }
             }
-            return false;
+            return ret;
         }
         public bool SetReportRate(byte id)
         {
