@@ -484,11 +484,12 @@ namespace BelteTor
 					}
 					break;
 				case 0x06:
-					// 0xFF, 0xFE and 0xFD are reserved loop values for press, release and the
-					// default. Any other value is a loop count, taken from the next byte.
-					if (paramData[index + 1] == 0xff) { }
-					else if (paramData[index + 1] == 0xfe) functionId = 0x0d;
-					else if (paramData[index + 1] == 0xfd) functionId = 0x0e;
+					// The key slot is in the next byte and the marker in the one after it, as the
+					// encoder writes them: 0xFF, 0xFE and 0xFD are reserved loop values for press,
+					// release and the default. Any other value there is the loop count.
+					if (paramData[index + 2] == 0xff) { }
+					else if (paramData[index + 2] == 0xfe) functionId = 0x0d;
+					else if (paramData[index + 2] == 0xfd) functionId = 0x0e;
 					else
 					{
 						functionId = 0x0c;

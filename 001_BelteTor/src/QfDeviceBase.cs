@@ -612,18 +612,19 @@ namespace BelteTor
                     }
                 case (byte)QfFunctionType.MACRO:
                     {
-                        // A macro byte of 0xff decodes as no macro, leaving functionId at its
+                        // The key slot is in +1 and the marker in +2, as the encoder writes them.
+                        // A marker of 0xff decodes as no macro, leaving functionId at its
                         // default of 1. 0xfe means stop and 0xfd means pause.
-                        if (paramData[paraId + 1] == 0xff)
+                        if (paramData[paraId + 2] == 0xff)
                         {
                             break;
                         }
-                        else if (paramData[paraId + 1] == 0xfe)
+                        else if (paramData[paraId + 2] == 0xfe)
                         {
                             functionId = (byte)TrenFunctionType.MACRO_STOP_PROGRESS;
                             break;
                         }
-                        else if (paramData[paraId + 1] == 0xfd)
+                        else if (paramData[paraId + 2] == 0xfd)
                         {
                             functionId = (byte)TrenFunctionType.MACRO_PAUSH;
                             break;
@@ -986,7 +987,7 @@ namespace BelteTor
                 default:
                     break;
             }
-            //QF的校验为异或
+            // The Qf checksum: 0x55 minus the sum of the three bytes before it.
             paramData[3] = JmUsbHidDevice.CheckSum(paramData, 0, 4);
             return true;
         }
