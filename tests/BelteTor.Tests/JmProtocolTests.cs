@@ -77,7 +77,7 @@ namespace BelteTor.Tests {
                     rsp[6] = 0x01; rsp[7] = 0x23;
                     return rsp;
                 };
-                // The scan opens both collections of the COL05/COL06 pair, known by their output lengths.
+                // The COL05/COL06 pair as the scan opens it: a 42-byte collection and a 17-byte one.
                 var info = new JmDeviceInfo("") { Handle17 = FakeHidDevice.Handle + 1, InputReportLength_17 = 17 };
                 var hid = new JmUsbHidDevice { Handle = FakeHidDevice.Handle, ReportSize = 42, DeviceInfo = info };
                 hid.InitHidUsbController(r => { });
@@ -376,7 +376,7 @@ namespace BelteTor.Tests {
                 dev.Reply = req => (byte[])req.Clone();
                 var dongle = Open(dev, isDongle: true);
                 // JmDongle.ScanDevice: each wireless device gets a copy of the dongle's object.
-                var copy = new JmUsbHidDevice(dongle) { Pid = 0x1234 };
+                var copy = new JmUsbHidDevice(dongle);
                 try {
                     copy.ReOpen();
                     Assert.True(dongle.SetProfileActive(1));

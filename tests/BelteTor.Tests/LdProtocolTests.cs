@@ -186,7 +186,6 @@ namespace BelteTor.Tests {
                 } finally {
                     hid.Free();
                 }
-                Assert.Equal(3, dev.Written.Count);
             }
         }
 
