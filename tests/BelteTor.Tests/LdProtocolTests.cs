@@ -313,6 +313,20 @@ namespace BelteTor.Tests {
         }
 
         [Fact]
+        public void FreeOnAWirelessCopyLeavesTheSharedControllerToTheDongle() {
+            using (var dev = new FakeHidDevice()) {
+                var dongle = Open(dev, mode: LdUsbHidDevice.DeviceReportModeID.Wireless);
+                try {
+                    // LdDongle.ScanDevice: each wireless device gets a copy of the dongle's object.
+                    new LdUsbHidDevice(dongle).Free();
+                    Assert.True(dongle.SetDevicePollingRate(0, 0, 1000));
+                } finally {
+                    dongle.Free();
+                }
+            }
+        }
+
+        [Fact]
         public void PauseDropsNotificationsUntilResumed() {
             using (var dev = new FakeHidDevice()) {
                 var notified = new BlockingCollection<byte[]>();

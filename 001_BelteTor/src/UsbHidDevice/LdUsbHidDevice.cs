@@ -10,6 +10,7 @@ using System.Windows.Controls;
 namespace UsbHidDevice {
     public class LdUsbHidDevice : UsbHidDeviceBase {
         private LdHidUsb _hidUsbControl;
+        private bool _isCopy;
         public DeviceReportModeID ModeId;
 
         /// <summary>
@@ -27,7 +28,7 @@ namespace UsbHidDevice {
         }
         /// <summary>
         /// Copies the identity fields and path lists, but shares the same controller instance, so
-        /// Free or Pause on either copy affects both.
+        /// Pause on either copy affects both. A copy does not free it: the object copied does.
         /// </summary>
         public LdUsbHidDevice(LdUsbHidDevice hidDevice) {
             Handle = hidDevice.Handle;
@@ -41,6 +42,7 @@ namespace UsbHidDevice {
             ParentPath = hidDevice.ParentPath;
             FilePath = hidDevice.FilePath;
             _hidUsbControl = hidDevice._hidUsbControl;
+            _isCopy = true;
         }
         public void InitHidUsbController(Action<Byte[]>action) {
             // The controller is built from the current Handle, so the handle must be opened before
@@ -52,7 +54,7 @@ namespace UsbHidDevice {
             _hidUsbControl.SetNotificationAction(action);
         }
         public void Free() {
-            if (_hidUsbControl == null) return;
+            if (_hidUsbControl == null || _isCopy) return;
             _hidUsbControl.Free();
         }
         public void Pause(bool isPause) {
