@@ -61,7 +61,9 @@ namespace BelteTor
 		public Action<ushort, ushort> DeviceNotificationAction;
 		public void DeviceNotification(byte[] data)
 		{
-			if(this is JmDongle)
+			// Only the receiver's link-lost report (0x09, EEPROM_DEVICE_LIST 3, byte 6 = 0) removes
+			// the connected devices; late replies and link-up reports come here too.
+			if(this is JmDongle && data[0] == 0x09 && data[1] == 0x03 && data[6] == 0)
 			{
 				JmDongle dongle =(JmDongle)this;
 				if(dongle.WirelessDeviceChangedNotifycation!=null)
@@ -482,11 +484,12 @@ namespace BelteTor
 					}
 					break;
 				case 0x06:
-					// 0xFF, 0xFE and 0xFD are reserved loop values for press, release and the
-					// default. Any other value is a loop count, taken from the next byte.
-					if (paramData[index + 1] == 0xff) { }
-					else if (paramData[index + 1] == 0xfe) functionId = 0x0d;
-					else if (paramData[index + 1] == 0xfd) functionId = 0x0e;
+					// The key slot is in the next byte and the marker in the one after it, as the
+					// encoder writes them: 0xFF, 0xFE and 0xFD are reserved loop values for press,
+					// release and the default. Any other value there is the loop count.
+					if (paramData[index + 2] == 0xff) { }
+					else if (paramData[index + 2] == 0xfe) functionId = 0x0d;
+					else if (paramData[index + 2] == 0xfd) functionId = 0x0e;
 					else
 					{
 						functionId = 0x0c;

@@ -46,25 +46,51 @@ namespace BelteTor.Tests {
         // ---- device ----
 
         [Fact]
-        public void FirmwareVersionsOfDeviceAndReceiverComeHighByteFirst() {
+        public void FirmwareVersionIsAskedWithTheReport8FrameAndComesHighByteFirst() {
             using (var dev = new FakeHidDevice()) {
                 dev.Reply = req => {
                     byte[] rsp = (byte[])req.Clone();
-                    rsp[6] = req[6] == 0 ? (byte)0x01 : (byte)0x02; rsp[7] = 0x23;
+                    rsp[6] = 0x01; rsp[7] = 0x23;
                     return rsp;
                 };
                 var hid = Open(dev);
-                byte[] ver = new byte[2], dongleVer = new byte[2];
+                byte[] ver = new byte[2];
                 try {
                     Assert.True(hid.GetFirmwareVer(ref ver));
-                    Assert.True(hid.GetDongleFirmwareVer(ref dongleVer));
                 } finally {
                     hid.Free();
                 }
                 Assert.Equal(new byte[] { 0x01, 0x23 }, ver);
-                Assert.Equal(new byte[] { 0x02, 0x23 }, dongleVer);
-                Assert.Equal(0x09, dev.Written[0][0]);
-                Assert.Equal(0x81, dev.Written[0][1]);
+                // Report 0x08, 0x12 in byte 1, 0x55 - 0x1A in the last byte of the 17-byte frame.
+                Assert.Equal(new byte[] { 0x08, 0x12, 0x00 }, dev.Written[0].Take(3));
+                Assert.Equal(0x3B, dev.Written[0][16]);
+            }
+        }
+
+        [Fact]
+        public void EachReportGoesOnTheCollectionItsLengthFitsAndIsAnsweredThere() {
+            using (var dev42 = new FakeHidDevice())
+            using (var dev17 = new FakeHidDevice(FakeHidDevice.Handle + 1)) {
+                dev42.Reply = req => (byte[])req.Clone();
+                dev17.Reply = req => {
+                    byte[] rsp = (byte[])req.Clone();
+                    rsp[6] = 0x01; rsp[7] = 0x23;
+                    return rsp;
+                };
+                // The COL05/COL06 pair as the scan opens it: a 42-byte collection and a 17-byte one.
+                var info = new JmDeviceInfo("") { Handle17 = FakeHidDevice.Handle + 1, InputReportLength_17 = 17 };
+                var hid = new JmUsbHidDevice { Handle = FakeHidDevice.Handle, ReportSize = 42, DeviceInfo = info };
+                hid.InitHidUsbController(r => { });
+                byte[] ver = new byte[2];
+                try {
+                    Assert.True(hid.GetFirmwareVer(ref ver));
+                    Assert.True(hid.WriteLCDPrepare(1, 0, 320, 240, 0x012345, 100, 4));
+                } finally {
+                    hid.Free();
+                }
+                Assert.Equal(new byte[] { 0x01, 0x23 }, ver);
+                Assert.Equal(17, dev17.Written.Single().Length);
+                Assert.Equal(0x13, dev42.Written.Single()[1]);
             }
         }
 
@@ -215,17 +241,21 @@ namespace BelteTor.Tests {
         // ---- LED and LCD ----
 
         [Fact]
-        public void KeyboardEffectWritesItsBlockColourAndIndex() {
+        public void EffectOfAnyDeviceTypeWritesTheBlockColourAndIndexOfItsTableEntry() {
             using (var dev = new FakeHidDevice()) {
                 var device = new JmMemory();
                 dev.Reply = device.Reply;
-                var hid = Open(dev, devType: 1);
+                // Type 0: mice, and QfDeviceBase, which never sets one.
+                var hid = Open(dev, devType: 0);
                 try {
                     // Effect 26 is device index 1 (the table JmKeyboard.GetLedEffect reads back).
                     Assert.True(hid.SetLedEffect(0, 0, 26, 0x64, 7, 2, new List<byte> { 0xFF, 0x80, 0x00 }));
+                    // 27 has no index: as a block index it would land on the report rate (0x24C0).
+                    Assert.False(hid.SetLedEffect(0, 0, 27, 0x64, 7, 2, null));
                 } finally {
                     hid.Free();
                 }
+                Assert.Equal(0, device.Memory[0x24C0]);
                 // flag, speed, brightness, 0x55 - their sum.
                 Assert.Equal(new byte[] { 7, 2, 0x64, 0xE8 }, device.Memory.Skip(0x2160 + 32).Take(4));
                 Assert.Equal(new byte[] { 0xFF, 0x80, 0x00 }, device.Memory.Skip(0x2164 + 32).Take(3));
@@ -337,6 +367,23 @@ namespace BelteTor.Tests {
                 dev.Input.Add(new byte[64]);
                 Thread.Sleep(300);
                 Assert.Equal(1, dev.Input.Count);
+            }
+        }
+
+        [Fact]
+        public void ReOpenOnAWirelessCopyLeavesTheSharedControllerToTheDongle() {
+            using (var dev = new FakeHidDevice()) {
+                dev.Reply = req => (byte[])req.Clone();
+                var dongle = Open(dev, isDongle: true);
+                // JmDongle.ScanDevice: each wireless device gets a copy of the dongle's object.
+                var copy = new JmUsbHidDevice(dongle);
+                try {
+                    copy.ReOpen();
+                    Assert.True(dongle.SetProfileActive(1));
+                } finally {
+                    copy.Free();
+                    dongle.Free();
+                }
             }
         }
 

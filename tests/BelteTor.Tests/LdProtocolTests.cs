@@ -48,6 +48,28 @@ namespace BelteTor.Tests {
         }
 
         [Fact]
+        public void RepliesAreReadInReportsOfTheInputReportLength() {
+            using (var dev = new FakeHidDevice()) {
+                dev.Reply = req => {
+                    byte[] rsp = new byte[64];
+                    Array.Copy(req, rsp, req.Length);
+                    rsp[10] = 0xE8; rsp[11] = 0x03;
+                    return rsp;
+                };
+                var hid = new LdUsbHidDevice { Handle = FakeHidDevice.Handle, InputReportLength = 64 };
+                hid.InitHidUsbController(report => { });
+                int rate = 0;
+                try {
+                    Assert.True(hid.GetDevicePollingRate(0, 0, ref rate));
+                } finally {
+                    hid.Free();
+                }
+                Assert.Equal(1000, rate);
+                Assert.Equal(62, dev.Written.Single().Length);
+            }
+        }
+
+        [Fact]
         public void WirelessPollingRateGoesWithClassZero() {
             using (var dev = new FakeHidDevice()) {
                 var hid = Open(dev, mode: LdUsbHidDevice.DeviceReportModeID.Wireless);
@@ -146,6 +168,24 @@ namespace BelteTor.Tests {
                 Assert.Equal(Bytes(macro, 55, 59), Bytes(second, 3, 59));
                 Assert.Equal(6, last[1]);
                 Assert.Equal(Bytes(macro, 114, 6), Bytes(last, 3, 6));
+            }
+        }
+
+        [Fact]
+        public void MacroContinuationsWaitForNoReplyAndTheirAnswersAreNotHandedOn() {
+            using (var dev = new FakeHidDevice()) {
+                var notified = new BlockingCollection<byte[]>();
+                var hid = Open(dev, notification: notified.Add);
+                // A continuation is answered by a report that shares no byte 7 with it.
+                dev.Reply = req => req[3] == 0x05 ? (byte[])req.Clone() : new byte[62];
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                try {
+                    Assert.True(hid.SetButtonAssignMacro(0, 4, Enumerable.Range(0, 120).Select(i => (byte)(i + 1)).ToArray()));
+                    Assert.True(watch.ElapsedMilliseconds < 900);
+                    Assert.False(notified.TryTake(out byte[] report, 500));
+                } finally {
+                    hid.Free();
+                }
             }
         }
 
@@ -268,6 +308,37 @@ namespace BelteTor.Tests {
                     hid.Free();
                 }
                 Assert.Equal(500, rate);
+            }
+        }
+
+        [Fact]
+        public void ReportThatCompletesTheReadAsItTimesOutIsHandedOn() {
+            using (var dev = new FakeHidDevice()) {
+                byte[] dpiChanged = new byte[62];
+                dpiChanged[0] = 0x06; dpiChanged[7] = 0xC5;
+                var notified = new BlockingCollection<byte[]>();
+                var hid = Open(dev, notification: notified.Add);
+                try {
+                    dev.Late.Add(dpiChanged);
+                    Assert.True(notified.TryTake(out byte[] report, 2000));
+                    Assert.Equal(dpiChanged, report);
+                } finally {
+                    hid.Free();
+                }
+            }
+        }
+
+        [Fact]
+        public void FreeOnAWirelessCopyLeavesTheSharedControllerToTheDongle() {
+            using (var dev = new FakeHidDevice()) {
+                var dongle = Open(dev, mode: LdUsbHidDevice.DeviceReportModeID.Wireless);
+                try {
+                    // LdDongle.ScanDevice: each wireless device gets a copy of the dongle's object.
+                    new LdUsbHidDevice(dongle).Free();
+                    Assert.True(dongle.SetDevicePollingRate(0, 0, 1000));
+                } finally {
+                    dongle.Free();
+                }
             }
         }
 

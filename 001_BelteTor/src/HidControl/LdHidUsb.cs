@@ -8,8 +8,9 @@ namespace HidControl
     /// Report exchange over an open HID handle (opened for overlapped I/O). A reader thread reads
     /// every input report: while a command waits, the first report whose function-code byte
     /// (byte 7 for Ld, another for a family that puts its command elsewhere) matches the
-    /// command's is its reply; every other report goes to the notification action, unless the
-    /// controller is paused. One command is in flight at a time.
+    /// command's is its reply; a report sent without waiting takes the next other report as its
+    /// answer; every other report goes to the notification action, unless the controller is
+    /// paused. One command is in flight at a time.
     /// </summary>
     public class LdHidUsb
     {
@@ -18,6 +19,7 @@ namespace HidControl
 
         private readonly int _handle;
         private readonly uint _reportSize;
+        private readonly uint _inputSize;
         private readonly int _waitTime;
         private readonly object _commandLock = new object();
         private readonly object _replyLock = new object();
@@ -29,17 +31,20 @@ namespace HidControl
         private bool _isWaiting;
         private byte _waitFunc;
         private byte[] _reply;
+        private int _unanswered;
 
         /// <param name="handle">Open handle of the collection.</param>
-        /// <param name="reportSize">Size of every report sent and read.</param>
+        /// <param name="reportSize">Size of every report sent.</param>
         /// <param name="notification">Receives the reports that answer no command.</param>
         /// <param name="waitTime">How long a command waits for its reply, in ms.</param>
         /// <param name="funcIndex">The byte a reply shares with its command.</param>
-        public LdHidUsb(int handle, uint reportSize, Action<byte[]> notification, int waitTime, int funcIndex = 7)
+        /// <param name="inputSize">Size of every report read, the collection's input report length (0: reportSize).</param>
+        public LdHidUsb(int handle, uint reportSize, Action<byte[]> notification, int waitTime, int funcIndex = 7, uint inputSize = 0)
         {
             _funcIndex = funcIndex;
             _handle = handle;
             _reportSize = reportSize;
+            _inputSize = (inputSize > 0) ? inputSize : reportSize;
             _notification = notification;
             _waitTime = waitTime;
             _isRunning = true;
@@ -112,13 +117,35 @@ namespace HidControl
             }
         }
 
+        /// <summary>
+        /// Sends report without waiting for a reply; the next report that answers no command is
+        /// taken as its answer and dropped, not handed on. False when the write fails.
+        /// </summary>
+        public bool SetCommandOnly(byte[] report)
+        {
+            if (!_isRunning)
+            {
+                return false;
+            }
+
+            lock (_commandLock)
+            {
+                lock (_replyLock)
+                {
+                    _unanswered++;
+                }
+                uint written = 0;
+                return UsbHidCtrl.WriteFileAsync(_handle, report, _reportSize, ref written, _waitTime);
+            }
+        }
+
         private void ReadLoop()
         {
             while (_isRunning)
             {
-                byte[] buffer = new byte[_reportSize];
+                byte[] buffer = new byte[_inputSize];
                 uint read = 0;
-                UsbHidCtrl.ReadWriteResult rv = UsbHidCtrl.ReadFileAsync(_handle, buffer, _reportSize, ref read, READ_TIMEOUT);
+                UsbHidCtrl.ReadWriteResult rv = UsbHidCtrl.ReadFileAsync(_handle, buffer, _inputSize, ref read, READ_TIMEOUT);
                 if (rv == UsbHidCtrl.ReadWriteResult.OK)
                 {
                     Dispatch(buffer);
@@ -140,6 +167,11 @@ namespace HidControl
                     _reply = report;
                     _isWaiting = false;
                     _replyEvent.Set();
+                    return;
+                }
+                if (_unanswered > 0)
+                {
+                    _unanswered--;
                     return;
                 }
             }

@@ -20,9 +20,9 @@ namespace UsbHidDevice
     /// with 32-byte effect blocks from 0x2160, the report rate at 0x24C0; mouse button records at
     /// 0x60 + 4 * (key - 1)). The memory is that of the active profile.
     ///
-    /// Only report id 0x09 and DEVICE_LIST (3) are shown by the code: the receiver's own report
-    /// that QfDeviceBase handles is report 0x09 with EEPROM_DEVICE_LIST (3) in byte 1 and the
-    /// connection state in byte 6. No code shows the other command ids: they are numbered in
+    /// Beside the firmware frame (GetFirmwareVer), only report id 0x09 and DEVICE_LIST (3) are
+    /// shown by the code: the receiver's own report that QfDeviceBase handles is report 0x09
+    /// with EEPROM_DEVICE_LIST (3) in byte 1 and the connection state in byte 6. No code shows the other command ids: they are numbered in
     /// order here.
     /// </summary>
     public class JmUsbHidDevice : UsbHidDeviceBase
@@ -30,7 +30,6 @@ namespace UsbHidDevice
         #region 参数
         private enum JmCommand : byte
         {
-            FIRMWARE_VERSION = 0x01,
             DEVICE_INFO = 0x02,
             DEVICE_LIST = 0x03,
             PROFILE = 0x04,
@@ -61,6 +60,7 @@ namespace UsbHidDevice
         /// </summary>
         public static readonly uint REPORT_SIZE = 64;
         private const int WAIT_MS = 500;
+        private const int FRAME_SIZE = 17;
 
         private const int LED_EFFECT_ADDRESS = 0x2130;
         private const int LED_BLOCK_ADDRESS = 0x2160;
@@ -74,9 +74,17 @@ namespace UsbHidDevice
         private static readonly byte[] KEYBOARD_EFFECTS = new byte[] { 5, 26, 29, 3, 4, 2, 21, 25, 8, 9, 1, 151 };
 
         private LdHidUsb _hidUsbControl;
+        private LdHidUsb _hidUsbControl17;
         private Action<byte[]> _notification;
         private bool _isDongle;
+        private bool _isCopy;
         private byte _devType;
+
+        /// <summary>
+        /// The COL05/COL06 pair of a Jm device, null for the one collection of Qf: Handle42 is
+        /// Handle, Handle17 takes the reports of the 17-byte frame.
+        /// </summary>
+        public JmDeviceInfo DeviceInfo;
 
         /// <summary>
         /// Screen attributes of an LCD keyboard.
@@ -109,14 +117,18 @@ namespace UsbHidDevice
             Usage = hidDevice.Usage;
             UsagePage = hidDevice.UsagePage;
             ReportSize = hidDevice.ReportSize;
+            InputReportLength = hidDevice.InputReportLength;
             ReportId = hidDevice.ReportId;
             Paths = new List<string>(hidDevice.Paths);
             phNames = new List<string>(hidDevice.phNames);
             ParentPath = hidDevice.ParentPath;
             FilePath = hidDevice.FilePath;
+            DeviceInfo = hidDevice.DeviceInfo;
             _hidUsbControl = hidDevice._hidUsbControl;
+            _hidUsbControl17 = hidDevice._hidUsbControl17;
             _notification = hidDevice._notification;
             _isDongle = hidDevice._isDongle;
+            _isCopy = true;
         }
         #endregion
 
@@ -130,10 +142,15 @@ namespace UsbHidDevice
         {
             _notification = action;
             _isDongle = isDongle;
-            _hidUsbControl = new LdHidUsb(Handle, ReportLength, action, WAIT_MS, IDX_CMD);
+            _hidUsbControl = new LdHidUsb(Handle, ReportLength, action, WAIT_MS, IDX_CMD, InputReportLength);
+            if (DeviceInfo != null && DeviceInfo.Handle17 > 0)
+            {
+                _hidUsbControl17 = new LdHidUsb(DeviceInfo.Handle17, FRAME_SIZE, action, WAIT_MS, IDX_CMD, (uint)DeviceInfo.InputReportLength_17);
+            }
         }
         public void Free()
         {
+            if (_hidUsbControl17 != null) _hidUsbControl17.Free();
             if (_hidUsbControl == null) return;
             _hidUsbControl.Free();
         }
@@ -143,31 +160,44 @@ namespace UsbHidDevice
         public override void CloseDeviceHandle()
         {
             Free();
+            if (DeviceInfo != null)
+            {
+                if (DeviceInfo.Handle17 > 0) Win32API.UsbHidCtrl.CloseHandle(DeviceInfo.Handle17);
+                DeviceInfo.Handle17 = DeviceInfo.Handle42 = -1;
+            }
             base.CloseDeviceHandle();
         }
         public bool IsHandleValid { get { return Handle > 0; } }
         /// <summary>
-        /// Opens the path again and rebuilds the controller on the new handle.
+        /// Opens the path (and the pair's other collection) again and rebuilds the controllers on
+        /// the new handles. A copy neither frees nor replaces the controller it shares: only the
+        /// object it was copied from does.
         /// </summary>
         public bool ReOpen()
         {
             bool ret = false;
-            if (Handle > 0)
+            if (Handle > 0 && !_isCopy)
             {
-                Win32API.UsbHidCtrl.CloseHandle(Handle);
+                bool isStarted = _hidUsbControl != null;
+                CloseDeviceHandle();
                 Handle = Win32API.UsbHidCtrl.CreateFile(FilePath, 0xC0000000, 0x03,
                         IntPtr.Zero, 0x03, 0x40000000, IntPtr.Zero);
-                ret = Handle != -1;
-                if (ret && _hidUsbControl != null)
+                if (DeviceInfo != null)
                 {
-                    _hidUsbControl.Free();
-                    _hidUsbControl = new LdHidUsb(Handle, ReportLength, _notification, WAIT_MS, IDX_CMD);
+                    DeviceInfo.Handle42 = Handle;
+                    DeviceInfo.Handle17 = Win32API.UsbHidCtrl.CreateFile(DeviceInfo.FilePath_17, 0xC0000000, 0x03,
+                        IntPtr.Zero, 0x03, 0x40000000, IntPtr.Zero);
+                }
+                ret = Handle != -1;
+                if (ret && isStarted)
+                {
+                    InitHidUsbController(_notification, _isDongle);
                 }
             }
             return ret;
         }
         /// <summary>
-        /// 0 for a mouse, 1 for a keyboard. Keyboards number their LED effects by the table of
+        /// 0 for a mouse, 1 for a keyboard. Every type numbers its LED effects by the table of
         /// KEYBOARD_EFFECTS.
         /// </summary>
         public void SetDevType(byte devType)
@@ -186,12 +216,14 @@ namespace UsbHidDevice
             return report;
         }
         /// <summary>
-        /// Sends the report; the reply comes back in it.
+        /// Sends the report on the collection whose output length it has (a 17-byte frame on
+        /// Handle17 when the device has one); the reply comes back in it from there.
         /// </summary>
         private bool SetCommand(ref byte[] report)
         {
-            if (_hidUsbControl == null) return false;
-            return _hidUsbControl.SetCommand(ref report);
+            LdHidUsb control = (_hidUsbControl17 != null && report.Length == FRAME_SIZE) ? _hidUsbControl17 : _hidUsbControl;
+            if (control == null) return false;
+            return control.SetCommand(ref report);
         }
         private bool SetValue(JmCommand cmd, params byte[] values)
         {
@@ -230,25 +262,31 @@ namespace UsbHidDevice
         #endregion
 
         #region 设备
+        /// <summary>
+        /// The one Jm frame the first version of this code shows: report 0x08, 0x12 in byte 1 and
+        /// the checksum in the last byte of a 17-byte report. The version comes in reply bytes 6
+        /// and 7, high byte first.
+        /// </summary>
         public bool GetFirmwareVer(ref byte[] ver)
         {
-            return GetVersion(0, ref ver);
-        }
-        public bool GetDongleFirmwareVer(ref byte[] ver)
-        {
-            return GetVersion(1, ref ver);
-        }
-        /// <summary>
-        /// target 0 is the device, 1 the receiver. The version comes high byte first.
-        /// </summary>
-        private bool GetVersion(byte target, ref byte[] ver)
-        {
-            bool ret = GetValue(JmCommand.FIRMWARE_VERSION, out byte[] reply, target);
+            byte[] report = new byte[(_hidUsbControl17 != null) ? FRAME_SIZE : ReportLength];
+            report[0] = 0x08;
+            report[IDX_CMD] = 0x12;
+            report[FRAME_SIZE - 1] = CheckSum(report, 0, FRAME_SIZE);
+            bool ret = SetCommand(ref report);
             if (ret)
             {
-                Buffer.BlockCopy(reply, IDX_PARAM, ver, 0, Math.Min(ver.Length, reply.Length - IDX_PARAM));
+                ver[0] = report[6];
+                ver[1] = report[7];
             }
             return ret;
+        }
+        /// <summary>
+        /// The receiver answers the same frame on its own collection.
+        /// </summary>
+        public bool GetDongleFirmwareVer(ref byte[] ver)
+        {
+            return GetFirmwareVer(ref ver);
         }
         public bool GetDeviceInfo(ref byte cid, ref byte mid, ref byte type)
         {
@@ -428,19 +466,15 @@ namespace UsbHidDevice
         #region 灯光
         /// <summary>
         /// Writes the effect block (flag, speed, brightness, checksum), the colours after it and
-        /// then the effect index, so the device switches to a complete effect. A keyboard effect
-        /// id is turned into its device index; an id without one is refused.
+        /// then the effect index, so the device switches to a complete effect. The effect id of
+        /// any device type is turned into its device index; an id without one is refused.
         /// </summary>
         public bool SetLedEffect(byte profileId, byte regionId, byte effectId, byte brightness, byte flag, byte speed, List<byte> colorList)
         {
-            int index = effectId;
-            if (_devType == 1)
+            int index = Array.IndexOf(KEYBOARD_EFFECTS, effectId);
+            if (index < 0)
             {
-                index = Array.IndexOf(KEYBOARD_EFFECTS, effectId);
-                if (index < 0)
-                {
-                    return false;
-                }
+                return false;
             }
             byte[] block = new byte[] { flag, speed, brightness, 0 };
             block[3] = CheckSum(block);

@@ -10,6 +10,7 @@ using System.Windows.Controls;
 namespace UsbHidDevice {
     public class LdUsbHidDevice : UsbHidDeviceBase {
         private LdHidUsb _hidUsbControl;
+        private bool _isCopy;
         public DeviceReportModeID ModeId;
 
         /// <summary>
@@ -27,7 +28,7 @@ namespace UsbHidDevice {
         }
         /// <summary>
         /// Copies the identity fields and path lists, but shares the same controller instance, so
-        /// Free or Pause on either copy affects both.
+        /// Pause on either copy affects both. A copy does not free it: the object copied does.
         /// </summary>
         public LdUsbHidDevice(LdUsbHidDevice hidDevice) {
             Handle = hidDevice.Handle;
@@ -41,18 +42,19 @@ namespace UsbHidDevice {
             ParentPath = hidDevice.ParentPath;
             FilePath = hidDevice.FilePath;
             _hidUsbControl = hidDevice._hidUsbControl;
+            _isCopy = true;
         }
         public void InitHidUsbController(Action<Byte[]>action) {
             // The controller is built from the current Handle, so the handle must be opened before
             // this call; 500 is passed as the controller's wait value.
-            _hidUsbControl = new LdHidUsb(Handle,REPORT_SIZE,action,500);
+            _hidUsbControl = new LdHidUsb(Handle,REPORT_SIZE,action,500,7,InputReportLength);
         }
         public void SetNotificationAction(Action<Byte[]> action) {
             if (_hidUsbControl == null) return;
             _hidUsbControl.SetNotificationAction(action);
         }
         public void Free() {
-            if (_hidUsbControl == null) return;
+            if (_hidUsbControl == null || _isCopy) return;
             _hidUsbControl.Free();
         }
         public void Pause(bool isPause) {
@@ -341,7 +343,8 @@ namespace UsbHidDevice {
                         package.ReportData[1] = (byte)left;
                         package.ReportData[2] = (byte)ModeId;
                         Buffer.BlockCopy(data, i, package.ReportData, 3, left);
-                        _hidUsbControl.SetCommand(ref package.ReportData);
+                        // Its byte 7 is payload, which no reply echoes: it waits for none.
+                        _hidUsbControl.SetCommandOnly(package.ReportData);
                         i += left;
                     }
                     state++;

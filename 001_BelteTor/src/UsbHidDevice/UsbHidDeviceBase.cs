@@ -11,8 +11,8 @@ namespace UsbHidDevice
     /// <summary>
     /// One HID device as the protocol classes see it: its identity, the collection it talks
     /// through (FilePath, opened into Handle, -1 when closed) and the paths of every collection
-    /// under the same parent (Paths, phNames). The statics find the devices on the bus, group
-    /// their collections by parent, open the collection each family talks through and build the
+    /// of the same USB device (Paths, phNames). The statics find the devices on the bus, group
+    /// their collections by USB device, open the collection each family talks through and build the
     /// product objects. Paths are kept in upper case, as the collection checks ("COL05") and the
     /// dongle path comparisons expect. Handles are opened for overlapped I/O, except the
     /// feature-report dongle collection of the OHID family, which is reopened without it.
@@ -47,6 +47,10 @@ namespace UsbHidDevice
         public ushort Usage { get; set; }
         public ushort UsagePage { get; set; }
         public ushort ReportSize { get; set; }
+        /// <summary>
+        /// InputReportByteLength of the collection: the size every read must have.
+        /// </summary>
+        public ushort InputReportLength { get; set; }
         public int ReportId { get; set; }
         public string Manufacturer { get; set; }
         public string ProductName { get; set; }
@@ -55,7 +59,8 @@ namespace UsbHidDevice
         /// </summary>
         public string FilePath { get; set; }
         /// <summary>
-        /// Device ID of the parent node that the collections of this device share.
+        /// Device ID of the USB device that the collections of this device share (for a composite
+        /// device, the parent of its interface nodes).
         /// </summary>
         public string ParentPath { get; set; }
         /// <summary>
@@ -201,15 +206,16 @@ namespace UsbHidDevice
         }
 
         /// <summary>
-        /// Replaces devices with the devices whose collection is still on the bus. Closing the
-        /// removed ones is left to the caller.
+        /// Closes the devices whose collection is gone from the bus and replaces devices with the
+        /// others.
         /// </summary>
         public static void DeviceRemove(ref ObservableCollection<DeviceBase> devices)
         {
             HashSet<string> present = new HashSet<string>(UsbHidCtrl.GetHidInterfaces().Select(h => h.Path),
                                                           StringComparer.OrdinalIgnoreCase);
-            devices = new ObservableCollection<DeviceBase>(
-                devices.Where(d => string.IsNullOrEmpty(d.DevicePath) || present.Contains(d.DevicePath)));
+            List<DeviceBase> gone = devices.Where(d => !string.IsNullOrEmpty(d.DevicePath) && !present.Contains(d.DevicePath)).ToList();
+            gone.ForEach(d => d.CloseDevice());
+            devices = new ObservableCollection<DeviceBase>(devices.Except(gone));
         }
 
         /// <summary>
@@ -238,7 +244,7 @@ namespace UsbHidDevice
         }
 
         /// <summary>
-        /// The HID collections on the bus, grouped by parent node: one group per device.
+        /// The HID collections on the bus, grouped by USB device: one group per device.
         /// </summary>
         private static List<List<UsbHidCtrl.HidInterface>> GetDeviceGroups()
         {
@@ -268,6 +274,7 @@ namespace UsbHidDevice
             hidObject.Usage = hid.Usage;
             hidObject.UsagePage = hid.UsagePage;
             hidObject.ReportSize = (hid.OutputReportLength > 0) ? hid.OutputReportLength : hid.FeatureReportLength;
+            hidObject.InputReportLength = hid.InputReportLength;
             hidObject.Manufacturer = hid.Manufacturer;
             hidObject.ProductName = hid.Product;
             hidObject.FilePath = hid.Path;
@@ -294,10 +301,10 @@ namespace UsbHidDevice
 
         /// <summary>
         /// Builds the protocol object of the type's family and opens the collection it uses:
-        /// Tg: the vendor-defined collection carrying feature and output reports; Hy/HyOHID: the 0xFFA0
+        /// Tg: the vendor-defined collection carrying feature reports; Hy/HyOHID: the 0xFFA0
         /// collection (0xFF00 in DFU mode, and the consumer collection for the OHID dongle, which
-        /// talks in feature reports); Ld: 0xFF13; Jm: COL05 of the COL05/COL06 pair
-        /// (JmDeviceInfo); Qf: the vendor-defined collection it writes and reads (QfDeviceInfo).
+        /// talks in feature reports); Ld: 0xFF13; Jm: both collections of the COL05/COL06 pair
+        /// (JmDeviceInfo); Qf: the vendor-defined collection it writes and reads.
         /// Other types (CommonDevice) get a plain object that opens nothing.
         /// </summary>
         private static UsbHidDeviceBase CreateHidObject(Type type, List<UsbHidCtrl.HidInterface> group, out UsbHidCtrl.HidInterface hid)
@@ -308,10 +315,11 @@ namespace UsbHidDevice
 
             if (typeof(TgDeviceBase).IsAssignableFrom(type))
             {
-                // Its commands go out as feature reports (TgHidUsb) or output reports, so a
-                // collection carrying both comes first.
-                hid = group.Where(h => h.UsagePage >= 0xFF00 && (h.FeatureReportLength > 0 || h.OutputReportLength > 0))
-                           .OrderByDescending(h => (h.FeatureReportLength > 0 ? 1 : 0) + (h.OutputReportLength > 0 ? 1 : 0))
+                // Its commands go out as feature reports (TgHidUsb), before that as output
+                // reports, so a collection with feature reports is needed and one carrying both
+                // comes first.
+                hid = group.Where(h => h.UsagePage >= 0xFF00 && h.FeatureReportLength > 0)
+                           .OrderByDescending(h => h.OutputReportLength > 0 ? 1 : 0)
                            .FirstOrDefault();
                 hidObject = new TgUsbHidDevice();
             }
@@ -343,35 +351,44 @@ namespace UsbHidDevice
             }
             else if (typeof(LdDeviceBase).IsAssignableFrom(type))
             {
-                hid = FindCollection(group, LdUsbHidDevice.USAGE_PAGE, LdUsbHidDevice.USAGE);
+                // It writes output reports (LdHidUsb).
+                hid = group.FirstOrDefault(h => h.UsagePage == LdUsbHidDevice.USAGE_PAGE && h.Usage == LdUsbHidDevice.USAGE &&
+                                                h.OutputReportLength > 0);
                 hidObject = new LdUsbHidDevice();
             }
             else if (typeof(JmDeviceBase).IsAssignableFrom(type))
             {
                 JmDeviceInfo info = new JmDeviceInfo(parent);
                 info.DevicePath.AddRange(group.Select(h => h.Path));
-                hid = info.Check() ? group.First(h => h.Path.Contains("COL05")) : null;
-                hidObject = new JmUsbHidDevice();
-            }
-            else if (typeof(QfDeviceBase).IsAssignableFrom(type))
-            {
-                hid = group.FirstOrDefault(h => h.UsagePage >= 0xFF00 && h.InputReportLength > 0 &&
-                                                (h.OutputReportLength > 0 || h.FeatureReportLength > 0));
+                // Both collections of the pair write output reports (LdHidUsb) and are known by
+                // their lengths: the shorter takes the 17-byte frame, the longer (Handle) the others.
+                List<UsbHidCtrl.HidInterface> pair = group.Where(h => h.OutputReportLength > 0 &&
+                                                                      (h.Path.Contains("COL05") || h.Path.Contains("COL06")))
+                                                          .OrderBy(h => h.OutputReportLength).ToList();
+                hid = (info.Check() && pair.Count > 1) ? pair.Last() : null;
                 if (hid == null)
                 {
                     return null;
                 }
-                // One collection carries both directions, so it is the read and the write handle.
-                QfDeviceInfo info = new QfDeviceInfo(parent);
-                int handle = Open(hid.Path, flags);
-                info.HandleWrite = info.HandleRead = (handle == -1) ? 0 : handle;
-                if (!info.Check())
+                info.FilePath_17 = pair[0].Path;
+                info.FilePath_42 = hid.Path;
+                info.InputReportLength_17 = pair[0].InputReportLength;
+                info.Handle17 = Open(info.FilePath_17, flags);
+                info.Handle42 = Open(info.FilePath_42, flags);
+                JmUsbHidDevice jm = new JmUsbHidDevice { DeviceInfo = info, Handle = info.Handle42 };
+                if (info.Handle17 == -1 || info.Handle42 == -1)
                 {
+                    jm.CloseDeviceHandle();
                     return null;
                 }
+                return jm;
+            }
+            else if (typeof(QfDeviceBase).IsAssignableFrom(type))
+            {
+                // One collection carries both directions: it writes output reports (LdHidUsb)
+                // and reads the replies.
+                hid = group.FirstOrDefault(h => h.UsagePage >= 0xFF00 && h.InputReportLength > 0 && h.OutputReportLength > 0);
                 hidObject = new JmUsbHidDevice();
-                hidObject.Handle = handle;
-                return hidObject;
             }
             else
             {
