@@ -22,8 +22,8 @@ namespace UsbHidDevice
     ///
     /// Beside the firmware frame (GetFirmwareVer), only report id 0x09 and DEVICE_LIST (3) are
     /// shown by the code: the receiver's own report that QfDeviceBase handles is report 0x09
-    /// with EEPROM_DEVICE_LIST (3) in byte 1 and the connection state in byte 6. No code shows the other command ids: they are numbered in
-    /// order here.
+    /// with EEPROM_DEVICE_LIST (3) in byte 1 and the connection state in byte 6. No code shows
+    /// the other command ids: they are numbered in order here.
     /// </summary>
     public class JmUsbHidDevice : UsbHidDeviceBase
     {
