@@ -532,9 +532,9 @@ namespace BelteTor
         /// <returns></returns>
         public override ProfileKeyButtonParam GetDefaultKeyButtonParam(int id, bool fnLayer)
         {
-            // The Fn flag is ignored, so the Fn layer gets its default from the normal-layer list;
+            // The Fn flag selects the Fn-layer list or the normal-layer list;
             // an id out of range throws ArgumentOutOfRangeException.
-            return ButtonsParam[id];
+            return fnLayer ? FnButtonsParam[id] : ButtonsParam[id];
         }
     }
 }
