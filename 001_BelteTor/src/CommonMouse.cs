@@ -418,6 +418,10 @@ namespace BelteTor
                     {
                         tempParam.Name = tempParam.Context = $"{param.Context}";
                     }
+                    else if (param.FunctionId == FunctionCode.MACRO)
+                    {
+                        tempParam.Name = tempParam.Context = $"{param.Context}";
+                    }
                     else if (param.FunctionId == FunctionCode.FUNC_OFF)
                     {
                         tempParam.Context = $"{param.Context}";
