@@ -1777,7 +1777,7 @@ namespace BelteTor
                         if (profile.IsLink)
                         {
                             // The 256-byte buffer is allocated again for each linked profile on
-                            // every pass and is never freed here.
+                            // every pass and is freed once the path has been read.
                             IntPtr p = Marshal.AllocHGlobal(256);
                             int pID = 0;
                             // If the foreground path cannot be read, _linkApp is still set to
@@ -1786,6 +1786,7 @@ namespace BelteTor
                             if (TgFunction.GetForgroundProcessPath(ref p, ref pID))
                             {
                                 string fp = Marshal.PtrToStringUni(p);
+                                Marshal.FreeHGlobal(p);
 
                                 if (null == profile.LinkPath || (0 != (fp.ToLower(CultureInfo.InvariantCulture)).CompareTo(profile.LinkPath.ToLower(CultureInfo.InvariantCulture))))
                                 {
@@ -1803,6 +1804,7 @@ namespace BelteTor
                             }
                             else
                             {
+                                Marshal.FreeHGlobal(p);
                                 _linkApp = true;
                             }
                         }
