@@ -203,6 +203,8 @@ namespace BelteTor
                 object LocationObj = null;
 
                 Microsoft.Win32.RegistryKey parentKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registryItem);
+                if (parentKey == null)
+                    continue;
 
                 foreach (string keyName in parentKey.GetSubKeyNames())
                 {
@@ -262,7 +264,7 @@ namespace BelteTor
                             if (currentKey.GetValue("DisplayIcon") != null)
                             {
                                 string displayData = currentKey.GetValue("DisplayIcon").ToString();
-                                string execEnd = displayData.Substring(displayData.Length - 1, 1);
+                                string execEnd = displayData.Length > 0 ? displayData.Substring(displayData.Length - 1, 1) : "";
                                 if (execEnd == "o" || displayData.IndexOf("exe") == -1)
                                 {
                                     keyNames.RemoveAt(i);
