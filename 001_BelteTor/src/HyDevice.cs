@@ -290,7 +290,7 @@ namespace BelteTor
             if (result)
             {
                 ledParam.ActiveEffect = effectId;
-                ledParam.CopyColorList(ledParam.ColorList);
+                ledParam.CopyColorList(colorList);
                 // A clone goes into the backup, so later edits to the live profile do not change
                 // the backup copy.
                 CurrentProfileBackup.LedParams[selectedIndex] = this.Clone(ledParam);

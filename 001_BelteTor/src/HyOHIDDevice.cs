@@ -372,7 +372,7 @@ namespace BelteTor
                 // The unconverted effectId is stored, not the side-LED code, so the UI and the
                 // profile keep using main-effect numbering.
                 pfLed.ActiveEffect = effectId;
-                pfLed.CopyColorList(pfLed.ColorList);
+                pfLed.CopyColorList(colorList);
                 // The backup gets a clone so that later edits to pfLed do not change the backup
                 // copy.
                 CurrentProfileBackup.LedParams[selectId] = this.Clone<ProfileLedParam>(pfLed);
