@@ -979,8 +979,7 @@ namespace BelteTor
                 bool isReadCompleted = false;
                 int readIndex = 0;
                 HyFwMarco macroItem = null;
-                // The loop repeats until a read succeeds and an end marker is found, so a device
-                // that keeps failing reads keeps it running.
+                int failCount = 0;
                 do
                 {
                     result = HidDevice.ReadMarco(address, MAX_READ_LEN, ref hyRecvData);
@@ -1041,8 +1040,13 @@ namespace BelteTor
                             }
                         }
                         address += (short)MAX_READ_LEN;
+                        failCount = 0;
                     }
-                } while (!result || !isReadCompleted);
+                    else if (++failCount >= RETRY_TIME)
+                    {
+                        break;
+                    }
+                } while ((!result || !isReadCompleted) && address >= 0);
             }
             return hyMacros;
         }

@@ -1158,11 +1158,11 @@ namespace BelteTor
                                     {
                                         // Strip and non-strip side LEDs number their effects
                                         // differently, so the right converter must be chosen.
-                                        effectID = HyOHIDLedEffectConvertToHyOHIDSideLedEffectV2(effectID);
+                                        effectID = HyOHIDLedEffectConvertToHyOHIDSideLedEffectV2(ledSetTarget.ActiveEffect);
                                     }
                                     else
                                     {
-                                        effectID = HyOHIDLedEffectConvertToHyOHIDSideLedEffect(effectID);
+                                        effectID = HyOHIDLedEffectConvertToHyOHIDSideLedEffect(ledSetTarget.ActiveEffect);
                                     }
                                     b = HidDevice.SetSideLedEffect(
                                          sel_profile,
@@ -1622,6 +1622,7 @@ namespace BelteTor
                 byte[] readMarcoData = new byte[56];
                 int startData = 0;
                 HyFwMarco hyMacro = null;
+                int failCount = 0;
                 do
                 {
                     b = HidDevice.ReadMarco(address, 14, ref readMarcoData);
@@ -1682,9 +1683,12 @@ namespace BelteTor
                             hyMacro.MacroLen = (short)(hyMacro.MacroLen + 1);
                         }
                         address = (short)(address + 14);
+                        failCount = 0;
                     }
+                    else if (++failCount >= RETRY_TIME)
+                        break;
 
-                } while (!b || !is_marcoEnd);
+                } while ((!b || !is_marcoEnd) && address >= 0);
             }
             return mmList;
         }
@@ -2140,6 +2144,10 @@ namespace BelteTor
                                 break;
                         }
                     }
+                }
+                else
+                {
+                    id += 2;
                 }
 
                 hyMacroeve.GetComboDataOHID();
