@@ -279,7 +279,12 @@ namespace BelteTor
         {
             int index = RegionIdToSelectedId(ledId);
             ProfileLedParam ledParam = CurrentProfile.LedParams[index];
-            bool result = HidDevice.SetLedEffect(profileId, ledId, ledParam.ActiveEffect, level, ledParam.Flag, ledParam.Speed, ledParam.ColorList);
+            byte activedEffectId = ledParam.ActiveEffect;
+            if (activedEffectId >= 0x80)//上一次为跑马灯
+            {
+                activedEffectId = ProfileDefalut.LedParams[index].ActiveEffect;
+            }
+            bool result = HidDevice.SetLedEffect(profileId, ledId, activedEffectId, level, ledParam.Flag, ledParam.Speed, ledParam.ColorList);
             if (result)
             {
                 ledParam.Brightness = level;
