@@ -98,7 +98,8 @@ namespace BelteTor
         }
         /// <summary>
         /// Writes data in max_count-byte blocks at increasing addresses. Each block is tried at
-        /// most twice. The result is that of the last block written.
+        /// most twice. Writing stops at a block that fails both tries, so the result is true only
+        /// when every block was written.
         /// </summary>
         public static bool WriteLCDMemory<T>(this T lcd, int addr, Byte[] data, Action<int> PercentCallBack, int max_count = 32)  where T:IJmLcd
         {
@@ -143,8 +144,11 @@ namespace BelteTor
                             }
                         }
                     } while (j < 2 && !ret);
-                    // Advances by max_count even after a failure, so a failed block is skipped and
-                    // not retried later.
+                    if (!ret)
+                    {
+                        break;
+                    }
+                    // Advances by max_count to the next block.
                     index += max_count;
                 }
             }
