@@ -83,13 +83,13 @@ namespace BelteTor
         public bool IsEnabled
         {
             get { return _isEnabled; }
-            // Unlike the other properties, this setter stores the value without raising a change
-            // notification, so bindings do not see later changes.
+            // Like the other properties, this setter stores the value through SetValue, so bindings
+            // see later changes.
             set
             {
                 if (value != _isEnabled)
                 {
-                    _isEnabled = value;
+                    SetValue(ref _isEnabled, value);
                 }
             }
         }
