@@ -230,9 +230,9 @@ namespace BelteTor
             {
                 for (int i = 0; i < deviceList.Count; i++)
                 {
-                    // Only the first ConnectablePid entry is matched; wireless devices created for
-                    // other Pids in the array stay in the collection.
-                    if (deviceList[i] is IWireless && deviceList[i].Pid == ConnectablePid[0])
+                    // Every ConnectablePid entry is matched, so wireless devices created for any
+                    // Pid in the array are removed.
+                    if (deviceList[i] is IWireless && ConnectablePid.Contains(deviceList[i].Pid))
                     {
                         devices.Remove(deviceList[i]);
                     }
