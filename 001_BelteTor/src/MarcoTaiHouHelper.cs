@@ -31,7 +31,7 @@ namespace BelteTor
         }
         /// <summary>
         /// Version written by the FirmwareType overload; the reader accepts any version that
-        /// computes to at least 0x101.
+        /// computes to at least 0x102.
         /// </summary>
         private static byte[] macroVer = {1, 0, 2};
 
@@ -164,7 +164,7 @@ namespace BelteTor
 
             // The version bytes are combined as (b7 << 8) | (b8 << 4) | b9, so 1.0.1 gives 0x101
             // and 1.0.2 gives 0x102.
-            if (((buf[7] << 8) | (buf[8] << 4) | (buf[9])) >= 0x101)
+            if (((buf[7] << 8) | (buf[8] << 4) | (buf[9])) >= 0x102)
             {
                 if (pkg == null)
                 {
