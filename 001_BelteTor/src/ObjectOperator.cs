@@ -89,7 +89,7 @@ namespace BelteTor
             IntPtr bufferIntPtr = Marshal.AllocHGlobal(size);
             try
             {
-                Marshal.StructureToPtr<T>(structure, bufferIntPtr, true);
+                Marshal.StructureToPtr<T>(structure, bufferIntPtr, false);
                 Marshal.Copy(bufferIntPtr, buffer, 0, size);
             }
             finally
