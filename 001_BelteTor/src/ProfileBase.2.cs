@@ -465,13 +465,14 @@ namespace BelteTor
             // Starts false, so a source profile with no LED entries compares as unequal even when
             // both lists are empty.
             bool result = false;
+            int i = 0;
             foreach (ProfileLedParam param in profile.LedParams)
             {
-                // LedParams is indexed by each source entry's ID, so this list must hold an entry
-                // at every index the other profile uses, or the lookup throws. ID is XmlIgnore, so
-                // after loading from XML every entry carries ID 0 and all source entries are
-                // compared with this.LedParams[0].
-                result = param.Compare(this.LedParams[param.ID]);
+                // Entries are paired by position, not by ID, because ID is XmlIgnore and is 0
+                // after loading from XML. This list needs at least as many entries as the other
+                // profile, or the lookup throws.
+                result = param.Compare(this.LedParams[i]);
+                i++;
                 if (!result)
                 {
                     break;

@@ -882,7 +882,7 @@ namespace BelteTor
                     // never written to the device.
                     if (hardDisk.ActiveEffect >= 128)
                     {
-                        hardDisk.ActiveEffect = ProfileDefalut.LedParams[param.ID].ActiveEffect;
+                        hardDisk.ActiveEffect = ProfileDefalut.LedParams[profile.LedParams.IndexOf(param)].ActiveEffect;
                     }
 
                     // The effect is written only when the on-board and disk copies differ, which
@@ -1083,7 +1083,7 @@ namespace BelteTor
                                     // stored value in that range is not written.
                                     if (ledMode >= 128)
                                     {
-                                        ledMode = ProfileDefalut.LedParams[item.ID].ActiveEffect;
+                                        ledMode = ProfileDefalut.LedParams[profileBackup.LedParams.IndexOf(item)].ActiveEffect;
                                     }
 
                                     bool state = HidDevice.SetLedEffect(profileBackup.ProfileId, item.RegionId, ledMode, item.Flag, item.Speed, item.ColorList);

@@ -1698,7 +1698,7 @@ namespace BelteTor
                         // the default profile is sent to the device instead.
                         if (effect >= 128)
                         {
-                            effect = ProfileDefalut.LedParams[LedParam.ID].ActiveEffect;
+                            effect = ProfileDefalut.LedParams[device.LedParams.IndexOf(LedParam)].ActiveEffect;
                         }
 
                         // Effect 26 is always sent with flag 0, and the stored profile is changed
@@ -1789,16 +1789,16 @@ namespace BelteTor
                     foreach (ProfileLedParam ledParam in profile.LedParams)
                     {
 
-                        // The onboard LED entry is found by the region's ID, so the onboard
-                        // LedParams list needs an entry at every ID used.
-                        ProfileLedParam onboardLedParam = profileOnboard.LedParams[ledParam.ID];
+                        // The onboard LED entry is found by the region's position, as ID is 0 after
+                        // loading from XML, so the onboard LedParams list needs as many entries.
+                        ProfileLedParam onboardLedParam = profileOnboard.LedParams[profile.LedParams.IndexOf(ledParam)];
 
                         if (!ledParam.Compare(onboardLedParam))
                         {
                             byte effect = ledParam.ActiveEffect;
                             if (effect >= 128)
                             {
-                                effect = ProfileDefalut.LedParams[ledParam.ID].ActiveEffect;
+                                effect = ProfileDefalut.LedParams[profile.LedParams.IndexOf(ledParam)].ActiveEffect;
                             }
 
                             if (effect == 26)

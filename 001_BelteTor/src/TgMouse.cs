@@ -549,7 +549,7 @@ namespace BelteTor
             {
                 foreach (ProfileLedParam ledParam in profile.LedParams)
                 {
-                    if (profileOnboard != null && ledParam.Compare(profileOnboard.LedParams[ledParam.ID]))
+                    if (profileOnboard != null && ledParam.Compare(profileOnboard.LedParams[profile.LedParams.IndexOf(ledParam)]))
                     {
                         continue;
                     }
@@ -558,7 +558,7 @@ namespace BelteTor
                     // default effect.
                     if (effect >= 128)
                     {
-                        effect = ProfileDefalut.LedParams[ledParam.ID].ActiveEffect;
+                        effect = ProfileDefalut.LedParams[profile.LedParams.IndexOf(ledParam)].ActiveEffect;
                     }
                     ret = HidDevice.SetLedEffect(profile.ProfileId, ledParam.RegionId, effect, ledParam.Flag, ledParam.Speed, ledParam.ColorList);
                     if (ret)
