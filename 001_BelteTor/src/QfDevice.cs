@@ -300,7 +300,12 @@ namespace BelteTor
             ProfileLedParam param_ = CurrentProfile.LedParams[selId];
             // Brightness is sent together with the current effect, flag, speed and colours,
             // because the device takes them in one command.
-            bool flag = HidDevice.SetLedEffect(profileId, ledId, param_.ActiveEffect, level, param_.Flag, param_.Speed, param_.ColorList);
+            byte eff = param_.ActiveEffect;
+            if (eff >= 0x80)
+            {
+                eff = ProfileDefalut.LedParams[selId].ActiveEffect;
+            }
+            bool flag = HidDevice.SetLedEffect(profileId, ledId, eff, level, param_.Flag, param_.Speed, param_.ColorList);
             if (flag)
             {
                 param_.Brightness = level;
