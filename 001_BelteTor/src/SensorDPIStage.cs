@@ -305,7 +305,7 @@ namespace BelteTor
                             int pdpi = 0;
                             foreach (KeyValuePair<int, int> item in _dic_dpi)
                             {
-                                if (item.Value == predpiorig)
+                                if (item.Value == predpiorig && item.Key <= 255)
                                 {
                                     pdpi = item.Key;
                                 }
