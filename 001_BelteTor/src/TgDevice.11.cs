@@ -891,9 +891,9 @@ namespace BelteTor
 						{
 							region.LedDynamic.CollisionParam.RunDirection = 0;
 						}
-						// The split at MatrixY * 2 + 4 treats the first four side entries as the
-						// left column, which matches the layout only when MatrixX - 2 is 4.
-						if (i > region.MatrixY * 2 - 1 && i < region.MatrixY * 2 + 4)
+						// The split at MatrixY * 2 + MatrixX - 2 treats the first MatrixX - 2 side
+						// entries as the left column, matching the layout.
+						if (i > region.MatrixY * 2 - 1 && i < region.MatrixY * 2 + region.MatrixX - 2)
 						{
 							rand = new Random();
 							if (rand.Next(0, 10000) % 2 == 0)
@@ -905,7 +905,7 @@ namespace BelteTor
 								region.LedDynamic.CollisionParam.RunDirection = 2;
 							}
 						}
-						if (i >= region.MatrixY * 2 + 4)
+						if (i >= region.MatrixY * 2 + region.MatrixX - 2)
 						{
 							rand = new Random();
 							if (rand.Next(0, 10000) % 2 == 0)

@@ -967,9 +967,9 @@ namespace BelteTor
                         {
                             region.LedDynamic.CollisionParam.RunDirection = 0;//右下
                         }
-                        // Edge slots between 2 × MatrixY and 2 × MatrixY + 4 choose between 1 and
-                        // 2. Later slots choose between 0 and 3.
-                        if (i > region.MatrixY * 2 - 1 && i < region.MatrixY * 2 + 4)
+                        // Edge slots between 2 × MatrixY and 2 × MatrixY + MatrixX − 2 (the left
+                        // edge) choose between 1 and 2. Later slots choose between 0 and 3.
+                        if (i > region.MatrixY * 2 - 1 && i < region.MatrixY * 2 + region.MatrixX - 2)
                         {
                             random = new Random();
                             if (random.Next(0, 10000) % 2 == 0)
@@ -981,7 +981,7 @@ namespace BelteTor
                                 region.LedDynamic.CollisionParam.RunDirection = 2;//左上
                             }
                         }
-                        if (i >= region.MatrixY * 2 + 4)
+                        if (i >= region.MatrixY * 2 + region.MatrixX - 2)
                         {
                             random = new Random();
                             if (random.Next(0, 10000) % 2 == 0)
