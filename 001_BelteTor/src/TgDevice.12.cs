@@ -279,7 +279,7 @@ namespace BelteTor
                     // column 0. Each row uses its own shade colors[l + 1]. The array is new every
                     // call, so only the current pair in each row is lit, not a trail.
                     int num9 = (region.LedDynamic.CartoonParam.MidIds - region.LedDynamic.CartoonParam.Offset > 0) ? region.LedDynamic.CartoonParam.Offset : region.LedDynamic.CartoonParam.MidIds;
-                    int num10 = (region.LedDynamic.CartoonParam.MidIds + region.LedDynamic.CartoonParam.Offset >= region.MatrixY) ? region.LedDynamic.CartoonParam.MidIds : region.LedDynamic.CartoonParam.Offset;
+                    int num10 = (region.LedDynamic.CartoonParam.MidIds + region.LedDynamic.CartoonParam.Offset >= region.MatrixY) ? (region.MatrixY - 1 - region.LedDynamic.CartoonParam.MidIds) : region.LedDynamic.CartoonParam.Offset;
                     array[region.MatrixY * l + region.LedDynamic.CartoonParam.MidIds - num9] = region.LedDynamic.CartoonParam.colors[l + 1];
                     array[region.MatrixY * l + region.LedDynamic.CartoonParam.MidIds + num10] = region.LedDynamic.CartoonParam.colors[l + 1];
                 }

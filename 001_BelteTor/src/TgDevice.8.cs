@@ -434,7 +434,7 @@ namespace BelteTor
                         : region.LedDynamic.CartoonParam.MidIds;
                     int _off2 = region.LedDynamic.CartoonParam.MidIds + region.LedDynamic.CartoonParam.Offset >=
                                 region.MatrixY
-                        ? region.LedDynamic.CartoonParam.MidIds
+                        ? region.MatrixY - 1 - region.LedDynamic.CartoonParam.MidIds
                         : region.LedDynamic.CartoonParam.Offset;
                     _LedFrame[region.MatrixY * i + region.LedDynamic.CartoonParam.MidIds - _off1] =
                         region.LedDynamic.CartoonParam.colors[i + 1];
