@@ -711,15 +711,21 @@ namespace BelteTor
                 double[] datas = (obj as double[]);
                 // Audio mode runs only while the samples change. Identical data falls through to
                 // the ripple effect below.
-                if (!AreArraysEqual(datas, _audioDatas))
+                double[] prevDatas;
+                _regionAudioDatas.TryGetValue(region, out prevDatas);
+                if (!AreArraysEqual(datas, prevDatas))
                 {
                     // _recordStopTime counts changed frames whose peak is not above
-                    // _maxAudioDataValue. FindMaxValue returns NaN for empty or all-NaN data, and
-                    // NaN <= x is false, so such data resets the count.
-                    if (FindMaxValue(datas) <= _maxAudioDataValue)
-                        _recordStopTime++;
-                    else
-                        _recordStopTime = 0;
+                    // _maxAudioDataValue, once per frame however many regions draw it (_audioDatas
+                    // holds the last samples of any region). FindMaxValue returns NaN for empty or
+                    // all-NaN data, and NaN <= x is false, so such data resets the count.
+                    if (!AreArraysEqual(datas, _audioDatas))
+                    {
+                        if (FindMaxValue(datas) <= _maxAudioDataValue)
+                            _recordStopTime++;
+                        else
+                            _recordStopTime = 0;
+                    }
 
                     // Up to 5 quiet frames still render the audio effect. From the sixth on,
                     // ripples take over until a louder frame resets the count.
@@ -746,6 +752,7 @@ namespace BelteTor
                         // reference would always compare equal to the next call's data.
                         _audioDatas = new double[datas.Length];
                         Buffer.BlockCopy(datas, 0, _audioDatas, 0, datas.Length * sizeof(double));
+                        _regionAudioDatas[region] = _audioDatas;
                         
                         // Returning here skips the ripple update, so audio and ripples never draw
                         // in the same frame.
@@ -754,6 +761,7 @@ namespace BelteTor
                 }
                 _audioDatas = new double[datas.Length];
                 Buffer.BlockCopy(datas, 0, _audioDatas, 0, datas.Length * sizeof(double));
+                _regionAudioDatas[region] = _audioDatas;
             }
 
             region.LedDynamic.Diffusion2Param.Flag += value;
@@ -971,6 +979,8 @@ namespace BelteTor
 
             return Math.Max(Math.Max(maxDistLeft, maxDistRight), Math.Max(maxDistTop, maxDistBottom));
         }
+        private readonly Dictionary<TgLedRegion, double[]> _regionAudioDatas = new Dictionary<TgLedRegion, double[]>();
+
         private Color GetRandomColor()
         {
             Random random = new Random();
