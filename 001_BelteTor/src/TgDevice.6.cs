@@ -368,7 +368,7 @@ namespace BelteTor
 
                                         if ((device as TgKeyboard).MatrixIds[list[list.Count - 1].Row * region.MatrixY + list[list.Count - 1].Column - k] != 0)
                                         {
-                                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column - k] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + k];
+                                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column - k] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - k];
                                             break;
                                         }
                                     }
