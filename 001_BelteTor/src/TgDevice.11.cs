@@ -408,13 +408,20 @@ namespace BelteTor
 							// takes (column, row).
 							Bitmap bmp_tmp = GIDPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
 							if (bmp_tmp != null)
-								s_bmpCaptureResize = bmp_tmp;
+								lock (s_bmpCaptureResizeLock)
+								{
+									var previous = s_bmpCaptureResize;
+									s_bmpCaptureResize = bmp_tmp;
+									if (previous != null)
+										previous.Dispose();
+								}
 							return;
 						});
 					threadCapture.IsBackground = true;
 					threadCapture.Start();
 
 					//显示屏幕截图取灰度图
+					lock (s_bmpCaptureResizeLock)
 					if (s_bmpCaptureResize != null)
 					{
 						for (int row = 0; row < region.MatrixX; row++)
@@ -716,7 +723,7 @@ namespace BelteTor
 					region.LedDynamic.FireworksParam.DoubleY = true;
 					// Launch candidates lie in rows halfX - 1 and halfX, stored in pairs. With
 					// MatrixX 4 and MatrixY 22 that gives 14 columns, 4..17, in rows 1 and 2.
-					region.LedDynamic.FireworksParam.FirstIdArray = new int[(region.MatrixY - 2 * (halfX + 2)) * 2];
+					region.LedDynamic.FireworksParam.FirstIdArray = new int[Math.Max(region.MatrixY - 2 * (halfX + 2), 0) * 2];
 					int id = 0;
 					for (int i = 0; i < region.MatrixY - 2 * (halfX + 2); i++)
 					{
@@ -729,7 +736,7 @@ namespace BelteTor
 				{
 					int halfX = region.MatrixX / 2;
 					region.LedDynamic.FireworksParam.DoubleY = false;
-					region.LedDynamic.FireworksParam.FirstIdArray = new int[region.MatrixY - 2 * halfX];
+					region.LedDynamic.FireworksParam.FirstIdArray = new int[Math.Max(region.MatrixY - 2 * halfX, 0)];
 					int id = 0;
 					for (int i = 0; i < region.MatrixY - 2 * halfX; i++)
 					{
@@ -738,8 +745,10 @@ namespace BelteTor
 					}
 				}
 
-				// FirstIdArray must not be empty or this modulo divides by zero, which needs
-				// MatrixY > 2 * (halfX + 2) for even MatrixX and MatrixY > 2 * halfX for odd.
+				// FirstIdArray is empty, and no firework is launched, unless MatrixY > 2 * (halfX + 2)
+				// for even MatrixX and MatrixY > 2 * halfX for odd.
+				if (region.LedDynamic.FireworksParam.FirstIdArray.Length == 0)
+					return true;
 				int startIndex = rand.Next(0, 10000) % region.LedDynamic.FireworksParam.FirstIdArray.Length;
 				region.LedDynamic.FireworksParam.FirstId = region.LedDynamic.FireworksParam.FirstIdArray[startIndex];
 				// maxOffset is the smaller of the launch column and its distance to the row end,

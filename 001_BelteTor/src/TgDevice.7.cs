@@ -318,6 +318,7 @@ namespace BelteTor
             }
             return true;
         }
+        private static readonly object s_bmpCaptureResizeLock = new object();
         /// <summary>
         /// 效果，环绕
         /// </summary>
@@ -339,11 +340,18 @@ namespace BelteTor
                         // image lines.
                         var result = GIDPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
                         if (result != null)
-                            s_bmpCaptureResize = result;
+                            lock (s_bmpCaptureResizeLock)
+                            {
+                                var previous = s_bmpCaptureResize;
+                                s_bmpCaptureResize = result;
+                                if (previous != null)
+                                    previous.Dispose();
+                            }
                     }));
                     task.IsBackground = true;
                     task.Start();
 
+                    lock (s_bmpCaptureResizeLock)
                     if (s_bmpCaptureResize != null)
                     {
                         for (int i = 0; i < region.MatrixX; i++)
@@ -762,7 +770,7 @@ namespace BelteTor
                     // Cell ids are row × MatrixY + column. For example, with MatrixX 6 and MatrixY
                     // 20, lastRowId is 3, the margin is 5, and 10 columns on each of rows 2 and 3
                     // give 20 candidates.
-                    region.LedDynamic.FireworksParam.FirstIdArray = new int[(region.MatrixY - (lastRowId + 2) * 2) * 2];
+                    region.LedDynamic.FireworksParam.FirstIdArray = new int[Math.Max(region.MatrixY - (lastRowId + 2) * 2, 0) * 2];
                     int k = 0;
                     for (int i = 0; i < region.MatrixY - (lastRowId + 2) * 2; i++)
                     {
@@ -774,11 +782,11 @@ namespace BelteTor
                 else
                 {
                     // With an odd number of rows, only the single middle row is used. The array is
-                    // empty, and the modulo below fails, when MatrixY is not greater than twice
+                    // empty, and no firework is launched, when MatrixY is not greater than twice
                     // lastRowId.
                     int lastRowId = region.MatrixX / 2 + 1;
                     region.LedDynamic.FireworksParam.DoubleY = false;
-                    region.LedDynamic.FireworksParam.FirstIdArray = new int[(region.MatrixY - lastRowId * 2)];
+                    region.LedDynamic.FireworksParam.FirstIdArray = new int[Math.Max(region.MatrixY - lastRowId * 2, 0)];
                     int k = 0;
                     for (int i = 0; i < region.MatrixY - lastRowId * 2; i++)
                     {
@@ -786,6 +794,8 @@ namespace BelteTor
                         k++;
                     }
                 }
+                if (region.LedDynamic.FireworksParam.FirstIdArray.Length == 0)
+                    return true;
                 int firstIdOffset = random.Next(0, 10000) % region.LedDynamic.FireworksParam.FirstIdArray.Length;
                 region.LedDynamic.FireworksParam.FirstId = region.LedDynamic.FireworksParam.FirstIdArray[firstIdOffset];
                 // maxOffset is the burst radius, which is the distance from the launch point to
