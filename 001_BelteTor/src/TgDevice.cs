@@ -526,9 +526,9 @@ namespace BelteTor
                         // datas[y], so datas must have at least MatrixY entries.
                         var val = datas[y] / 50.0;
                         val = val > 1d ? 1d : val;
-                        region.LedFramMatrix[x, y].R = (byte)(colors[x, y].R * val + bgColors[x, y].R * val);
-                        region.LedFramMatrix[x, y].G = (byte)(colors[x, y].G * val + bgColors[x, y].G * val);
-                        region.LedFramMatrix[x, y].B = (byte)(colors[x, y].B * val + bgColors[x, y].B * val);
+                        region.LedFramMatrix[x, y].R = (byte)Math.Min(255d, colors[x, y].R * val + bgColors[x, y].R * val);
+                        region.LedFramMatrix[x, y].G = (byte)Math.Min(255d, colors[x, y].G * val + bgColors[x, y].G * val);
+                        region.LedFramMatrix[x, y].B = (byte)Math.Min(255d, colors[x, y].B * val + bgColors[x, y].B * val);
                         region.LedFramMatrix[x, y].A = 0xFF;
                     }
                 }
