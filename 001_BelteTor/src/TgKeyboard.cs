@@ -1046,12 +1046,11 @@ namespace BelteTor
             string name = "";
             if (real_len > 0)
             {
-                // A leading zero byte means the name is read from offset 1. The byte count is
-                // still real_len, so the string is shifted by one byte.
+                // A leading zero byte means the UTF-16 name is big-endian.
                 if (profileName[0] != 0) //utf16
                     name = Encoding.Unicode.GetString(profileName, 0, (int)real_len);
                 else
-                    name = Encoding.Unicode.GetString(profileName, 1, (int)real_len);
+                    name = Encoding.BigEndianUnicode.GetString(profileName, 0, (int)real_len);
 
             }
 
@@ -1110,7 +1109,7 @@ namespace BelteTor
                     if (profileName[0] != 0) //utf16
                         name = Encoding.Unicode.GetString(profileName, 0, (int)real_len);
                     else
-                        name = Encoding.Unicode.GetString(profileName, 1, (int)real_len);
+                        name = Encoding.BigEndianUnicode.GetString(profileName, 0, (int)real_len);
                 }
 
                 if ("" == name) //utf16

@@ -196,12 +196,11 @@ namespace BelteTor
                 string name = "";
                 if (nameCount > 0)
                 {
-                    // If the first byte is zero the UTF-16 text is read from offset 1, which
-                    // shifts every character by one byte.
+                    // If the first byte is zero the UTF-16 text is read as big-endian.
                     if (nameBytes[0] != 0)
                         name = Encoding.Unicode.GetString(nameBytes, 0, (int)nameCount);
                     else
-                        name = Encoding.Unicode.GetString(nameBytes, 1, (int)nameCount);
+                        name = Encoding.BigEndianUnicode.GetString(nameBytes, 0, (int)nameCount);
                 }
                 // An empty name falls back to "Profile N", e.g. "Profile 3" for id 3.
                 if ("" == name)
@@ -345,7 +344,7 @@ namespace BelteTor
                 ledFramMatrix[0, m] = Color.FromRgb(0, 0, 0);
             }
 
-            ledDynamic.InitReactiveParam();
+            ledDynamic.InitReactiveParam(activeRegion.matrixX, activeRegion.matrixY);
         }
 
         /// <summary>

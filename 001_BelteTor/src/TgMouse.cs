@@ -373,11 +373,11 @@ namespace BelteTor
             string name = "";
             if (real_len > 0)
             {
-                // A leading zero byte means the UTF-16 name starts at offset 1, as on the keyboard.
+                // A leading zero byte means the UTF-16 name is big-endian, as on the keyboard.
                 if (profileName[0] != 0)
                     name = Encoding.Unicode.GetString(profileName, 0, (int)real_len);
                 else
-                    name = Encoding.Unicode.GetString(profileName, 1, (int)real_len);
+                    name = Encoding.BigEndianUnicode.GetString(profileName, 0, (int)real_len);
             }
             if ("" == name)
             {
