@@ -282,8 +282,8 @@ namespace BelteTor
                 {
                     // The byte cast truncates any fraction. A table value above 51 would give more
                     // than 255 here and not fit in a byte.
-                    item.PressTravel = (byte)((double)item.PressTravel / 0.2);
-                    item.ReleaseTravel = (byte)((double)item.ReleaseTravel / 0.2);
+                    item.PressTravel = (byte)(item.PressTravel / 0.2);
+                    item.ReleaseTravel = (byte)(item.ReleaseTravel / 0.2);
                     if(item.TriggerType==0x01)
                         item.InitTrigger = (byte)(item.PressTravel / 2);
                 }
@@ -294,14 +294,14 @@ namespace BelteTor
                     // 80. Other keys still divide by 0.2, so 10 becomes 50.
                     if (item.TriggerType == 0x01)
                     {
-                        item.PressTravel = (byte)((double)item.PressTravel / 0.1);
-                        item.ReleaseTravel = (byte)((double)item.ReleaseTravel / 0.1);
+                        item.PressTravel = (byte)(item.PressTravel / 0.1);
+                        item.ReleaseTravel = (byte)(item.ReleaseTravel / 0.1);
                         item.InitTrigger = (byte)(item.PressTravel / 2);
                     }
                     else
                     {
-                        item.PressTravel = (byte)((double)item.PressTravel / 0.2);
-                        item.ReleaseTravel = (byte)((double)item.ReleaseTravel / 0.2);
+                        item.PressTravel = (byte)(item.PressTravel / 0.2);
+                        item.ReleaseTravel = (byte)(item.ReleaseTravel / 0.2);
                     }
                 }
             }

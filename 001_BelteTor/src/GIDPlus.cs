@@ -68,7 +68,7 @@ namespace BelteTor
                 // It returns null on any failure. The caller owns the new bitmap, and the source
                 // bitmap is not disposed.
                 Bitmap b = new Bitmap(newW, newH);
-                Graphics g = Graphics.FromImage((Image)b);
+                Graphics g = Graphics.FromImage(b);
 
                 g.InterpolationMode = InterpolationMode.High;
                 g.DrawImage(bmp, new Rectangle(0, 0, newW, newH), new Rectangle(0, 0, bmp.Width, bmp.Height), GraphicsUnit.Pixel);

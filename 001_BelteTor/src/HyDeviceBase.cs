@@ -180,7 +180,7 @@ namespace BelteTor
             {
                 // The byte just before each field holds that field's length. The serial number and
                 // version strings are read from the field offset using that length.
-                int len = (int)devInfo[INFO_ID_SN - 1];
+                int len = devInfo[INFO_ID_SN - 1];
                 SerialNumber = Encoding.ASCII.GetString(devInfo, INFO_ID_SN, len);
                 // Serial numbers that are not plain alphanumeric are replaced with VID and PID as
                 // 4-digit hex each, because the serial number becomes a folder name in
@@ -193,7 +193,7 @@ namespace BelteTor
                 byte[] fwVersion = new byte[8];
                 bool result = false;
                 //get fw version from string
-                len = (int)devInfo[INFO_ID_FW_VER - 1];
+                len = devInfo[INFO_ID_FW_VER - 1];
                 // The version text is NUL-separated. Two or three parts means a single "X Va.b.c"
                 // title, and the number after the only 'V' is used. Five parts means a two-part
                 // title, and the number after the second 'V' is used. Other shapes fall back to
@@ -239,7 +239,7 @@ namespace BelteTor
                 {
                     // Packed as major << 16 | minor << 8 | patch, so 1.2.3 becomes 0x010203.
                     // FwVersion is left unchanged if both sources fail.
-                    FwVersion = (((int)fwVersion[0]) << 16) | (((int)fwVersion[1]) << 8) | ((int)fwVersion[2]);
+                    FwVersion = (fwVersion[0] << 16) | (fwVersion[1] << 8) | fwVersion[2];
                 }
             }
             else
@@ -1017,7 +1017,7 @@ namespace BelteTor
                                         hyMacros.Add(macroItem);
                                     }
                                     macroItem = new HyFwMarco();
-                                    macroItem.MacroId = (byte)(((macroUnit[3] & (byte)0x0F) << 8) | macroUnit[2]);
+                                    macroItem.MacroId = (byte)(((macroUnit[3] & 0x0F) << 8) | macroUnit[2]);
                                 }
                                 else
                                 {
@@ -1039,7 +1039,7 @@ namespace BelteTor
                                 macroItem.MacroLen++;
                             }
                         }
-                        address += (short)MAX_READ_LEN;
+                        address += MAX_READ_LEN;
                         failCount = 0;
                     }
                     else if (++failCount >= RETRY_TIME)
@@ -1289,7 +1289,7 @@ namespace BelteTor
                     // _finalMacros.
                     byte[] usageIndex = new byte[] { usageId, usageId, usageId };
                     byte[] fcoeds = new byte[] { 0x08, 0x11, 0x12 };
-                    short[] datas = new short[3] { 6, (short)item.StartAddress, (short)item.MacroLen };
+                    short[] datas = new short[3] { 6, (short)item.StartAddress, item.MacroLen };
                     result = HidDevice.SetSingleKey(usageIndex, fcoeds, datas);
                     break;
                 }

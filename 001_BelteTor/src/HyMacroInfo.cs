@@ -70,8 +70,8 @@ namespace BelteTor
         {
             // Example: KeyFlag 1, DelayValue 5, KeyCode 0x04 gives 0x10050004.
             _comboData = ((int)((KeyFlag << 28) & 0xF0000000)) |
-                           ((int)((DelayValue << 16) & 0xFFF0000)) |
-                           ((int)((KeyCode) & 0xFFFF));
+                           ((DelayValue << 16) & 0xFFF0000) |
+                           (KeyCode & 0xFFFF);
         }
 
         /// <summary>
@@ -81,8 +81,8 @@ namespace BelteTor
         public void GetComboDataOHID()
         {
             _comboData = ((int)((KeyFlag << 30) & 0xF0000000)) |
-                           ((int)((DelayValue << 16) & 0x3FFF0000)) |
-                           ((int)((KeyCode) & 0xFFFF));
+                           ((DelayValue << 16) & 0x3FFF0000) |
+                           (KeyCode & 0xFFFF);
         }
         #endregion
     }

@@ -55,7 +55,7 @@ namespace BelteTor
                     {
                         // 載入DLL
                         Assembly asm = Assembly.LoadFrom(productDllPath);
-                        if ((Assembly)null != asm)
+                        if (null != asm)
                         {
                             // 一一比對類別中宣告的VID與PID是否相同
                             // 使用 GetTypes 是指取得 DLL 中宣告的所有類別名稱

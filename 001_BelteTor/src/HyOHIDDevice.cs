@@ -63,25 +63,25 @@ namespace BelteTor
         {
             new[]//彩虹
             {
-                Color.FromRgb (0xff, 0, (byte)0x00),//红
-                Color.FromRgb(0xff,0x14,(byte)0x00),//红-橙渐变
-                Color.FromRgb(0xff,0x96,(byte)0x00),//橙
-                Color.FromRgb(0xff,0xff,(byte)0x00),//橙-黄渐变
-                Color.FromRgb(0x96,0xff,(byte)0x00),//黄
-                Color.FromRgb(0x14,0xff,(byte)0x00),//黄-绿渐变
-                Color.FromRgb(0,0xff,(byte)0x00),//绿
-                Color.FromRgb(0,0xff,(byte)0x14),//绿-青渐变
-                Color.FromRgb(0,0xff,(byte)0x96),//青
-                Color.FromRgb(0,0xff,(byte)0xff),//青-蓝渐变
-                Color.FromRgb(0,0x96,(byte)0xff),//蓝
-                Color.FromRgb(0,0x14,(byte)0xff),//蓝-深蓝渐变
-                Color.FromRgb(0,0,(byte)0xff),//深蓝
-                Color.FromRgb(0x14,0,(byte)0xff),//深蓝-紫渐变
-                Color.FromRgb(0x96,0,(byte)0xff),//紫
-                Color.FromRgb(0xff,0,(byte)0xff),//紫-紫红渐变
-                Color.FromRgb(0xff,0,(byte)0x96),//紫红
-                Color.FromRgb(0xff,0,(byte)0x55),//紫红-红渐变
-                Color.FromRgb(0xff,0,(byte)0x14),//红
+                Color.FromRgb (0xff, 0, 0x00),//红
+                Color.FromRgb(0xff,0x14,0x00),//红-橙渐变
+                Color.FromRgb(0xff,0x96,0x00),//橙
+                Color.FromRgb(0xff,0xff,0x00),//橙-黄渐变
+                Color.FromRgb(0x96,0xff,0x00),//黄
+                Color.FromRgb(0x14,0xff,0x00),//黄-绿渐变
+                Color.FromRgb(0,0xff,0x00),//绿
+                Color.FromRgb(0,0xff,0x14),//绿-青渐变
+                Color.FromRgb(0,0xff,0x96),//青
+                Color.FromRgb(0,0xff,0xff),//青-蓝渐变
+                Color.FromRgb(0,0x96,0xff),//蓝
+                Color.FromRgb(0,0x14,0xff),//蓝-深蓝渐变
+                Color.FromRgb(0,0,0xff),//深蓝
+                Color.FromRgb(0x14,0,0xff),//深蓝-紫渐变
+                Color.FromRgb(0x96,0,0xff),//紫
+                Color.FromRgb(0xff,0,0xff),//紫-紫红渐变
+                Color.FromRgb(0xff,0,0x96),//紫红
+                Color.FromRgb(0xff,0,0x55),//紫红-红渐变
+                Color.FromRgb(0xff,0,0x14),//红
             },
          };
         private List<Color[]> _raindropColorTabel = new List<Color[]>()

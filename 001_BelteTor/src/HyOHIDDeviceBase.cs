@@ -1335,7 +1335,7 @@ namespace BelteTor
                                     keyCode);
                                 else
                                     backupSuccessFlag = HidDevice.SetKeyAssign(sel_profile,
-                                    (short)usageId,
+                                    usageId,
                                     sel_fn_layer,
                                     keyCode);
                             }
@@ -1372,7 +1372,7 @@ namespace BelteTor
                                     1,
                                     keyCode);
                                 else
-                                    backupSuccessFlag = HidDevice.SetKeyAssign(sel_profile, (short)usageId,
+                                    backupSuccessFlag = HidDevice.SetKeyAssign(sel_profile, usageId,
                                     1,
                                     keyCode);
                             }
@@ -1434,8 +1434,8 @@ namespace BelteTor
                                     sel_fn_layer,
                                     keyCode);
                                 else
-                                    backupSuccessFlag = HidDevice.SetKeyAssign(sel_profile, 
-                                    (short)usageId,
+                                    backupSuccessFlag = HidDevice.SetKeyAssign(sel_profile,
+                                    usageId,
                                     sel_fn_layer,
                                     keyCode);
                             }
@@ -1471,7 +1471,7 @@ namespace BelteTor
                                     1,
                                     keyCode);
                                 else
-                                    backupSuccessFlag = HidDevice.SetKeyAssign(sel_profile, (short)usageId,
+                                    backupSuccessFlag = HidDevice.SetKeyAssign(sel_profile, usageId,
                                     1,
                                     keyCode);
                             }
@@ -2006,13 +2006,13 @@ namespace BelteTor
                 }
                 else if (orgData[id + 2] == 13)
                 {
-                    newData = (short)200;
+                    newData = 200;
                     pos += 4;
                     id += 7;
                 }
                 else
                 {
-                    newData = (short)10;
+                    newData = 10;
                     pos += 4;
                     id += 2;
                 }

@@ -1255,11 +1255,11 @@ namespace BelteTor
 								var code = VirtualUsageId2KeyCode(param.KeyId);
 								if (code != 0)
 								{
-									result = HidDevice.SetKeyAssign(sel_profile, (Int16)code, (byte)0, modifier);
+									result = HidDevice.SetKeyAssign(sel_profile, (Int16)code, 0, modifier);
 								}
 								else
 								{
-									result = HidDevice.SetKeyAssign(sel_profile, (Int16)param.KeyId, (byte)0, modifier);
+									result = HidDevice.SetKeyAssign(sel_profile, param.KeyId, 0, modifier);
 								}
 							}
 
@@ -1277,11 +1277,11 @@ namespace BelteTor
 
 								if (code != 0)
 								{
-									result = HidDevice.SetKeyAssign(sel_profile, (Int16)code, (byte)1, modifier);
+									result = HidDevice.SetKeyAssign(sel_profile, (Int16)code, 1, modifier);
 								}
 								else
 								{
-									result = HidDevice.SetKeyAssign(sel_profile, (Int16)param.KeyId, (byte)1, modifier);
+									result = HidDevice.SetKeyAssign(sel_profile, param.KeyId, 1, modifier);
 								}
 							}
 					}
@@ -1385,7 +1385,7 @@ namespace BelteTor
         {
             // The key id is used directly as an index into KeyUnitArray, so it must be within the
             // array.
-            return (byte)KeyUnitArray[keyId].Value;
+            return KeyUnitArray[keyId].Value;
         }
 
         /// <summary>
@@ -2061,7 +2061,7 @@ namespace BelteTor
 							}
 							else
 							{
-								result = HidDevice.SetKeyAssign(sel_profile, (Int16)usageId, data);
+								result = HidDevice.SetKeyAssign(sel_profile, usageId, data);
 							}
 						}
 
@@ -2075,7 +2075,7 @@ namespace BelteTor
 							}
 							else
 							{
-								result = HidDevice.SetKeyAssign(sel_profile, (Int16)usageId, sel_fn_layer, modifier);
+								result = HidDevice.SetKeyAssign(sel_profile, usageId, sel_fn_layer, modifier);
 							}
 						}
 					} 
@@ -2133,7 +2133,7 @@ namespace BelteTor
 						}
 						else
 						{
-							result = HidDevice.SetKeyAssign(profile.ProfileId, (Int16)usageId, data);
+							result = HidDevice.SetKeyAssign(profile.ProfileId, usageId, data);
 						}
 					}
 
@@ -2147,7 +2147,7 @@ namespace BelteTor
 						}
 						else
 						{
-							result = HidDevice.SetKeyAssign(profile.ProfileId, (Int16)usageId, layer, modifier);
+							result = HidDevice.SetKeyAssign(profile.ProfileId, usageId, layer, modifier);
 						}
 					}
 				}
@@ -2862,7 +2862,7 @@ namespace BelteTor
 									}
 									if (!isAdd)
 									{
-										HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(id, (byte)2, param.SingleTriggerTravel, param.SingleTriggerTravel));
+										HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(id, 2, param.SingleTriggerTravel, param.SingleTriggerTravel));
 									}
 								}
 							}
@@ -2966,7 +2966,7 @@ namespace BelteTor
 									}
 									if (!isAdd)
 									{
-										HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(id, (byte)1, param.QuickTriggerPressTravel, param.QuickTriggerReleaseTravel));
+										HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(id, 1, param.QuickTriggerPressTravel, param.QuickTriggerReleaseTravel));
 									}
 								}
 							}
@@ -3011,7 +3011,7 @@ namespace BelteTor
 									}
 									if (!isAdd)
 									{
-										HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(id, (byte)1, param.QuickTriggerPressTravel, param.QuickTriggerReleaseTravel));
+										HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(id, 1, param.QuickTriggerPressTravel, param.QuickTriggerReleaseTravel));
 									}
 								}
 							}
@@ -3078,7 +3078,7 @@ namespace BelteTor
 									}
 									if (!isAdd)
 									{
-										HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(id, (byte)1, param.QuickTriggerPressTravel, param.QuickTriggerReleaseTravel, param.InitTriggerTravel));
+										HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(id, 1, param.QuickTriggerPressTravel, param.QuickTriggerReleaseTravel, param.InitTriggerTravel));
 									}
 								}
 							}
@@ -3125,7 +3125,7 @@ namespace BelteTor
 									}
 									if (!isAdd)
 									{
-										HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(id, (byte)1, param.QuickTriggerPressTravel, param.QuickTriggerReleaseTravel, param.InitTriggerTravel));
+										HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(id, 1, param.QuickTriggerPressTravel, param.QuickTriggerReleaseTravel, param.InitTriggerTravel));
 									}
 								}
 							}
@@ -3817,15 +3817,15 @@ namespace BelteTor
 			{
 				if (param.WorkMode == (int)OHIDWorkModeParam.SINGLE)
 				{
-					HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(param.KeyId, (byte)2, param.SingleTriggerTravel, param.SingleReleaseTravel));
+					HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(param.KeyId, 2, param.SingleTriggerTravel, param.SingleReleaseTravel));
 				}
 				else if (param.WorkMode == (int)OHIDWorkModeParam.DT)
 				{
-					HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(param.KeyId, (byte)1, param.QuickTriggerPressTravel, param.QuickTriggerReleaseTravel));
+					HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(param.KeyId, 1, param.QuickTriggerPressTravel, param.QuickTriggerReleaseTravel));
 				}
 				else if (param.WorkMode == (int)OHIDWorkModeParam.RT)
 				{
-					HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(param.KeyId, (byte)1, param.QuickTriggerPressTravel, param.QuickTriggerReleaseTravel, param.InitTriggerTravel));
+					HyTravelProfileParam.KeyTravelParams.Add(new KeyTravelParam(param.KeyId, 1, param.QuickTriggerPressTravel, param.QuickTriggerReleaseTravel, param.InitTriggerTravel));
 				}
 			}
 			SaveTravelProfile();

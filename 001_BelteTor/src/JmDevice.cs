@@ -29,12 +29,12 @@ namespace BelteTor
         };
 
         private List<Color> _colorList = new List<Color>() {
-             Color.FromRgb((byte)255,0,0),
-             Color.FromRgb((byte)0,255,0),
-             Color.FromRgb((byte)0,0,255),
-             Color.FromRgb((byte)0,255,255),
-             Color.FromRgb((byte)255,0,255),
-             Color.FromRgb((byte)255,255,0),
+             Color.FromRgb(255,0,0),
+             Color.FromRgb(0,255,0),
+             Color.FromRgb(0,0,255),
+             Color.FromRgb(0,255,255),
+             Color.FromRgb(255,0,255),
+             Color.FromRgb(255,255,0),
         };
 
         public JmDevice()
@@ -660,7 +660,7 @@ namespace BelteTor
             }
             else
             {
-                Color c = Color.FromRgb((byte)0, (byte)0, (byte)0);
+                Color c = Color.FromRgb(0, 0, 0);
                 for (int x = 0; x < region.MatrixX; x++)
                 {
                     for (int y = 0; y < region.MatrixY; y++)

@@ -196,7 +196,7 @@ namespace BelteTor
 						}
 						memorryProfileId = item.ProfileId;
 					}
-					ret = GetMemorryProfile((int)item.ProfileId, out ProfileBase memorryProfile);
+					ret = GetMemorryProfile(item.ProfileId, out ProfileBase memorryProfile);
 					if(!ret)
 					{
 						break;

@@ -2130,7 +2130,7 @@ namespace BelteTor
                                             BackupHarddiskProfile(sel_profile_id, CurrentProfile);
                                             if (this is IInputDevice)
                                             {
-                                                IInputDevice input = (IInputDevice)this;
+                                                IInputDevice input = this;
                                                 if (input != null)
                                                 {
                                                     input.RefreshFunctionParam();
@@ -2214,7 +2214,7 @@ namespace BelteTor
                             // A turbo key is a combination record with the 0x50 flag and byte 2
                             // cleared. The turbo rate is written separately to the 0x4000 area.
                             tempData[0] = (byte)((paramData[0] | 0x50));
-                            tempData[2] = (byte)(0);
+                            tempData[2] = 0;
                             tempData[3] = JmUsbHidDevice.CheckSum(tempData);
                             tempData = GetSpecialKeyData(btnParam.KeyId, tempData);
                             res = SetKeyboardKeyAssign((short)dataKeyId, tempData, sel_fn_layer == 1);
@@ -2330,7 +2330,7 @@ namespace BelteTor
                                         BackupHarddiskProfile(sel_profile_id, CurrentProfile);
                                         if (this is IInputDevice)
                                         {
-                                            IInputDevice input = (IInputDevice)this;
+                                            IInputDevice input = this;
                                             if (input != null)
                                             {
                                                 input.RefreshFunctionParam();
@@ -2405,7 +2405,7 @@ namespace BelteTor
                         byte[] tempData = new byte[4];
                         Array.Copy(paramData, tempData, 4);
                         tempData[0] = (byte)((paramData[0] | 0x50));
-                        tempData[2] = (byte)(0);
+                        tempData[2] = 0;
                         tempData[3] = JmUsbHidDevice.CheckSum(tempData);
                         tempData = GetSpecialKeyData(btnParam.KeyId, tempData);
                         res = SetKeyboardKeyAssign((short)dataKeyId, tempData, sel_fn_layer == 1);
@@ -2557,7 +2557,7 @@ namespace BelteTor
                 if (PreHidButtonFlag == 0)
                 {
                     flag = true;
-                    value = (int)values[0];
+                    value = values[0];
                 }
                 else
                 {
@@ -3129,7 +3129,7 @@ namespace BelteTor
                                 byte[] tempData = new byte[4];
                                 Array.Copy(paramData, tempData, 4);
                                 tempData[0] = (byte)((paramData[0] | 0x50));
-                                tempData[2] = (byte)(0);
+                                tempData[2] = 0;
                                 tempData[3] = JmUsbHidDevice.CheckSum(tempData);
                                 tempData = GetSpecialKeyData(keyParam.KeyId, tempData);
                                 rt = SetKeyboardKeyAssign((short)dataKeyId, tempData, sel_fn_layer == 1);
@@ -3710,7 +3710,7 @@ namespace BelteTor
                         }
                     }
                     // The brightness comes from the stored profile, not from the arguments.
-                    rt = HidDevice.SetLedEffect((byte)(sel_profile), regionId, efxId, ledParam.Brightness, flag, speed, colorList);
+                    rt = HidDevice.SetLedEffect(sel_profile, regionId, efxId, ledParam.Brightness, flag, speed, colorList);
                 }
                 if (rt)
                 {

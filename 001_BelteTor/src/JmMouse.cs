@@ -142,13 +142,13 @@ namespace BelteTor
             // The key ID list is rebuilt in the order the buttons are laid out; keys 5 and 4 are
             // swapped at positions 3 and 4.
             Array.Clear(KeyButtonIdList, 0, KeyButtonIdList.Length);
-            KeyButtonIdList[0] = (byte)1;
-            KeyButtonIdList[1] = (byte)2;
-            KeyButtonIdList[2] = (byte)3;
-            KeyButtonIdList[3] = (byte)5;
-            KeyButtonIdList[4] = (byte)4;
-            KeyButtonIdList[5] = (byte)10;
-            KeyButtonIdList[6] = (byte)11;
+            KeyButtonIdList[0] = 1;
+            KeyButtonIdList[1] = 2;
+            KeyButtonIdList[2] = 3;
+            KeyButtonIdList[3] = 5;
+            KeyButtonIdList[4] = 4;
+            KeyButtonIdList[5] = 10;
+            KeyButtonIdList[6] = 11;
             // Derived classes fill LabelPositions here, after the key list is ready.
             InitButtonLabelPosition();
             return true;
@@ -342,7 +342,7 @@ namespace BelteTor
             {
                 if (item.KeyId == keyId)
                 {
-                    ret.FunctionId = (byte)item.FunctionId;
+                    ret.FunctionId = item.FunctionId;
                     // Only the first five data bytes are copied; an unmatched key keeps function 0
                     // and empty data.
                     Buffer.BlockCopy(item.Data, 0, ret.Data, 0, 5);

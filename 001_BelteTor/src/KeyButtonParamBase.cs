@@ -764,7 +764,7 @@ namespace BelteTor
                             if (chooseBased)
                             {
                                 int keyId = 0;
-                                int maskCode = (int)(data[0]);
+                                int maskCode = data[0];
                                 string tempName = "";
                                 // Bits 0 to 7 of the mask map, in order, to LCtrl, LShift, LAlt,
                                 // LGui, RCtrl, RShift, RAlt and RGui. For example, a mask of 0x05
@@ -856,7 +856,7 @@ namespace BelteTor
                         {
                             // An 0xFF byte means one direction and any other value means the
                             // opposite. These names are left and right scroll.
-                            if (Data[0] == (byte)0xFF)
+                            if (Data[0] == 0xFF)
                             {
                                 this.Name = Language.GetText(LangKey.NAME_SCROLL_RIGHT);
                             }
@@ -868,7 +868,7 @@ namespace BelteTor
                         else if (functionId == (byte)UsageType.Horizontalwheelrolling ||
                             functionId == (byte)UsageType.WheelRotationKbmouse)
                         {
-                            if (Data[0] == (byte)0x01)
+                            if (Data[0] == 0x01)
                             {
                                 this.Name = Language.GetText(LangKey.NAME_SCROLL_UP);
                             }

@@ -1023,7 +1023,7 @@ namespace BelteTor
             {
                 rate = DictFullSpeed[1];
             }
-            HidDevice.SetDevicePollingRate(profile.ProfileId, (byte)sensPar.Speed, rate);
+            HidDevice.SetDevicePollingRate(profile.ProfileId, sensPar.Speed, rate);
             //Set sensor motin sync.
             if (IsSupportLifted)
             {

@@ -200,7 +200,7 @@ namespace BelteTor
             Buffer.BlockCopy(buf, 16, mb.Name, 0, nameLen);
 
             int pos = 16 + nameLen;
-            mb.Size = ((uint)buf[pos] << 24) | ((uint)buf[pos + 1] << 16) | ((uint)buf[pos + 2] << 8) | (uint)buf[pos + 3];
+            mb.Size = ((uint)buf[pos] << 24) | ((uint)buf[pos + 1] << 16) | ((uint)buf[pos + 2] << 8) | buf[pos + 3];
 
             pos += 4;
             // Rejects a declared data size larger than what remains, so BlockCopy cannot read past

@@ -107,9 +107,9 @@ namespace BelteTor
             // Only report 0x09, sub-type 0x03, with byte 6 equal to zero is handled. In that case
             // every receiver slot whose Status is 1 is reported to listeners as removed, and all
             // other reports are ignored.
-            if (data[0] == (byte)0x09)
+            if (data[0] == 0x09)
             {
-                if (data[1] == (byte)0x03 && data[6] == 0)      //#define EEPROM_DEVICE_LIST         3
+                if (data[1] == 0x03 && data[6] == 0)      //#define EEPROM_DEVICE_LIST         3
                 {
                     QfDongle qfDg = this as QfDongle;
                     if (qfDg != null && qfDg.WirelessDeviceChangedNotifycation != null)
@@ -538,7 +538,7 @@ namespace BelteTor
                         // code, and an extra byte.
                         int keyGroupo = (keyId - 1) * 32;
                         //单击键
-                        if (keyData[keyGroupo] == (byte)0x2)
+                        if (keyData[keyGroupo] == 0x2)
                         {
                             if (keyData[keyGroupo + 1] == (byte)QfKeyStatusValue.MAKE_MANY)
                             {
@@ -562,7 +562,7 @@ namespace BelteTor
                             break;
                         }
                         //组合键
-                        else if (keyData[keyGroupo] == (byte)0x4)
+                        else if (keyData[keyGroupo] == 0x4)
                         {
                             functionId = (byte)TrenFunctionType.KEY_VALUE;
                             for (int i = 0; i < 2; ++i)
@@ -585,7 +585,7 @@ namespace BelteTor
                             }
                             break;
                         }
-                        else if (keyData[keyGroupo] == (byte)0x6)
+                        else if (keyData[keyGroupo] == 0x6)
                         {
                             functionId = (byte)TrenFunctionType.KEY_VALUE;
                             for (int i = 0; i < 3; ++i)
@@ -680,8 +680,8 @@ namespace BelteTor
                 case (byte)TrenFunctionType.BUTTON:
                     {
                         paramData[(byte)ProfileSetOffset.TYPE] = (byte)QfFunctionType.BUTTON;
-                        paramData[(byte)ProfileSetOffset.PARAM] = (byte)0x0a;
-                        paramData[(byte)ProfileSetOffset.PARAM + 1] = (byte)0x02;
+                        paramData[(byte)ProfileSetOffset.PARAM] = 0x0a;
+                        paramData[(byte)ProfileSetOffset.PARAM + 1] = 0x02;
                     }
                     break;
                 case (byte)TrenFunctionType.MOUSE:
@@ -951,27 +951,27 @@ namespace BelteTor
                     {
                         paramData[(byte)ProfileSetOffset.TYPE] = (byte)QfFunctionType.MACRO;
                         paramData[(byte)ProfileSetOffset.PARAM] = (byte)(keyId - 1);
-                        paramData[(byte)ProfileSetOffset.PARAM + 1] = (byte)0xfe;
+                        paramData[(byte)ProfileSetOffset.PARAM + 1] = 0xfe;
                     }
                     break;
                 case (byte)TrenFunctionType.MACRO_PAUSH:
                     {
                         paramData[(byte)ProfileSetOffset.TYPE] = (byte)QfFunctionType.MACRO;
                         paramData[(byte)ProfileSetOffset.PARAM] = (byte)(keyId - 1);
-                        paramData[(byte)ProfileSetOffset.PARAM + 1] = (byte)0xfd;
+                        paramData[(byte)ProfileSetOffset.PARAM + 1] = 0xfd;
                     }
                     break;
                 case (byte)TrenFunctionType.MACRO_DISABLE:
                     {
                         paramData[(byte)ProfileSetOffset.TYPE] = (byte)QfFunctionType.MACRO;
                         paramData[(byte)ProfileSetOffset.PARAM] = (byte)(keyId - 1);
-                        paramData[(byte)ProfileSetOffset.PARAM + 1] = (byte)0xff;
+                        paramData[(byte)ProfileSetOffset.PARAM + 1] = 0xff;
                     }
                     break;
                 case (byte)TrenFunctionType.DPI_CYCLE:
                     {
                         paramData[(byte)ProfileSetOffset.TYPE] = (byte)QfFunctionType.DPI_CYCLE;
-                        paramData[(byte)ProfileSetOffset.PARAM] = (byte)0x4;
+                        paramData[(byte)ProfileSetOffset.PARAM] = 0x4;
                     }
                     break;
                 case (byte)TrenFunctionType.LED_MODE:
@@ -1009,7 +1009,7 @@ namespace BelteTor
             }
             else if (param.KeyId == 11)
             {
-                if (param.FunctionId != (byte)TrenFunctionType.LED_MODE || param.Data[0] != (byte)0xff)
+                if (param.FunctionId != (byte)TrenFunctionType.LED_MODE || param.Data[0] != 0xff)
                 {
                     return true;
                 }
@@ -1224,7 +1224,7 @@ namespace BelteTor
                 return false;
             }
             //补充
-            for (int id = 0; id < (long)MAX_MEMORY_PROFILE; id++)
+            for (int id = 0; id < MAX_MEMORY_PROFILE; id++)
             {
                 ProfileBase search = null;
                 foreach (ProfileBase item in hardisk)

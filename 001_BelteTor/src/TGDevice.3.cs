@@ -558,7 +558,7 @@ namespace BelteTor
             }
 
             ILedTg led = this as ILedTg;
-            if (led.AvsEffect[(int)ledParam.AvsMode] == LedEffectIndex.Static)
+            if (led.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Static)
             {
                 for (int i = 0; i < region.MatrixX; i++)
                 {
@@ -568,7 +568,7 @@ namespace BelteTor
                     }
                 }
             }
-            else  if (led.AvsEffect[(int)ledParam.AvsMode] == LedEffectIndex.Wave)
+            else  if (led.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Wave)
             {
                 int WaveSpeed;
                 if (ledParam.Speed == 1)
@@ -607,7 +607,7 @@ namespace BelteTor
                     }
                 }
             }
-            else if (led.AvsEffect[(int)ledParam.AvsMode] == LedEffectIndex.Neon)
+            else if (led.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Neon)
             {
                 for (int i = 0; i < region.MatrixX; i++)
                 {

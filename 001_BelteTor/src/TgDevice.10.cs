@@ -148,32 +148,32 @@ namespace BelteTor
 							break;
 						case var n when n < 9: // yellow - green
 							color.R = (byte)(255 - (step - 4) * 63);
-							color.G = (byte)(255);
+							color.G = 255;
 							color.B = 0;
 							break;
 						case var n when n < 13: // green - cyan
 							color.R = 0;
-							color.G = (byte)(255);
+							color.G = 255;
 							color.B = (byte)(63 * (step - 8));
 							break;
 						case var n when n < 17: // cyan - blue
 							color.R = 0;
 							color.G = (byte)(63 * (step - 12));
-							color.B = (byte)(255);
+							color.B = 255;
 							break;
 						case var n when n < 21: // blue - purple
-							color.R = (byte)(255);
-							color.G = (byte)(0);
+							color.R = 255;
+							color.G = 0;
 							color.B = (byte)(255 - 63 * (step - 16));
 							break;
 						case var n when n < 25: // purple - red
-							color.R = (byte)(255);
+							color.R = 255;
 							color.G = (byte)(63 * step - VA1);
-							color.B = (byte)(0);
+							color.B = 0;
 							break;
 						default: // red - purple
-							color.R = (byte)(255);
-							color.G = (byte)(0);
+							color.R = 255;
+							color.G = 0;
 							color.B = (byte)(255 - 63 * (step - 16));
 							break;
 					}
@@ -194,7 +194,7 @@ namespace BelteTor
 								// the pulse. cid counts the same index as i, so e and the written
 								// entry are the same element.
 								region.LedDynamic.LedHeartBeatParams[i].Colour.R = (byte)((opa >= 0) ? (255 - opa * 255 / Vx) : (0 - opa * 255 / Vx));
-								region.LedDynamic.LedHeartBeatParams[i].Colour.G = region.LedDynamic.LedHeartBeatParams[i].Colour.B = (byte)(0);
+								region.LedDynamic.LedHeartBeatParams[i].Colour.G = region.LedDynamic.LedHeartBeatParams[i].Colour.B = 0;
 							}
 
 						}
@@ -301,18 +301,18 @@ namespace BelteTor
 			{
 				color.R = (byte)(255 - ((x) * 255 / (total)));
 				color.G = (byte)(((x) * 255 / (total)));
-				color.B = (byte)(0);
+				color.B = 0;
 			}
 			else if (x <= total * 2)
 			{
-				color.R = (byte)(0);
+				color.R = 0;
 				color.G = (byte)(255 - ((x - (total)) * 255 / (total)));
 				color.B = (byte)(((x - (total)) * 255 / (total)));
 			}
 			else if (x <= total * 3)
 			{
 				color.R = (byte)(((x - 2 * (total)) * 255 / (total)));
-				color.G = (byte)(0);
+				color.G = 0;
 				color.B = (byte)(255 - ((x - 2 * (total)) * 255 / (total)));
 
 			}
@@ -876,11 +876,11 @@ namespace BelteTor
 
 			if (ledParam.Flag == 1 || ledParam.Flag == 0)
 			{
-				LedInterface.GetGradientSingle(region.MatrixY, ref region.LedDynamic.WaveParam.Flag, (int)0, ref region.LedDynamic.WaveParam.Idx, ref region.LedDynamic.WaveParam.WaveColors,thisTg.WaveLevelList[region.ID]);   //左往右颜色渐变
+				LedInterface.GetGradientSingle(region.MatrixY, ref region.LedDynamic.WaveParam.Flag, 0, ref region.LedDynamic.WaveParam.Idx, ref region.LedDynamic.WaveParam.WaveColors,thisTg.WaveLevelList[region.ID]);   //左往右颜色渐变
 			}
 			else
 			{
-				LedInterface.GetGradientSingle(region.MatrixY, ref region.LedDynamic.WaveParam.Flag, (int)1, ref region.LedDynamic.WaveParam.Idx, ref region.LedDynamic.WaveParam.WaveColors, thisTg.WaveLevelList[region.ID]);   //右往左颜色渐变
+				LedInterface.GetGradientSingle(region.MatrixY, ref region.LedDynamic.WaveParam.Flag, 1, ref region.LedDynamic.WaveParam.Idx, ref region.LedDynamic.WaveParam.WaveColors, thisTg.WaveLevelList[region.ID]);   //右往左颜色渐变
 			}
 
 

@@ -275,7 +275,7 @@ namespace BelteTor
 				region.LedDynamic.SteadystreamParam.Flag -= 70;
 				Color[] TempLedMatrix;
 				TempLedMatrix = new Color[region.MatrixX * region.MatrixY];
-				LedInterface.SteadyStreamRun(region.LedDynamic.SteadystreamParam.Colour, ref TempLedMatrix, (int)region.MatrixX, (int)region.MatrixY, ref region.LedDynamic.SteadystreamParam.Offset);
+				LedInterface.SteadyStreamRun(region.LedDynamic.SteadystreamParam.Colour, ref TempLedMatrix, region.MatrixX, region.MatrixY, ref region.LedDynamic.SteadystreamParam.Offset);
 				for (int i = 0; i < region.MatrixX; i++)
 				{
 					for (int j = 0; j < region.MatrixY; j++)
@@ -298,7 +298,7 @@ namespace BelteTor
 		{
 			ILedTg led = this as ILedTg;
 			// Modes other than Static and Wave leave MatrixColor unchanged.
-			if (led.AvsEffect[(int)ledParam.AvsMode] == LedEffectIndex.Static)
+			if (led.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Static)
 			{
 				for (int i = 0; i < region.MatrixX; i++)
 				{
@@ -308,7 +308,7 @@ namespace BelteTor
 					}
 				}
 			}
-			else if (led.AvsEffect[(int)ledParam.AvsMode] == LedEffectIndex.Wave)
+			else if (led.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Wave)
 			{
 				int SpeedCtrl = 0;
 				if (ledParam.Speed == 1)
@@ -630,13 +630,13 @@ namespace BelteTor
 							// Backward pass uses baseCount / MatrixX, so the front is darkest, the
 							// reverse of the forward gradient. The arithmetic is integer: R 200
 							// with MatrixX 4 gives 0, 50, 100, 150.
-							int valueRed = (int)(color.R * baseCount / region.MatrixX);
+							int valueRed = color.R * baseCount / region.MatrixX;
 							// Rows are written flipped (MatrixX - i - 1), so the scan starts from
 							// the last row.
 							region.LedFramMatrix[region.MatrixX - i - 1, j].R = (byte)(valueRed > 255 ? 255 : valueRed);
-							valueRed = (int)(color.G * baseCount / region.MatrixX);
+							valueRed = color.G * baseCount / region.MatrixX;
 							region.LedFramMatrix[region.MatrixX - i - 1, j].G = (byte)(valueRed > 255 ? 255 : valueRed);
-							valueRed = (int)(color.B * baseCount / region.MatrixX);
+							valueRed = color.B * baseCount / region.MatrixX;
 							region.LedFramMatrix[region.MatrixX - i - 1, j].B = (byte)(valueRed > 255 ? 255 : valueRed);
 						}
 						else
@@ -668,11 +668,11 @@ namespace BelteTor
 							Color color = region.LedDynamic.ScanParam.SingleColor;
 							// Forward pass fades behind the front. R 200 with MatrixX 4 gives 200,
 							// 150, 100, 50 for baseCount 0..3.
-							int valueRed = (int)(color.R * (region.MatrixX - baseCount) / region.MatrixX);
+							int valueRed = color.R * (region.MatrixX - baseCount) / region.MatrixX;
 							region.LedFramMatrix[region.MatrixX - i - 1, j].R = (byte)(valueRed > 255 ? 255 : valueRed);
-							valueRed = (int)(color.G * (region.MatrixX - baseCount) / region.MatrixX);
+							valueRed = color.G * (region.MatrixX - baseCount) / region.MatrixX;
 							region.LedFramMatrix[region.MatrixX - i - 1, j].G = (byte)(valueRed > 255 ? 255 : valueRed);
-							valueRed = (int)(color.B * (region.MatrixX - baseCount) / region.MatrixX);
+							valueRed = color.B * (region.MatrixX - baseCount) / region.MatrixX;
 							region.LedFramMatrix[region.MatrixX - i - 1, j].B = (byte)(valueRed > 255 ? 255 : valueRed);
 
 						}

@@ -33,7 +33,7 @@ namespace BelteTor
 
                 // ReactiveParams is built from the grid size. The reactive, ripple and raindrop
                 // effects index it as MatrixX * MatrixY cells.
-                region.LedDynamic.InitReactiveParam((int)region.MatrixX, (int)region.MatrixY);
+                region.LedDynamic.InitReactiveParam(region.MatrixX, region.MatrixY);
 
                 region.LedDynamic.WaveParam.StartId = 0;
                 region.LedDynamic.WaveParam.Flag = 0;
@@ -644,7 +644,7 @@ namespace BelteTor
             }
             else
             {
-                value = (int)(interval);
+                value = interval;
             }
             region.LedDynamic.WaveParam.Flag += value;
 

@@ -47,13 +47,13 @@ namespace BelteTor
 				}
 			}
 			// Static mode draws every ring in the one colour picked on the first call.
-			if (iLedTg.AvsEffect[(int)ledParam.AvsMode] == LedEffectIndex.Static)
+			if (iLedTg.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Static)
 			{
 				for (int i = 0; i < frames.Length; i++)
 				{
 					// Each frame is a new array, so a frame stored in frames never shares memory
 					// with another frame.
-					Color[,] frame = new Color[(int)region.MatrixX, (int)region.MatrixY];
+					Color[,] frame = new Color[region.MatrixX, region.MatrixY];
 					Color color = Color.FromRgb(0, 0, 0);
 					for (int k = 0; k < region.MatrixX; k++)
 					{
@@ -185,7 +185,7 @@ namespace BelteTor
 					frames[i] = frame;
 				}
 			}
-			else if (iLedTg.AvsEffect[(int)ledParam.AvsMode] == LedEffectIndex.Wave)
+			else if (iLedTg.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Wave)
 			{
 				// The speed setting scales how far the gradient moves each call. With interval =
 				// 30: speed 1 moves 20, speed 3 moves 45, and any other speed moves 30. The cast
@@ -193,11 +193,11 @@ namespace BelteTor
 				int step;
 				if (ledParam.Speed == 1)
 				{
-					step = (int)((double)interval * 2.0 / 3.0);
+					step = (int)(interval * 2.0 / 3.0);
 				}
 				else if (ledParam.Speed == 3)
 				{
-					step = (int)((double)interval * 3.0 / 2.0);
+					step = (int)(interval * 3.0 / 2.0);
 				}
 				else
 				{
@@ -224,7 +224,7 @@ namespace BelteTor
 				// the keyboard horizontally.
 				for (int i = 0; i < frames.Length; i++)
 				{
-					Color[,] frame = new Color[(int)region.MatrixX, (int)region.MatrixY];
+					Color[,] frame = new Color[region.MatrixX, region.MatrixY];
 					Color color = Color.FromRgb(0, 0, 0);
 					for (int m = 0; m < region.MatrixX; m++)
 					{
@@ -375,7 +375,7 @@ namespace BelteTor
 			{
 				// Any other effect leaves every frame null. The background pass below would then
 				// throw a null reference when IsAvsBgSynced is set.
-				_ = iLedTg.AvsEffect[(int)ledParam.AvsMode];
+				_ = iLedTg.AvsEffect[ledParam.AvsMode];
 			}
 			// With a synced background, unlit pixels in every frame and the region background are
 			// set to 30% of MatrixColor. For example, a colour of (200, 100, 50) becomes (60, 30,
@@ -393,15 +393,15 @@ namespace BelteTor
 							// black would also get the background fill.
 							if (frames[k][i, j] == (Color)ColorConverter.ConvertFromString("#FF000000"))
 							{
-								frames[k][i, j].R = (byte)((double)(int)region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j].R * 0.3);
-								frames[k][i, j].G = (byte)((double)(int)region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j].G * 0.3);
-								frames[k][i, j].B = (byte)((double)(int)region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j].B * 0.3);
+								frames[k][i, j].R = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j].R * 0.3);
+								frames[k][i, j].G = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j].G * 0.3);
+								frames[k][i, j].B = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j].B * 0.3);
 							}
 							// The background is written once per frame count, but always with the
 							// same value, so repeating it has no effect.
-							region.LedFramMatrix[i, j].R = (region.LedDynamic.AudiovisualizerParam.MatrixBgColor[i, j].R = (byte)((double)(int)region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j].R * 0.3));
-							region.LedFramMatrix[i, j].G = (region.LedDynamic.AudiovisualizerParam.MatrixBgColor[i, j].G = (byte)((double)(int)region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j].G * 0.3));
-							region.LedFramMatrix[i, j].B = (region.LedDynamic.AudiovisualizerParam.MatrixBgColor[i, j].B = (byte)((double)(int)region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j].B * 0.3));
+							region.LedFramMatrix[i, j].R = (region.LedDynamic.AudiovisualizerParam.MatrixBgColor[i, j].R = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j].R * 0.3));
+							region.LedFramMatrix[i, j].G = (region.LedDynamic.AudiovisualizerParam.MatrixBgColor[i, j].G = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j].G * 0.3));
+							region.LedFramMatrix[i, j].B = (region.LedDynamic.AudiovisualizerParam.MatrixBgColor[i, j].B = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j].B * 0.3));
 						}
 					}
 				}

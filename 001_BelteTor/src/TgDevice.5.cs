@@ -39,7 +39,7 @@ namespace BelteTor
 
             // One frame per column of the region. Frame n lights the rightmost n+1 columns, so the
             // frames form a bar growing from the right edge.
-            Color[][,] allBmp = new Color[(int)region.MatrixX][,];
+            Color[][,] allBmp = new Color[region.MatrixX][,];
 
 
             for (int j = 0; j < region.MatrixX; j++)
@@ -55,13 +55,13 @@ namespace BelteTor
 
             // AvsMode is used as an index into AvsEffect, so it must stay within that array's
             // bounds.
-            if (iLedTg.AvsEffect[(int)(ledParam.AvsMode)] == LedEffectIndex.Static)
+            if (iLedTg.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Static)
             {
                 for (int frameI = 0; frameI < allBmp.Length; frameI++)
                 {
                     // Each frame gets its own array, so later edits to one frame do not touch the
                     // others.
-                    Color[,] colors = new Color[(int)region.MatrixX, (int)region.MatrixY];
+                    Color[,] colors = new Color[region.MatrixX, region.MatrixY];
                     //背景颜色
                     Color bgColor1 = Color.FromRgb(0, 0, 0);
 
@@ -189,7 +189,7 @@ namespace BelteTor
                     allBmp[frameI] = colors;
                 }
             }
-            else if (iLedTg.AvsEffect[(int)(ledParam.AvsMode)] == LedEffectIndex.Wave)
+            else if (iLedTg.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Wave)
             {
                 // Scales how far the gradient moves per call. With interval 10, Speed 1 gives
                 // (int)(20/3.0) = 6, Speed 3 gives 15, and any other Speed gives 10.
@@ -227,7 +227,7 @@ namespace BelteTor
 
                 for (int frameI = 0; frameI < allBmp.Length; frameI++)
                 {
-                    Color[,] colors = new Color[(int)region.MatrixX, (int)region.MatrixY];
+                    Color[,] colors = new Color[region.MatrixX, region.MatrixY];
                     //背景颜色
                     Color bgColor1 = Color.FromRgb(0, 0, 0);
 

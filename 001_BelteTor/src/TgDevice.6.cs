@@ -48,7 +48,7 @@ namespace BelteTor
 
             // The effect kind is looked up by the profile's AvsMode. Only the Static and Wave
             // kinds fill the stage matrices here.
-            if (ledDynamics.AvsEffect[(int)ledParam.AvsMode] == LedEffectIndex.Static)
+            if (ledDynamics.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Static)
             {
                 for (int effectcount = 0; effectcount < color.Length; effectcount++)
                 {
@@ -281,18 +281,18 @@ namespace BelteTor
                     color[effectcount] = temp;
                 }
             }
-            else if (ledDynamics.AvsEffect[(int)ledParam.AvsMode] == LedEffectIndex.Wave)
+            else if (ledDynamics.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Wave)
             {
                 // The interval is scaled with integer arithmetic, and the multiplication happens
                 // before the division. Speed 1 turns 50 into 100 / 3 = 33, and speed 3 turns 50
                 // into 150 / 2 = 75. Any other speed value leaves the interval unchanged.
                 if (ledParam.Speed == 1)
                 {
-                    interval = (int)(interval * 2 / 3);
+                    interval = interval * 2 / 3;
                 }
                 else if (ledParam.Speed == 3)
                 {
-                    interval = (int)(interval * 3 / 2);
+                    interval = interval * 3 / 2;
                 }
                 // WaveParam.Flag accumulates elapsed time across frames. It is passed by reference
                 // to GetGradient, which can move it on together with Idx, so it must not be reset

@@ -83,12 +83,12 @@ namespace BelteTor
             }
             // AvsMode indexes the device's effect table. Only Static and Wave build frames, so for
             // any other entry matrixs keeps null elements.
-            if (device1.AvsEffect[(int)(ledParam.AvsMode)] == LedEffectIndex.Static)
+            if (device1.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Static)
             {
                 for (int k = 0; k < matrixs.Length; k++)
                 {
                     Color[,] matrix_1 = new Color[region.MatrixX, region.MatrixY];
-                    Color cOFF = Color.FromRgb((byte)0, (byte)0, (byte)0);
+                    Color cOFF = Color.FromRgb(0, 0, 0);
                     for (int i = 0; i < region.MatrixX; i++)
                     {
                         for (int j = 0; j < region.MatrixY; j++)
@@ -152,7 +152,7 @@ namespace BelteTor
                     matrixs[k] = matrix_1;
                 }
             }
-            else if (device1.AvsEffect[(int)(ledParam.AvsMode)] == LedEffectIndex.Wave)
+            else if (device1.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Wave)
             {
                 // Speed scales the time fed into the gradient. Speed 1 uses 2/3 of the interval
                 // and speed 3 uses 3/2; other values use the interval unchanged. For example,
@@ -194,7 +194,7 @@ namespace BelteTor
                 for (int k = 0; k < matrixs.Length; k++)
                 {
                     Color[,] matrix_1 = new Color[region.MatrixX, region.MatrixY];
-                    Color cOFF = Color.FromRgb((byte)0, (byte)0, (byte)0);
+                    Color cOFF = Color.FromRgb(0, 0, 0);
                     for (int i = 0; i < region.MatrixX; i++)
                     {
                         for (int j = 0; j < region.MatrixY; j++)
@@ -296,7 +296,7 @@ namespace BelteTor
             }
             else
             {
-                Color cOFF = Color.FromRgb((byte)0, (byte)0, (byte)0);
+                Color cOFF = Color.FromRgb(0, 0, 0);
                 for (int i = 0; i < region.MatrixX; i++)
                 {
                     for (int j = 0; j < region.MatrixY; j++)
@@ -676,7 +676,7 @@ namespace BelteTor
                         }
                         else
                         {
-                            region.LedFramMatrix[region.MatrixX - row - 1, col] = Color.FromRgb((byte)0, (byte)0, (byte)0);
+                            region.LedFramMatrix[region.MatrixX - row - 1, col] = Color.FromRgb(0, 0, 0);
                         }
                     }
                 }
@@ -719,7 +719,7 @@ namespace BelteTor
                         }
                         else
                         {
-                            region.LedFramMatrix[region.MatrixX - row - 1, col] = Color.FromRgb((byte)0, (byte)0, (byte)0);
+                            region.LedFramMatrix[region.MatrixX - row - 1, col] = Color.FromRgb(0, 0, 0);
                         }
                     }
                 }

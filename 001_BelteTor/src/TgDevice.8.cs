@@ -28,7 +28,7 @@ namespace BelteTor
             // init color
             if (region.LedDynamic.LedTimer == 0)
             {
-                List<Color> _checkColorList = LedInterface.DataToColorArray(ledParam.ColorList) as List<Color>;
+                List<Color> _checkColorList = LedInterface.DataToColorArray(ledParam.ColorList);
                 if (_checkColorList.Count > 0)
                 {
                     region.LedDynamic.LineFingerParam.MultiColours = new Color[MAX_LINEFINGER_LED];

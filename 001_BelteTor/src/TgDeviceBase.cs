@@ -301,7 +301,7 @@ namespace BelteTor
                 {
                     // Packs the first three version bytes big-endian into one value. For example,
                     // bytes 1, 2, 3 give 0x010203 (66051). The remaining five bytes are ignored.
-                    FwVersion = (int)(fw_version[0] << 16 | fw_version[1] << 8 | fw_version[2]);
+                    FwVersion = fw_version[0] << 16 | fw_version[1] << 8 | fw_version[2];
                 }
 
                 bool suppport = this.IsSupportDeviceColor;
@@ -457,7 +457,7 @@ namespace BelteTor
         public uint GetProfileIdList(out byte[] id_list)
         {
             id_list = new byte[MAX_KEY];
-            uint VALUE = HidDevice.GetProfileIdList(ref id_list, (uint)MAX_KEY);
+            uint VALUE = HidDevice.GetProfileIdList(ref id_list, MAX_KEY);
             // A count above 40 is treated as a bad reply. The list is read once more and that
             // second count is returned unchecked.
             if (VALUE > 40)
@@ -465,7 +465,7 @@ namespace BelteTor
                 MessageBox.Show(string.Format("Get_Profile_Id_List Error, count={0}", VALUE));
                 VALUE = 1;
                 id_list[0] = 1;
-                VALUE = HidDevice.GetProfileIdList(ref id_list, (uint)MAX_KEY);
+                VALUE = HidDevice.GetProfileIdList(ref id_list, MAX_KEY);
             }
             return VALUE;
         }
@@ -1198,11 +1198,11 @@ namespace BelteTor
                     {
                         if (this is IKeyboard)
                         {
-                            result = HidDevice.SetKeyAssign(this.sel_profile, (byte)item.KeyId, 0, (byte)item.FunctionId, item.Data, item.Data.Length);
+                            result = HidDevice.SetKeyAssign(this.sel_profile, (byte)item.KeyId, 0, item.FunctionId, item.Data, item.Data.Length);
                         }
                         else if (this is IMouse)
                         {
-                            result = HidDevice.SetButtonAssign(this.sel_profile, (byte)item.KeyId, 0, (byte)item.FunctionId, item.Data, item.Data.Length);
+                            result = HidDevice.SetButtonAssign(this.sel_profile, (byte)item.KeyId, 0, item.FunctionId, item.Data, item.Data.Length);
                         }
                         param[index].FunctionId = item.FunctionId;
                         param[index].KeyId = item.KeyId;
@@ -1221,11 +1221,11 @@ namespace BelteTor
                     {
                         if (this is IKeyboard)
                         {
-                            result = HidDevice.SetKeyAssign(this.sel_profile, (byte)item.KeyId, 1, (byte)item.FunctionId, item.Data, item.Data.Length);
+                            result = HidDevice.SetKeyAssign(this.sel_profile, (byte)item.KeyId, 1, item.FunctionId, item.Data, item.Data.Length);
                         }
                         else if (this is IMouse)
                         {
-                            result = HidDevice.SetButtonAssign(this.sel_profile, (byte)item.KeyId, 1, (byte)item.FunctionId, item.Data, item.Data.Length);
+                            result = HidDevice.SetButtonAssign(this.sel_profile, (byte)item.KeyId, 1, item.FunctionId, item.Data, item.Data.Length);
                         }
                         fnParam[index].FunctionId = item.FunctionId;
                         fnParam[index].KeyId = item.KeyId;
@@ -1272,11 +1272,11 @@ namespace BelteTor
                     {
                         if (this is IKeyboard)
                         {
-                            result = HidDevice.SetKeyAssign(this.sel_profile, (byte)item.KeyId, 0, (byte)item.FunctionId, item.Data, item.Data.Length);
+                            result = HidDevice.SetKeyAssign(this.sel_profile, (byte)item.KeyId, 0, item.FunctionId, item.Data, item.Data.Length);
                         }
                         else if (this is IMouse)
                         {
-                            result = HidDevice.SetButtonAssign(this.sel_profile, (byte)item.KeyId, 0, (byte)item.FunctionId, item.Data, item.Data.Length);
+                            result = HidDevice.SetButtonAssign(this.sel_profile, (byte)item.KeyId, 0, item.FunctionId, item.Data, item.Data.Length);
                         }
 
                         param[index].FunctionId = item.FunctionId;
@@ -1295,11 +1295,11 @@ namespace BelteTor
                     {
                         if (this is IKeyboard)
                         {
-                            result = HidDevice.SetKeyAssign(this.sel_profile, (byte)item.KeyId, 1, (byte)item.FunctionId, item.Data, item.Data.Length);
+                            result = HidDevice.SetKeyAssign(this.sel_profile, (byte)item.KeyId, 1, item.FunctionId, item.Data, item.Data.Length);
                         }
                         else if (this is IMouse)
                         {
-                            result = HidDevice.SetButtonAssign(this.sel_profile, (byte)item.KeyId, 1, (byte)item.FunctionId, item.Data, item.Data.Length);
+                            result = HidDevice.SetButtonAssign(this.sel_profile, (byte)item.KeyId, 1, item.FunctionId, item.Data, item.Data.Length);
                         }
                         fnParam[index].FunctionId = item.FunctionId;
                         fnParam[index].KeyId = item.KeyId;
@@ -1326,7 +1326,7 @@ namespace BelteTor
                 byte[] idList = new byte[256];
                 // A short pause before listing macros.
                 HighPrecisionTimer.Sleep(20);
-                uint counts = HidDevice.GetMacroIdList(ref idList, (uint)256);
+                uint counts = HidDevice.GetMacroIdList(ref idList, 256);
                 for (int i = 0; i < counts; i++)
                 {
                     byte macroID = idList[i];
@@ -2149,7 +2149,7 @@ namespace BelteTor
                         if (HidDevice.GetSTFunction(tgTravelParam.KeyId, ref mode))
                         {
                             tgTravelParam.FunctionId = HyKeyTravelFunctionIndex.ST;
-                            tgTravelParam.STKey = (byte)tgTravelParam.KeyId;
+                            tgTravelParam.STKey = tgTravelParam.KeyId;
                             tgTravelParam.STMode = mode;
                         }
                         else
@@ -2257,7 +2257,7 @@ namespace BelteTor
                         if (HidDevice.GetSTFunction(tgTravelParam.KeyId, ref mode))
                         {
                             tgTravelParam.FunctionId = HyKeyTravelFunctionIndex.ST;
-                            tgTravelParam.STKey = (byte)tgTravelParam.KeyId;
+                            tgTravelParam.STKey = tgTravelParam.KeyId;
                             tgTravelParam.STMode = mode;
                         }
                         else
@@ -2417,7 +2417,7 @@ namespace BelteTor
                     }
                 case HyKeyTravelFunctionIndex.ST:
                     {
-                        result = HidDevice.SetSTFunction(param.KeyId, (byte)param.STMode);
+                        result = HidDevice.SetSTFunction(param.KeyId, param.STMode);
                         if (!result)
                         {
                             DebugStringMAFunction(TgMADebugStringErrorIndex.STError, true);

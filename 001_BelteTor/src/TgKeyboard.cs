@@ -293,9 +293,9 @@ namespace BelteTor
             // entry matches, FunctionId and Data stay as a new KeyButtonUnit holds them, and only
             // KeyId is set.
             if (layer == 0)
-                listKeyButton = this.Clone(ProfileDefalut.ButtonsParam) as List<ProfileKeyButtonParam>;
+                listKeyButton = this.Clone(ProfileDefalut.ButtonsParam);
             else
-                listKeyButton = this.Clone(ProfileDefalut.FnButtonsParam) as List<ProfileKeyButtonParam>;
+                listKeyButton = this.Clone(ProfileDefalut.FnButtonsParam);
             foreach (ProfileKeyButtonParam x in listKeyButton)
             {
                 if (x.KeyId == keyId)
@@ -1172,11 +1172,11 @@ namespace BelteTor
                     if (IsVirtual[i])
                     {
                         KeyButtonUnit mouseButton = GetKeyDefaultFunction(id_list[i], 0);
-                        ProfileKeyButtonParam pkp = new ProfileKeyButtonParam((int)id_list[i], mouseButton.FunctionId, mouseButton.Data);
+                        ProfileKeyButtonParam pkp = new ProfileKeyButtonParam(id_list[i], mouseButton.FunctionId, mouseButton.Data);
                         _listKeyParam.Add(pkp);
 
                         KeyButtonUnit FnButton = GetKeyDefaultFunction(id_list[i], 1);
-                        ProfileKeyButtonParam fnPkp = new ProfileKeyButtonParam((int)id_list[i], FnButton.FunctionId, FnButton.Data);
+                        ProfileKeyButtonParam fnPkp = new ProfileKeyButtonParam(id_list[i], FnButton.FunctionId, FnButton.Data);
                         _lisFnKeyParam.Add(fnPkp);
                         ret = true;
                     }
@@ -1203,11 +1203,11 @@ namespace BelteTor
                     {
 
                         KeyButtonUnit mouseButton = GetKeyDefaultFunction(id_list[i], 0);
-                        ProfileKeyButtonParam pkp = new ProfileKeyButtonParam((int)id_list[i], mouseButton.FunctionId, mouseButton.Data);
+                        ProfileKeyButtonParam pkp = new ProfileKeyButtonParam(id_list[i], mouseButton.FunctionId, mouseButton.Data);
                         _listKeyParam.Add(pkp);
 
                         KeyButtonUnit FnButton = GetKeyDefaultFunction(id_list[i], 1);
-                        ProfileKeyButtonParam fnPkp = new ProfileKeyButtonParam((int)id_list[i], FnButton.FunctionId, FnButton.Data);
+                        ProfileKeyButtonParam fnPkp = new ProfileKeyButtonParam(id_list[i], FnButton.FunctionId, FnButton.Data);
                         _lisFnKeyParam.Add(fnPkp);
                         ret = true;
                     }
@@ -1227,7 +1227,7 @@ namespace BelteTor
                             break;
                         }
 
-                        ProfileKeyButtonParam pkp = new ProfileKeyButtonParam((int)id_list[i], FunctionType, Data);
+                        ProfileKeyButtonParam pkp = new ProfileKeyButtonParam(id_list[i], FunctionType, Data);
                         _listKeyParam.Add(pkp);
 
 
@@ -1240,7 +1240,7 @@ namespace BelteTor
                             break;
                         }
 
-                        ProfileKeyButtonParam FnPkp = new ProfileKeyButtonParam((int)id_list[i], FunctionType, Data);
+                        ProfileKeyButtonParam FnPkp = new ProfileKeyButtonParam(id_list[i], FunctionType, Data);
                         _lisFnKeyParam.Add(FnPkp);
 
 
@@ -1269,11 +1269,11 @@ namespace BelteTor
                     {
 
                         KeyButtonUnit mouseButton = GetKeyDefaultFunction(id_list[i], 0);
-                        ProfileKeyButtonParam pkp = new ProfileKeyButtonParam((int)id_list[i], mouseButton.FunctionId, mouseButton.Data);
+                        ProfileKeyButtonParam pkp = new ProfileKeyButtonParam(id_list[i], mouseButton.FunctionId, mouseButton.Data);
                         _listKeyParam.Add(pkp);
 
                         KeyButtonUnit FnButton = GetKeyDefaultFunction(id_list[i], 1);
-                        ProfileKeyButtonParam fnPkp = new ProfileKeyButtonParam((int)id_list[i], FnButton.FunctionId, FnButton.Data);
+                        ProfileKeyButtonParam fnPkp = new ProfileKeyButtonParam(id_list[i], FnButton.FunctionId, FnButton.Data);
                         _lisFnKeyParam.Add(fnPkp);
                         ret = true;
                     }
@@ -1314,7 +1314,7 @@ namespace BelteTor
                         {
                             byte[] data = new byte[5];
                             Array.Copy(FunData, p * 5, data, 0, 5);
-                            ProfileKeyButtonParam pkp = new ProfileKeyButtonParam((int)KeyIds[p], FunctionTypes[p], data);
+                            ProfileKeyButtonParam pkp = new ProfileKeyButtonParam(KeyIds[p], FunctionTypes[p], data);
                             _listKeyParam.Add(pkp);
 
                             DebugEx.DebugString($"Normal Get Assign Success Keyid= 0x{KeyIds[p]:X2}, Func = 0x{FunctionTypes[p]:X2}, data = 【{data[0]:X2} ,{data[1]:X2} ,{data[2]:X2} ,{data[3]:X2} ,{data[4]:X2}】");
@@ -1346,7 +1346,7 @@ namespace BelteTor
                         {
                             byte[] data = new byte[5];
                             Array.Copy(FunData, p * 5, data, 0, 5);
-                            ProfileKeyButtonParam FnPkp = new ProfileKeyButtonParam((int)KeyIds[p], FunctionTypes[p], data);
+                            ProfileKeyButtonParam FnPkp = new ProfileKeyButtonParam(KeyIds[p], FunctionTypes[p], data);
                             _lisFnKeyParam.Add(FnPkp);
 
                             DebugEx.DebugString($"FnMode Get Assign Success Keyid= 0x{KeyIds[p]:X2}, Func = 0x{FunctionTypes[p]:X2}, data = 【{data[0]:X2} ,{data[1]:X2} ,{data[2]:X2} ,{data[3]:X2} ,{data[4]:X2}】");
@@ -1380,11 +1380,11 @@ namespace BelteTor
                     {
 
                         KeyButtonUnit mouseButton = GetKeyDefaultFunction(id_list[i], 0);
-                        ProfileKeyButtonParam pkp = new ProfileKeyButtonParam((int)id_list[i], mouseButton.FunctionId, mouseButton.Data);
+                        ProfileKeyButtonParam pkp = new ProfileKeyButtonParam(id_list[i], mouseButton.FunctionId, mouseButton.Data);
                         _listKeyParam.Add(pkp);
 
                         KeyButtonUnit FnButton = GetKeyDefaultFunction(id_list[i], 1);
-                        ProfileKeyButtonParam fnPkp = new ProfileKeyButtonParam((int)id_list[i], FnButton.FunctionId, FnButton.Data);
+                        ProfileKeyButtonParam fnPkp = new ProfileKeyButtonParam(id_list[i], FnButton.FunctionId, FnButton.Data);
                         _lisFnKeyParam.Add(fnPkp);
                         ret = true;
                     }
@@ -1402,7 +1402,7 @@ namespace BelteTor
                             break;
                         }
 
-                        ProfileKeyButtonParam pkp = new ProfileKeyButtonParam((int)id_list[i], FunctionType, Data);
+                        ProfileKeyButtonParam pkp = new ProfileKeyButtonParam(id_list[i], FunctionType, Data);
                         _listKeyParam.Add(pkp);
 
 
@@ -1415,7 +1415,7 @@ namespace BelteTor
                             break;
                         }
 
-                        ProfileKeyButtonParam FnPkp = new ProfileKeyButtonParam((int)id_list[i], FunctionType, Data);
+                        ProfileKeyButtonParam FnPkp = new ProfileKeyButtonParam(id_list[i], FunctionType, Data);
                         _lisFnKeyParam.Add(FnPkp);
 
 
@@ -1477,7 +1477,7 @@ namespace BelteTor
                         // Key p's data is bytes p*5 to p*5+4. For example, key 2 uses bytes 10 to
                         // 14.
                         Array.Copy(FunData, p * 5, data, 0, 5);
-                        ProfileKeyButtonParam pkp = new ProfileKeyButtonParam((int)KeyIds[p], FunctionTypes[p], data);
+                        ProfileKeyButtonParam pkp = new ProfileKeyButtonParam(KeyIds[p], FunctionTypes[p], data);
                         listKeyParam.Add(pkp);
                         DebugEx.DebugString($" Get Assign Success Keyid= 0x{KeyIds[p]:X2}, Func = 0x{FunctionTypes[p]:X2}, data = 【{data[0]:X2} ,{data[1]:X2} ,{data[2]:X2} ,{data[3]:X2} ,{data[4]:X2}】,FnMode = {(lawyer == 1 ? "Fn" : "Normal")}");
                     }
@@ -1969,7 +1969,7 @@ namespace BelteTor
             // packed form of the previous report, and each branch below finds the changed key by
             // comparing the two.
             for(int i=0; i<values.Length;i++)
-                inputData |= ((int)values[i]) << (i * 8);
+                inputData |= values[i] << (i * 8);
 
             // A first byte of 0x40 means Fn is held. A second byte of 0 means Fn alone, so Fn was
             // just pressed or another key was just released while Fn stays held.

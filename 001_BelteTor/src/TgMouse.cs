@@ -447,7 +447,7 @@ namespace BelteTor
                     DebugString(string.Format("Normal Layer GetButtonAssign Fail, profileId={0}, button id={1}", profileId, KeyButtonIdList[i]));
                     break;
                 }
-                listKeyParam.Add(new ProfileKeyButtonParam((int)KeyButtonIdList[i], functionId, data));
+                listKeyParam.Add(new ProfileKeyButtonParam(KeyButtonIdList[i], functionId, data));
 
                 data = new byte[5];
                 ret = HidDevice.GetButtonAssign(profileId, KeyButtonIdList[i], 1, ref functionId, ref data, data.Length);
@@ -456,7 +456,7 @@ namespace BelteTor
                     DebugString(string.Format("Fn Layer GetButtonAssign Fail, profileId={0}, button id={1}", profileId, KeyButtonIdList[i]));
                     break;
                 }
-                listFnKeyParam.Add(new ProfileKeyButtonParam((int)KeyButtonIdList[i], functionId, data));
+                listFnKeyParam.Add(new ProfileKeyButtonParam(KeyButtonIdList[i], functionId, data));
             }
             return ret;
         }

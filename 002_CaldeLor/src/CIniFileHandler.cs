@@ -47,7 +47,7 @@ namespace CaldeLor  {
             // drops the leftover spaces.
             string timestr = new string(' ', GET_VALSTR_LENGTH);
             GetPrivateProfileString(category, key, "", timestr, GET_VALSTR_LENGTH, iniFile);
-            return ((string)timestr).Split('\0')[0];
+            return timestr.Split('\0')[0];
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace CaldeLor  {
         private string getIniFileString(string iniFile, string category, string key, string sDefault) {
             string timestr = new string(' ', GET_VALSTR_LENGTH);
             GetPrivateProfileString(category, key, sDefault, timestr, GET_VALSTR_LENGTH, iniFile);
-            return ((string)timestr).Split('\0')[0];
+            return timestr.Split('\0')[0];
         }
 
         // Returns a List<string> from the INI file
@@ -68,7 +68,7 @@ namespace CaldeLor  {
             GetPrivateProfileString(category, null, null, timestr, GET_KEYSTR_LENGTH, iniFile);
             // Splitting "a\0b\0\0   " gives "a", "b", "", "   ", so the last two pieces are
             // dropped and only the key names remain.
-            List<string> keyList = new List<string>(((string)timestr).Split('\0'));
+            List<string> keyList = new List<string>(timestr.Split('\0'));
             // With no keys the buffer starts with two nulls, the split gives "", "", "   ", and
             // removing two leaves a single empty string rather than an empty list.
             keyList.RemoveRange(keyList.Count - NULL_COUNT, NULL_COUNT);
@@ -81,7 +81,7 @@ namespace CaldeLor  {
             // Passing null for both section and key makes the API list section names instead of
             // key names, in the same null-separated form that getKeys trims.
             GetPrivateProfileString(null, null, null, timestr, GET_CATSTR_LENGTH, iniFile);
-            List<string> keyList = new List<string>(((string)timestr).Split('\0'));
+            List<string> keyList = new List<string>(timestr.Split('\0'));
             keyList.RemoveRange(keyList.Count - NULL_COUNT, NULL_COUNT);
             return keyList;
         }

@@ -206,7 +206,7 @@ namespace UsbHidDevice
         }
         private uint ReportLength
         {
-            get { return ReportSize > 0 ? (uint)ReportSize : REPORT_SIZE; }
+            get { return ReportSize > 0 ? ReportSize : REPORT_SIZE; }
         }
         private byte[] NewReport(JmCommand cmd, bool isGet)
         {

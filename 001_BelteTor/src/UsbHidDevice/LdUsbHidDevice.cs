@@ -419,7 +419,7 @@ namespace UsbHidDevice {
         /// active id, and it stops at the first failure. activeStage 0 would index -2 and throw.
         /// </summary>
         public bool SetSensorDpiConfig(byte profileId, byte sensorId, byte activeStage, List<int> stageList) {
-            int value = stageList[((int)activeStage - 1) * 2];
+            int value = stageList[(activeStage - 1) * 2];
             bool ret = SetDpiStageValue(activeStage, value);
             if (ret) {
                 ret = SetDpiStageNum(stageList.Count / 2);

@@ -593,7 +593,7 @@ namespace UsbHidDevice
             _pkt[1] = this._selTargetDev;
             _pkt[2] = 3;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
-            _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_FW_VER | GET_CMD);
+            _pkt[4] = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_FW_VER | GET_CMD;
 
             // Three BCD bytes from the payload start.
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0) && (_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
@@ -623,7 +623,7 @@ namespace UsbHidDevice
             _pkt[1] = this._selTargetDev;
             _pkt[2] = 14;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DFU;
-            _pkt[4] = (byte)((byte)CLASS_DFU_CMD_LIST.DFU_CMD_ATTRIBU | GET_CMD);
+            _pkt[4] = (byte)CLASS_DFU_CMD_LIST.DFU_CMD_ATTRIBU | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -655,9 +655,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x10;
+            _pkt[2] = 0x10;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
-            _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_SN | GET_CMD);
+            _pkt[4] = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_SN | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -689,9 +689,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x10;
+            _pkt[2] = 0x10;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
-            _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_SN | GET_CMD);
+            _pkt[4] = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_SN | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -724,7 +724,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x10;
+            _pkt[2] = 0x10;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)(CLASS_DEVICE_CMD_LIST.DEV_CMD_SN | 0);
 
@@ -759,7 +759,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x10;
+            _pkt[2] = 0x10;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)(CLASS_DEVICE_CMD_LIST.DEV_CMD_SN | 0);
 
@@ -794,9 +794,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x03;
+            _pkt[2] = 0x03;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
-            _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_EDITION | GET_CMD);
+            _pkt[4] = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_EDITION | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -828,7 +828,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x03;
+            _pkt[2] = 0x03;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)(CLASS_DEVICE_CMD_LIST.DEV_CMD_EDITION | 0);
 
@@ -862,9 +862,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
-            _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_DEVICE_MODE | GET_CMD);
+            _pkt[4] = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_DEVICE_MODE | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -893,7 +893,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)(CLASS_DEVICE_CMD_LIST.DEV_CMD_DEVICE_MODE | 0);
 
@@ -926,7 +926,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)(CLASS_DEVICE_CMD_LIST.DEV_CMD_RESET);
 
@@ -958,9 +958,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
-            _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_POLLING_PERIOD | GET_CMD);
+            _pkt[4] = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_POLLING_PERIOD | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -990,7 +990,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)(CLASS_DEVICE_CMD_LIST.DEV_CMD_POLLING_PERIOD | 0);
 
@@ -1027,9 +1027,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x06;
+            _pkt[2] = 0x06;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
-            _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_MID | GET_CMD);
+            _pkt[4] = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_MID | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -1114,9 +1114,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x10;
+            _pkt[2] = 0x10;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
-            _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_DOCK_SN | GET_CMD);
+            _pkt[4] = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_DOCK_SN | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -1148,7 +1148,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x10;
+            _pkt[2] = 0x10;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)(CLASS_DEVICE_CMD_LIST.DEV_CMD_DOCK_SN | 0);
 
@@ -1187,9 +1187,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x06;
+            _pkt[2] = 0x06;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
-            _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_DOCK_MID | GET_CMD);
+            _pkt[4] = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_DOCK_MID | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -1219,9 +1219,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x03;
+            _pkt[2] = 0x03;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
-            _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_DOCK_EDITION | GET_CMD);
+            _pkt[4] = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_DOCK_EDITION | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -1253,7 +1253,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x03;
+            _pkt[2] = 0x03;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             _pkt[4] = (byte)(CLASS_DEVICE_CMD_LIST.DEV_CMD_DOCK_EDITION | 0);
 
@@ -1287,9 +1287,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x06;
+            _pkt[2] = 0x06;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
-            _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_WIRELESS_CONNECT_STATUS | GET_CMD);
+            _pkt[4] = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_WIRELESS_CONNECT_STATUS | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -1325,9 +1325,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x06;
+            _pkt[2] = 0x06;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
-            _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_WIRELESS_RSSI | GET_CMD);
+            _pkt[4] = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_WIRELESS_RSSI | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -1359,7 +1359,7 @@ namespace UsbHidDevice
             _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
             // Id 35 is the value of DEV_CMD_WIRELESS_PAIR (0x20 + 3).
-            _pkt[4] = (byte)35;
+            _pkt[4] = 35;
 
             // 0 removes a pairing and 1 starts pairing, for the given slot.
             _pkt[7] = op_code;  /* 0 : un-pair, 1 : pairing */
@@ -1414,9 +1414,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x04;
+            _pkt[2] = 0x04;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
-            _pkt[4] = (byte)((byte)CLASS_KEY_CMD_LIST.KEY_CMD_ATTRIBUTE | GET_CMD);
+            _pkt[4] = (byte)CLASS_KEY_CMD_LIST.KEY_CMD_ATTRIBUTE | GET_CMD;
 
             _pkt[7] = key_id;
 
@@ -1450,9 +1450,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x04;
+            _pkt[2] = 0x04;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
-            _pkt[4] = (byte)((byte)CLASS_KEY_CMD_LIST.KEY_CMD_DEBOUNCE | GET_CMD);
+            _pkt[4] = (byte)CLASS_KEY_CMD_LIST.KEY_CMD_DEBOUNCE | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -1485,7 +1485,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x04;
+            _pkt[2] = 0x04;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
             _pkt[4] = (byte)(CLASS_KEY_CMD_LIST.KEY_CMD_DEBOUNCE | 0);
 
@@ -1524,9 +1524,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x08;
+            _pkt[2] = 0x08;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
-            _pkt[4] = (byte)((byte)CLASS_KEY_CMD_LIST.KEY_CMD_ASSIGN | GET_CMD);
+            _pkt[4] = (byte)CLASS_KEY_CMD_LIST.KEY_CMD_ASSIGN | GET_CMD;
 
             _pkt[5] = profile_id;
             _pkt[7] = key_id;
@@ -1574,7 +1574,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x08;
+            _pkt[2] = 0x08;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
             _pkt[4] = (byte)(CLASS_KEY_CMD_LIST.KEY_CMD_ASSIGN | 0);
 
@@ -1614,9 +1614,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
-            _pkt[4] = (byte)((byte)CLASS_KEY_CMD_LIST.KEY_CMD_FN_LOCK | GET_CMD);
+            _pkt[4] = (byte)CLASS_KEY_CMD_LIST.KEY_CMD_FN_LOCK | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -1646,7 +1646,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
             _pkt[4] = (byte)(CLASS_KEY_CMD_LIST.KEY_CMD_FN_LOCK );
 
@@ -1715,9 +1715,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x04;
+            _pkt[2] = 0x04;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_BUTTON;
-            _pkt[4] = (byte)((byte)CLASS_BTN_CMD_LIST.BTN_CMD_ATTRIBUTE | GET_CMD);
+            _pkt[4] = (byte)CLASS_BTN_CMD_LIST.BTN_CMD_ATTRIBUTE | GET_CMD;
 
             _pkt[7] = key_id;
 
@@ -1751,9 +1751,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x04;
+            _pkt[2] = 0x04;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_BUTTON;
-            _pkt[4] = (byte)((byte)CLASS_BTN_CMD_LIST.BTN_CMD_DEBOUNCE | GET_CMD);
+            _pkt[4] = (byte)CLASS_BTN_CMD_LIST.BTN_CMD_DEBOUNCE | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -1786,7 +1786,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x04;
+            _pkt[2] = 0x04;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_BUTTON;
             _pkt[4] = (byte)(CLASS_BTN_CMD_LIST.BTN_CMD_DEBOUNCE | 0);
 
@@ -1824,9 +1824,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x08;
+            _pkt[2] = 0x08;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_BUTTON;
-            _pkt[4] = (byte)((byte)CLASS_BTN_CMD_LIST.BTN_CMD_ASSIGN | GET_CMD);
+            _pkt[4] = (byte)CLASS_BTN_CMD_LIST.BTN_CMD_ASSIGN | GET_CMD;
 
             _pkt[5] = profile_id;
             _pkt[7] = btn_id;
@@ -1874,7 +1874,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x08;
+            _pkt[2] = 0x08;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_BUTTON;
             _pkt[4] = (byte)(CLASS_BTN_CMD_LIST.BTN_CMD_ASSIGN | 0);
 
@@ -1934,9 +1934,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_LIGHTING;
-            _pkt[4] = (byte)((byte)CLASS_LIGHTING_CMD_LIST.LED_CMD_ATTRIBUTE | GET_CMD);
+            _pkt[4] = (byte)CLASS_LIGHTING_CMD_LIST.LED_CMD_ATTRIBUTE | GET_CMD;
 
             _pkt[7] = led_id;
 
@@ -1978,9 +1978,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_LIGHTING;
-            _pkt[4] = (byte)((byte)CLASS_LIGHTING_CMD_LIST.LED_CMD_EFFECT | GET_CMD);
+            _pkt[4] = (byte)CLASS_LIGHTING_CMD_LIST.LED_CMD_EFFECT | GET_CMD;
 
             _pkt[5] = profile_id;
             _pkt[7] = led_id;
@@ -2074,9 +2074,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_LIGHTING;
-            _pkt[4] = (byte)((byte)CLASS_LIGHTING_CMD_LIST.LED_CMD_BRIGHTNESS | GET_CMD);
+            _pkt[4] = (byte)CLASS_LIGHTING_CMD_LIST.LED_CMD_BRIGHTNESS | GET_CMD;
 
             _pkt[5] = profile_id;
             _pkt[7] = led_id;
@@ -2108,7 +2108,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_LIGHTING;
             _pkt[4] = (byte)(CLASS_LIGHTING_CMD_LIST.LED_CMD_BRIGHTNESS);
 
@@ -2421,9 +2421,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x04;
+            _pkt[2] = 0x04;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_LIGHTING;
-            _pkt[4] = (byte)((byte)CLASS_LIGHTING_CMD_LIST.LED_CMD_CAL_DATA | GET_CMD);
+            _pkt[4] = (byte)CLASS_LIGHTING_CMD_LIST.LED_CMD_CAL_DATA | GET_CMD;
 
             _pkt[7] = led_id;
 
@@ -2457,7 +2457,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x04;
+            _pkt[2] = 0x04;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_LIGHTING;
             _pkt[4] = (byte)(CLASS_LIGHTING_CMD_LIST.LED_CMD_CAL_DATA | 0);
 
@@ -2492,9 +2492,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_LIGHTING;
-            _pkt[4] = (byte)((byte)CLASS_LIGHTING_CMD_LIST.LED_CMD_CHARGE_CTRL | GET_CMD);
+            _pkt[4] = (byte)CLASS_LIGHTING_CMD_LIST.LED_CMD_CHARGE_CTRL | GET_CMD;
 
             _pkt[5] = profile_id;
             _pkt[7] = led_id;
@@ -2527,7 +2527,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_LIGHTING;
             _pkt[4] = (byte)(CLASS_LIGHTING_CMD_LIST.LED_CMD_CHARGE_CTRL);
 
@@ -2565,9 +2565,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x06;
+            _pkt[2] = 0x06;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
-            _pkt[4] = (byte)((byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_ATTRIBUTE | GET_CMD);
+            _pkt[4] = (byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_ATTRIBUTE | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -2602,9 +2602,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
-            _pkt[4] = (byte)((byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_STATUS | GET_CMD);
+            _pkt[4] = (byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_STATUS | GET_CMD;
 
             _pkt[7] = sensor_id;
 
@@ -2636,9 +2636,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
-            _pkt[4] = (byte)((byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_LIFTED_INDCATOR_CTRL | GET_CMD);
+            _pkt[4] = (byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_LIFTED_INDCATOR_CTRL | GET_CMD;
 
             _pkt[5] = profile_id;
             _pkt[7] = sensor_id;
@@ -2671,7 +2671,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
             _pkt[4] = (byte)(CLASS_SENSOR_CMD_LIST.SNR_CMD_LIFTED_INDCATOR_CTRL | 0);
 
@@ -2705,9 +2705,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
-            _pkt[4] = (byte)((byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_LIFTED_SETTING | GET_CMD);
+            _pkt[4] = (byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_LIFTED_SETTING | GET_CMD;
 
             _pkt[5] = profile_id;
             _pkt[7] = sensor_id;
@@ -2740,7 +2740,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
             _pkt[4] = (byte)(CLASS_SENSOR_CMD_LIST.SNR_CMD_LIFTED_SETTING | 0);
 
@@ -2776,7 +2776,7 @@ namespace UsbHidDevice
             _pkt[1] = this._selTargetDev;
             _pkt[2] = (byte)(data.Length + 4);
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
-            _pkt[4] = (byte)((byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_LIFTED_SETTING_V2 | GET_CMD);
+            _pkt[4] = (byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_LIFTED_SETTING_V2 | GET_CMD;
 
             _pkt[7] = sensor_id;
             _pkt[8] = mode;
@@ -2858,7 +2858,7 @@ namespace UsbHidDevice
             _pkt[1] = this._selTargetDev;
             _pkt[2] = (byte)(data.Length + 2);
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
-            _pkt[4] = (byte)((byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_MANUAL_CALIBRATION | GET_CMD);
+            _pkt[4] = (byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_MANUAL_CALIBRATION | GET_CMD;
 
             _pkt[7] = sensor_id;
             _pkt[8] = stage;
@@ -2926,9 +2926,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)29;
+            _pkt[2] = 29;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
-            _pkt[4] = (byte)((byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_DPI_CFG | GET_CMD);
+            _pkt[4] = (byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_DPI_CFG | GET_CMD;
 
             _pkt[5] = profile_id;
             _pkt[7] = sensor_id;
@@ -2980,7 +2980,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)29;
+            _pkt[2] = 29;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
             _pkt[4] = (byte)(CLASS_SENSOR_CMD_LIST.SNR_CMD_DPI_CFG | 0);
 
@@ -3021,9 +3021,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x05;
+            _pkt[2] = 0x05;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
-            _pkt[4] = (byte)((byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_DPI_ACTIVE | GET_CMD);
+            _pkt[4] = (byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_DPI_ACTIVE | GET_CMD;
 
             _pkt[5] = profile_id;
             _pkt[7] = sensor_id;
@@ -3053,7 +3053,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x05;
+            _pkt[2] = 0x05;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
             _pkt[4] = (byte)(CLASS_SENSOR_CMD_LIST.SNR_CMD_DPI_ACTIVE );
 
@@ -3090,7 +3090,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x05;
+            _pkt[2] = 0x05;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
             _pkt[4] = (byte)(CLASS_SENSOR_CMD_LIST.SNR_CMD_DPI_ACTIVE );
 
@@ -3119,7 +3119,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x05;
+            _pkt[2] = 0x05;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
             _pkt[4] = (byte)(CLASS_SENSOR_CMD_LIST.SNR_CMD_DPI_TEMPORARY);
 
@@ -3149,9 +3149,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
-            _pkt[4] = (byte)((byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_MODE | GET_CMD);
+            _pkt[4] = (byte)CLASS_SENSOR_CMD_LIST.SNR_CMD_MODE | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -3181,7 +3181,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_SENSOR;
             _pkt[4] = (byte)(CLASS_SENSOR_CMD_LIST.SNR_CMD_MODE | 0);
 
@@ -3249,7 +3249,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x00;
+            _pkt[2] = 0x00;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_PROFILE;
             _pkt[4] = (byte)(CLASS_PROFILE_CMD_LIST.PFL_CMD_CREATE);
 
@@ -3283,7 +3283,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x00;
+            _pkt[2] = 0x00;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_PROFILE;
             _pkt[4] = (byte)(CLASS_PROFILE_CMD_LIST.PFL_CMD_DELETE);
 
@@ -3317,9 +3317,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x00;
+            _pkt[2] = 0x00;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_PROFILE;
-            _pkt[4] = (byte)((byte)CLASS_PROFILE_CMD_LIST.PFL_CMD_ACTIVE | GET_CMD);
+            _pkt[4] = (byte)CLASS_PROFILE_CMD_LIST.PFL_CMD_ACTIVE | GET_CMD;
 
             _pkt[5] = 0;
 
@@ -3354,7 +3354,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x00;
+            _pkt[2] = 0x00;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_PROFILE;
             _pkt[4] = (byte)(CLASS_PROFILE_CMD_LIST.PFL_CMD_ACTIVE);
 
@@ -3385,7 +3385,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x00;
+            _pkt[2] = 0x00;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_PROFILE;
             _pkt[4] = (byte)(CLASS_PROFILE_CMD_LIST.PFL_CMD_RESET);
 
@@ -3422,7 +3422,7 @@ namespace UsbHidDevice
             byte cmd_id = (byte)CLASS_MACRO_CMD_LIST.MCO_CMD_SOTRAGE_INFO;
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x0d;
+            _pkt[2] = 0x0d;
             _pkt[3] = cmd_class;
             _pkt[4] = (byte)(cmd_id | GET_CMD | 0);
             _pkt[5] = 0;
@@ -3477,7 +3477,7 @@ namespace UsbHidDevice
             byte mcoNameLength = 0;
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)(0x02);
+            _pkt[2] = 0x02;
             _pkt[3] = cmd_class;
             _pkt[4] = (byte)(cmd_id | GET_CMD | 0);
             _pkt[5] = 0;
@@ -3568,7 +3568,7 @@ namespace UsbHidDevice
             byte mcoNameLength = 0;
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)(0x02);
+            _pkt[2] = 0x02;
             _pkt[3] = cmd_class;
             _pkt[4] = (byte)(cmd_id | GET_CMD | 0);
             _pkt[5] = 0;
@@ -3645,13 +3645,13 @@ namespace UsbHidDevice
                 _pkt[j] = 0;
             }
 
-            _pkt[2] = (byte)(0x01);
+            _pkt[2] = 0x01;
             _pkt[3] = cmd_class;
             _pkt[4] = (byte)(cmd_id | 0x00);
             _pkt[5] = 0;
 
 
-            uint toread = (uint)mcoNameLength;
+            uint toread = mcoNameLength;
             uint index = 0;
 
             while (toread > 0)
@@ -3721,12 +3721,12 @@ namespace UsbHidDevice
                 _pkt[j] = 0;
             }
 
-            _pkt[2] = (byte)(0x01);
+            _pkt[2] = 0x01;
             _pkt[3] = cmd_class;
             _pkt[4] = (byte)(cmd_id | 0x00);
             _pkt[5] = 0;
 
-            uint toread = (uint)mcoNameLength;
+            uint toread = mcoNameLength;
             uint index = 0;
 
             while (toread > 0)
@@ -3954,7 +3954,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = cmd_class;
             _pkt[4] = (byte)(cmd_id | 0x00);
             _pkt[5] = 0;
@@ -4099,9 +4099,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x04;
+            _pkt[2] = 0x04;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_POWER;
-            _pkt[4] = (byte)((byte)CLASS_POWER_CMD_LIST.PWR_CMD_BAT_STATUS | GET_CMD);
+            _pkt[4] = (byte)CLASS_POWER_CMD_LIST.PWR_CMD_BAT_STATUS | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -4133,9 +4133,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_POWER;
-            _pkt[4] = (byte)((byte)CLASS_POWER_CMD_LIST.PWR_CMD_TIME_2_DIM | GET_CMD);
+            _pkt[4] = (byte)CLASS_POWER_CMD_LIST.PWR_CMD_TIME_2_DIM | GET_CMD;
 
             _pkt[5] = profile_id;
 
@@ -4168,7 +4168,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_POWER;
             _pkt[4] = (byte)(CLASS_POWER_CMD_LIST.PWR_CMD_TIME_2_DIM | 0);
 
@@ -4201,9 +4201,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x03;
+            _pkt[2] = 0x03;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_POWER;
-            _pkt[4] = (byte)((byte)CLASS_POWER_CMD_LIST.PWR_CMD_TIME_2_SLEEP | GET_CMD);
+            _pkt[4] = (byte)CLASS_POWER_CMD_LIST.PWR_CMD_TIME_2_SLEEP | GET_CMD;
 
             _pkt[5] = profile_id;
 
@@ -4247,12 +4247,12 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x03;
+            _pkt[2] = 0x03;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_POWER;
             _pkt[4] = (byte)(CLASS_POWER_CMD_LIST.PWR_CMD_TIME_2_SLEEP | 0);
 
             _pkt[5] = profile_id;
-            _pkt[7] = (byte)0x01;
+            _pkt[7] = 0x01;
             _pkt[8] = (byte)(time2sleep >> 8);
             _pkt[9] = (byte)(time2sleep);
 
@@ -4280,9 +4280,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_POWER;
-            _pkt[4] = (byte)((byte)CLASS_POWER_CMD_LIST.PWR_CMD_LOW_INDICATOR_CTRL | GET_CMD);
+            _pkt[4] = (byte)CLASS_POWER_CMD_LIST.PWR_CMD_LOW_INDICATOR_CTRL | GET_CMD;
 
             _pkt[5] = profile_id;
 
@@ -4314,7 +4314,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_POWER;
             _pkt[4] = (byte)(CLASS_POWER_CMD_LIST.PWR_CMD_LOW_INDICATOR_CTRL | 0);
 
@@ -4347,9 +4347,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_POWER;
-            _pkt[4] = (byte)((byte)CLASS_POWER_CMD_LIST.PWR_CMD_MAX_LED_BRIGHTNESS | GET_CMD);
+            _pkt[4] = (byte)CLASS_POWER_CMD_LIST.PWR_CMD_MAX_LED_BRIGHTNESS | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -4378,7 +4378,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_POWER;
             _pkt[4] = (byte)(CLASS_POWER_CMD_LIST.PWR_CMD_MAX_LED_BRIGHTNESS | 0);
 
@@ -4403,9 +4403,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_POWER;
-            _pkt[4] = (byte)((byte)CLASS_POWER_CMD_LIST.PWR_CMD_ADC | GET_CMD);
+            _pkt[4] = (byte)CLASS_POWER_CMD_LIST.PWR_CMD_ADC | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -4431,9 +4431,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x04;
+            _pkt[2] = 0x04;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
-            _pkt[4] = (byte)((byte)CLASS_TEST_CMD_LIST.TEST_CMD_USB_VID_PID | GET_CMD);
+            _pkt[4] = (byte)CLASS_TEST_CMD_LIST.TEST_CMD_USB_VID_PID | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -4464,7 +4464,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x04;
+            _pkt[2] = 0x04;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
             _pkt[4] = (byte)(CLASS_TEST_CMD_LIST.TEST_CMD_USB_VID_PID | 0);
 
@@ -4604,9 +4604,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x05;
+            _pkt[2] = 0x05;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
-            _pkt[4] = (byte)((byte)CLASS_TEST_CMD_LIST.TEST_CMD_PRODUCT_TIMESTAMP | GET_CMD);
+            _pkt[4] = (byte)CLASS_TEST_CMD_LIST.TEST_CMD_PRODUCT_TIMESTAMP | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -4639,9 +4639,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = _selTargetDev;
-            _pkt[2] = (byte)0x05;
+            _pkt[2] = 0x05;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
-            _pkt[4] = (byte)((byte)CLASS_TEST_CMD_LIST.TEST_CMD_PRODUCT_TIMESTAMP | GET_CMD);
+            _pkt[4] = (byte)CLASS_TEST_CMD_LIST.TEST_CMD_PRODUCT_TIMESTAMP | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -4684,7 +4684,7 @@ namespace UsbHidDevice
                 _pkt[j] = 0;
             }
             _pkt[1] = _selTargetDev;
-            _pkt[2] = (byte)0x05;
+            _pkt[2] = 0x05;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
             _pkt[4] = (byte)(CLASS_TEST_CMD_LIST.TEST_CMD_PRODUCT_TIMESTAMP );
 
@@ -4718,7 +4718,7 @@ namespace UsbHidDevice
                 _pkt[j] = 0;
             }
             _pkt[1] = _selTargetDev;
-            _pkt[2] = (byte)0x05;
+            _pkt[2] = 0x05;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_TEST;
             _pkt[4] = (byte)(CLASS_TEST_CMD_LIST.TEST_CMD_PRODUCT_TIMESTAMP);
 
@@ -4760,7 +4760,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = cmd_class;
             _pkt[4] = (byte)(cmd_id | 0x80);
             _pkt[5] = profile;
@@ -4845,7 +4845,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = cmd_class;
             _pkt[4] = (byte)(cmd_id | 0x00);
             _pkt[5] = profile;
@@ -4904,9 +4904,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
-            _pkt[4] = (byte)((byte)CLASS_KEY_CMD_LIST.KEY_WIN_LOCK_MAC_STATUS | GET_CMD);
+            _pkt[4] = (byte)CLASS_KEY_CMD_LIST.KEY_WIN_LOCK_MAC_STATUS | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -4937,7 +4937,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x02;
+            _pkt[2] = 0x02;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
             _pkt[4] = (byte)(CLASS_KEY_CMD_LIST.KEY_WIN_LOCK_MAC_STATUS);
 
@@ -4966,10 +4966,10 @@ namespace UsbHidDevice
             // A local buffer is used here, so the shared _pkt is not disturbed by flash commands.
             var cmd = new byte[REPORT_SIZE];
 
-            cmd[1] = (byte)0x0;
-            cmd[2] = (byte)0x01;
+            cmd[1] = 0x0;
+            cmd[2] = 0x01;
             cmd[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_FLASH;
-            cmd[4] = (byte)((byte)CLASS_FLASH_CMD_LIST.FLASH_CMD_ATTRIBUTE | GET_CMD);
+            cmd[4] = (byte)CLASS_FLASH_CMD_LIST.FLASH_CMD_ATTRIBUTE | GET_CMD;
 
             if (CmdProcess(ref cmd, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -5002,10 +5002,10 @@ namespace UsbHidDevice
         {
             var cmd = new byte[REPORT_SIZE];
 
-            cmd[1] = (byte)0x0;
-            cmd[2] = (byte)0x01;
+            cmd[1] = 0x0;
+            cmd[2] = 0x01;
             cmd[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_FLASH;
-            cmd[4] = (byte)((byte)CLASS_FLASH_CMD_LIST.FLASH_CMD_TABLE_ACCESS | GET_CMD);
+            cmd[4] = (byte)CLASS_FLASH_CMD_LIST.FLASH_CMD_TABLE_ACCESS | GET_CMD;
             cmd[5] = targetId;
 
             if (CmdProcess(ref cmd, TgUsbHidDevice.REPORT_SIZE, 0))
@@ -5064,14 +5064,14 @@ namespace UsbHidDevice
         {
             var cmd = new byte[REPORT_SIZE];
 
-            cmd[1] = (byte)0x0;
-            cmd[2] = (byte)0x01;
+            cmd[1] = 0x0;
+            cmd[2] = 0x01;
             cmd[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_FLASH;
             cmd[4] = (byte)CLASS_FLASH_CMD_LIST.FLASH_CMD_TABLE_ACCESS;
             // Byte 9 always carries 0x80 in place of a value derived from FreamSize.
             cmd[7] = (byte)((table.FreamSize << 24) & 0xff);
             cmd[8] = (byte)((table.FreamSize << 16) & 0xff);
-            cmd[9] = (byte)0x80;
+            cmd[9] = 0x80;
             cmd[10] = (byte)(table.FreamSize & 0xff);
             cmd[11] = table.MaxVideoNumb;
             cmd[12] = (byte)activeId;
@@ -5108,10 +5108,10 @@ namespace UsbHidDevice
         {
             var cmd = new byte[REPORT_SIZE];
 
-            cmd[1] = (byte)0x0;
+            cmd[1] = 0x0;
             cmd[2] = (byte)(data.Length + 5);
             cmd[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_FLASH;
-            cmd[4] = (byte)((byte)CLASS_FLASH_CMD_LIST.FLASH_CMD_MEMORY_ACCESS | GET_CMD);
+            cmd[4] = (byte)CLASS_FLASH_CMD_LIST.FLASH_CMD_MEMORY_ACCESS | GET_CMD;
             // The sub-op in byte 7 is 3 here, 1 for erase and 2 for program. Bytes 8-11 hold the
             // address in the order the caller supplies.
             cmd[7] = 0x3;
@@ -5140,8 +5140,8 @@ namespace UsbHidDevice
         {
             var cmd = new byte[REPORT_SIZE];
 
-            cmd[1] = (byte)0x0;
-            cmd[2] = (byte)0x01;
+            cmd[1] = 0x0;
+            cmd[2] = 0x01;
             cmd[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_FLASH;
             cmd[4] = (byte)(CLASS_FLASH_CMD_LIST.FLASH_CMD_MEMORY_ACCESS);
             cmd[7] = 0x1;
@@ -5169,7 +5169,7 @@ namespace UsbHidDevice
         {
             var cmd = new byte[REPORT_SIZE];
 
-            cmd[1] = (byte)0x0;
+            cmd[1] = 0x0;
             // The length is 5 address and op bytes plus the data. The data must fit after byte 12
             // of the 65-byte report.
             cmd[2] = (byte)(data.Length + 5);
@@ -5201,8 +5201,8 @@ namespace UsbHidDevice
         {
             var cmd = new byte[REPORT_SIZE];
 
-            cmd[1] = (byte)0x0;
-            cmd[2] = (byte)0x02;
+            cmd[1] = 0x0;
+            cmd[2] = 0x02;
             cmd[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_FLASH;
             cmd[4] = (byte)(CLASS_FLASH_CMD_LIST.FLASH_CMD_MEMORY_ACCESS);
 
@@ -5233,9 +5233,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_DEVICE;
-            _pkt[4] = (byte)((byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_DEVICE_COLOR | GET_CMD);
+            _pkt[4] = (byte)CLASS_DEVICE_CMD_LIST.DEV_CMD_DEVICE_COLOR | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -5258,9 +5258,9 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
-            _pkt[4] = (byte)((byte)CLASS_KEY_CMD_LIST.KEY_PERFORMACE | GET_CMD);
+            _pkt[4] = (byte)CLASS_KEY_CMD_LIST.KEY_PERFORMACE | GET_CMD;
 
             if (CmdProcess(ref _pkt, TgUsbHidDevice.REPORT_SIZE, 0))
             {
@@ -5295,7 +5295,7 @@ namespace UsbHidDevice
             _pkt[1] = this._selTargetDev;
             _pkt[2] = (byte)(key_ids.Length * 8);
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_KEY;
-            _pkt[4] = (byte)((byte)CLASS_KEY_CMD_LIST.KEY_CMD_ASSIGN_MULTI | GET_CMD);
+            _pkt[4] = (byte)CLASS_KEY_CMD_LIST.KEY_CMD_ASSIGN_MULTI | GET_CMD;
 
             _pkt[5] = profile_id;
             for (int i = 0; i < key_ids.Length; i++)
@@ -5332,7 +5332,7 @@ namespace UsbHidDevice
             }
 
             _pkt[1] = this._selTargetDev;
-            _pkt[2] = (byte)0x01;
+            _pkt[2] = 0x01;
             _pkt[3] = (byte)PROTOCOL_CMD_CLASS_LIST.CLASS_LIGHTING;
             _pkt[4] = (byte)(CLASS_LIGHTING_CMD_LIST.LED_CMD_CUSTOM);
 

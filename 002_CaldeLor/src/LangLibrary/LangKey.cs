@@ -438,12 +438,12 @@ namespace LangLibrary {
     /// text it names. The full-keyboard region is 535 in the other device families.
     /// </summary>
     public enum LangIndex {
-        UX_KB_FULLKEYBOARD_NAME = (int)LangKey.Key_535,
+        UX_KB_FULLKEYBOARD_NAME = LangKey.Key_535,
     }
 
     public static class LangIdMonitor {
         public enum General {
-            LED = (int)LangKey.LED,
+            LED = LangKey.LED,
         }
     }
 }
