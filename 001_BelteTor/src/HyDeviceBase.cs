@@ -357,8 +357,7 @@ namespace BelteTor
         public uint GetProfileIdList(out byte[] id_list)
         {
             id_list = new byte[MAX_KEY];
-            uint count = HidDevice.GetProfileIdList(ref id_list, MAX_KEY);
-            return count;
+            return HidDevice.GetProfileIdList(ref id_list, MAX_KEY);
         }
 
         public virtual void SaveTravelProfileToDevice()

@@ -396,8 +396,7 @@ namespace BelteTor
         /// </summary>
         public override bool GetHardWare()
         {
-            bool result = false;
-            return result;
+            return false;
         }
         /// <summary>
         /// 添加虚拟按键

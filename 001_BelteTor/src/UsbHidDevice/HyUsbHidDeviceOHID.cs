@@ -3660,8 +3660,7 @@ namespace UsbHidDevice
         /// </summary>
         public bool QuerySN(ref string SN)
         {
-            string sn = GetSN();
-            SN = sn;
+            SN = GetSN();
             return true;
         }
 
