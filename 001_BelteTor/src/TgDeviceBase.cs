@@ -81,17 +81,17 @@ namespace BelteTor
         /// <summary>
         /// 按键ID列表
         /// </summary>
-        byte[] _keyButtonIdList = new byte[256];
+        byte[] _keyButtonIdList = new byte[MAX_KEY];
         /// <summary>
         /// 虚拟按键列表
         /// </summary>
-        bool[] _isVirtual = new bool[256];
-        bool[] _keyFnState = new bool[256];
+        bool[] _isVirtual = new bool[MAX_KEY];
+        bool[] _keyFnState = new bool[MAX_KEY];
         public bool IsWaveDirectionAdjust = true;
         /// <summary>
         /// 清除状态
         /// </summary>
-        bool[] _isPressed= new bool[256];
+        bool[] _isPressed= new bool[MAX_KEY];
 
         public TgDeviceBase()
         {
@@ -1766,7 +1766,7 @@ namespace BelteTor
             // is still tried.
             for (int i = 0; i < loop_200; i++)
             {
-                Array.Copy(keys.ToArray(), i * MAX_MA_FUNC_COUNT, keyId, 0, 8);
+                Array.Copy(keys.ToArray(), i * MAX_MA_FUNC_COUNT, keyId, 0, MAX_MA_FUNC_COUNT);
                 result = HidDevice.GetKeyFunction_MA(keyId, ref functionIndex);
                 if (!result)
                 {
@@ -2529,7 +2529,7 @@ namespace BelteTor
             {
                 keys = new byte[remainder];
                 // For every count this equals count times the batch size.
-                int offSet = count == 0 ? 0 : count * 8;
+                int offSet = count == 0 ? 0 : count * MAX_MA_SINGLE_COUNT;
                 Array.Copy(keyIds, offSet, keys, 0, remainder);
 
                 result = HidDevice.SetSingleTrigger(keys, travel);
@@ -2623,15 +2623,15 @@ namespace BelteTor
         {
             // The per-key byte variant uses batches of 8, with travels[i] matching keyIds[i].
             // travels must be at least as long as keyIds.
-            int count = keyIds.Length / 8;
-            int remainder = keyIds.Length % 8;
-            byte[] keys = new byte[8];
-            byte[] travel = new byte[8];
+            int count = keyIds.Length / MAX_MA_SINGLE_COUNT;
+            int remainder = keyIds.Length % MAX_MA_SINGLE_COUNT;
+            byte[] keys = new byte[MAX_MA_SINGLE_COUNT];
+            byte[] travel = new byte[MAX_MA_SINGLE_COUNT];
             bool result = true;
             for (int i = 0; i < count; i++)
             {
-                Array.Copy(keyIds, i * 8, keys, 0, 8);
-                Array.Copy(travels, i * 8, travel, 0, 8);
+                Array.Copy(keyIds, i * MAX_MA_SINGLE_COUNT, keys, 0, MAX_MA_SINGLE_COUNT);
+                Array.Copy(travels, i * MAX_MA_SINGLE_COUNT, travel, 0, MAX_MA_SINGLE_COUNT);
                 result = HidDevice.SetSingleTrigger(keys, travel);
                 if (result)
                 {
@@ -2655,7 +2655,7 @@ namespace BelteTor
             {
                 keys = new byte[remainder];
                 travel = new byte[remainder];
-                int offSet = count == 0 ? 0 : count * 8;
+                int offSet = count == 0 ? 0 : count * MAX_MA_SINGLE_COUNT;
                 Array.Copy(keyIds, offSet, keys, 0, remainder);
                 Array.Copy(travels, offSet, travel, 0, remainder);
 
@@ -2689,15 +2689,15 @@ namespace BelteTor
         {
             // The per-key ushort variant also uses batches of 8, with matching positions in
             // travels.
-            int count = keyIds.Length / 8;
-            int remainder = keyIds.Length % 8;
-            byte[] keys = new byte[8];
-            ushort[] travel = new ushort[8];
+            int count = keyIds.Length / MAX_MA_SINGLE_COUNT;
+            int remainder = keyIds.Length % MAX_MA_SINGLE_COUNT;
+            byte[] keys = new byte[MAX_MA_SINGLE_COUNT];
+            ushort[] travel = new ushort[MAX_MA_SINGLE_COUNT];
             bool result = true;
             for (int i = 0; i < count; i++)
             {
-                Array.Copy(keyIds, i * 8, keys, 0, 8);
-                Array.Copy(travels, i * 8, travel, 0, 8);
+                Array.Copy(keyIds, i * MAX_MA_SINGLE_COUNT, keys, 0, MAX_MA_SINGLE_COUNT);
+                Array.Copy(travels, i * MAX_MA_SINGLE_COUNT, travel, 0, MAX_MA_SINGLE_COUNT);
                 result = HidDevice.SetSingleTrigger(keys, travel);
                 if (result)
                 {
@@ -2721,7 +2721,7 @@ namespace BelteTor
             {
                 keys = new byte[remainder];
                 travel = new ushort[remainder];
-                int offSet = count == 0 ? 0 : count * 8;
+                int offSet = count == 0 ? 0 : count * MAX_MA_SINGLE_COUNT;
                 Array.Copy(keyIds, offSet, keys, 0, remainder);
                 Array.Copy(travels, offSet, travel, 0, remainder);
 
@@ -2786,7 +2786,7 @@ namespace BelteTor
             if (result)
             {
                 keys = new byte[remainder];
-                int offSet = count == 0 ? 0 : count * 8;
+                int offSet = count == 0 ? 0 : count * MAX_MA_RT_COUNT;
                 Array.Copy(keyIds, offSet, keys, 0, remainder);
 
                 result = HidDevice.SetRTTrigger(keys, travel);
