@@ -580,9 +580,8 @@ namespace BelteTor
 
         public uint GetProfileIdList(out byte[] id_list)
         {
-            // 256 matches the count passed to the device.
-            id_list = new byte[256];
-            return HidDevice.GetProfileIdList(ref id_list, 256);
+            id_list = new byte[MAX_KEY];
+            return HidDevice.GetProfileIdList(ref id_list, MAX_KEY);
 
         }
 
