@@ -276,8 +276,8 @@ namespace UsbHidDevice
             bool ret = SetCommand(ref report);
             if (ret)
             {
-                ver[0] = report[6];
-                ver[1] = report[7];
+                ver[0] = report[IDX_PARAM];
+                ver[1] = report[IDX_PARAM + 1];
             }
             return ret;
         }
