@@ -694,9 +694,9 @@ namespace BelteTor
             }
             devices.Clear();
 
-            foreach (DeviceBase w in dongles)
+            foreach (DeviceBase dongle in dongles)
             {
-                w.CloseDevice();
+                dongle.CloseDevice();
             }
             dongles.Clear();
 
@@ -749,9 +749,9 @@ namespace BelteTor
                                         // GetVidPid is called by reflection on a second instance;
                                         // its value packs the VID into the high 16 bits and the
                                         // PID into the low 16 bits.
-                                        object o = assm.CreateInstance(name);
-                                        object obj = type.GetMethod("GetVidPid").Invoke(o, null);
-                                        vidPids.Add((UInt32)obj);
+                                        object instance = assm.CreateInstance(name);
+                                        object vidPid = type.GetMethod("GetVidPid").Invoke(instance, null);
+                                        vidPids.Add((UInt32)vidPid);
                                     }
                                 }
                             }
@@ -1064,39 +1064,39 @@ namespace BelteTor
                 // own children from the device list.
                 if ((1 == findTypes.Count) && (null != findTypes[0].GetInterface("IWireless")))
                 {
-                    foreach (IDongle w in dongles)
+                    foreach (IDongle dongle in dongles)
                     {
-                        w.DeviceRemove(ref devices, findTypes[0]);
+                        dongle.DeviceRemove(ref devices, findTypes[0]);
                     }
                 }
                 else
                 {
-                    foreach (var type1 in findTypes)
+                    foreach (var findType in findTypes)
                     {
-                        if (typeof(IDongle).IsAssignableFrom(type1))
+                        if (typeof(IDongle).IsAssignableFrom(findType))
                         {
                             // The dongle list is copied before it is iterated, because
                             // UsbHidDeviceBase.DeviceRemove replaces the dongles collection
                             // through its ref parameter.
-                            List<DeviceBase> dongles1 = new List<DeviceBase>(dongles);
+                            List<DeviceBase> donglesCopy = new List<DeviceBase>(dongles);
 
-                            foreach (IDongle dongle in dongles1)
+                            foreach (IDongle dongle in donglesCopy)
                             {
-                                if (type1 == dongle.GetType())
+                                if (findType == dongle.GetType())
                                 {
                                     // A snapshot of the dongles taken before the removal is
                                     // compared with the list that remains. Any dongle missing from
                                     // the new list is treated as unplugged: its handle is closed
                                     // and it is queued for removal.
-                                    List<DeviceBase> dongleDeves1 = new List<DeviceBase>(dongles);
+                                    List<DeviceBase> donglesBefore = new List<DeviceBase>(dongles);
                                     UsbHidDeviceBase.DeviceRemove(ref dongles);
                                     List<DeviceBase> removeList = new List<DeviceBase>();
-                                    foreach (DeviceBase dev in dongleDeves1)
+                                    foreach (DeviceBase dev in donglesBefore)
                                     {
                                         bool isExit = false;
-                                        foreach(DeviceBase temp in dongles)
+                                        foreach(DeviceBase remaining in dongles)
                                         {
-                                            if(dev == temp)
+                                            if(dev == remaining)
                                             {
                                                 isExit = true;
                                             }
@@ -1350,11 +1350,11 @@ namespace BelteTor
             // written.
             if (profileId != oldId)
             {
-                byte temp = 0;
-                retValue = HidDevice.GetProfileActive(ref temp);
+                byte activeId = 0;
+                retValue = HidDevice.GetProfileActive(ref activeId);
                 if (true == retValue)
                 {
-                    if (temp != profileId)
+                    if (activeId != profileId)
                     {
                         IsManualSetProfile = true;
                         retValue = HidDevice.SetProfileActive(profileId);
