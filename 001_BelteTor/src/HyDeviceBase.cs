@@ -489,7 +489,7 @@ namespace BelteTor
         {
             bool result = false;
             int i = 0;
-            int num = 0;
+            int zeroCount = 0;
             foreach (byte item in colors)
             {
                 if (i % 4 == 0)
@@ -498,13 +498,13 @@ namespace BelteTor
                         (colors[i + 2] == 0x00) &&
                         (colors[i + 3] == 0x00))
                     {
-                        num++;
+                        zeroCount++;
                     }
                 }
                 i++;
             }
 
-            if (num > 1)
+            if (zeroCount > 1)
                 result = true;
             return result;
         }
@@ -519,18 +519,18 @@ namespace BelteTor
             {
                 foreach (ProfileLedParam item in profile.LedParams)
                 {
-                    ProfileLedParam ledParam1 = Clone(item);
-                    ProfileLedParam ledParam2 = Clone(item);
+                    ProfileLedParam ledOnDisk = Clone(item);
+                    ProfileLedParam ledSetTarget = Clone(item);
                     byte effectId = 0;
                     result = HidDevice.GetLedEffect(sel_profile,
-                                                                ledParam1.RegionId,
+                                                                ledOnDisk.RegionId,
                                                                 ref effectId,
-                                                                    ref ledParam1.HyLed.ControlByte,
-                                                                    ref ledParam1.Brightness,
-                                                                    ref ledParam1.Speed,
-                                                                    ref ledParam1.HyLed.SleepTime,
-                                                                    ref ledParam1.HyLed.BackColor,
-                                                                    ref ledParam1.HyLed.Colors);
+                                                                    ref ledOnDisk.HyLed.ControlByte,
+                                                                    ref ledOnDisk.Brightness,
+                                                                    ref ledOnDisk.Speed,
+                                                                    ref ledOnDisk.HyLed.SleepTime,
+                                                                    ref ledOnDisk.HyLed.BackColor,
+                                                                    ref ledOnDisk.HyLed.Colors);
                     if (IsErrorColorList(item.HyLed.Colors))
                     {
                         item.HyLed.Colors = DefaultColorList.ToArray();
@@ -541,12 +541,12 @@ namespace BelteTor
                         // Regions 0 and 1 use the full effect command. Other regions use the side
                         // LED command, which only knows Off, Static and Breathing, converted
                         // through HyLedEffectConvertToHySideLedEffect.
-                        if (ledParam2.RegionId <= 1)
+                        if (ledSetTarget.RegionId <= 1)
                         {
-                            ledParam1.ActiveEffect = effectId;
-                            if (!ledParam1.Compare(ledParam2))
+                            ledOnDisk.ActiveEffect = effectId;
+                            if (!ledOnDisk.Compare(ledSetTarget))
                             {
-                                effectId = ledParam2.ActiveEffect;
+                                effectId = ledSetTarget.ActiveEffect;
                                 if (IsErrorColorList(item.HyLed.Colors))
                                 {
                                     item.HyLed.Colors = DefaultColorList.ToArray();
@@ -556,15 +556,15 @@ namespace BelteTor
                                 // written again. Effect 0xFE is never written.
                                 if (effectId == 0x0C)
                                 {
-                                    if ((ledParam2.HyLed.ControlByte & 0x01) == 0x00)
+                                    if ((ledSetTarget.HyLed.ControlByte & 0x01) == 0x00)
                                     {
-                                        ledParam2.HyLed.ControlByte |= 0x01;
+                                        ledSetTarget.HyLed.ControlByte |= 0x01;
                                         result = HidDevice.SetLedEffect(sel_profile,
-                                        ledParam2.RegionId,
+                                        ledSetTarget.RegionId,
                                         effectId,
-                                        ledParam2.HyLed.ControlByte,
+                                        ledSetTarget.HyLed.ControlByte,
                                         item.Brightness,
-                                        ledParam2.Speed,
+                                        ledSetTarget.Speed,
                                         item.HyLed.SleepTime,
                                         item.HyLed.BackColor,
                                         item.HyLed.Colors);
@@ -572,11 +572,11 @@ namespace BelteTor
 
                                     result = HidDevice.GetStaticColor(ref item.HyLed.ColorId);
                                     result = HidDevice.SetLedEffect(sel_profile,
-                                        ledParam2.RegionId,
+                                        ledSetTarget.RegionId,
                                         effectId,
-                                        ledParam2.HyLed.ControlByte,
+                                        ledSetTarget.HyLed.ControlByte,
                                         item.Brightness,
-                                        ledParam2.Speed,
+                                        ledSetTarget.Speed,
                                         item.HyLed.SleepTime,
                                         item.HyLed.BackColor,
                                         item.HyLed.Colors);
@@ -584,25 +584,25 @@ namespace BelteTor
                                 else if (effectId != 0xFE)
                                 {
                                     result = HidDevice.SetLedEffect(sel_profile,
-                                        ledParam2.RegionId,
+                                        ledSetTarget.RegionId,
                                         effectId,
-                                        ledParam2.HyLed.ControlByte,
-                                        ledParam2.Brightness,
-                                        ledParam2.Speed,
-                                        ledParam2.HyLed.SleepTime,
-                                        ledParam2.HyLed.BackColor,
-                                        ledParam2.HyLed.Colors);
+                                        ledSetTarget.HyLed.ControlByte,
+                                        ledSetTarget.Brightness,
+                                        ledSetTarget.Speed,
+                                        ledSetTarget.HyLed.SleepTime,
+                                        ledSetTarget.HyLed.BackColor,
+                                        ledSetTarget.HyLed.Colors);
                                 }
 
                             }
                         }
                         else
                         {
-                            ledParam1.ActiveEffect = effectId;
-                            if (!ledParam1.Compare(ledParam2))
+                            ledOnDisk.ActiveEffect = effectId;
+                            if (!ledOnDisk.Compare(ledSetTarget))
                             {
-                                effectId = HyLedEffectConvertToHySideLedEffect(ledParam2.ActiveEffect);
-                                result = HidDevice.SetSideLedEffect(sel_profile, ledParam2.RegionId, effectId);
+                                effectId = HyLedEffectConvertToHySideLedEffect(ledSetTarget.ActiveEffect);
+                                result = HidDevice.SetSideLedEffect(sel_profile, ledSetTarget.RegionId, effectId);
                             }
                         }
 
