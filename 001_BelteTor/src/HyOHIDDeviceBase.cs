@@ -1282,18 +1282,18 @@ namespace BelteTor
         public virtual int VirtualUsageId2KeyCode(byte usageId)
         {
             var code = 0;
-            var a = MediaKeyMap.FirstOrDefault(item => item.Key == usageId);
+            var mediaKey = MediaKeyMap.FirstOrDefault(item => item.Key == usageId);
             // KeyValuePair's default has Key 0, so an unmapped usage id returns 0. Callers take 0
             // to mean "use the plain usage id".
-            if (a.Key != 0)
+            if (mediaKey.Key != 0)
             {
-                if (a.Value == 0xf001)
+                if (mediaKey.Value == 0xf001)
                 {
-                    code = a.Value;
+                    code = mediaKey.Value;
                 }
                 else
                 {
-                    code = a.Value;
+                    code = mediaKey.Value;
                     // Mapped media codes get 0xC000 set, for example 0xE9 becomes 0xC0EA. The FN
                     // entry keeps its own 0xF001 unchanged.
                     code |= 0xC000;
