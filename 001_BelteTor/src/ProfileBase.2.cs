@@ -390,28 +390,28 @@ namespace BelteTor
                     }
                     else
                     {
-                        foreach (ProfileKeyButtonParam param1 in this.ButtonsParam)
+                        foreach (ProfileKeyButtonParam ownParam in this.ButtonsParam)
                         {
-                            foreach (ProfileKeyButtonParam param2 in profile.ButtonsParam)
+                            foreach (ProfileKeyButtonParam otherParam in profile.ButtonsParam)
                             {
 
                                 // Breaks at the first match, so if the source repeats a KeyId only
                                 // its first entry is used.
-                                if (param1.KeyId == param2.KeyId)
+                                if (ownParam.KeyId == otherParam.KeyId)
                                 {
-                                    param1.Copy(param2);
+                                    ownParam.Copy(otherParam);
                                     break;
                                 }
                             }
                         }
-                        foreach (ProfileKeyButtonParam param1 in this.FnButtonsParam)
+                        foreach (ProfileKeyButtonParam ownParam in this.FnButtonsParam)
                         {
-                            foreach (ProfileKeyButtonParam param2 in profile.FnButtonsParam)
+                            foreach (ProfileKeyButtonParam otherParam in profile.FnButtonsParam)
                             {
 
-                                if (param1.KeyId == param2.KeyId)
+                                if (ownParam.KeyId == otherParam.KeyId)
                                 {
-                                    param1.Copy(param2);
+                                    ownParam.Copy(otherParam);
                                     break;
                                 }
                             }
