@@ -24,7 +24,7 @@ namespace BelteTor
         public static extern IntPtr GetDC(IntPtr ptr);
 
         [DllImport("user32.dll", EntryPoint = "GetSystemMetrics")]
-        public static extern int GetSystemMetrics(int abc);
+        public static extern int GetSystemMetrics(int nIndex);
 
         [DllImport("user32.dll", EntryPoint = "GetWindowDC")]
         public static extern IntPtr GetWindowDC(Int32 ptr);
@@ -36,7 +36,7 @@ namespace BelteTor
         public static extern IntPtr DeleteDC(IntPtr hDc);
 
         [DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
-        public static extern IntPtr DeleteObject(IntPtr hDc);
+        public static extern IntPtr DeleteObject(IntPtr hObject);
 
         [DllImport("gdi32.dll", EntryPoint = "BitBlt")]
         public static extern bool BitBlt(IntPtr hdcDest, int xDest, int yDest, int wDest, int hDest, IntPtr hdcSource, int xSrc, int ySrc, int RasterOp);
@@ -67,14 +67,14 @@ namespace BelteTor
             {
                 // It returns null on any failure. The caller owns the new bitmap, and the source
                 // bitmap is not disposed.
-                Bitmap b = new Bitmap(newW, newH);
-                Graphics g = Graphics.FromImage(b);
+                Bitmap resized = new Bitmap(newW, newH);
+                Graphics g = Graphics.FromImage(resized);
 
                 g.InterpolationMode = InterpolationMode.High;
                 g.DrawImage(bmp, new Rectangle(0, 0, newW, newH), new Rectangle(0, 0, bmp.Width, bmp.Height), GraphicsUnit.Pixel);
                 g.Dispose();
 
-                return b;
+                return resized;
             }
             catch
             {
