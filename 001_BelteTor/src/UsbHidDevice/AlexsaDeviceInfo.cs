@@ -18,18 +18,18 @@ namespace UsbHidDevice
 
         public bool Check()
         {
-            var test = (byte)0;
+            var foundCollections = (byte)0;
             foreach (var item in DevicePath)
                 if (item.Contains("COL06"))
-                    test |= 1;
+                    foundCollections |= 1;
                 else if (item.Contains("COL03"))
-                    test |= 2;
+                    foundCollections |= 2;
                 else if (item.Contains("COL04"))
-                    test |= 4;
+                    foundCollections |= 4;
 
             // Each of COL06, COL03 and COL04 sets one bit, so 7 means all three appeared;
             // duplicates or other paths add nothing, and an empty list fails.
-            return (test & 7) == 7;
+            return (foundCollections & 7) == 7;
         }
     }
 }
