@@ -372,11 +372,11 @@ namespace UsbHidDevice {
                     stageList = new List<int>();
                     int stage_num = package.ReportData[10];
                     for (int i=0;i< stage_num; i++) {
-                        int tmp = package.ReportData[12 + 2 * i] | package.ReportData[12 + 2 * i + 1]<<8;
+                        int stageValue = package.ReportData[12 + 2 * i] | package.ReportData[12 + 2 * i + 1]<<8;
                         // Each stage value is added twice, so the list is 2 × stage count long;
                         // SetSensorDpiConfig reads index (stage-1)*2 and Count/2 to match.
-                        stageList.Add(tmp);
-                        stageList.Add(tmp);
+                        stageList.Add(stageValue);
+                        stageList.Add(stageValue);
                     }
                 } else {
                     ret = false;

@@ -229,10 +229,10 @@ namespace UsbHidDevice
             {
                 try
                 {
-                    DeviceBase temp = Activator.CreateInstance(type) as DeviceBase;
-                    if (temp != null)
+                    DeviceBase instance = Activator.CreateInstance(type) as DeviceBase;
+                    if (instance != null)
                     {
-                        candidates.Add(new KeyValuePair<Type, DeviceBase>(type, temp));
+                        candidates.Add(new KeyValuePair<Type, DeviceBase>(type, instance));
                     }
                 }
                 catch (Exception ex)
