@@ -113,14 +113,14 @@ namespace CaldeLor {
         /// returns an empty string.
         /// </summary>
         public string MergeString(params LANG_INDEX[] ids) {
-            string tmp = "";
+            string merged = "";
             foreach (LANG_INDEX id in ids) {
-                if (this.Name == "English" && tmp != "") tmp += " & ";
+                if (this.Name == "English" && merged != "") merged += " & ";
                 // There is no guard for None here, so passing None looks up the key "None" and
                 // throws unless the pack defines it.
-                tmp += langParams[id.ToString()];
+                merged += langParams[id.ToString()];
             }
-            return tmp;
+            return merged;
         }
     }
 
