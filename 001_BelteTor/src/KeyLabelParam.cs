@@ -421,21 +421,21 @@ namespace BelteTor
 				// The X and Y offsets come as two 16-bit values built from byte pairs. Only a pure
 				// vertical or pure horizontal move gets a detail text, so a diagonal move or (0,
 				// 0) leaves Context empty.
-				int num2 = DataConvert.ByteToShort(keyParam.Data[0], keyParam.Data[1]);
-				int num3 = DataConvert.ByteToShort(keyParam.Data[2], keyParam.Data[3]);
-				if (num2 == 0 && num3 < 0)
+				int offsetX = DataConvert.ByteToShort(keyParam.Data[0], keyParam.Data[1]);
+				int offsetY = DataConvert.ByteToShort(keyParam.Data[2], keyParam.Data[3]);
+				if (offsetX == 0 && offsetY < 0)
 				{
 					Context = Language.GetText(LangKey.MoveUp);
 				}
-				else if (num2 == 0 && num3 > 0)
+				else if (offsetX == 0 && offsetY > 0)
 				{
 					Context = Language.GetText(LangKey.MouseDown);
 				}
-				else if (num2 < 0 && num3 == 0)
+				else if (offsetX < 0 && offsetY == 0)
 				{
 					Context = Language.GetText(LangKey.MoveLeft);
 				}
-				else if (num2 > 0 && num3 == 0)
+				else if (offsetX > 0 && offsetY == 0)
 				{
 					Context = Language.GetText(LangKey.MoveRight);
 				}
@@ -444,21 +444,21 @@ namespace BelteTor
 			case FunctionIndex.TurboCursor:
 			{
 				Description = Language.GetText(LangKey.TurboCursor);
-				int num = DataConvert.ByteToShort(keyParam.Data[0], keyParam.Data[1]);
-				int num4 = DataConvert.ByteToShort(keyParam.Data[2], keyParam.Data[3]);
-				if (num == 0 && num4 < 0)
+				int offsetX = DataConvert.ByteToShort(keyParam.Data[0], keyParam.Data[1]);
+				int offsetY = DataConvert.ByteToShort(keyParam.Data[2], keyParam.Data[3]);
+				if (offsetX == 0 && offsetY < 0)
 				{
 					Context = Language.GetText(LangKey.TurboCursorUp);
 				}
-				else if (num == 0 && num4 > 0)
+				else if (offsetX == 0 && offsetY > 0)
 				{
 					Context = Language.GetText(LangKey.TurboCursorDown);
 				}
-				else if (num < 0 && num4 == 0)
+				else if (offsetX < 0 && offsetY == 0)
 				{
 					Context = Language.GetText(LangKey.TurboCursorLeft);
 				}
-				else if (num > 0 && num4 == 0)
+				else if (offsetX > 0 && offsetY == 0)
 				{
 					Context = Language.GetText(LangKey.TurboCursorRight);
 				}
@@ -494,7 +494,7 @@ namespace BelteTor
 				// shortcut name was found.
 				Context = "";
 				Description = Language.GetText(LangKey.CombineKeys);
-				bool flag = false;
+				bool showKeyNames = false;
 				// When Data[0] is zero there are no modifiers. A non-zero Data[2] first tries a
 				// named shortcut, and only an empty or "NULL" name falls back to the plain "key"
 				// or "key + key" text.
@@ -523,28 +523,28 @@ namespace BelteTor
 					Context = KeyButtonParamBase.GetShortcutName(keyParam.FunctionId, keyParam.Data);
 					if (Context == "" || Context == "NULL")
 					{
-						flag = true;
+						showKeyNames = true;
 					}
 				}
 				else
 				{
-					flag = true;
+					showKeyNames = true;
 				}
-				if (!flag)
+				if (!showKeyNames)
 				{
 					break;
 				}
 				Description = Language.GetText(LangKey.CombineKeys);
 				int funcID = 0;
-				int num5 = keyParam.Data[0];
-				string text = "";
+				int modifiers = keyParam.Data[0];
+				string keyText = "";
 				// Each set bit i of the Data[0] modifier mask maps to key code 224+i, and the
 				// names join with " + " from the lowest bit upward. For example, mask 0x05 (bits 0
 				// and 2) gives the names for 224 and 226, and then Data[1] and Data[2] are
 				// appended if they are non-zero.
 				for (int i = 0; i < 8; i++)
 				{
-					if ((1 & (num5 >> i)) != 1)
+					if ((1 & (modifiers >> i)) != 1)
 					{
 						continue;
 					}
@@ -575,24 +575,24 @@ namespace BelteTor
 						funcID = 231;
 						break;
 					}
-					if (text == "")
+					if (keyText == "")
 					{
-						text = $"{KeysOperator.GetKeyString((byte)funcID)}";
+						keyText = $"{KeysOperator.GetKeyString((byte)funcID)}";
 					}
 					else
 					{
-						text = text + " + " + $"{KeysOperator.GetKeyString((byte)funcID)}";
+						keyText = keyText + " + " + $"{KeysOperator.GetKeyString((byte)funcID)}";
 					}
 				}
 				if (keyParam.Data[1] != 0)
 				{
-					text = text + " + " + $"{KeysOperator.GetKeyString(keyParam.Data[1])}";
+					keyText = keyText + " + " + $"{KeysOperator.GetKeyString(keyParam.Data[1])}";
 				}
 				if (keyParam.Data[2] != 0)
 				{
-					text = text + " + " + $"{KeysOperator.GetKeyString(keyParam.Data[2])}";
+					keyText = keyText + " + " + $"{KeysOperator.GetKeyString(keyParam.Data[2])}";
 				}
-				Context = text;
+				Context = keyText;
 				break;
 			}
 			case FunctionIndex.PowerKeys:
@@ -602,13 +602,13 @@ namespace BelteTor
 			case FunctionIndex.TurboKey:
 			{
 				Description = Language.GetText(LangKey.StrAutoPress);
-				bool flag2 = false;
+				bool showKeyNames = false;
 				if (keyParam.Data[0] == 0)
 				{
 					Context = $"{KeysOperator.GetKeyString(keyParam.Data[1])}";
 					if (Context == "")
 					{
-						flag2 = true;
+						showKeyNames = true;
 					}
 				}
 				else if (keyParam.Data[1] != 0)
@@ -617,7 +617,7 @@ namespace BelteTor
 					Context = KeyButtonParamBase.GetShortcutName(keyParam.FunctionId, keyParam.Data);
 					if (Context == "" || Context == "NULL")
 					{
-						flag2 = true;
+						showKeyNames = true;
 					}
 				}
 				else if (device is IJmKbdMulitiHighFunction)
@@ -655,75 +655,74 @@ namespace BelteTor
 							keycode = 231;
 							break;
 						}
-						string text2 = $"{KeysOperator.GetKeyString(keycode)}";
-						Context = text2;
+						Context = $"{KeysOperator.GetKeyString(keycode)}";
 					}
 				}
 				else
 				{
-					flag2 = true;
+					showKeyNames = true;
 				}
-				if (!flag2)
+				if (!showKeyNames)
 				{
 					break;
 				}
 				Description = Language.GetText(LangKey.CombineKeys);
-				int funcID2 = 0;
-				int num12 = keyParam.Data[0];
-				string text3 = "";
+				int funcID = 0;
+				int modifiers = keyParam.Data[0];
+				string keyText = "";
 				// This uses the same bit-to-code mapping as the combine-key case: bit j becomes
 				// code 224+j. Only the Combine Keys description is kept for this fallback path.
 				for (int j = 0; j < 8; j++)
 				{
-					if ((1 & (num12 >> j)) != 1)
+					if ((1 & (modifiers >> j)) != 1)
 					{
 						continue;
 					}
 					switch (j)
 					{
 					case 0:
-						funcID2 = 224;
+						funcID = 224;
 						break;
 					case 1:
-						funcID2 = 225;
+						funcID = 225;
 						break;
 					case 2:
-						funcID2 = 226;
+						funcID = 226;
 						break;
 					case 3:
-						funcID2 = 227;
+						funcID = 227;
 						break;
 					case 4:
-						funcID2 = 228;
+						funcID = 228;
 						break;
 					case 5:
-						funcID2 = 229;
+						funcID = 229;
 						break;
 					case 6:
-						funcID2 = 230;
+						funcID = 230;
 						break;
 					case 7:
-						funcID2 = 231;
+						funcID = 231;
 						break;
 					}
-					if (text3 == "")
+					if (keyText == "")
 					{
-						text3 = $"{KeysOperator.GetKeyString((byte)funcID2)}";
+						keyText = $"{KeysOperator.GetKeyString((byte)funcID)}";
 					}
 					else
 					{
-						text3 = text3 + " + " + $"{KeysOperator.GetKeyString((byte)funcID2)}";
+						keyText = keyText + " + " + $"{KeysOperator.GetKeyString((byte)funcID)}";
 					}
 				}
 				if (keyParam.Data[1] != 0)
 				{
-					text3 = text3 + " + " + $"{KeysOperator.GetKeyString(keyParam.Data[1])}";
+					keyText = keyText + " + " + $"{KeysOperator.GetKeyString(keyParam.Data[1])}";
 				}
 				if (keyParam.Data[2] != 0)
 				{
-					text3 = text3 + " + " + $"{KeysOperator.GetKeyString(keyParam.Data[2])}";
+					keyText = keyText + " + " + $"{KeysOperator.GetKeyString(keyParam.Data[2])}";
 				}
-				Context = text3;
+				Context = keyText;
 				break;
 			}
 			case FunctionIndex.MediaKeys:
@@ -732,99 +731,99 @@ namespace BelteTor
 				// The media code is big-endian from Data[0] (high byte) and Data[1] (low byte);
 				// for example Data[0]=0x01 and Data[1]=0x94 give 404. The comparisons below run in
 				// order, so the first matching branch decides the text.
-				int num10 = (keyParam.Data[0] << 8) | keyParam.Data[1];
-				if (404 == num10)
+				int mediaCode = (keyParam.Data[0] << 8) | keyParam.Data[1];
+				if (404 == mediaCode)
 				{
 					Description = Language.GetText(LangKey.CustomApplication);
 					Context = KeyButtonParamBase.GetShortcutName(keyParam.FunctionId, keyParam.Data);
 				}
-				else if (547 == num10)
+				else if (547 == mediaCode)
 				{
 					Description = Language.GetText(LangKey.CustomApplication);
 					Context = KeyButtonParamBase.GetShortcutName(keyParam.FunctionId, keyParam.Data);
 				}
-				else if (545 == num10)
+				else if (545 == mediaCode)
 				{
 					Description = Language.GetText(LangKey.CustomApplication);
 					Context = KeyButtonParamBase.GetShortcutName(keyParam.FunctionId, keyParam.Data);
 				}
-				else if (394 == num10)
+				else if (394 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.MemCalculator);
 				}
-				else if (402 == num10)
+				else if (402 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.ControlPanel);
 				}
-				else if (233 == num10)
+				else if (233 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.MemVolumeUp);
 				}
-				else if (234 == num10)
+				else if (234 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.MemVolumeDown);
 				}
-				else if (226 == num10)
+				else if (226 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.MemMute);
 				}
-				else if (205 == num10)
+				else if (205 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.MemPlayPause);
 				}
-				else if (183 == num10)
+				else if (183 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.MemNextTrack);
 				}
-				else if (182 == num10)
+				else if (182 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.MemPreviousTrack);
 				}
-				else if (181 == num10)
+				else if (181 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.MemStop);
 				}
-				else if (111 == num10)
+				else if (111 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.MemRefresh);
 				}
-				else if (112 == num10)
+				else if (112 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.MemStop2);
 				}
-				else if (404 == num10)
+				else if (404 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.EMailClient);
 				}
-				else if (65281 == num10)
+				else if (65281 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.MemBrowserBack);
 				}
-				else if (65282 == num10)
+				else if (65282 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.MemBrowserForward);
 				}
-				else if (65283 == num10)
+				else if (65283 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.MemBrowserHome);
 				}
-				else if (550 == num10)
+				else if (550 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.MemNextTrack);
 				}
-				else if (387 == num10)
+				else if (387 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.MemComputer);
 				}
-				else if (671 == num10)
+				else if (671 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.KeyPageDown);
 				}
-				else if (674 == num10)
+				else if (674 == mediaCode)
 				{
 					Context = Language.GetText(LangKey.KeyPageUp);
 				}
-				else if (2 == num10)
+				else if (2 == mediaCode)
 				{
 					// Code 2 only reads as a vendor key on HyOHIDDevice, where both Description
 					// and Context get the vendor-key text. On every other device it falls back to
@@ -876,11 +875,11 @@ namespace BelteTor
 				break;
 			case FunctionIndex.MacroType1:
 			{
-				int num7 = (keyParam.Data[1] << 8) | keyParam.Data[2];
+				int macroNumber = (keyParam.Data[1] << 8) | keyParam.Data[2];
 				// The macro number is big-endian across Data[1] and Data[2]; for example
 				// Data[1]=0x01 and Data[2]=0x02 give 258, which is shown in parentheses after the
 				// macro mode text.
-				Description = Description = Description = $"{Language.GetText(LangKey.SetMacro)}({Language.GetText(LangKey.AdvancedSettingMacroMode)}:{num7})";
+				Description = $"{Language.GetText(LangKey.SetMacro)}({Language.GetText(LangKey.AdvancedSettingMacroMode)}:{macroNumber})";
 				Context = keyParam.Name;
 				break;
 			}
@@ -893,7 +892,7 @@ namespace BelteTor
 				Context = keyParam.Name;
 				break;
 			case FunctionIndex.MacroType4:
-				Description = Description = $"{Language.GetText(LangKey.SetMacro)}({Language.GetText(LangKey.AdvancedSettingMacroMouseRelease)})";
+				Description = $"{Language.GetText(LangKey.SetMacro)}({Language.GetText(LangKey.AdvancedSettingMacroMouseRelease)})";
 				Context = keyParam.Name;
 				break;
 			case FunctionIndex.DpiStageUp:
