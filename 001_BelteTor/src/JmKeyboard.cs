@@ -377,7 +377,7 @@ namespace BelteTor
             if (index >= 0)
             {
                 int keyId = KeyUnitArray[index].Id;
-                int jj = 0;
+                int defaultIndex = 0;
                 // This maps a usage value to the index of its key in the default button list. It
                 // returns -1 when the value is not a key, and otherwise the KeyUnitArray index
                 // when the key id is not in the defaults.
@@ -385,10 +385,10 @@ namespace BelteTor
                 {
                     if (keyId == param.KeyId)
                     {
-                        index = jj;
+                        index = defaultIndex;
                         break;
                     }
-                    jj++;
+                    defaultIndex++;
                 }
             }
             return index;
@@ -525,9 +525,9 @@ namespace BelteTor
             #endregion
             ObscKeyButtons.Clear();
             #region 获取按键层按键信息放入普通按键集合
-            List<ProfileKeyButtonParam> keyParams1 = ObscProfiles[sel_profile_id].ButtonsParam;
+            List<ProfileKeyButtonParam> buttonParams = ObscProfiles[sel_profile_id].ButtonsParam;
             keyindex = 0;
-            foreach (ProfileKeyButtonParam param in keyParams1)
+            foreach (ProfileKeyButtonParam param in buttonParams)
             {
                 var isCustom = !param.Compare(ProfileDefalut.GetDefaultKeyButtonParam(keyindex, IsMacMode));
                 // When Win lock is on, the Win key slot (227 on Win, 226 on Mac) is shown as
@@ -678,9 +678,9 @@ namespace BelteTor
             #endregion
 
             #region 获取按键层按键信息放入普通按键集合
-            List<ProfileKeyButtonParam> keyParams1 = ObscProfiles[sel_profile_id].ButtonsParam;
+            List<ProfileKeyButtonParam> buttonParams = ObscProfiles[sel_profile_id].ButtonsParam;
             keyindex = 0;
-            foreach (ProfileKeyButtonParam param in keyParams1)
+            foreach (ProfileKeyButtonParam param in buttonParams)
             {
                 if (param.FunctionId == ObscKeyButtons[keyindex].FunctionId &&
                     EqualsBytes(param.Data, ObscKeyButtons[keyindex].Data))
@@ -807,17 +807,17 @@ namespace BelteTor
         /// <returns></returns>
         public override bool IsUnstorability(KeyButtonUnit param, ProfileBase profile)
         {
-            bool flag = false;
+            bool unstorable = false;
             if (param.FunctionId == 3)
             {
                 if (param.Data[0] != 1)
                 {
-                    flag = true;
+                    unstorable = true;
                 }
             }
             else if (param.FunctionId == 5)
             {
-                flag = true;
+                unstorable = true;
             }
             else if (param.FunctionId == 6)
             {
@@ -828,11 +828,11 @@ namespace BelteTor
                 // cannot be stored on the device.
                 if (param.Data[0] == 255 && (param.Data[1] == 1 || param.Data[1] == 2 || param.Data[1] == 3))
                 {
-                    flag = true;
+                    unstorable = true;
                 }
                 else if (param.Data[1] == 0x6f || param.Data[1] == 0x70)
                 {
-                    flag = true;
+                    unstorable = true;
                 }
             }
             else if (param.FunctionId == 7)
@@ -843,7 +843,7 @@ namespace BelteTor
             }
             else if (param.FunctionId == 11)
             {
-                flag = true;
+                unstorable = true;
                 // Turbo (11) can be stored only when the device implements
                 // IJmKbdMulitiHighFunction and reports turbo support.
                 if (this is IJmKbdMulitiHighFunction)
@@ -851,36 +851,36 @@ namespace BelteTor
                     IJmKbdMulitiHighFunction kb = this as IJmKbdMulitiHighFunction;
                     if (kb != null)
                     {
-                        flag = !kb.IsSupportKeyTurbo;
+                        unstorable = !kb.IsSupportKeyTurbo;
                     }
                 }
             }
             else if (param.FunctionId >= 23 && param.FunctionId <= 27)
             {
-                flag = true;
+                unstorable = true;
             }
             else if (param.FunctionId == 27 || param.FunctionId == 26)
             {
-                flag = true;
+                unstorable = true;
             }
             else if (param.FunctionId == 31 || param.FunctionId == 32)
             {
-                flag = true;
+                unstorable = true;
             }
             else if (param.FunctionId == 96)
             {
-                flag = true;
+                unstorable = true;
             }
             else if (param.FunctionId == 25)
             {
                 // A profile-switch key can be stored only when its target profile is onboard. An
                 // unknown target counts as not storable.
-                flag = true;
+                unstorable = true;
                 foreach (ProfileBase pro in ObscProfiles)
                 {
                     if (pro.ProfileId == param.Data[0])
                     {
-                        flag = !pro.IsOnBoard;
+                        unstorable = !pro.IsOnBoard;
                         break;
                     }
                 }
@@ -892,9 +892,9 @@ namespace BelteTor
             }
             else if (param.FunctionId >= 208)
             {
-                flag = true;
+                unstorable = true;
             }
-            return flag;
+            return unstorable;
         }
         public virtual void SetUneditableKey(int keyId, KeyButtonParamBase keyButton)
         {
@@ -1059,9 +1059,9 @@ namespace BelteTor
             if (this is ILed)
             {
 
-                int num = RegionIds.Length;
+                int regionCount = RegionIds.Length;
                 RegionList.Clear();
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < regionCount; i++)
                 {
                     TgLedRegion Region = new TgLedRegion();
                     Region.LedId = RegionIds[i];
@@ -2514,13 +2514,13 @@ namespace BelteTor
                 return new HidKeyParameter(-1, false, 0);
             }
             int value = 0;
-            bool flag = false;
-            int i_value = 0;
+            bool isPressed = false;
+            int packed = 0;
             for (int i = 0; i < values.Length; i++)
             {
                 // The report bytes are packed little-endian into one int, so that it can be
                 // compared with the previous report.
-                i_value |= (values[i] << (i * 8));
+                packed |= (values[i] << (i * 8));
             }
             // 64 in the first byte is the Fn flag. This branch tells Fn press, Fn release and a
             // key pressed while Fn is held apart, by comparing with the previous report.
@@ -2530,12 +2530,12 @@ namespace BelteTor
                 {
                     if (PreHidButtonFlag == 0)
                     {
-                        flag = true;
+                        isPressed = true;
                         value = 64;
                     }
                     else
                     {
-                        flag = false;
+                        isPressed = false;
                         value = (PreHidButtonFlag ^ 64);
                         // The value is shifted down until only its lowest nonzero byte is left.
                         // For example, 0x4000 becomes 0x40.
@@ -2546,8 +2546,8 @@ namespace BelteTor
                 {
                     if (PreHidButtonFlag == 64)
                     {
-                        flag = true;
-                        value = i_value ^ PreHidButtonFlag;
+                        isPressed = true;
+                        value = packed ^ PreHidButtonFlag;
                         for (; (value & 0x0FF) == 0; value >>= 8) ;
                     }
                 }
@@ -2556,7 +2556,7 @@ namespace BelteTor
             {
                 if (PreHidButtonFlag == 0)
                 {
-                    flag = true;
+                    isPressed = true;
                     value = values[0];
                 }
                 else
@@ -2565,9 +2565,9 @@ namespace BelteTor
                     {
                         // When the new report equals the previous one shifted down by i bytes,
                         // XOR-ing the realigned bits gives the byte that changed.
-                        if (i_value == (PreHidButtonFlag >> (i * 8)))
+                        if (packed == (PreHidButtonFlag >> (i * 8)))
                         {
-                            value = (i_value << (i * 8)) ^ PreHidButtonFlag;
+                            value = (packed << (i * 8)) ^ PreHidButtonFlag;
                             break;
                         }
                     }
@@ -2577,7 +2577,7 @@ namespace BelteTor
             {
                 if (PreHidButtonFlag == 64)
                 {
-                    flag = false;
+                    isPressed = false;
                     value = 64;
                 }
                 else
@@ -2587,8 +2587,8 @@ namespace BelteTor
                 }
             }
             // The current report is saved for comparison with the next one.
-            PreHidButtonFlag = i_value;
-            return new HidKeyParameter(HidValueToKeyId(value), flag, value);
+            PreHidButtonFlag = packed;
+            return new HidKeyParameter(HidValueToKeyId(value), isPressed, value);
         }
         public override bool CheckHidData(byte[] values)
         {
@@ -3522,19 +3522,19 @@ namespace BelteTor
             {
                 return false;
             }
-            byte[] tempVar;
+            byte[] indexData;
 
             // Byte 0 at 0x2130 is the device effect index. It selects a 32-byte effect block: the
             // flag, speed and brightness are at 0x2160+32*n, and the color at 0x2164+32*n.
-            rt = HidDevice.GetBuffer(0x2130, 0x2135, out tempVar);
+            rt = HidDevice.GetBuffer(0x2130, 0x2135, out indexData);
             if (rt)
             {
                 colorList.Clear();
-                byte[] val = new byte[4];
-                byte[] efk = new byte[4];
-                short i = 0x2164;
-                short j = 0x2160;
-                switch (tempVar[0])
+                byte[] colorData = new byte[4];
+                byte[] effectData = new byte[4];
+                short colorAddress = 0x2164;
+                short effectAddress = 0x2160;
+                switch (indexData[0])
                 {
                     case 0x00:
                         efxId = 5;
@@ -3575,18 +3575,18 @@ namespace BelteTor
                     default:
                         break;
                 }
-                if (HidDevice.GetBuffer(j + (32 * tempVar[0]), j + (32 * tempVar[0]) + 3, out efk))
+                if (HidDevice.GetBuffer(effectAddress + (32 * indexData[0]), effectAddress + (32 * indexData[0]) + 3, out effectData))
                 {
-                    flag = efk[0];
-                    speed = efk[1];
-                    brightness = efk[2];
+                    flag = effectData[0];
+                    speed = effectData[1];
+                    brightness = effectData[2];
                 }
-                if (HidDevice.GetBuffer(i + tempVar[0] * 32, i + tempVar[0] * 32 + 3, out val))
+                if (HidDevice.GetBuffer(colorAddress + indexData[0] * 32, colorAddress + indexData[0] * 32 + 3, out colorData))
                 {
                     // Colors are read only for flag 7, which means a single fixed color.
                     if (flag == 7)
                     {
-                        colorList = new List<byte> { val[0], val[1], val[2] };
+                        colorList = new List<byte> { colorData[0], colorData[1], colorData[2] };
                     }
                 }
             }
@@ -3614,15 +3614,15 @@ namespace BelteTor
                 // keys in insertion order. For example, device value 2 gives id 2 (500 Hz).
                 List<int> keys = DictHighSpeed.Keys.ToList();
                 {
-                    int num = 0;
+                    int index = 0;
                     foreach (var key in keys)
                     {
                         if (key == values[0])
                         {
-                            id = (byte)num;
+                            id = (byte)index;
                             break;
                         }
-                        num++;
+                        index++;
                     }
                 }
             }
@@ -3633,16 +3633,16 @@ namespace BelteTor
             List<int> keys = DictHighSpeed.Keys.ToList();
             byte usbInv = 0;
             {
-                int num = 0;
+                int index = 0;
                 foreach (var key in keys)
                 {
                     // This is the reverse of GetReportRate. An id past the end sends 0.
-                    if (num == id)
+                    if (index == id)
                     {
                         usbInv = (byte)key;
                         break;
                     }
-                    num++;
+                    index++;
                 }
             }
             return HidDevice.SetReportRate_KB(usbInv);
@@ -4286,11 +4286,11 @@ namespace BelteTor
             // example, 3 events give 3*5+2 = 17 bytes, with the checksum at index 16.
             buf = new byte[count * 5 + 2];
             buf[0] = (byte)(count);
-            int num = 0;
-            MacroData param1 = null;
+            int index = 0;
+            MacroData previous = null;
             foreach (MacroData param in macroDatas)
             {
-                if (num >= 70)
+                if (index >= 70)
                 {
                     break;
                 }
@@ -4300,52 +4300,52 @@ namespace BelteTor
                     {
                         case EventIndex.BUTTON:
                             {
-                                if (param1 != null)
+                                if (previous != null)
                                 {
-                                    if ((param1.EventId < 10) || (param1.EventId > 13))
+                                    if ((previous.EventId < 10) || (previous.EventId > 13))
                                     {
                                         // When the event before this one was not a delay event
                                         // (ids 10 to 13), the previous record gets the default
                                         // delay so that back-to-back events are still spaced.
-                                        buf[(num - 1) * 5 + 5] = _defalueDelay;
+                                        buf[(index - 1) * 5 + 5] = _defalueDelay;
                                     }
                                 }
-                                // Each event record starts at num*5+1. Byte 1 is the event type,
+                                // Each event record starts at index*5+1. Byte 1 is the event type,
                                 // byte 2 is the code, and bytes 4 and 5 hold the delay that
                                 // follows the event.
-                                buf[num * 5 + 1] = (byte)(param.KeyState == 0 ? 0x44 : 0x84);
+                                buf[index * 5 + 1] = (byte)(param.KeyState == 0 ? 0x44 : 0x84);
                                 // The button code is a bit position counted from MAX_REGION. For
                                 // example, Keycode MAX_REGION+2 gives the mask 4.
-                                buf[num * 5 + 2] = (byte)Math.Pow(2, param.Keycode - MAX_REGION);
-                                num++;
+                                buf[index * 5 + 2] = (byte)Math.Pow(2, param.Keycode - MAX_REGION);
+                                index++;
                                 break;
                             }
                         case EventIndex.KEY_MAKE:
                             {
-                                if (param1 != null)
+                                if (previous != null)
                                 {
-                                    if ((param1.EventId < 10) || (param1.EventId > 13))
+                                    if ((previous.EventId < 10) || (previous.EventId > 13))
                                     {
-                                        buf[(num - 1) * 5 + 5] = _defalueDelay;
+                                        buf[(index - 1) * 5 + 5] = _defalueDelay;
                                     }
                                 }
-                                buf[num * 5 + 1] = Convert.ToByte(0x81);
-                                buf[num * 5 + 2] = (byte)param.Keycode;
-                                num++;
+                                buf[index * 5 + 1] = Convert.ToByte(0x81);
+                                buf[index * 5 + 2] = (byte)param.Keycode;
+                                index++;
                                 break;
                             }
                         case EventIndex.KEY_BREAK:
                             {
-                                if (param1 != null)
+                                if (previous != null)
                                 {
-                                    if ((param1.EventId < 10) || (param1.EventId > 13))
+                                    if ((previous.EventId < 10) || (previous.EventId > 13))
                                     {
-                                        buf[(num - 1) * 5 + 5] = _defalueDelay;
+                                        buf[(index - 1) * 5 + 5] = _defalueDelay;
                                     }
                                 }
-                                buf[num * 5 + 1] = Convert.ToByte(0x41);
-                                buf[num * 5 + 2] = (byte)param.Keycode;
-                                num++;
+                                buf[index * 5 + 1] = Convert.ToByte(0x41);
+                                buf[index * 5 + 2] = (byte)param.Keycode;
+                                index++;
                                 break;
                             }
                         case EventIndex.DELAY_1://延迟1
@@ -4355,33 +4355,33 @@ namespace BelteTor
                                 param.DelayValue = param.DelayValue == 0 ? 10 : param.DelayValue;
                                 // A delay that comes before any event has no record to attach to
                                 // and is ignored.
-                                if (num > 0)
-                                    buf[(num - 1) * 5 + 5] = (byte)param.DelayValue;
+                                if (index > 0)
+                                    buf[(index - 1) * 5 + 5] = (byte)param.DelayValue;
                                 break;
                             }
                         case EventIndex.DELAY_2:
                             {
-                                if (num > 0)
+                                if (index > 0)
                                 {
                                     // A long delay is split big-endian across bytes 4 and 5 of the
                                     // previous record. For example, 1000 gives 0x03 and 0xE8.
-                                    buf[(num - 1) * 5 + 4] = (byte)((int)param.DelayValue >> 8);
-                                    buf[(num - 1) * 5 + 5] = (byte)((int)param.DelayValue & 0xFF);
+                                    buf[(index - 1) * 5 + 4] = (byte)((int)param.DelayValue >> 8);
+                                    buf[(index - 1) * 5 + 5] = (byte)((int)param.DelayValue & 0xFF);
                                 }
                                 break;
                             }
                         case EventIndex.DELAY_3:
                             {
-                                if (num > 0)
+                                if (index > 0)
                                 {
-                                    buf[(num - 1) * 5 + 4] = 0xFF;
-                                    buf[(num - 1) * 5 + 5] = 0xFF;
+                                    buf[(index - 1) * 5 + 4] = 0xFF;
+                                    buf[(index - 1) * 5 + 5] = 0xFF;
                                 }
                                 break;
                             }
                         case EventIndex.DELAY_RND:
                             {
-                                if (num > 0)
+                                if (index > 0)
                                 {
                                     // A random delay is stored as a code in byte 5, picked by the
                                     // (min, max) pair. A pair not listed leaves the byte
@@ -4390,67 +4390,67 @@ namespace BelteTor
                                     {
                                         if (param.DelayValue2 == 100)
                                         {
-                                            buf[(num - 1) * 5 + 5] = 0x00;
+                                            buf[(index - 1) * 5 + 5] = 0x00;
                                         }
                                         else if (param.DelayValue2 == 200)
                                         {
-                                            buf[(num - 1) * 5 + 5] = 0x05;
+                                            buf[(index - 1) * 5 + 5] = 0x05;
                                         }
                                         else if (param.DelayValue2 == 300)
                                         {
-                                            buf[(num - 1) * 5 + 5] = 0x06;
+                                            buf[(index - 1) * 5 + 5] = 0x06;
                                         }
                                         else if (param.DelayValue2 == 400)
                                         {
-                                            buf[(num - 1) * 5 + 5] = 0x07;
+                                            buf[(index - 1) * 5 + 5] = 0x07;
                                         }
                                         else if (param.DelayValue2 == 500)
                                         {
-                                            buf[(num - 1) * 5 + 5] = 0x08;
+                                            buf[(index - 1) * 5 + 5] = 0x08;
                                         }
                                         else if (param.DelayValue2 == 1000)
                                         {
-                                            buf[(num - 1) * 5 + 5] = 0x09;
+                                            buf[(index - 1) * 5 + 5] = 0x09;
                                         }
                                     }
                                     else if (param.DelayValue == 100)
                                     {
                                         if (param.DelayValue2 == 200)
                                         {
-                                            buf[(num - 1) * 5 + 5] = 0x01;
+                                            buf[(index - 1) * 5 + 5] = 0x01;
                                         }
                                         else if (param.DelayValue2 == 300)
                                         {
-                                            buf[(num - 1) * 5 + 5] = 0x02;
+                                            buf[(index - 1) * 5 + 5] = 0x02;
                                         }
                                         else if (param.DelayValue2 == 500)
                                         {
-                                            buf[(num - 1) * 5 + 5] = 0x03;
+                                            buf[(index - 1) * 5 + 5] = 0x03;
                                         }
                                         else if (param.DelayValue2 == 1000)
                                         {
-                                            buf[(num - 1) * 5 + 5] = 0x04;
+                                            buf[(index - 1) * 5 + 5] = 0x04;
                                         }
                                     }
                                     else if (param.DelayValue == 200)
                                     {
                                         if (param.DelayValue2 == 300)
                                         {
-                                            buf[(num - 1) * 5 + 5] = 0x02;
+                                            buf[(index - 1) * 5 + 5] = 0x02;
                                         }
                                     }
                                     else if (param.DelayValue == 300)
                                     {
                                         if (param.DelayValue2 == 500)
                                         {
-                                            buf[(num - 1) * 5 + 5] = 0x03;
+                                            buf[(index - 1) * 5 + 5] = 0x03;
                                         }
                                     }
                                     else if (param.DelayValue == 500)
                                     {
                                         if (param.DelayValue2 == 1000)
                                         {
-                                            buf[(num - 1) * 5 + 5] = 0x04;
+                                            buf[(index - 1) * 5 + 5] = 0x04;
                                         }
                                     }
                                 }
@@ -4459,7 +4459,7 @@ namespace BelteTor
                         default:
                             break;
                     }
-                    param1 = param;
+                    previous = param;
                 }
             }
             // The checksum goes in the last byte, after all records are filled.
