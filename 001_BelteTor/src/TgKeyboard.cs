@@ -244,36 +244,36 @@ namespace BelteTor
             // 将ID转换Value, 效率更高
             int i = 0;
             // -1 is returned only when no KeyUnitArray entry has this HID value.
-            int a = -1;
+            int index = -1;
             for (i = 0; i < KeyUnitArray.Length; i++)
             {
                 if (KeyUnitArray[i].Value == value)
                 {
-                    a = i;
+                    index = i;
                     break;
                 }
             }
 
-            if (a >= 0)
+            if (index >= 0)
             {
                 //  先获取到按键编号
-                int Keyid = KeyUnitArray[a].Id;
+                int Keyid = KeyUnitArray[index].Id;
                 // When the key id is missing from the default button list, the result falls back
                 // to the KeyUnitArray index, not the default list index.
-                int chk = a;
+                int defaultIndex = index;
                 for (i = 0; i < ProfileDefalut.ButtonsParam.Count; i++)
                 {
                     if (Keyid == ProfileDefalut.ButtonsParam[i].KeyId)
                     {
-                        chk = i;
+                        defaultIndex = i;
                         break;
                     }
                 }
 
-                a = chk;
+                index = defaultIndex;
             }
 
-            return a;
+            return index;
         }
         #endregion
 
@@ -1285,22 +1285,22 @@ namespace BelteTor
 
                 // Rounds up to whole batches of 6. For example, 14 keys gives 3 batches of 6, 6
                 // and 2.
-                int Count = NewKeys.Count % 6 == 0 ? NewKeys.Count / 6 : NewKeys.Count / 6 + 1;
+                int Count = NewKeys.Count % MAX_KEYASSIGN_LEN == 0 ? NewKeys.Count / MAX_KEYASSIGN_LEN : NewKeys.Count / MAX_KEYASSIGN_LEN + 1;
                 byte[] KeyIds = new byte[MAX_KEYASSIGN_LEN]; byte[] FunData = new byte[MAX_KEYASSIGN_LEN * 5]; byte[] FunctionTypes = new byte[MAX_KEYASSIGN_LEN];
-                bool flag = (NewKeys.Count % MAX_KEYASSIGN_LEN == 0);
+                bool lastBatchFull = (NewKeys.Count % MAX_KEYASSIGN_LEN == 0);
                 for (int j = 0; j < Count; j++)
                 {
                     // Only the last batch can be shorter. The arrays are then sized to that
                     // remainder so the device is asked for that many keys only.
-                    if ((j == Count - 1) && !flag)
+                    if ((j == Count - 1) && !lastBatchFull)
                     {
                         int lastCount = NewKeys.Count % MAX_KEYASSIGN_LEN;
                         KeyIds = new byte[lastCount]; FunData = new byte[lastCount * 5]; FunctionTypes = new byte[lastCount];
-                        Array.Copy(NewKeys.ToArray(), j * 6, KeyIds, 0, lastCount);
+                        Array.Copy(NewKeys.ToArray(), j * MAX_KEYASSIGN_LEN, KeyIds, 0, lastCount);
                     }
                     else
                     {
-                        Array.Copy(NewKeys.ToArray(), j * 6, KeyIds, 0, 6);
+                        Array.Copy(NewKeys.ToArray(), j * MAX_KEYASSIGN_LEN, KeyIds, 0, MAX_KEYASSIGN_LEN);
                     }
                     ret = HidDevice.GetKeyAssignMulti(profileId, KeyIds, 0, ref FunctionTypes, ref FunData);
 
@@ -1432,24 +1432,24 @@ namespace BelteTor
             bool ret = false;
             // Rounds up to whole batches of MAX_KEYASSIGN_LEN (6). For example, 14 keys gives 3
             // batches of 6, 6 and 2.
-            int Count = newKeys.Count % 6 == 0 ? newKeys.Count / 6 : newKeys.Count / 6 + 1;
+            int Count = newKeys.Count % MAX_KEYASSIGN_LEN == 0 ? newKeys.Count / MAX_KEYASSIGN_LEN : newKeys.Count / MAX_KEYASSIGN_LEN + 1;
             // Each key returns one function byte and 5 data bytes, so FunData holds 6 * 5 = 30
             // bytes for a full batch.
             byte[] KeyIds = new byte[MAX_KEYASSIGN_LEN]; byte[] FunData = new byte[MAX_KEYASSIGN_LEN * 5]; byte[] FunctionTypes = new byte[MAX_KEYASSIGN_LEN];
-            bool flag = (newKeys.Count % MAX_KEYASSIGN_LEN == 0);
+            bool lastBatchFull = (newKeys.Count % MAX_KEYASSIGN_LEN == 0);
             for (int j = 0; j < Count; j++)
             {
-                if ((j == Count - 1) && !flag)
+                if ((j == Count - 1) && !lastBatchFull)
                 {
                     int lastCount = newKeys.Count % MAX_KEYASSIGN_LEN;
                     // For a shorter last batch, the arrays are sized to the remainder. For
                     // example, 14 keys gives a last batch of 2 ids and 10 data bytes.
                     KeyIds = new byte[lastCount]; FunData = new byte[lastCount * 5]; FunctionTypes = new byte[lastCount];
-                    Array.Copy(newKeys.ToArray(), j * 6, KeyIds, 0, lastCount);
+                    Array.Copy(newKeys.ToArray(), j * MAX_KEYASSIGN_LEN, KeyIds, 0, lastCount);
                 }
                 else
                 {
-                    Array.Copy(newKeys.ToArray(), j * 6, KeyIds, 0, 6);
+                    Array.Copy(newKeys.ToArray(), j * MAX_KEYASSIGN_LEN, KeyIds, 0, MAX_KEYASSIGN_LEN);
                 }
                 ret = HidDevice.GetKeyAssignMulti(profileId, KeyIds, lawyer, ref FunctionTypes, ref FunData);
 
@@ -2275,28 +2275,27 @@ namespace BelteTor
 
             foreach (int item in MiddleKeyCode)//most 6
             {
-                foreach (int index in listTmp)//127
+                foreach (int matrixId in listTmp)//127
                 {
-                    if (item == index)
+                    if (item == matrixId)
                     {
                         KeyPosition position = new KeyPosition();
                         // IndexOf returns the first match, so a value repeated in the key list
                         // gets the row of its first place.
-                        int row = MiddleKeyCode.IndexOf(item);//列的下标
-                        position.Row = row;
+                        position.Row = MiddleKeyCode.IndexOf(item);//列的下标
 
-                        int num = listTmp.IndexOf(index);
-                        // For num at least MatrixY, num % (MatrixY * column) equals num % MatrixY.
-                        // For example, MatrixY = 6 and num = 14 gives column 2.
-                        int column = num / ledRegion.MatrixY;
+                        int matrixIndex = listTmp.IndexOf(matrixId);
+                        // For matrixIndex at least MatrixY, matrixIndex % (MatrixY * column) equals matrixIndex %
+                        // MatrixY. For example, MatrixY = 6 and matrixIndex = 14 gives column 2.
+                        int column = matrixIndex / ledRegion.MatrixY;
 
                         if (column == 0)
                         {
-                            position.Column = num;
+                            position.Column = matrixIndex;
                         }
                         else
                         {
-                            position.Column = num % (ledRegion.MatrixY * column);
+                            position.Column = matrixIndex % (ledRegion.MatrixY * column);
                         }
 
                         // Results are added to the field list, so each call adds to what earlier
@@ -2326,24 +2325,23 @@ namespace BelteTor
 
             foreach (int item in FirstColumnKeys)//most 6
             {
-                foreach (int index in listTmp)//127
+                foreach (int matrixId in listTmp)//127
                 {
-                    if (item == index)
+                    if (item == matrixId)
                     {
                         KeyPosition position = new KeyPosition();
-                        int row = FirstColumnKeys.IndexOf(item);//列的下标
-                        position.Row = row;
+                        position.Row = FirstColumnKeys.IndexOf(item);//列的下标
 
-                        int num = listTmp.IndexOf(index);
-                        int column = num / ledRegion.MatrixY;
+                        int matrixIndex = listTmp.IndexOf(matrixId);
+                        int column = matrixIndex / ledRegion.MatrixY;
 
                         if (column == 0)
                         {
-                            position.Column = num;
+                            position.Column = matrixIndex;
                         }
                         else
                         {
-                            position.Column = num % (ledRegion.MatrixY * column);
+                            position.Column = matrixIndex % (ledRegion.MatrixY * column);
                         }
 
                         firstColumnKeypositions.Add(position);
@@ -2357,24 +2355,23 @@ namespace BelteTor
             // search adds a position only when 0 is in MatrixIds.
             foreach (int item in LastColumnKeys)//most 6
             {
-                foreach (int index in listTmp)//127
+                foreach (int matrixId in listTmp)//127
                 {
-                    if (item == index)
+                    if (item == matrixId)
                     {
                         KeyPosition position = new KeyPosition();
-                        int row = LastColumnKeys.IndexOf(item);//列的下标
-                        position.Row = row;
+                        position.Row = LastColumnKeys.IndexOf(item);//列的下标
 
-                        int num = listTmp.IndexOf(index);
-                        int column = num / ledRegion.MatrixY;
+                        int matrixIndex = listTmp.IndexOf(matrixId);
+                        int column = matrixIndex / ledRegion.MatrixY;
 
                         if (column == 0)
                         {
-                            position.Column = num;
+                            position.Column = matrixIndex;
                         }
                         else
                         {
-                            position.Column = num % (ledRegion.MatrixY * column);
+                            position.Column = matrixIndex % (ledRegion.MatrixY * column);
                         }
 
                         lastColumnKeypositions.Add(position);
