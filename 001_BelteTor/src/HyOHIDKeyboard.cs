@@ -487,7 +487,7 @@ namespace BelteTor
 				// A button counts as custom when it differs from the default for this index in the
 				// current Win or Mac mode.
 				bool isCustomValue = !param.Compare(ProfileDefalut.GetDefaultKeyButtonParam(index, IsMacMode));
-				KeyParam param1 = NewKeyParam(index, param.KeyId, param.FunctionId, param.Data, this, isCustomValue, true);
+				KeyParam keyParam = NewKeyParam(index, param.KeyId, param.FunctionId, param.Data, this, isCustomValue, true);
 				if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_PROFILE)
 				{
 					bool ret = false;
@@ -495,7 +495,7 @@ namespace BelteTor
 					{
 						if (param.Data[0] == infomation.ProfileId)
 						{
-							param1.Name = param1.Context = infomation.Name;
+							keyParam.Name = keyParam.Context = infomation.Name;
 							ret = true;
 							break;
 						}
@@ -504,7 +504,7 @@ namespace BelteTor
 					{
 						// If the profile id is not found, the name is taken from language string
 						// 210.
-						param1.Context = param1.Name = GetLanguageString(210);
+						keyParam.Context = keyParam.Name = GetLanguageString(210);
 					}
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_MACRO
@@ -514,25 +514,25 @@ namespace BelteTor
 				{
 					if (param.Name != null && param.Name.Length != 0)
 					{
-						param1.Name = string.Format("{0}", param.Name);
+						keyParam.Name = string.Format("{0}", param.Name);
 					}
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_OPEN_FILE)
 				{
-					param1.Context = string.Format("{0}", param.Context);
-					param1.Name = param.Name;
+					keyParam.Context = string.Format("{0}", param.Context);
+					keyParam.Name = param.Name;
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_OPEN_MULTIFILE)
 				{
-					param1.Context = param1.Name = string.Format("{0}", param.Context);
+					keyParam.Context = keyParam.Name = string.Format("{0}", param.Context);
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_WEB)
 				{
-					param1.Context = string.Format("{0}", param.Context);
-					param1.Name = string.Format("{0}", param.Name);
+					keyParam.Context = string.Format("{0}", param.Context);
+					keyParam.Name = string.Format("{0}", param.Name);
 				}
 
-				ObscFnKeyButtons.Add(param1);
+				ObscFnKeyButtons.Add(keyParam);
 				index++;
 			}
 
@@ -556,7 +556,7 @@ namespace BelteTor
 						isCaps = (index == LeftMetaIndex);
 					}
 				}
-				KeyParam param1 = NewKeyParam(index, param.KeyId, param.FunctionId, param.Data, this, isCustomValue || isCaps);
+				KeyParam keyParam = NewKeyParam(index, param.KeyId, param.FunctionId, param.Data, this, isCustomValue || isCaps);
 
 				// The displayed modifier is forced for these two keys: Left Ctrl shows GUI in Mac
 				// mode and Alt in Win mode.
@@ -564,22 +564,22 @@ namespace BelteTor
 				{
 					if (index == LeftCtrlIndex)
 					{
-						param1.Data[0] = (byte)HyOHIDKeyWorkModeCode.HY_OHID_MODE_KEY_GUI;
+						keyParam.Data[0] = (byte)HyOHIDKeyWorkModeCode.HY_OHID_MODE_KEY_GUI;
 					}
 					else if (index == LeftMetaIndex)
 					{
-						param1.Data[0] = (byte)HyOHIDKeyWorkModeCode.HY_OHID_MODE_KEY_ALT;
+						keyParam.Data[0] = (byte)HyOHIDKeyWorkModeCode.HY_OHID_MODE_KEY_ALT;
 					}
 				}
 				else
 				{
 					if (index == LeftCtrlIndex)
 					{
-						param1.Data[0] = (byte)HyOHIDKeyWorkModeCode.HY_OHID_MODE_KEY_ALT;
+						keyParam.Data[0] = (byte)HyOHIDKeyWorkModeCode.HY_OHID_MODE_KEY_ALT;
 					}
 					else if (index == LeftMetaIndex)
 					{
-						param1.Data[0] = (byte)HyOHIDKeyWorkModeCode.HY_OHID_MODE_KEY_GUI;
+						keyParam.Data[0] = (byte)HyOHIDKeyWorkModeCode.HY_OHID_MODE_KEY_GUI;
 					}
 				}
 
@@ -590,15 +590,15 @@ namespace BelteTor
 					{
 						if (param.Data[0] == infomation.ProfileId)
 						{
-							param1.Context = infomation.Name;
-							param1.Name = infomation.Name;
+							keyParam.Context = infomation.Name;
+							keyParam.Name = infomation.Name;
 							ret = true;
 							break;
 						}
 					}
 					if (ret == false)
 					{
-						param1.Context = param1.Name = GetLanguageString(210);
+						keyParam.Context = keyParam.Name = GetLanguageString(210);
 					}
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_MACRO
@@ -608,48 +608,48 @@ namespace BelteTor
 				{
 					if (param.Name != null && param.Name.Length != 0)
 					{
-						param1.Name = string.Format("{0}", param.Name);
+						keyParam.Name = string.Format("{0}", param.Name);
 					}
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_OPEN_FILE)
 				{
-					param1.Context = string.Format("{0}", param.Context);
-					param1.Name = param.Name;
+					keyParam.Context = string.Format("{0}", param.Context);
+					keyParam.Name = param.Name;
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_OPEN_MULTIFILE)
 				{
-					param1.Name = param1.Context = string.Format("{0}", param.Context);
+					keyParam.Name = keyParam.Context = string.Format("{0}", param.Context);
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_WEB)
 				{
-					param1.Context = string.Format("{0}", param.Context);
-					param1.Name = string.Format("{0}", param.Name);
+					keyParam.Context = string.Format("{0}", param.Context);
+					keyParam.Name = string.Format("{0}", param.Name);
 				}
 
 				// The Fn button list has to be built before this loop, because a Fn key on the
 				// base layer disables its entry on the Fn layer.
-				if (param1.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_SPECIAL)
+				if (keyParam.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_SPECIAL)
 				{
-					if (param1.Data[0] == (int)HyOHIDKeyWorkModeCode.HY_OHID_MODE_SPEC_FN)
+					if (keyParam.Data[0] == (int)HyOHIDKeyWorkModeCode.HY_OHID_MODE_SPEC_FN)
 					{
 						ObscFnKeyButtons[index].IsEnabled = false;
-						if (param1.KeyId != (int)HyOHIDKeyCode.PARAM_LAYOUT_KEY_ID_FN)
+						if (keyParam.KeyId != (int)HyOHIDKeyCode.PARAM_LAYOUT_KEY_ID_FN)
 						{
 							ObscFnKeyButtons[index].IsCustom = true;
 						}
 					}
 				}
 
-				if (param1.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_DRAGON_JOYSTICK)
+				if (keyParam.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_DRAGON_JOYSTICK)
 				{
 					// A joystick code of 0,2 on the base layer also disables the Fn-layer entry.
-					if (param1.Data[0] == 0 && param1.Data[1] == 2)
+					if (keyParam.Data[0] == 0 && keyParam.Data[1] == 2)
 					{
 						ObscFnKeyButtons[index].IsEnabled = false;
 					}
 				}
 
-				ObscKeyButtons.Add(param1);
+				ObscKeyButtons.Add(keyParam);
 
 				index++;
 			}
@@ -676,7 +676,7 @@ namespace BelteTor
 				}
 
 				bool isCustomValue = !param.Compare(ProfileDefalut.GetDefaultKeyButtonParam(index, IsMacMode));
-				KeyParam param1 = NewKeyParam(index, param.KeyId, param.FunctionId, param.Data, this, isCustomValue, true);
+				KeyParam keyParam = NewKeyParam(index, param.KeyId, param.FunctionId, param.Data, this, isCustomValue, true);
 				if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_PROFILE)
 				{
 					bool ret = false;
@@ -684,14 +684,14 @@ namespace BelteTor
 					{
 						if (param.Data[0] == infomation.ProfileId)
 						{
-							param1.Name = param1.Context = infomation.Name;
+							keyParam.Name = keyParam.Context = infomation.Name;
 							ret = true;
 							break;
 						}
 					}
 					if (ret == false)
 					{
-						param1.Context = param1.Name = GetLanguageString(210);
+						keyParam.Context = keyParam.Name = GetLanguageString(210);
 					}
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_MACRO
@@ -701,25 +701,25 @@ namespace BelteTor
 				{
 					if (param.Name != null && param.Name.Length != 0)
 					{
-						param1.Name = string.Format("{0}", param.Name);
+						keyParam.Name = string.Format("{0}", param.Name);
 					}
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_OPEN_FILE)
 				{
-					param1.Context = string.Format("{0}", param.Context);
-					param1.Name = param.Name;
+					keyParam.Context = string.Format("{0}", param.Context);
+					keyParam.Name = param.Name;
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_OPEN_MULTIFILE)
 				{
-					param1.Name = param1.Context = string.Format("{0}", param.Context);
+					keyParam.Name = keyParam.Context = string.Format("{0}", param.Context);
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_WEB)
 				{
-					param1.Context = string.Format("{0}", param.Context);
-					param1.Name = string.Format("{0}", param.Name);
+					keyParam.Context = string.Format("{0}", param.Context);
+					keyParam.Name = string.Format("{0}", param.Name);
 				}
 
-				ObscFnKeyButtons[index] = param1;
+				ObscFnKeyButtons[index] = keyParam;
 				index++;
 			}
 
@@ -752,7 +752,7 @@ namespace BelteTor
 						isCaps = index == LeftGUIIndex;
 					}
 				}
-				KeyParam param1 = NewKeyParam(index, param.KeyId, param.FunctionId, param.Data, this, isCustomValue || isCaps);
+				KeyParam keyParam = NewKeyParam(index, param.KeyId, param.FunctionId, param.Data, this, isCustomValue || isCaps);
 
 				if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_PROFILE)
 				{
@@ -761,15 +761,15 @@ namespace BelteTor
 					{
 						if (param.Data[0] == infomation.ProfileId)
 						{
-							param1.Context = infomation.Name;
-							param1.Name = infomation.Name;
+							keyParam.Context = infomation.Name;
+							keyParam.Name = infomation.Name;
 							ret = true;
 							break;
 						}
 					}
 					if (ret == false)
 					{
-						param1.Context = param1.Name = GetLanguageString(210);
+						keyParam.Context = keyParam.Name = GetLanguageString(210);
 					}
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_MACRO
@@ -779,44 +779,44 @@ namespace BelteTor
 				{
 					if (param.Name != null && param.Name.Length != 0)
 					{
-						param1.Name = string.Format("{0}", param.Name);
+						keyParam.Name = string.Format("{0}", param.Name);
 					}
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_OPEN_FILE)
 				{
-					param1.Context = string.Format("{0}", param.Context);
-					param1.Name = param.Name;
+					keyParam.Context = string.Format("{0}", param.Context);
+					keyParam.Name = param.Name;
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_OPEN_MULTIFILE)
 				{
-					param1.Name = param1.Context = string.Format("{0}", param.Context);
+					keyParam.Name = keyParam.Context = string.Format("{0}", param.Context);
 				}
 				else if (param.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_WEB)
 				{
-					param1.Context = string.Format("{0}", param.Context);
-					param1.Name = string.Format("{0}", param.Name);
+					keyParam.Context = string.Format("{0}", param.Context);
+					keyParam.Name = string.Format("{0}", param.Name);
 				}
 
-				if (param1.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_SPECIAL)
+				if (keyParam.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_SPECIAL)
 				{
-					if (param1.Data[0] == (int)HyOHIDKeyWorkModeCode.HY_OHID_MODE_SPEC_FN)
+					if (keyParam.Data[0] == (int)HyOHIDKeyWorkModeCode.HY_OHID_MODE_SPEC_FN)
 					{
 						ObscFnKeyButtons[index].IsEnabled = false;
-						if (param1.KeyId != (int)HyOHIDKeyCode.PARAM_LAYOUT_KEY_ID_FN)
+						if (keyParam.KeyId != (int)HyOHIDKeyCode.PARAM_LAYOUT_KEY_ID_FN)
 						{
 							ObscFnKeyButtons[index].IsCustom = true;
 						}
 					}
 				}
 
-				if (param1.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_DRAGON_JOYSTICK)
+				if (keyParam.FunctionId == (int)HyOHIDKeyWorkMode.HY_OHID_DRAGON_JOYSTICK)
 				{
-					if (param1.Data[0] == 0 && param1.Data[1] == 2)
+					if (keyParam.Data[0] == 0 && keyParam.Data[1] == 2)
 					{
 						ObscFnKeyButtons[index].IsEnabled = false;
 					}
 				}
-				ObscKeyButtons[index] = param1;
+				ObscKeyButtons[index] = keyParam;
 				index++;
 			}
 		}
@@ -2751,8 +2751,8 @@ namespace BelteTor
 
 			int length = 12;
 			// This is the number of 12-id reads, rounded up; for example 87 keys give 8 reads.
-			int index2 = KeyButtonIdList.Length % length == 0 ? KeyButtonIdList.Length / length : (KeyButtonIdList.Length / length) + 1;
-			for (int j = 0; j < index2; j++)
+			int readCount = KeyButtonIdList.Length % length == 0 ? KeyButtonIdList.Length / length : (KeyButtonIdList.Length / length) + 1;
+			for (int j = 0; j < readCount; j++)
 			{
 				byte[] ids = new byte[length];
 				for (int k = 0; k < length; k++)
@@ -2776,21 +2776,21 @@ namespace BelteTor
 		{
 			// Single-trigger writes go in batches of 15 ids, and any remainder is sent in one more
 			// call; for example 32 ids give 15, 15 and 2.
-			int count = checkIds.Count / 15;
-			int remainder = checkIds.Count % 15;
+			int count = checkIds.Count / MAX_WRITE_TRIGGER_LEN;
+			int remainder = checkIds.Count % MAX_WRITE_TRIGGER_LEN;
 			for (int j = 0; j < count; j++)
 			{
 				List<byte> ids = new List<byte>();
-				List<Int16> source1 = new List<Int16>();
+				List<Int16> batchTravels = new List<Int16>();
 
-				for (int k = 0; k < 15; k++)
+				for (int k = 0; k < MAX_WRITE_TRIGGER_LEN; k++)
 				{
-					ids.Add(checkIds[k + (j * 15)]);
+					ids.Add(checkIds[k + (j * MAX_WRITE_TRIGGER_LEN)]);
 					// The same travel value is placed in both bytes, so the press and release
 					// points are equal; for example travel 0x20 gives 0x2020.
-					source1.Add((Int16)((travels[k + (j * 15)] << 8) | travels[k + (j * 15)]));
+					batchTravels.Add((Int16)((travels[k + (j * MAX_WRITE_TRIGGER_LEN)] << 8) | travels[k + (j * MAX_WRITE_TRIGGER_LEN)]));
 				}
-				if (HidDevice.SetSingleTrigger(ids, source1))
+				if (HidDevice.SetSingleTrigger(ids, batchTravels))
 				{
 					foreach (HyKeyParam param in HyKeyParams)
 					{
@@ -2830,13 +2830,13 @@ namespace BelteTor
 			if (remainder != 0)
 			{
 				List<byte> ids = new List<byte>();
-				List<Int16> source = new List<Int16>();
+				List<Int16> batchTravels = new List<Int16>();
 				for (int j = 0; j < remainder; j++)
 				{
-					ids.Add(checkIds[j + (count * 15)]);
-					source.Add((Int16)((travels[j + (count * 15)] << 8) | travels[j + (count * 15)]));
+					ids.Add(checkIds[j + (count * MAX_WRITE_TRIGGER_LEN)]);
+					batchTravels.Add((Int16)((travels[j + (count * MAX_WRITE_TRIGGER_LEN)] << 8) | travels[j + (count * MAX_WRITE_TRIGGER_LEN)]));
 				}
-				if (HidDevice.SetSingleTrigger(ids, source))
+				if (HidDevice.SetSingleTrigger(ids, batchTravels))
 				{
 					foreach (HyKeyParam param in HyKeyParams)
 					{
@@ -2925,19 +2925,19 @@ namespace BelteTor
 		/// <param name="isLoadProfile"></param>
 		public void SaveDTTrigger(List<byte> checkIds, List<Int16> travels, bool isLoadProfile = true)
 		{
-			int coutnt = checkIds.Count / 15;
-			int remain = checkIds.Count % 15;
-			for (int j = 0; j < coutnt; j++)
+			int count = checkIds.Count / MAX_WRITE_TRIGGER_LEN;
+			int remain = checkIds.Count % MAX_WRITE_TRIGGER_LEN;
+			for (int j = 0; j < count; j++)
 			{
 				List<byte> ids = new List<byte>();
-				List<Int16> source1 = new List<Int16>();
+				List<Int16> batchTravels = new List<Int16>();
 
-				for (int k = 0; k < 15; k++)
+				for (int k = 0; k < MAX_WRITE_TRIGGER_LEN; k++)
 				{
-					ids.Add(checkIds[k + (j * 15)]);
-					source1.Add(travels[k + (j * 15)]);
+					ids.Add(checkIds[k + (j * MAX_WRITE_TRIGGER_LEN)]);
+					batchTravels.Add(travels[k + (j * MAX_WRITE_TRIGGER_LEN)]);
 				}
-				if (HidDevice.SetDtFunctionMulti(ids, source1))
+				if (HidDevice.SetDtFunctionMulti(ids, batchTravels))
 				{
 					foreach (HyKeyParam param in HyKeyParams)
 					{
@@ -2978,13 +2978,13 @@ namespace BelteTor
 			if (remain != 0)
 			{
 				List<byte> ids = new List<byte>();
-				List<Int16> source = new List<Int16>();
+				List<Int16> batchTravels = new List<Int16>();
 				for (int j = 0; j < remain; j++)
 				{
-					ids.Add(checkIds[j + (coutnt * 15)]);
-					source.Add(travels[j + (coutnt * 15)]);
+					ids.Add(checkIds[j + (count * MAX_WRITE_TRIGGER_LEN)]);
+					batchTravels.Add(travels[j + (count * MAX_WRITE_TRIGGER_LEN)]);
 				}
-				if (HidDevice.SetDtFunctionMulti(ids, source))
+				if (HidDevice.SetDtFunctionMulti(ids, batchTravels))
 				{
 					foreach (HyKeyParam param in HyKeyParams)
 					{
@@ -3042,13 +3042,13 @@ namespace BelteTor
 			for (int j = 0; j < count; j++)
 			{
 				List<byte> ids = new List<byte>();
-				List<int> source1 = new List<int>();
+				List<int> batchTravels = new List<int>();
 				for (int k = 0; k < MAX_WRITE_RT; k++)
 				{
 					ids.Add(checkIds[k + (j * MAX_WRITE_RT)]);
-					source1.Add(travels[k + (j * MAX_WRITE_RT)]);
+					batchTravels.Add(travels[k + (j * MAX_WRITE_RT)]);
 				}
-				if (HidDevice.SetRtFunctionMulti(ids, source1))
+				if (HidDevice.SetRtFunctionMulti(ids, batchTravels))
 				{
 					foreach (HyKeyParam param in HyKeyParams)
 					{
@@ -3090,13 +3090,13 @@ namespace BelteTor
 			if (remainder != 0)
 			{
 				List<byte> ids = new List<byte>();
-				List<int> source = new List<int>();
+				List<int> batchTravels = new List<int>();
 				for (int j = 0; j < remainder; j++)
 				{
 					ids.Add(checkIds[j + (count * MAX_WRITE_RT)]);
-					source.Add(travels[j + (count * MAX_WRITE_RT)]);
+					batchTravels.Add(travels[j + (count * MAX_WRITE_RT)]);
 				}
-				if (HidDevice.SetRtFunctionMulti(ids, source))
+				if (HidDevice.SetRtFunctionMulti(ids, batchTravels))
 				{
 					foreach (HyKeyParam param in HyKeyParams)
 					{
@@ -3210,14 +3210,14 @@ namespace BelteTor
 		/// <param name="travel"></param>
 		public void SaveDTTrigger(List<byte> checkIds, Int16 travel)
 		{
-			int count = checkIds.Count / 15;
-			int remainder = checkIds.Count % 15;
+			int count = checkIds.Count / MAX_WRITE_TRIGGER_LEN;
+			int remainder = checkIds.Count % MAX_WRITE_TRIGGER_LEN;
 			for (int j = 0; j < count; j++)
 			{
 				List<byte> ids = new List<byte>();
-				for (int k = 0; k < 15; k++)
+				for (int k = 0; k < MAX_WRITE_TRIGGER_LEN; k++)
 				{
-					ids.Add(checkIds[k + (j * 15)]);
+					ids.Add(checkIds[k + (j * MAX_WRITE_TRIGGER_LEN)]);
 				}
 				if (HidDevice.SetDtFunction(ids, travel))
 				{
@@ -3241,7 +3241,7 @@ namespace BelteTor
 				List<byte> ids = new List<byte>();
 				for (int j = 0; j < remainder; j++)
 				{
-					ids.Add(checkIds[j + (count * 15)]);
+					ids.Add(checkIds[j + (count * MAX_WRITE_TRIGGER_LEN)]);
 				}
 				if (HidDevice.SetDtFunction(ids, travel))
 				{
@@ -3589,14 +3589,14 @@ namespace BelteTor
 		public void SaveKeysSingleTrigger(List<byte> checkIds, Int16 travel)
 		{
 			bool ret = false;
-			int count = checkIds.Count / 15;
-			int remainder = checkIds.Count % 15;
+			int count = checkIds.Count / MAX_WRITE_TRIGGER_LEN;
+			int remainder = checkIds.Count % MAX_WRITE_TRIGGER_LEN;
 			for (int j = 0; j < count; j++)
 			{
 				List<byte> ids = new List<byte>();
-				for (int k = 0; k < 15; k++)
+				for (int k = 0; k < MAX_WRITE_TRIGGER_LEN; k++)
 				{
-					ids.Add(checkIds[j * 15 + k]);
+					ids.Add(checkIds[j * MAX_WRITE_TRIGGER_LEN + k]);
 				}
 				ret = HidDevice.SetSingleTrigger(ids, travel);
 			}
@@ -3606,7 +3606,7 @@ namespace BelteTor
 				List<byte> ids = new List<byte>();
 				for (int j = 0; j < remainder; j++)
 				{
-					ids.Add(checkIds[j + (count * 15)]);
+					ids.Add(checkIds[j + (count * MAX_WRITE_TRIGGER_LEN)]);
 				}
 				ret = HidDevice.SetSingleTrigger(ids, travel);
 			}
