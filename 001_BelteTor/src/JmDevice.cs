@@ -110,9 +110,9 @@ namespace BelteTor
 
         private Color GetOneColorByProfile(ProfileLedParam ledParam, int id = 0)
         {
-            List<Color> array = MusicEffectColors;
+            List<Color> colors = MusicEffectColors;
             Color color;
-            if (array.Count == 0)
+            if (colors.Count == 0)
             {
                 color = LedInterface.GetRandColor();
             }
@@ -120,12 +120,12 @@ namespace BelteTor
             {
                 // An index past the end falls back to 0 rather than wrapping by modulo. With 6
                 // colours, id 7 gives colour 0.
-                if (id >= array.Count)
+                if (id >= colors.Count)
                 {
                     id = 0;
                 }
 
-                color = array[id];
+                color = colors[id];
             }
 
             return color;
@@ -133,20 +133,20 @@ namespace BelteTor
 
         private static Color GetOneColorByProfile(ProfileLedParam ledParam, ref int id)
         {
-            List<Color> array = LedInterface.DataToColorArray(ledParam.ColorList); ;
+            List<Color> colors = LedInterface.DataToColorArray(ledParam.ColorList); ;
             Color color;
-            if (array.Count == 0)
+            if (colors.Count == 0)
             {
                 color = LedInterface.GetRandColor();
             }
             else
             {
-                if (id >= array.Count)
+                if (id >= colors.Count)
                 {
                     id = 0;
                 }
 
-                color = array[id];
+                color = colors[id];
                 // The ref overload advances id after each pick, so repeated calls cycle through
                 // the profile colours. An empty list gives a random colour and leaves id
                 // unchanged.
@@ -220,9 +220,7 @@ namespace BelteTor
 
         public bool SetLedEffect(byte regionId, byte effectId, byte flag, byte speed, List<byte> colorList, bool isRandow, bool setCmd = true)
         {
-            bool result = false;
-
-            return result;
+            return false;
         }
 
         // 设置当前配置文件下的所有区域灯效
@@ -231,7 +229,7 @@ namespace BelteTor
             bool result = false;
             ProfileBase profile = ObscProfiles[selectedId];
 
-            bool backupResult1 = true;
+            bool backupUnchanged = true;
             int sortId = 0;
             foreach (ProfileLedParam ledParam in profile.LedParams)
             {
@@ -264,11 +262,11 @@ namespace BelteTor
                 if (result && !CurrentProfileBackup.LedParams[sortId].Compare(ledParam))
                 {
                     CurrentProfileBackup.LedParams[sortId].Copy(ledParam);
-                    backupResult1 = false;
+                    backupUnchanged = false;
                 }
                 sortId++;
             }
-            if (!backupResult1)
+            if (!backupUnchanged)
             {
                 BackupHarddiskProfile(selectedId, CurrentProfileBackup);
             }
@@ -486,9 +484,9 @@ namespace BelteTor
                 region.LedDynamic.LedTimer++;
             }
 
-            ILedTg func = this as ILedTg;
+            ILedTg led = this as ILedTg;
             // 静态
-            if (func.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Static)
+            if (led.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Static)
             {
                 for (int x = 0; x < region.MatrixX; x++)
                 {
@@ -499,7 +497,7 @@ namespace BelteTor
                 }
             }
             // 流沙
-            else if (func.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Wave)
+            else if (led.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Wave)
             {
                 int waveTemp;
                 if (ledParam.Speed == SpeedParam.FASTEST)
@@ -523,26 +521,26 @@ namespace BelteTor
                 // it in reverse.
                 if (region.Flag == FlagParam.REVERSE || region.Flag == FlagParam.CLOCKWISE)
                 {
-                    LedInterface.GetGradient(region.MatrixY, ref region.LedDynamic.WaveParam.Flag, FlagParam.CLOCKWISE, ref region.LedDynamic.WaveParam.Idx, ref region.LedDynamic.WaveParam.WaveColors, func.WaveColorTabel[region.ID]);
+                    LedInterface.GetGradient(region.MatrixY, ref region.LedDynamic.WaveParam.Flag, FlagParam.CLOCKWISE, ref region.LedDynamic.WaveParam.Idx, ref region.LedDynamic.WaveParam.WaveColors, led.WaveColorTabel[region.ID]);
                 }
                 else
                 {
-                    LedInterface.GetGradient(region.MatrixY, ref region.LedDynamic.WaveParam.Flag, FlagParam.REVERSE, ref region.LedDynamic.WaveParam.Idx, ref region.LedDynamic.WaveParam.WaveColors, func.WaveColorTabel[region.ID]);
+                    LedInterface.GetGradient(region.MatrixY, ref region.LedDynamic.WaveParam.Flag, FlagParam.REVERSE, ref region.LedDynamic.WaveParam.Idx, ref region.LedDynamic.WaveParam.WaveColors, led.WaveColorTabel[region.ID]);
                 }
 
                 for (int y = 0; y < region.MatrixY; y++)
                 {
                     // Each row y takes WaveColors[y] across its full width, so the gradient runs
                     // along Y only.
-                    int temp = y;
+                    int waveIndex = y;
                     for (int x = 0; x < region.MatrixX; x++)
                     {
-                        region.LedDynamic.AudiovisualizerParam.MatrixColor[x, y] = region.LedDynamic.WaveParam.WaveColors[temp];
+                        region.LedDynamic.AudiovisualizerParam.MatrixColor[x, y] = region.LedDynamic.WaveParam.WaveColors[waveIndex];
                     }
                 }
             }
             // 霓虹
-            else if (func.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Neon)
+            else if (led.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Neon)
             {
                 for (int x = 0; x < region.MatrixX; x++)
                 {
@@ -565,26 +563,26 @@ namespace BelteTor
                         return false;
                     }
 
-                    int temp = region.LedDynamic.NeonParam.LoopId + 1;
-                    // LoopId wraps back to 0 at LOOP_COLOR_MAX, and the target index temp wraps
+                    int nextLoopId = region.LedDynamic.NeonParam.LoopId + 1;
+                    // LoopId wraps back to 0 at LOOP_COLOR_MAX, and the target nextLoopId wraps
                     // too. The last colour therefore blends back into the first.
                     if (region.LedDynamic.NeonParam.LoopId >= MatrixYParam.LOOP_COLOR_MAX)
                     {
                         region.LedDynamic.NeonParam.LoopId = 0;
-                        temp = region.LedDynamic.NeonParam.LoopId + 1;
+                        nextLoopId = region.LedDynamic.NeonParam.LoopId + 1;
                     }
-                    if (temp >= MatrixYParam.LOOP_COLOR_MAX)
+                    if (nextLoopId >= MatrixYParam.LOOP_COLOR_MAX)
                     {
-                        temp = 0;
+                        nextLoopId = 0;
                     }
                     double loopColordatumA = MatrixYParam.LOOP_COLOR[region.LedDynamic.NeonParam.LoopId].A;
-                    double loopColorA = MatrixYParam.LOOP_COLOR[temp].A;
+                    double loopColorA = MatrixYParam.LOOP_COLOR[nextLoopId].A;
                     double loopColordatumR = MatrixYParam.LOOP_COLOR[region.LedDynamic.NeonParam.LoopId].R;
-                    double loopColorR = MatrixYParam.LOOP_COLOR[temp].R;
+                    double loopColorR = MatrixYParam.LOOP_COLOR[nextLoopId].R;
                     double loopColordatumG = MatrixYParam.LOOP_COLOR[region.LedDynamic.NeonParam.LoopId].G;
-                    double loopColorG = MatrixYParam.LOOP_COLOR[temp].G;
+                    double loopColorG = MatrixYParam.LOOP_COLOR[nextLoopId].G;
                     double loopColordatumB = MatrixYParam.LOOP_COLOR[region.LedDynamic.NeonParam.LoopId].B;
-                    double loopColorB = MatrixYParam.LOOP_COLOR[temp].B;
+                    double loopColorB = MatrixYParam.LOOP_COLOR[nextLoopId].B;
 
                     // 某两种颜色在色彩空间中的坐标
                     byte loopColorResultA;
