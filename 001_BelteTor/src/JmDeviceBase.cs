@@ -564,7 +564,7 @@ namespace BelteTor
 			}
 			else if (functionId == 0x06)
 			{
-				int tmp = 0;
+				int keyCount = 0;
 				byte[] keys = new byte[3];
 				byte[] mods = new byte[3];
 				// The low and high nibbles of data[0] both map onto the same four modifier codes
@@ -574,57 +574,57 @@ namespace BelteTor
 				{
 					if ((data[0] & 0x01) == 0x01)
 					{
-						mods[tmp] = 0x01;
-						keys[tmp] = 0x80; tmp++;
+						mods[keyCount] = 0x01;
+						keys[keyCount] = 0x80; keyCount++;
 					}
 					if ((data[0] & 0x02) == 0x02)
 					{
-						mods[tmp] = 0x02;
-						keys[tmp] = 0x80; tmp++;
+						mods[keyCount] = 0x02;
+						keys[keyCount] = 0x80; keyCount++;
 					}
 					if ((data[0] & 0x04) == 0x04)
 					{
-						mods[tmp] = 0x04;
-						keys[tmp] = 0x80; tmp++;
+						mods[keyCount] = 0x04;
+						keys[keyCount] = 0x80; keyCount++;
 					}
 					if ((data[0] & 0x08) == 0x08)
 					{
-						mods[tmp] = 0x08;
-						keys[tmp] = 0x80; tmp++;
+						mods[keyCount] = 0x08;
+						keys[keyCount] = 0x80; keyCount++;
 					}
 					if ((data[0] & 0x10) == 0x10)
 					{
-						mods[tmp] = 0x01;
-						keys[tmp] = 0x80; tmp++;
+						mods[keyCount] = 0x01;
+						keys[keyCount] = 0x80; keyCount++;
 					}
 					if ((data[0] & 0x20) == 0x20)
 					{
-						mods[tmp] = 0x02;
-						keys[tmp] = 0x80; tmp++;
+						mods[keyCount] = 0x02;
+						keys[keyCount] = 0x80; keyCount++;
 					}
 					if ((data[0] & 0x40) == 0x40)
 					{
-						mods[tmp] = 0x04;
-						keys[tmp] = 0x80; tmp++;
+						mods[keyCount] = 0x04;
+						keys[keyCount] = 0x80; keyCount++;
 					}
 					if ((data[0] & 0x80) == 0x80)
 					{
-						mods[tmp] = 0x08;
-						keys[tmp] = 0x80; tmp++;
+						mods[keyCount] = 0x08;
+						keys[keyCount] = 0x80; keyCount++;
 					}
 				}
-				if (data[1] != 0) { mods[tmp] = data[1]; keys[tmp] = 0x81; tmp++; }
-				if (data[2] != 0) { mods[tmp] = data[2]; keys[tmp] = 0x81; tmp++; }
-				if (data[3] != 0) { mods[tmp] = data[3]; keys[tmp] = 0x81; tmp++; }
-				if (tmp > 0)
+				if (data[1] != 0) { mods[keyCount] = data[1]; keys[keyCount] = 0x81; keyCount++; }
+				if (data[2] != 0) { mods[keyCount] = data[2]; keys[keyCount] = 0x81; keyCount++; }
+				if (data[3] != 0) { mods[keyCount] = data[3]; keys[keyCount] = 0x81; keyCount++; }
+				if (keyCount > 0)
 				{
 					paramData[0] = 0x05;
 					// Each key gets a press entry at the front and a mirrored release entry at the
 					// back, with three bytes each, plus a length byte and a checksum byte.
 					// Example: 2 keys give 2*6 + 2 = 14 bytes.
-					int keyDataLength = tmp * 6 + 2;
+					int keyDataLength = keyCount * 6 + 2;
 					keyData = new byte[keyDataLength];
-					keyData[0] = (byte)(2 * tmp);
+					keyData[0] = (byte)(2 * keyCount);
 					for (int i = 0; i < 3; i++)
 					{
 						if (mods[i]==0 || keys[i]==0) break;
@@ -670,11 +670,11 @@ namespace BelteTor
 				paramData[0] = 0x06;
 				// Loop modes store the zero-based key index in the second byte.
 				paramData[1] = (byte)(keyId - 1);
-				int tmp = data[1] << 8 | data[2];
+				int loopCount = data[1] << 8 | data[2];
 				// The loop count is clamped to 250, which stays below the reserved values 0xFD to
 				// 0xFF.
-				tmp = ((tmp > 250) ? 250 : tmp);
-				paramData[2] = (byte)tmp;
+				loopCount = ((loopCount > 250) ? 250 : loopCount);
+				paramData[2] = (byte)loopCount;
 			}
 			else if (functionId == 0x0d)	// 鼠标按下
 			{
@@ -802,10 +802,10 @@ namespace BelteTor
 				// support.
 				if(this is IJmKbdMulitiHighFunction)
                 {
-					var tmp = this as IJmKbdMulitiHighFunction;
-					if( tmp!=null)
+					var highFunction = this as IJmKbdMulitiHighFunction;
+					if( highFunction!=null)
                     {
-						ret = !tmp.IsSupportKeyTurbo;
+						ret = !highFunction.IsSupportKeyTurbo;
 					}
                 }
 			}
@@ -1022,21 +1022,21 @@ namespace BelteTor
 				return false;
 			}
 			// Every memory slot gets a disk profile. Missing ones are created with the 1-based
-			// ProfileId (id2 + 1).
-			for (int id2 = 0; id2 < MAX_MEMORY_PROFILE; id2++)
+			// ProfileId (memoryId + 1).
+			for (int memoryId = 0; memoryId < MAX_MEMORY_PROFILE; memoryId++)
 			{
 				ProfileBase tmpProfileOnBoard = null;
 				foreach (ProfileBase profile in harddiskProfiles)
 				{
-					if (profile.ID == id2)
+					if (profile.ID == memoryId)
 					{
 						tmpProfileOnBoard = profile; break;
 					}
 				}
 				if (tmpProfileOnBoard == null)
 				{
-					tmpProfileOnBoard = CreateProfile(id2, (byte)(id2 + 1), string.Format("Profile {0}", id2), true);
-					BackupHarddiskProfile(id2, tmpProfileOnBoard);
+					tmpProfileOnBoard = CreateProfile(memoryId, (byte)(memoryId + 1), string.Format("Profile {0}", memoryId), true);
+					BackupHarddiskProfile(memoryId, tmpProfileOnBoard);
 				}
 			}
 			// The list is reloaded from disk so that profiles created above are included, and IDs
@@ -1046,10 +1046,10 @@ namespace BelteTor
 			CheckTextFunction();
 			CheckMacroFunction();
 			ObservableCollection<ProfileInfomation> profileinfos = new ObservableCollection<ProfileInfomation>();
-			for (int tmpid = 0; tmpid < ObscProfiles.Count; tmpid++)
+			for (int index = 0; index < ObscProfiles.Count; index++)
 			{
-				ObscProfiles[tmpid].ID = tmpid;
-				ProfileInfomation profileinfo = new ProfileInfomation(tmpid, ObscProfiles[tmpid].ProfileId, ObscProfiles[tmpid].Name);
+				ObscProfiles[index].ID = index;
+				ProfileInfomation profileinfo = new ProfileInfomation(index, ObscProfiles[index].ProfileId, ObscProfiles[index].Name);
 				profileinfos.Add(profileinfo);
 			}
 			ObscProfileInfo = profileinfos;
