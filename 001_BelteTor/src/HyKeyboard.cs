@@ -382,8 +382,8 @@ namespace BelteTor
         {
             // Usages 226 and 227 are the HID Left Alt and Left GUI keys. With Win lock on, the GUI
             // key is shown as changed in Windows mode and the Alt key in Mac mode.
-            int index1 = GetKeyIndex(226);
-            int index2 = GetKeyIndex(227);
+            int altIndex = GetKeyIndex(226);
+            int winIndex = GetKeyIndex(227);
             // The Fn-layer list must be built first. The main-layer pass below indexes
             // ObscFnKeyButtons by the same position.
             ObscFnKeyButtons.Clear();
@@ -446,9 +446,9 @@ namespace BelteTor
                 if (IsWinLock)
                 {
                     if (IsMacMode)
-                        isDisable = i_key == index1;
+                        isDisable = i_key == altIndex;
                     else
-                        isDisable = i_key == index2;
+                        isDisable = i_key == winIndex;
                 }
                 KeyParam keyParam = NewKeyParam(i_key, param.KeyId, param.FunctionId, param.Data, this, (isCustom || isDisable), false);
                 if (25 == param.FunctionId)
@@ -508,8 +508,8 @@ namespace BelteTor
             // Rebuilds only entries that differ from what is shown. The Alt and GUI positions are
             // always rebuilt, so a Win-lock change is reflected even when their function is
             // unchanged.
-            int index1 = GetKeyIndex(226);
-            int index2 = GetKeyIndex(227);
+            int altIndex = GetKeyIndex(226);
+            int winIndex = GetKeyIndex(227);
 
             List<ProfileKeyButtonParam> paramFnList = ObscProfiles[sel_profile_id].FnButtonsParam;
             int i_key = 0;
@@ -568,7 +568,7 @@ namespace BelteTor
             foreach (ProfileKeyButtonParam param in paramList)
             {
                 if (param.FunctionId == ObscKeyButtons[i_key].FunctionId && 
-                    EqualsBytes(param.Data, ObscKeyButtons[i_key].Data) && (index1 != i_key && index2 != i_key))
+                    EqualsBytes(param.Data, ObscKeyButtons[i_key].Data) && (altIndex != i_key && winIndex != i_key))
                 {
                     i_key++;
                     continue;
@@ -578,9 +578,9 @@ namespace BelteTor
                 if (IsWinLock)
                 {
                     if (IsMacMode)
-                        isDisable = i_key == index1;
+                        isDisable = i_key == altIndex;
                     else
-                        isDisable = i_key == index2;
+                        isDisable = i_key == winIndex;
                 }
                 KeyParam keyParam = NewKeyParam(i_key, param.KeyId, param.FunctionId, param.Data, this, isCustom || isDisable);
                 if (25 == param.FunctionId)
@@ -951,13 +951,13 @@ namespace BelteTor
                         {
                             if (HyKeyParams[i].KeyId == 227)
                             {
-                                int index1 = GetKeyIndex(226);
-                                param = HyKeyParams[index1];
+                                int altIndex = GetKeyIndex(226);
+                                param = HyKeyParams[altIndex];
                             }
                             else if (HyKeyParams[i].KeyId == 226)
                             {
-                                int index2 = GetKeyIndex(227);
-                                param = HyKeyParams[index2];
+                                int winIndex = GetKeyIndex(227);
+                                param = HyKeyParams[winIndex];
                             }
                         }
                         //设置按键功能
@@ -999,10 +999,10 @@ namespace BelteTor
                     //设置灯光
                     foreach (ProfileLedParam param in profile.LedParams)
                     {
-                        ProfileLedParam s = Clone(param);
-                        byte effectId = s.ActiveEffect;
+                        ProfileLedParam ledParamCopy = Clone(param);
+                        byte effectId = ledParamCopy.ActiveEffect;
                         // The colour list is checked and replaced on the original param. The clone
-                        // s taken above keeps the colours it had before.
+                        // ledParamCopy taken above keeps the colours it had before.
                         if (IsErrorColorList(param.HyLed.Colors))
                         {
                             param.HyLed.Colors = DefaultColorList.ToArray();
@@ -1012,32 +1012,32 @@ namespace BelteTor
                         // custom colour id is read and the effect is written again.
                         if (effectId == 0x0C)
                         {
-                            if ((s.HyLed.ControlByte & 0x01) == 0)
+                            if ((ledParamCopy.HyLed.ControlByte & 0x01) == 0)
                             {
-                                s.HyLed.ControlByte |= 0x01;//bit0默认启用静态色
-                                ret = HidDevice.SetLedEffect(sel_profile, s.RegionId, effectId,
-                                    s.HyLed.ControlByte, param.Brightness, s.Speed, param.HyLed.SleepTime,
+                                ledParamCopy.HyLed.ControlByte |= 0x01;//bit0默认启用静态色
+                                ret = HidDevice.SetLedEffect(sel_profile, ledParamCopy.RegionId, effectId,
+                                    ledParamCopy.HyLed.ControlByte, param.Brightness, ledParamCopy.Speed, param.HyLed.SleepTime,
                                     param.HyLed.BackColor, param.HyLed.Colors);
                             }
                             // 设置自定义色
                             ret = HidDevice.GetStaticColor(ref param.HyLed.ColorId);
-                            ret = HidDevice.SetLedEffect(sel_profile, s.RegionId, effectId,
-                                s.HyLed.ControlByte, param.Brightness, s.Speed, param.HyLed.SleepTime,
+                            ret = HidDevice.SetLedEffect(sel_profile, ledParamCopy.RegionId, effectId,
+                                ledParamCopy.HyLed.ControlByte, param.Brightness, ledParamCopy.Speed, param.HyLed.SleepTime,
                                 param.HyLed.BackColor, param.HyLed.Colors);
                         }
                         else if (effectId == 0xFE)
                         {
                             // Effect 0xFE is only sent for regions other than 1.
-                            if (s.RegionId != 1)
+                            if (ledParamCopy.RegionId != 1)
                             {
-                                ret = HidDevice.SetSideLedEffect(sel_profile, s.RegionId, effectId);
+                                ret = HidDevice.SetSideLedEffect(sel_profile, ledParamCopy.RegionId, effectId);
                             }
                         }
                         else
                         {
-                            ret = HidDevice.SetLedEffect(sel_profile, s.RegionId, effectId,
-                                s.HyLed.ControlByte, s.Brightness, s.Speed, s.HyLed.SleepTime,
-                                s.HyLed.BackColor, s.HyLed.Colors);
+                            ret = HidDevice.SetLedEffect(sel_profile, ledParamCopy.RegionId, effectId,
+                                ledParamCopy.HyLed.ControlByte, ledParamCopy.Brightness, ledParamCopy.Speed, ledParamCopy.HyLed.SleepTime,
+                                ledParamCopy.HyLed.BackColor, ledParamCopy.HyLed.Colors);
                         }
 
                         // Stops at the first lighting write that fails. ret then stays false, so
@@ -1086,8 +1086,8 @@ namespace BelteTor
                 ProfileKeyButtonParam param = new ProfileKeyButtonParam(keyId, functionId, data);
                 _listKeyParam.Add(param);
                 KeyCodeToKeyData(keyParams[i], 1, ref functionId, ref data);
-                ProfileKeyButtonParam param2 = new ProfileKeyButtonParam(keyId, functionId, data);
-                _lisFnKeyParam.Add(param2);
+                ProfileKeyButtonParam fnParam = new ProfileKeyButtonParam(keyId, functionId, data);
+                _lisFnKeyParam.Add(fnParam);
             }
 
             return ret;
@@ -1753,13 +1753,13 @@ namespace BelteTor
             }
             int value = 0;
             bool isPressed = false;
-            int v = 0;
+            int packed = 0;
             // Packs the report bytes little-endian into one int, byte i going to bits i*8. For
-            // example, {0x40, 0x04} gives v = 0x0440. Each report is compared with the previous
+            // example, {0x40, 0x04} gives packed = 0x0440. Each report is compared with the previous
             // packed value to find which single key changed.
             for (int i = 0; i < values.Length; i++)
             {
-                v |= (values[i]<<(i*8));
+                packed |= (values[i]<<(i*8));
             }
             // A first byte of 0x40 is the Fn-held state. Every other key state is then read
             // relative to Fn being down.
@@ -1792,9 +1792,9 @@ namespace BelteTor
                     {
                         isPressed = true;
                         // The XOR keeps only the new key's byte, and the loop shifts it down to
-                        // the low byte. For example, v 0x0440 with previous 0x40 gives 0x0400,
+                        // the low byte. For example, packed 0x0440 with previous 0x40 gives 0x0400,
                         // then 0x04.
-                        value = v ^ PreHidButtonFlag;
+                        value = packed ^ PreHidButtonFlag;
                         while ((value & 0xFF) == 0) value >>= 8;
                     }
                 }
@@ -1812,13 +1812,13 @@ namespace BelteTor
                 {
                     // Two keys were down and one remains. The loop finds the shift at which the
                     // remaining state lines up with the previous state. The XOR then yields the
-                    // released key, and isPressed stays false. For example, previous 0x0504 and v
+                    // released key, and isPressed stays false. For example, previous 0x0504 and packed
                     // 0x05 match at i = 1, and (0x05 << 8) ^ 0x0504 = 0x04.
                     for (int i = 0; i < 4; i++)
                     {
-                        if (v == (PreHidButtonFlag >> (i * 8)))
+                        if (packed == (PreHidButtonFlag >> (i * 8)))
                         {
-                            value = (v<< (i*8))^PreHidButtonFlag;
+                            value = (packed<< (i*8))^PreHidButtonFlag;
                             break;
                         }
                     }
@@ -1841,7 +1841,7 @@ namespace BelteTor
             }
             // The state is stored after decoding. This report then becomes the base the next one
             // is compared with.
-            PreHidButtonFlag = v;
+            PreHidButtonFlag = packed;
             // Returns key id -1 when the decoded value has no entry in HidKeyMap.
             return new HidKeyParameter(HidValueToKeyId(value), isPressed, value);
         }
