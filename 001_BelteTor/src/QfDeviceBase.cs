@@ -161,16 +161,16 @@ namespace BelteTor
         /// <returns></returns>
         public override bool CreateDataDirectory(string homeDirectiory)
         {
-            string s;
+            string sn;
             if(null != SerialNumber && SerialNumber.CompareTo("") != 0)
-                s = string.Format("{0}", SerialNumber);
+                sn = string.Format("{0}", SerialNumber);
             else
             {
                 SerialNumber = string.Format("{0:X4}{1:X4}", Vid, Pid);
-                s = string.Format("{0}", SerialNumber);
+                sn = string.Format("{0}", SerialNumber);
             }
 
-            dataDirectory = string.Format(@"{0}\{1}", homeDirectiory, s);
+            dataDirectory = string.Format(@"{0}\{1}", homeDirectiory, sn);
             if (!Directory.Exists(dataDirectory))
                 Directory.CreateDirectory(dataDirectory);
 
@@ -717,10 +717,10 @@ namespace BelteTor
                         if (data[0] == 1)
                         {
                             paramData[(byte)ProfileSetOffset.TYPE] = (byte)QfFunctionType.BUTTON;
-                            int v = data[1] << 8 | data[2];
+                            int rollerValue = data[1] << 8 | data[2];
                             // The 16-bit roller value from data[1..2] is clamped to one byte, so
                             // 0x0123 is stored as 0xFF.
-                            paramData[(byte)ProfileSetOffset.PARAM] = (byte)((v) > 0xff ? 0xff : (v));
+                            paramData[(byte)ProfileSetOffset.PARAM] = (byte)((rollerValue) > 0xff ? 0xff : (rollerValue));
                             paramData[(byte)ProfileSetOffset.PARAM + 1] = 0;
                         }
                     }
@@ -733,7 +733,7 @@ namespace BelteTor
                     break;
                 case (byte)TrenFunctionType.KEY_VALUE:
                     {
-                        int l = 0;
+                        int keyCount = 0;
                         byte[] down = new byte[3];
                         byte[] key = new byte[3];
                         // data[0] is a modifier mask. Bits 0x10 to 0x80 are stored with the same
@@ -743,51 +743,51 @@ namespace BelteTor
                         {
                             if ((data[0] & 0x1) == 0x1)
                             {
-                                down[l] = 0x01;
-                                key[l] = (byte)QfKeyStatusValue.MAKE_MANY;
-                                ++l;
+                                down[keyCount] = 0x01;
+                                key[keyCount] = (byte)QfKeyStatusValue.MAKE_MANY;
+                                ++keyCount;
                             }
                             if ((data[0] & 0x2) == 0x2)
                             {
-                                down[l] = 0x02;
-                                key[l] = (byte)QfKeyStatusValue.MAKE_MANY;
-                                ++l;
+                                down[keyCount] = 0x02;
+                                key[keyCount] = (byte)QfKeyStatusValue.MAKE_MANY;
+                                ++keyCount;
                             }
                             if ((data[0] & 0x4) == 0x4)
                             {
-                                down[l] = 0x04;
-                                key[l] = (byte)QfKeyStatusValue.MAKE_MANY;
-                                ++l;
+                                down[keyCount] = 0x04;
+                                key[keyCount] = (byte)QfKeyStatusValue.MAKE_MANY;
+                                ++keyCount;
                             }
                             if ((data[0] & 0x8) == 0x8)
                             {
-                                down[l] = 0x08;
-                                key[l] = (byte)QfKeyStatusValue.MAKE_MANY;
-                                ++l;
+                                down[keyCount] = 0x08;
+                                key[keyCount] = (byte)QfKeyStatusValue.MAKE_MANY;
+                                ++keyCount;
                             }
                             if ((data[0] & 0x10) == 0x10)
                             {
-                                down[l] = 0x01;
-                                key[l] = (byte)QfKeyStatusValue.MAKE_MANY;
-                                ++l;
+                                down[keyCount] = 0x01;
+                                key[keyCount] = (byte)QfKeyStatusValue.MAKE_MANY;
+                                ++keyCount;
                             }
                             if ((data[0] & 0x20) == 0x20)
                             {
-                                down[l] = 0x02;
-                                key[l] = (byte)QfKeyStatusValue.MAKE_MANY;
-                                ++l;
+                                down[keyCount] = 0x02;
+                                key[keyCount] = (byte)QfKeyStatusValue.MAKE_MANY;
+                                ++keyCount;
                             }
                             if ((data[0] & 0x40) == 0x40)
                             {
-                                down[l] = 0x04;
-                                key[l] = (byte)QfKeyStatusValue.MAKE_MANY;
-                                ++l;
+                                down[keyCount] = 0x04;
+                                key[keyCount] = (byte)QfKeyStatusValue.MAKE_MANY;
+                                ++keyCount;
                             }
                             if ((data[0] & 0x80) == 0x80)
                             {
-                                down[l] = 0x08;
-                                key[l] = (byte)QfKeyStatusValue.MAKE_MANY;
-                                ++l;
+                                down[keyCount] = 0x08;
+                                key[keyCount] = (byte)QfKeyStatusValue.MAKE_MANY;
+                                ++keyCount;
                             }
 
                         }
@@ -795,28 +795,28 @@ namespace BelteTor
                         // empty.
                         if (data[1] != 0)
                         {
-                            down[l] = data[1];
-                            key[l] = (byte)QfKeyStatusValue.MAKE_SINGLE;
-                            ++l;
+                            down[keyCount] = data[1];
+                            key[keyCount] = (byte)QfKeyStatusValue.MAKE_SINGLE;
+                            ++keyCount;
                         }
                         if (data[2] != 0)
                         {
-                            down[l] = data[2];
-                            key[l] = (byte)QfKeyStatusValue.MAKE_SINGLE;
-                            ++l;
+                            down[keyCount] = data[2];
+                            key[keyCount] = (byte)QfKeyStatusValue.MAKE_SINGLE;
+                            ++keyCount;
                         }
-                        if (l > 0)
+                        if (keyCount > 0)
                         {
                             paramData[(byte)ProfileSetOffset.TYPE] = (byte)QfFunctionType.KEY_VALUE;
                             // Layout: a count byte, then a press record for each entry from the
                             // front, then a release record for each entry mirrored from the back,
-                            // then the checksum. With l = 1, r = 8: press at 1..2, release at
-                            // 4..5, checksum at 7.
-                            int r = l * 6 + 2;
-                            keyData = new byte[r];
+                            // then the checksum. With keyCount = 1, keyDataLength = 8: press at
+                            // 1..2, release at 4..5, checksum at 7.
+                            int keyDataLength = keyCount * 6 + 2;
+                            keyData = new byte[keyDataLength];
                             // Two records per entry, one press and one release. The decoder reads
                             // this byte as 0x2, 0x4 or 0x6.
-                            keyData[0] = (byte)(2 * l);
+                            keyData[0] = (byte)(2 * keyCount);
                             for (int j = 0; j < 3; ++j)
                             {
                                 // The first empty slot ends the list, because entries were packed
@@ -827,12 +827,12 @@ namespace BelteTor
                                 keyData[j * 3 + 2] = down[j];
                                 // A release uses the status's low nibble with 0x40 set in place of
                                 // the press status.
-                                keyData[r - (j + 1) * 3 - 1] = (byte)((key[j] & 0xf) | 0x40);
-                                keyData[r - (j + 1) * 3] = down[j];
+                                keyData[keyDataLength - (j + 1) * 3 - 1] = (byte)((key[j] & 0xf) | 0x40);
+                                keyData[keyDataLength - (j + 1) * 3] = down[j];
                             }
                             // The checksum is taken only after all records are filled, so it must
                             // stay the last write.
-                            keyData[r - 1] = JmUsbHidDevice.CheckSum(keyData);
+                            keyData[keyDataLength - 1] = JmUsbHidDevice.CheckSum(keyData);
                         }
                     }
                     break;
@@ -843,93 +843,75 @@ namespace BelteTor
                         paramData[0] = (byte)QfFunctionType.KEY_VALUE;
                         if (data[0] == 1 && data[1] == 0x83)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0x83, 0x01, 0x42, 0x83, 0x01, 0x87 };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0x83, 0x01, 0x42, 0x83, 0x01, 0x87 };
                         }
                         else if (data[1] == 0xe2)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0xe2, 0x00, 0x42, 0xe2, 0x00, 0xcb };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0xe2, 0x00, 0x42, 0xe2, 0x00, 0xcb };
                         }
                         else if (data[1] == 0xe9)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0xe9, 0x00, 0x42, 0xe9, 0x00, 0xbd };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0xe9, 0x00, 0x42, 0xe9, 0x00, 0xbd };
                         }
                         else if (data[1] == 0xea)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0xea, 0x00, 0x42, 0xea, 0x00, 0xbb };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0xea, 0x00, 0x42, 0xea, 0x00, 0xbb };
                         }
                         else if (data[1] == 0xcd)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0xcd, 0x00, 0x42, 0xcd, 0x00, 0xf5 };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0xcd, 0x00, 0x42, 0xcd, 0x00, 0xf5 };
                         }
                         else if (data[1] == 0xb7)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0xb7, 0x00, 0x42, 0xb7, 0x00, 0x21 };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0xb7, 0x00, 0x42, 0xb7, 0x00, 0x21 };
                         }
                         else if (data[1] == 0xb5)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0xb5, 0x00, 0x42, 0xb5, 0x00, 0x25 };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0xb5, 0x00, 0x42, 0xb5, 0x00, 0x25 };
                         }
                         else if (data[1] == 0xb6)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0xb6, 0x00, 0x42, 0xb6, 0x00, 0x23 };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0xb6, 0x00, 0x42, 0xb6, 0x00, 0x23 };
                         }
                         else if (data[0] == 1 && data[1] == 0x8a)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0x8a, 0x01, 0x42, 0x8a, 0x01, 0x79 };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0x8a, 0x01, 0x42, 0x8a, 0x01, 0x79 };
                         }
                         else if (data[0] == 1 && data[1] == 0x92)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0x92, 0x01, 0x42, 0x92, 0x01, 0x69 };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0x92, 0x01, 0x42, 0x92, 0x01, 0x69 };
                         }
                         else if (data[0] == 1 && data[1] == 0x94)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0x94, 0x01, 0x42, 0x94, 0x01, 0x65 };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0x94, 0x01, 0x42, 0x94, 0x01, 0x65 };
                         }
                         else if (data[0] == 2 && data[1] == 0x23)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0x23, 0x02, 0x42, 0x23, 0x02, 0x45 };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0x23, 0x02, 0x42, 0x23, 0x02, 0x45 };
                         }
                         else if (data[0] == 2 && data[1] == 0x21)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0x21, 0x02, 0x42, 0x21, 0x02, 0x49 };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0x21, 0x02, 0x42, 0x21, 0x02, 0x49 };
                         }
                         else if (data[0] == 2 && data[1] == 0x27)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0x27, 0x02, 0x42, 0x27, 0x02, 0x3d };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0x27, 0x02, 0x42, 0x27, 0x02, 0x3d };
                         }
                         else if (data[0] == 2 && data[1] == 0x2a)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0x2a, 0x02, 0x42, 0x2a, 0x02, 0x37 };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0x2a, 0x02, 0x42, 0x2a, 0x02, 0x37 };
                         }
                         else if (data[0] == 2 && data[1] == 0x26)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0x26, 0x02, 0x42, 0x26, 0x02, 0x3f };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0x26, 0x02, 0x42, 0x26, 0x02, 0x3f };
                         }
                         else if (data[0] == 2 && data[1] == 0x25)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0x25, 0x02, 0x42, 0x25, 0x02, 0x41 };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0x25, 0x02, 0x42, 0x25, 0x02, 0x41 };
                         }
                         else if (data[0] == 2 && data[1] == 0x24)
                         {
-                            byte[] keydown = { 0x02, 0x82, 0x24, 0x02, 0x42, 0x24, 0x02, 0x43 };
-                            keyData = keydown;
+                            keyData = new byte[] { 0x02, 0x82, 0x24, 0x02, 0x42, 0x24, 0x02, 0x43 };
                         }
                         break;
                     }
@@ -940,11 +922,11 @@ namespace BelteTor
                         // only its own macro.
                         paramData[(byte)ProfileSetOffset.PARAM] = (byte)(keyId - 1);
                         //data[0] : times
-                        int v = data[1] << 8 | data[2];
+                        int loopCount = data[1] << 8 | data[2];
                         // data[0] is not used. The repeat value from data[1..2] is capped at 250,
                         // which keeps it clear of the 0xfd to 0xff markers below.
-                        v = v > 250 ? 250 : v;
-                        paramData[(byte)ProfileSetOffset.PARAM + 1] = (byte)v;
+                        loopCount = loopCount > 250 ? 250 : loopCount;
+                        paramData[(byte)ProfileSetOffset.PARAM + 1] = (byte)loopCount;
                     }
                     break;
                 case (byte)TrenFunctionType.MACRO_STOP_PROGRESS:
