@@ -551,9 +551,9 @@ namespace BelteTor
 			{
 				if (data[0] == 0x01)
 				{
-					paramData[0] = 0x04; int tmp = data[1] << 8 | data[2];
+					paramData[0] = 0x04; int rollerValue = data[1] << 8 | data[2];
 					// The device holds a single byte here, so values above 255 are clamped.
-					paramData[1] = (byte)((tmp > 255) ? 255 : tmp);
+					paramData[1] = (byte)((rollerValue > 255) ? 255 : rollerValue);
 					paramData[2] = 0x00;
 				}
 			}
