@@ -2728,10 +2728,10 @@ namespace BelteTor
 				UInt16 keyCode = (UInt16)((data[0] << 8) | data[1]);
 				// A joystick code is turned back into a usage id through MediaKeyMap, and 0 is
 				// returned when there is no match.
-				var mm = HyOHIDDeviceBase.MediaKeyMap.FirstOrDefault(item => keyCode == item.Value);
-				if (mm.Key != 0)
+				var mediaKey = HyOHIDDeviceBase.MediaKeyMap.FirstOrDefault(item => keyCode == item.Value);
+				if (mediaKey.Key != 0)
 				{
-					value = mm.Key;
+					value = mediaKey.Key;
 				}
 			}
 			return value;
