@@ -9,50 +9,50 @@ namespace BelteTor
         /// hold one entry per key, row-major, with rows MatrixY long.
         /// </summary>
         public virtual bool SingleLedEffectLineFinger(DeviceBase device, TgLedRegion region, ProfileLedParam ledParam, int interval) {
-            int num = 0;
+            int framePeriod = 0;
             // Speed 1 gives the longest frame period. Any value other than 1 or 3 takes the middle
             // one.
             if (ledParam.Speed == 1) {
-                num = 80;
+                framePeriod = 80;
             }
             else if (ledParam.Speed == 3) {
-                num = VA1;
+                framePeriod = VA1;
             }
             else {
-                num = 60;
+                framePeriod = 60;
             }
             region.LedDynamic.LedTimer += interval;
-            if (region.LedDynamic.LedTimer < num) {
+            if (region.LedDynamic.LedTimer < framePeriod) {
                 return false;
             }
             while (region.LedDynamic.LedTimer >= interval) {
-                region.LedDynamic.LedTimer -= num;
+                region.LedDynamic.LedTimer -= framePeriod;
             }
-            int num2 = 0;
+            int keyId = 0;
             foreach (LedReactiveParam ledReactiveParam in region.LedDynamic.ReactiveParams) {
                 if (ledReactiveParam.Step == 0) {
                     // Step -1 consumes the press so it does not restart the ripple on the next
                     // frame.
                     ledReactiveParam.Step = -1;
-                    // num3 counts keys from the row start up to the pressed key, and num4 the keys
-                    // after it. With MatrixY = 6 and key 8 (row 1, column 2), num3 = 3 writes keys
-                    // 8, 7, 6 with offsets 0, 1, 2. num4 = 3 then writes keys 8..11 with offsets
-                    // 0..3, so the whole row 6..11 is covered.
-                    int num3 = num2 % region.MatrixY + 1;
-                    int num4 = region.MatrixY - num2 % region.MatrixY - 1;
-                    for (int i = 0; i < num3; i++) {
-                        region.LedDynamic.LineFingerParams[num2 - i].Offset = i;
-                        region.LedDynamic.LineFingerParams[num2 - i].ColorId = 0;
+                    // leftCount counts keys from the row start up to the pressed key, and
+                    // rightCount the keys after it. With MatrixY = 6 and key 8 (row 1, column 2),
+                    // leftCount = 3 writes keys 8, 7, 6 with offsets 0, 1, 2. rightCount = 3 then
+                    // writes keys 8..11 with offsets 0..3, so the whole row 6..11 is covered.
+                    int leftCount = keyId % region.MatrixY + 1;
+                    int rightCount = region.MatrixY - keyId % region.MatrixY - 1;
+                    for (int i = 0; i < leftCount; i++) {
+                        region.LedDynamic.LineFingerParams[keyId - i].Offset = i;
+                        region.LedDynamic.LineFingerParams[keyId - i].ColorId = 0;
                     }
-                    for (int j = 0; j <= num4; j++) {
-                        region.LedDynamic.LineFingerParams[num2 + j].Offset = j;
-                        region.LedDynamic.LineFingerParams[num2 + j].ColorId = 0;
+                    for (int j = 0; j <= rightCount; j++) {
+                        region.LedDynamic.LineFingerParams[keyId + j].Offset = j;
+                        region.LedDynamic.LineFingerParams[keyId + j].ColorId = 0;
                     }
                 }
-                num2++;
+                keyId++;
             }
-            System.Windows.Media.Color[] array = new System.Windows.Media.Color[region.MatrixX * region.MatrixY];
-            int num5 = 0;
+            System.Windows.Media.Color[] frame = new System.Windows.Media.Color[region.MatrixX * region.MatrixY];
+            int cellId = 0;
             foreach (LedLineFingerParam ledLineFingerParam in region.LedDynamic.LineFingerParams) {
                 // Offset is a countdown in frames, and -1 means idle. Reaching 0 arms the fade
                 // (Step = 1), and the clamp then holds it at -1.
@@ -82,14 +82,14 @@ namespace BelteTor
                     // 5 gives 255 * 1 / 5 = 51. Alpha stays 0 from default(Color).
                     color.B = (color.G = (color.R = (byte)(System.Windows.Media.Colors.White.R * (6 - ledLineFingerParam.ColorId) / 5.0)));
                 }
-                array[num5] = color;
-                num5++;
+                frame[cellId] = color;
+                cellId++;
             }
             // Flat index k * MatrixY + l maps back to row k, column l. Every effect here uses this
             // layout.
             for (int k = 0; k < region.MatrixX; k++) {
                 for (int l = 0; l < region.MatrixY; l++) {
-                    region.LedFramMatrix[k, l] = array[k * region.MatrixY + l];
+                    region.LedFramMatrix[k, l] = frame[k * region.MatrixY + l];
                 }
             }
             return true;
@@ -99,32 +99,32 @@ namespace BelteTor
         /// never sets it back. It always returns true and has no frame timer.
         /// </summary>
         public virtual bool SingleLedEffectSingleLightUp(DeviceBase device, TgLedRegion region, ProfileLedParam ledParam) {
-            int num = 0;
+            int keyId = 0;
             foreach (LedReactiveParam ledReactiveParam in region.LedDynamic.ReactiveParams) {
                 if (ledReactiveParam.Step == 0) {
                     ledReactiveParam.Step = -1;
                     // LastFlag is 1 only for a press first seen in this call. Flag counts presses
                     // for the key.
-                    region.LedDynamic.singleLightUpParams[num].LastFlag = 1;
-                    region.LedDynamic.singleLightUpParams[num].Flag++;
+                    region.LedDynamic.singleLightUpParams[keyId].LastFlag = 1;
+                    region.LedDynamic.singleLightUpParams[keyId].Flag++;
                 }
                 else {
-                    region.LedDynamic.singleLightUpParams[num].LastFlag = 0;
+                    region.LedDynamic.singleLightUpParams[keyId].LastFlag = 0;
                 }
-                num++;
+                keyId++;
             }
-            System.Windows.Media.Color[] array = new System.Windows.Media.Color[region.MatrixX * region.MatrixY];
-            int num3 = 0;
-            foreach (LedSingleLightUpParam ledSingleLightUpParam4 in region.LedDynamic.singleLightUpParams) {
-                if (ledSingleLightUpParam4.Flag != 0 && ledSingleLightUpParam4.LastFlag == 1) {
-                    ledSingleLightUpParam4.Colour = System.Windows.Media.Colors.White;
+            System.Windows.Media.Color[] frame = new System.Windows.Media.Color[region.MatrixX * region.MatrixY];
+            int cellId = 0;
+            foreach (LedSingleLightUpParam ledSingleLightUpParam in region.LedDynamic.singleLightUpParams) {
+                if (ledSingleLightUpParam.Flag != 0 && ledSingleLightUpParam.LastFlag == 1) {
+                    ledSingleLightUpParam.Colour = System.Windows.Media.Colors.White;
                 }
-                array[num3] = ledSingleLightUpParam4.Colour;
-                num3++;
+                frame[cellId] = ledSingleLightUpParam.Colour;
+                cellId++;
             }
             for (int i = 0; i < region.MatrixX; i++) {
                 for (int j = 0; j < region.MatrixY; j++) {
-                    region.LedFramMatrix[i, j] = array[i * region.MatrixY + j];
+                    region.LedFramMatrix[i, j] = frame[i * region.MatrixY + j];
                 }
             }
             return true;
@@ -137,24 +137,24 @@ namespace BelteTor
         /// next block run in the same call.
         /// </summary>
         public virtual bool SingleLedEffectCartoon(DeviceBase device, TgLedRegion region, ProfileLedParam ledParam, int interval) {
-            int num = 0;
+            int framePeriod = 0;
             if (ledParam.Speed == 1) {
-                num = 80;
+                framePeriod = 80;
             }
             else if (ledParam.Speed == 3) {
-                num = 40;
+                framePeriod = 40;
             }
             else {
-                num = 60;
+                framePeriod = 60;
             }
             region.LedDynamic.LedTimer += interval;
-            if (region.LedDynamic.LedTimer < num) {
+            if (region.LedDynamic.LedTimer < framePeriod) {
                 return false;
             }
             while (region.LedDynamic.LedTimer >= interval) {
-                region.LedDynamic.LedTimer -= num;
+                region.LedDynamic.LedTimer -= framePeriod;
             }
-            System.Windows.Media.Color[] array = new System.Windows.Media.Color[region.MatrixX * region.MatrixY];
+            System.Windows.Media.Color[] frame = new System.Windows.Media.Color[region.MatrixX * region.MatrixY];
             if (region.LedDynamic.CartoonParam.Flag == 0) {
                 // colors[0] is fully transparent black, and colors[1..MatrixX] step down from
                 // white. The integer division happens before "* 1.0", so with MatrixX = 6, i = 1
@@ -183,117 +183,118 @@ namespace BelteTor
                     region.LedDynamic.CartoonParam.AllMidIds.Add(region.MatrixY * (j + 1) + 1 + region.LedDynamic.CartoonParam.MidIds);
                     region.LedDynamic.CartoonParam.AllMidIds.Add(region.MatrixY * (j + 1) + 2 + region.LedDynamic.CartoonParam.MidIds);
                 }
-                int num2 = 0;
+                int keyId = 0;
                 // Seeds delays on the first MidIds keys of rows 0 and 1 and, mirrored, on the last
                 // MidIds keys of the last two rows. The corner key gets Offset 0, the next 1, and
                 // so on. Other keys keep their current Offset.
                 foreach (LedCarParam ledCarParam in region.LedDynamic.LedCarParams) {
                     for (int k = 0; k < region.LedDynamic.CartoonParam.MidIds; k++) {
-                        if (num2 == k || num2 == region.MatrixY + k) {
+                        if (keyId == k || keyId == region.MatrixY + k) {
                             ledCarParam.Flag = 1;
                             ledCarParam.Offset = k;
                         }
-                        if (num2 == region.MatrixY * region.MatrixX - 1 - k || num2 == region.MatrixY * region.MatrixX - 1 - k - region.MatrixY) {
+                        if (keyId == region.MatrixY * region.MatrixX - 1 - k || keyId == region.MatrixY * region.MatrixX - 1 - k - region.MatrixY) {
                             ledCarParam.Flag = 1;
                             ledCarParam.Offset = k;
                         }
                     }
-                    num2++;
+                    keyId++;
                 }
                 region.LedDynamic.CartoonParam.Flag = 1;
             }
             if (region.LedDynamic.CartoonParam.Flag == 1) {
-                int num3 = 0;
-                int num4 = 0;
-                foreach (LedCarParam ledCarParam2 in region.LedDynamic.LedCarParams) {
-                    if (ledCarParam2.Offset != -1) {
-                        if (ledCarParam2.Offset == 0) {
-                            ledCarParam2.Step = 1;
+                int cellId = 0;
+                int idleCount = 0;
+                foreach (LedCarParam ledCarParam in region.LedDynamic.LedCarParams) {
+                    if (ledCarParam.Offset != -1) {
+                        if (ledCarParam.Offset == 0) {
+                            ledCarParam.Step = 1;
                         }
-                        ledCarParam2.Offset--;
-                        ledCarParam2.Offset = ((ledCarParam2.Offset < -1) ? (-1) : ledCarParam2.Offset);
+                        ledCarParam.Offset--;
+                        ledCarParam.Offset = ((ledCarParam.Offset < -1) ? (-1) : ledCarParam.Offset);
                     }
-                    if (ledCarParam2.Offset == -1) {
-                        num4++;
-                        if (ledCarParam2.Step == 1) {
-                            ledCarParam2.ColorId++;
+                    if (ledCarParam.Offset == -1) {
+                        idleCount++;
+                        if (ledCarParam.Step == 1) {
+                            ledCarParam.ColorId++;
                             // Fade shades run up to colors[MatrixX - 2]. Reaching MatrixX - 1
                             // resets the key to transparent black.
-                            if (ledCarParam2.ColorId >= region.MatrixX - 1) {
-                                ledCarParam2.Step = -1;
-                                ledCarParam2.Offset = -1;
-                                ledCarParam2.ColorId = 0;
+                            if (ledCarParam.ColorId >= region.MatrixX - 1) {
+                                ledCarParam.Step = -1;
+                                ledCarParam.Offset = -1;
+                                ledCarParam.ColorId = 0;
                             }
                         }
                     }
-                    array[num3] = region.LedDynamic.CartoonParam.colors[ledCarParam2.ColorId];
-                    num3++;
+                    frame[cellId] = region.LedDynamic.CartoonParam.colors[ledCarParam.ColorId];
+                    cellId++;
                 }
-                // num4 counts keys with no countdown left this frame, so the switch happens only
-                // once no key is waiting. This relies on LedCarParams holding one entry per key.
-                if (num4 == region.MatrixX * region.MatrixY) {
+                // idleCount counts keys with no countdown left this frame, so the switch happens
+                // only once no key is waiting. This relies on LedCarParams holding one entry per
+                // key.
+                if (idleCount == region.MatrixX * region.MatrixY) {
                     region.LedDynamic.CartoonParam.Flag = 2;
-                    int num6 = 0;
-                    foreach (LedCarParam ledCarParam5 in region.LedDynamic.LedCarParams) {
-                        foreach (int num7 in region.LedDynamic.CartoonParam.AllMidIds) {
-                            if (num6 == num7) {
-                                ledCarParam5.Step = 2;
+                    int keyId = 0;
+                    foreach (LedCarParam ledCarParam in region.LedDynamic.LedCarParams) {
+                        foreach (int midId in region.LedDynamic.CartoonParam.AllMidIds) {
+                            if (keyId == midId) {
+                                ledCarParam.Step = 2;
                                 // The starting shade is staggered by key index and stays in
                                 // 1..MatrixX; with MatrixX = 6, key 9 starts at 9 % 6 + 1 = 4.
                                 // From here Flag is reused as this key's frame counter.
-                                ledCarParam5.ColorId = num7 % (region.LedDynamic.CartoonParam.colors.Length - 1) + 1;
-                                ledCarParam5.Flag = 0;
+                                ledCarParam.ColorId = midId % (region.LedDynamic.CartoonParam.colors.Length - 1) + 1;
+                                ledCarParam.Flag = 0;
                             }
                         }
-                        num6++;
+                        keyId++;
                     }
                 }
             }
             if (region.LedDynamic.CartoonParam.Flag == 2) {
-                int num8 = 0;
-                foreach (LedCarParam ledCarParam6 in region.LedDynamic.LedCarParams) {
-                    if (ledCarParam6.Step == 2) {
-                        ledCarParam6.Flag++;
+                int cellId = 0;
+                foreach (LedCarParam ledCarParam in region.LedDynamic.LedCarParams) {
+                    if (ledCarParam.Step == 2) {
+                        ledCarParam.Flag++;
                         // The shade advances every third frame and wraps within 1..MatrixX, never
                         // reaching the transparent colors[0]. At frame 39 (13 advances) the spread
                         // phase begins.
-                        if (ledCarParam6.Flag % 3 == 0) {
-                            ledCarParam6.ColorId++;
-                            ledCarParam6.ColorId = ledCarParam6.ColorId % (region.LedDynamic.CartoonParam.colors.Length - 1) + 1;
+                        if (ledCarParam.Flag % 3 == 0) {
+                            ledCarParam.ColorId++;
+                            ledCarParam.ColorId = ledCarParam.ColorId % (region.LedDynamic.CartoonParam.colors.Length - 1) + 1;
                         }
-                        if (ledCarParam6.Flag == 39) {
+                        if (ledCarParam.Flag == 39) {
                             region.LedDynamic.CartoonParam.Flag = 3;
                             region.LedDynamic.CartoonParam.Offset = 0;
                         }
                     }
                     else {
-                        ledCarParam6.ColorId = 0;
+                        ledCarParam.ColorId = 0;
                     }
-                    array[num8] = region.LedDynamic.CartoonParam.colors[ledCarParam6.ColorId];
-                    num8++;
+                    frame[cellId] = region.LedDynamic.CartoonParam.colors[ledCarParam.ColorId];
+                    cellId++;
                 }
             }
             if (region.LedDynamic.CartoonParam.Flag == 3) {
                 for (int l = 0; l < region.MatrixX; l++) {
-                    // num9 stops growing once Offset reaches MidIds, which holds the left key at
-                    // column 0. Each row uses its own shade colors[l + 1]. The array is new every
-                    // call, so only the current pair in each row is lit, not a trail.
-                    int num9 = (region.LedDynamic.CartoonParam.MidIds - region.LedDynamic.CartoonParam.Offset > 0) ? region.LedDynamic.CartoonParam.Offset : region.LedDynamic.CartoonParam.MidIds;
-                    int num10 = (region.LedDynamic.CartoonParam.MidIds + region.LedDynamic.CartoonParam.Offset >= region.MatrixY) ? (region.MatrixY - 1 - region.LedDynamic.CartoonParam.MidIds) : region.LedDynamic.CartoonParam.Offset;
-                    array[region.MatrixY * l + region.LedDynamic.CartoonParam.MidIds - num9] = region.LedDynamic.CartoonParam.colors[l + 1];
-                    array[region.MatrixY * l + region.LedDynamic.CartoonParam.MidIds + num10] = region.LedDynamic.CartoonParam.colors[l + 1];
+                    // leftOffset stops growing once Offset reaches MidIds, which holds the left key
+                    // at column 0. Each row uses its own shade colors[l + 1]. The frame is new
+                    // every call, so only the current pair in each row is lit, not a trail.
+                    int leftOffset = (region.LedDynamic.CartoonParam.MidIds - region.LedDynamic.CartoonParam.Offset > 0) ? region.LedDynamic.CartoonParam.Offset : region.LedDynamic.CartoonParam.MidIds;
+                    int rightOffset = (region.LedDynamic.CartoonParam.MidIds + region.LedDynamic.CartoonParam.Offset >= region.MatrixY) ? (region.MatrixY - 1 - region.LedDynamic.CartoonParam.MidIds) : region.LedDynamic.CartoonParam.Offset;
+                    frame[region.MatrixY * l + region.LedDynamic.CartoonParam.MidIds - leftOffset] = region.LedDynamic.CartoonParam.colors[l + 1];
+                    frame[region.MatrixY * l + region.LedDynamic.CartoonParam.MidIds + rightOffset] = region.LedDynamic.CartoonParam.colors[l + 1];
                 }
                 // The phase 4 block also runs in this call, so Offset goes up twice on this frame.
                 if (region.LedDynamic.CartoonParam.Offset > region.LedDynamic.CartoonParam.MidIds) {
                     region.LedDynamic.CartoonParam.Flag = 4;
-                    int num11 = 0;
-                    foreach (LedCarParam ledCarParam7 in region.LedDynamic.LedCarParams) {
-                        ledCarParam7.Offset = -1;
-                        ledCarParam7.Flag = -1;
-                        ledCarParam7.ColorId = 0;
-                        ledCarParam7.Step = -1;
-                        array[num11] = region.LedDynamic.CartoonParam.colors[ledCarParam7.ColorId];
-                        num11++;
+                    int cellId = 0;
+                    foreach (LedCarParam ledCarParam in region.LedDynamic.LedCarParams) {
+                        ledCarParam.Offset = -1;
+                        ledCarParam.Flag = -1;
+                        ledCarParam.ColorId = 0;
+                        ledCarParam.Step = -1;
+                        frame[cellId] = region.LedDynamic.CartoonParam.colors[ledCarParam.ColorId];
+                        cellId++;
                     }
                 }
                 region.LedDynamic.CartoonParam.Offset++;
@@ -308,7 +309,7 @@ namespace BelteTor
             }
             for (int m = 0; m < region.MatrixX; m++) {
                 for (int n = 0; n < region.MatrixY; n++) {
-                    region.LedFramMatrix[m, n] = array[m * region.MatrixY + n];
+                    region.LedFramMatrix[m, n] = frame[m * region.MatrixY + n];
                 }
             }
             return true;
@@ -320,43 +321,43 @@ namespace BelteTor
         /// column right and 4 one row down.
         /// </summary>
         public virtual bool SingleLedEffectSnake(DeviceBase device, TgLedRegion region, ProfileLedParam ledParam, int interval) {
-            int num = 0;
+            int framePeriod = 0;
             if (ledParam.Speed == 1) {
-                num = 100;
+                framePeriod = 100;
             }
             else if (ledParam.Speed == 3) {
-                num = 40;
+                framePeriod = 40;
             }
             else {
-                num = 80;
+                framePeriod = 80;
             }
             region.LedDynamic.LedTimer += interval;
-            if (region.LedDynamic.LedTimer < num) {
+            if (region.LedDynamic.LedTimer < framePeriod) {
                 return false;
             }
             while (region.LedDynamic.LedTimer >= interval) {
-                region.LedDynamic.LedTimer -= num;
+                region.LedDynamic.LedTimer -= framePeriod;
             }
-            System.Windows.Media.Color[] array = new System.Windows.Media.Color[region.MatrixX * region.MatrixY];
+            System.Windows.Media.Color[] frame = new System.Windows.Media.Color[region.MatrixX * region.MatrixY];
             if (region.LedDynamic.SnakeParam.Flag == 0) {
-                System.Collections.Generic.List<int> list = new System.Collections.Generic.List<int>();
-                int num2 = 0;
+                System.Collections.Generic.List<int> freeKeys = new System.Collections.Generic.List<int>();
+                int keyId = 0;
                 // Free keys are those with Flag -1, i.e. not in the trail. If none is free,
-                // list.Count is zero and the modulo throws DivideByZeroException.
+                // freeKeys.Count is zero and the modulo throws DivideByZeroException.
                 foreach (LedAllIdsParam ledAllIdsParam in region.LedDynamic.LedAllIdsParams) {
                     if (ledAllIdsParam.Flag == -1) {
-                        list.Add(num2);
+                        freeKeys.Add(keyId);
                     }
-                    num2++;
+                    keyId++;
                 }
                 System.Random random = new System.Random();
-                region.LedDynamic.SnakeParam.PointId = list[random.Next(0, 10000) % list.Count];
+                region.LedDynamic.SnakeParam.PointId = freeKeys[random.Next(0, 10000) % freeKeys.Count];
                 region.LedDynamic.LedAllIdsParams[region.LedDynamic.SnakeParam.PointId].isNextPoint = true;
                 region.LedDynamic.SnakeParam.PointColor = System.Windows.Media.Colors.White;
-                int num3 = 0;
+                int legLength = 0;
                 if (region.LedDynamic.SnakeParam.PointId / region.MatrixY == region.LedDynamic.SnakeParam.HeadId / region.MatrixY) {
                     if (region.LedDynamic.SnakeParam.PointId % region.MatrixY > region.LedDynamic.SnakeParam.HeadId % region.MatrixY) {
-                        num3 = region.LedDynamic.SnakeParam.PointId - region.LedDynamic.SnakeParam.HeadId;
+                        legLength = region.LedDynamic.SnakeParam.PointId - region.LedDynamic.SnakeParam.HeadId;
                         // The snake is heading left (1) and the point lies to its right, so going
                         // straight would reverse onto the trail. Instead it steps one row aside,
                         // crosses, and steps back. It steps up (2) when the point's row is past
@@ -368,7 +369,7 @@ namespace BelteTor
                                 region.LedDynamic.SnakeParam.Direction[0].Direction = 2;
                                 region.LedDynamic.SnakeParam.Direction[0].Length = 1;
                                 region.LedDynamic.SnakeParam.Direction[1].Direction = 3;
-                                region.LedDynamic.SnakeParam.Direction[1].Length = num3;
+                                region.LedDynamic.SnakeParam.Direction[1].Length = legLength;
                                 region.LedDynamic.SnakeParam.Direction[2].Direction = 4;
                                 region.LedDynamic.SnakeParam.Direction[2].Length = 1;
                             }
@@ -376,7 +377,7 @@ namespace BelteTor
                                 region.LedDynamic.SnakeParam.Direction[0].Direction = 4;
                                 region.LedDynamic.SnakeParam.Direction[0].Length = 1;
                                 region.LedDynamic.SnakeParam.Direction[1].Direction = 3;
-                                region.LedDynamic.SnakeParam.Direction[1].Length = num3;
+                                region.LedDynamic.SnakeParam.Direction[1].Length = legLength;
                                 region.LedDynamic.SnakeParam.Direction[2].Direction = 2;
                                 region.LedDynamic.SnakeParam.Direction[2].Length = 1;
                             }
@@ -384,19 +385,19 @@ namespace BelteTor
                         else {
                             region.LedDynamic.SnakeParam.Direction = new LedSnakeParam.DirectionParam[1];
                             region.LedDynamic.SnakeParam.Direction[0].Direction = 3;
-                            region.LedDynamic.SnakeParam.Direction[0].Length = num3;
+                            region.LedDynamic.SnakeParam.Direction[0].Length = legLength;
                         }
                         region.LedDynamic.SnakeParam.DirectionIndex = 0;
                     }
                     else {
-                        num3 = region.LedDynamic.SnakeParam.HeadId - region.LedDynamic.SnakeParam.PointId;
+                        legLength = region.LedDynamic.SnakeParam.HeadId - region.LedDynamic.SnakeParam.PointId;
                         if (region.LedDynamic.SnakeParam.DirectionCurrent == 3) {
                             region.LedDynamic.SnakeParam.Direction = new LedSnakeParam.DirectionParam[3];
                             if (region.LedDynamic.SnakeParam.PointId / region.MatrixY > region.MatrixX / 2) {
                                 region.LedDynamic.SnakeParam.Direction[0].Direction = 2;
                                 region.LedDynamic.SnakeParam.Direction[0].Length = 1;
                                 region.LedDynamic.SnakeParam.Direction[1].Direction = 1;
-                                region.LedDynamic.SnakeParam.Direction[1].Length = num3;
+                                region.LedDynamic.SnakeParam.Direction[1].Length = legLength;
                                 region.LedDynamic.SnakeParam.Direction[2].Direction = 4;
                                 region.LedDynamic.SnakeParam.Direction[2].Length = 1;
                             }
@@ -404,7 +405,7 @@ namespace BelteTor
                                 region.LedDynamic.SnakeParam.Direction[0].Direction = 4;
                                 region.LedDynamic.SnakeParam.Direction[0].Length = 1;
                                 region.LedDynamic.SnakeParam.Direction[1].Direction = 1;
-                                region.LedDynamic.SnakeParam.Direction[1].Length = num3;
+                                region.LedDynamic.SnakeParam.Direction[1].Length = legLength;
                                 region.LedDynamic.SnakeParam.Direction[2].Direction = 2;
                                 region.LedDynamic.SnakeParam.Direction[2].Length = 1;
                             }
@@ -412,21 +413,21 @@ namespace BelteTor
                         else {
                             region.LedDynamic.SnakeParam.Direction = new LedSnakeParam.DirectionParam[1];
                             region.LedDynamic.SnakeParam.Direction[0].Direction = 1;
-                            region.LedDynamic.SnakeParam.Direction[0].Length = num3;
+                            region.LedDynamic.SnakeParam.Direction[0].Length = legLength;
                         }
                         region.LedDynamic.SnakeParam.DirectionIndex = 0;
                     }
                 }
                 else if (region.LedDynamic.SnakeParam.PointId % region.MatrixY == region.LedDynamic.SnakeParam.HeadId % region.MatrixY) {
                     if (region.LedDynamic.SnakeParam.PointId / region.MatrixY > region.LedDynamic.SnakeParam.HeadId / region.MatrixY) {
-                        num3 = region.LedDynamic.SnakeParam.PointId / region.MatrixY - region.LedDynamic.SnakeParam.HeadId / region.MatrixY;
+                        legLength = region.LedDynamic.SnakeParam.PointId / region.MatrixY - region.LedDynamic.SnakeParam.HeadId / region.MatrixY;
                         if (region.LedDynamic.SnakeParam.DirectionCurrent == 2) {
                             region.LedDynamic.SnakeParam.Direction = new LedSnakeParam.DirectionParam[3];
                             if (region.LedDynamic.SnakeParam.PointId % region.MatrixY > region.MatrixY / 2) {
                                 region.LedDynamic.SnakeParam.Direction[0].Direction = 1;
                                 region.LedDynamic.SnakeParam.Direction[0].Length = 1;
                                 region.LedDynamic.SnakeParam.Direction[1].Direction = 4;
-                                region.LedDynamic.SnakeParam.Direction[1].Length = num3;
+                                region.LedDynamic.SnakeParam.Direction[1].Length = legLength;
                                 region.LedDynamic.SnakeParam.Direction[2].Direction = 3;
                                 region.LedDynamic.SnakeParam.Direction[2].Length = 1;
                             }
@@ -434,7 +435,7 @@ namespace BelteTor
                                 region.LedDynamic.SnakeParam.Direction[0].Direction = 3;
                                 region.LedDynamic.SnakeParam.Direction[0].Length = 1;
                                 region.LedDynamic.SnakeParam.Direction[1].Direction = 4;
-                                region.LedDynamic.SnakeParam.Direction[1].Length = num3;
+                                region.LedDynamic.SnakeParam.Direction[1].Length = legLength;
                                 region.LedDynamic.SnakeParam.Direction[2].Direction = 1;
                                 region.LedDynamic.SnakeParam.Direction[2].Length = 1;
                             }
@@ -442,19 +443,19 @@ namespace BelteTor
                         else {
                             region.LedDynamic.SnakeParam.Direction = new LedSnakeParam.DirectionParam[1];
                             region.LedDynamic.SnakeParam.Direction[0].Direction = 4;
-                            region.LedDynamic.SnakeParam.Direction[0].Length = num3;
+                            region.LedDynamic.SnakeParam.Direction[0].Length = legLength;
                         }
                         region.LedDynamic.SnakeParam.DirectionIndex = 0;
                     }
                     else {
-                        num3 = region.LedDynamic.SnakeParam.HeadId / region.MatrixY - region.LedDynamic.SnakeParam.PointId / region.MatrixY;
+                        legLength = region.LedDynamic.SnakeParam.HeadId / region.MatrixY - region.LedDynamic.SnakeParam.PointId / region.MatrixY;
                         if (region.LedDynamic.SnakeParam.DirectionCurrent == 4) {
                             region.LedDynamic.SnakeParam.Direction = new LedSnakeParam.DirectionParam[3];
                             if (region.LedDynamic.SnakeParam.PointId % region.MatrixY > region.MatrixY / 2) {
                                 region.LedDynamic.SnakeParam.Direction[0].Direction = 1;
                                 region.LedDynamic.SnakeParam.Direction[0].Length = 1;
                                 region.LedDynamic.SnakeParam.Direction[1].Direction = 2;
-                                region.LedDynamic.SnakeParam.Direction[1].Length = num3;
+                                region.LedDynamic.SnakeParam.Direction[1].Length = legLength;
                                 region.LedDynamic.SnakeParam.Direction[2].Direction = 3;
                                 region.LedDynamic.SnakeParam.Direction[2].Length = 1;
                             }
@@ -462,7 +463,7 @@ namespace BelteTor
                                 region.LedDynamic.SnakeParam.Direction[0].Direction = 3;
                                 region.LedDynamic.SnakeParam.Direction[0].Length = 1;
                                 region.LedDynamic.SnakeParam.Direction[1].Direction = 2;
-                                region.LedDynamic.SnakeParam.Direction[1].Length = num3;
+                                region.LedDynamic.SnakeParam.Direction[1].Length = legLength;
                                 region.LedDynamic.SnakeParam.Direction[2].Direction = 1;
                                 region.LedDynamic.SnakeParam.Direction[2].Length = 1;
                             }
@@ -470,73 +471,73 @@ namespace BelteTor
                         else {
                             region.LedDynamic.SnakeParam.Direction = new LedSnakeParam.DirectionParam[1];
                             region.LedDynamic.SnakeParam.Direction[0].Direction = 2;
-                            region.LedDynamic.SnakeParam.Direction[0].Length = num3;
+                            region.LedDynamic.SnakeParam.Direction[0].Length = legLength;
                         }
                         region.LedDynamic.SnakeParam.DirectionIndex = 0;
                     }
                 }
                 else {
-                    // Different row and column: two legs, using the signed column offset num4 and
-                    // row offset num5, both non-zero here. The leg order comes from the current
-                    // heading so the first leg never reverses it, and negative offsets are negated
-                    // so each Length is a positive count. If DirectionCurrent is outside 1..4, the
-                    // legs keep their default values.
-                    int num4 = region.LedDynamic.SnakeParam.PointId % region.MatrixY - region.LedDynamic.SnakeParam.HeadId % region.MatrixY;
-                    int num5 = region.LedDynamic.SnakeParam.PointId / region.MatrixY - region.LedDynamic.SnakeParam.HeadId / region.MatrixY;
+                    // Different row and column: two legs, using the signed columnOffset and
+                    // rowOffset, both non-zero here. The leg order comes from the current heading
+                    // so the first leg never reverses it, and negative offsets are negated so each
+                    // Length is a positive count. If DirectionCurrent is outside 1..4, the legs
+                    // keep their default values.
+                    int columnOffset = region.LedDynamic.SnakeParam.PointId % region.MatrixY - region.LedDynamic.SnakeParam.HeadId % region.MatrixY;
+                    int rowOffset = region.LedDynamic.SnakeParam.PointId / region.MatrixY - region.LedDynamic.SnakeParam.HeadId / region.MatrixY;
                     region.LedDynamic.SnakeParam.Direction = new LedSnakeParam.DirectionParam[2];
-                    if (num4 > 0) {
-                        if (num5 > 0) {
+                    if (columnOffset > 0) {
+                        if (rowOffset > 0) {
                             if (region.LedDynamic.SnakeParam.DirectionCurrent == 1 || region.LedDynamic.SnakeParam.DirectionCurrent == 4) {
                                 region.LedDynamic.SnakeParam.Direction[0].Direction = 4;
-                                region.LedDynamic.SnakeParam.Direction[0].Length = num5;
+                                region.LedDynamic.SnakeParam.Direction[0].Length = rowOffset;
                                 region.LedDynamic.SnakeParam.Direction[1].Direction = 3;
-                                region.LedDynamic.SnakeParam.Direction[1].Length = num4;
+                                region.LedDynamic.SnakeParam.Direction[1].Length = columnOffset;
                             }
                             else if (region.LedDynamic.SnakeParam.DirectionCurrent == 2 || region.LedDynamic.SnakeParam.DirectionCurrent == 3) {
                                 region.LedDynamic.SnakeParam.Direction[0].Direction = 3;
-                                region.LedDynamic.SnakeParam.Direction[0].Length = num4;
+                                region.LedDynamic.SnakeParam.Direction[0].Length = columnOffset;
                                 region.LedDynamic.SnakeParam.Direction[1].Direction = 4;
-                                region.LedDynamic.SnakeParam.Direction[1].Length = num5;
+                                region.LedDynamic.SnakeParam.Direction[1].Length = rowOffset;
                             }
                         }
                         else if (region.LedDynamic.SnakeParam.DirectionCurrent == 1 || region.LedDynamic.SnakeParam.DirectionCurrent == 2) {
                             region.LedDynamic.SnakeParam.Direction[0].Direction = 2;
-                            region.LedDynamic.SnakeParam.Direction[0].Length = -num5;
+                            region.LedDynamic.SnakeParam.Direction[0].Length = -rowOffset;
                             region.LedDynamic.SnakeParam.Direction[1].Direction = 3;
-                            region.LedDynamic.SnakeParam.Direction[1].Length = num4;
+                            region.LedDynamic.SnakeParam.Direction[1].Length = columnOffset;
                         }
                         else if (region.LedDynamic.SnakeParam.DirectionCurrent == 3 || region.LedDynamic.SnakeParam.DirectionCurrent == 4) {
                             region.LedDynamic.SnakeParam.Direction[0].Direction = 3;
-                            region.LedDynamic.SnakeParam.Direction[0].Length = num4;
+                            region.LedDynamic.SnakeParam.Direction[0].Length = columnOffset;
                             region.LedDynamic.SnakeParam.Direction[1].Direction = 2;
-                            region.LedDynamic.SnakeParam.Direction[1].Length = -num5;
+                            region.LedDynamic.SnakeParam.Direction[1].Length = -rowOffset;
                         }
                     }
-                    else if (num5 > 0) {
+                    else if (rowOffset > 0) {
                         if (region.LedDynamic.SnakeParam.DirectionCurrent == 1 || region.LedDynamic.SnakeParam.DirectionCurrent == 2) {
                             region.LedDynamic.SnakeParam.Direction[0].Direction = 1;
-                            region.LedDynamic.SnakeParam.Direction[0].Length = -num4;
+                            region.LedDynamic.SnakeParam.Direction[0].Length = -columnOffset;
                             region.LedDynamic.SnakeParam.Direction[1].Direction = 4;
-                            region.LedDynamic.SnakeParam.Direction[1].Length = num5;
+                            region.LedDynamic.SnakeParam.Direction[1].Length = rowOffset;
                         }
                         else if (region.LedDynamic.SnakeParam.DirectionCurrent == 3 || region.LedDynamic.SnakeParam.DirectionCurrent == 4) {
                             region.LedDynamic.SnakeParam.Direction[0].Direction = 4;
-                            region.LedDynamic.SnakeParam.Direction[0].Length = num5;
+                            region.LedDynamic.SnakeParam.Direction[0].Length = rowOffset;
                             region.LedDynamic.SnakeParam.Direction[1].Direction = 1;
-                            region.LedDynamic.SnakeParam.Direction[1].Length = -num4;
+                            region.LedDynamic.SnakeParam.Direction[1].Length = -columnOffset;
                         }
                     }
                     else if (region.LedDynamic.SnakeParam.DirectionCurrent == 1 || region.LedDynamic.SnakeParam.DirectionCurrent == 4) {
                         region.LedDynamic.SnakeParam.Direction[0].Direction = 1;
-                        region.LedDynamic.SnakeParam.Direction[0].Length = -num4;
+                        region.LedDynamic.SnakeParam.Direction[0].Length = -columnOffset;
                         region.LedDynamic.SnakeParam.Direction[1].Direction = 2;
-                        region.LedDynamic.SnakeParam.Direction[1].Length = -num5;
+                        region.LedDynamic.SnakeParam.Direction[1].Length = -rowOffset;
                     }
                     else if (region.LedDynamic.SnakeParam.DirectionCurrent == 2 || region.LedDynamic.SnakeParam.DirectionCurrent == 3) {
                         region.LedDynamic.SnakeParam.Direction[0].Direction = 2;
-                        region.LedDynamic.SnakeParam.Direction[0].Length = -num5;
+                        region.LedDynamic.SnakeParam.Direction[0].Length = -rowOffset;
                         region.LedDynamic.SnakeParam.Direction[1].Direction = 1;
-                        region.LedDynamic.SnakeParam.Direction[1].Length = -num4;
+                        region.LedDynamic.SnakeParam.Direction[1].Length = -columnOffset;
                     }
                     region.LedDynamic.SnakeParam.DirectionIndex = 0;
                 }
@@ -549,22 +550,22 @@ namespace BelteTor
                 // key, so the head key ends this frame at ColorId 1. A key is freed on the sixth
                 // move frame after it was stamped, which keeps the trail five keys long.
                 if (region.LedDynamic.SnakeParam.offset < region.LedDynamic.SnakeParam.Direction[region.LedDynamic.SnakeParam.DirectionIndex].Length) {
-                    int num6 = 0;
-                    foreach (LedAllIdsParam ledAllIdsParam2 in region.LedDynamic.LedAllIdsParams) {
-                        if (num6 == region.LedDynamic.SnakeParam.HeadId) {
-                            ledAllIdsParam2.Flag = 1;
-                            ledAllIdsParam2.ColorId = 0;
+                    int keyId = 0;
+                    foreach (LedAllIdsParam ledAllIdsParam in region.LedDynamic.LedAllIdsParams) {
+                        if (keyId == region.LedDynamic.SnakeParam.HeadId) {
+                            ledAllIdsParam.Flag = 1;
+                            ledAllIdsParam.ColorId = 0;
                         }
-                        if (ledAllIdsParam2.Flag == 1) {
-                            if (ledAllIdsParam2.ColorId >= 5) {
-                                ledAllIdsParam2.Flag = -1;
-                                ledAllIdsParam2.ColorId = 0;
+                        if (ledAllIdsParam.Flag == 1) {
+                            if (ledAllIdsParam.ColorId >= 5) {
+                                ledAllIdsParam.Flag = -1;
+                                ledAllIdsParam.ColorId = 0;
                             }
                             else {
-                                ledAllIdsParam2.ColorId++;
+                                ledAllIdsParam.ColorId++;
                             }
                         }
-                        num6++;
+                        keyId++;
                     }
                     switch (region.LedDynamic.SnakeParam.Direction[region.LedDynamic.SnakeParam.DirectionIndex].Direction) {
                         case 1:
@@ -605,32 +606,32 @@ namespace BelteTor
                         region.LedDynamic.SnakeParam.DirectionIndex++;
                     }
                 }
-                int num7 = 0;
+                int cellId = 0;
                 // Free keys are black except the target point, and trail keys are white. Keys with
-                // any other Flag keep the array default, transparent black.
-                foreach (LedAllIdsParam ledAllIdsParam3 in region.LedDynamic.LedAllIdsParams) {
-                    if (ledAllIdsParam3.Flag != 1) {
-                        if (ledAllIdsParam3.Flag == -1) {
-                            if (num7 == region.LedDynamic.SnakeParam.PointId) {
-                                array[num7] = region.LedDynamic.SnakeParam.PointColor;
+                // any other Flag keep the frame default, transparent black.
+                foreach (LedAllIdsParam ledAllIdsParam in region.LedDynamic.LedAllIdsParams) {
+                    if (ledAllIdsParam.Flag != 1) {
+                        if (ledAllIdsParam.Flag == -1) {
+                            if (cellId == region.LedDynamic.SnakeParam.PointId) {
+                                frame[cellId] = region.LedDynamic.SnakeParam.PointColor;
                             }
                             else {
-                                array[num7] = System.Windows.Media.Colors.Black;
+                                frame[cellId] = System.Windows.Media.Colors.Black;
                             }
                         }
                     }
-                    else if (ledAllIdsParam3.ColorId < 0) {
-                        array[num7] = System.Windows.Media.Colors.Black;
+                    else if (ledAllIdsParam.ColorId < 0) {
+                        frame[cellId] = System.Windows.Media.Colors.Black;
                     }
                     else {
-                        array[num7] = System.Windows.Media.Colors.White;
+                        frame[cellId] = System.Windows.Media.Colors.White;
                     }
-                    num7++;
+                    cellId++;
                 }
             }
-            for (int i2 = 0; i2 < region.MatrixX; i2++) {
-                for (int j2 = 0; j2 < region.MatrixY; j2++) {
-                    region.LedFramMatrix[i2, j2] = array[i2 * region.MatrixY + j2];
+            for (int row = 0; row < region.MatrixX; row++) {
+                for (int column = 0; column < region.MatrixY; column++) {
+                    region.LedFramMatrix[row, column] = frame[row * region.MatrixY + column];
                 }
             }
             return true;
