@@ -16,37 +16,37 @@ namespace BelteTor
             int interval)
         {
             // MOUSE SPEED SETTINGS
-            int _speed = 0;
+            int framePeriod = 0;
             // Speed 1 is the slowest step (80); 3 uses VA1; any other value uses 60.
             if (ledParam.Speed == 1)
-                _speed = 80;
+                framePeriod = 80;
             else if (ledParam.Speed == 3)
-                _speed = VA1;
+                framePeriod = VA1;
             else
-                _speed = 60;
+                framePeriod = 60;
 
             // init color
             if (region.LedDynamic.LedTimer == 0)
             {
-                List<Color> _checkColorList = LedInterface.DataToColorArray(ledParam.ColorList);
-                if (_checkColorList.Count > 0)
+                List<Color> colorList = LedInterface.DataToColorArray(ledParam.ColorList);
+                if (colorList.Count > 0)
                 {
                     region.LedDynamic.LineFingerParam.MultiColours = new Color[MAX_LINEFINGER_LED];
-                    region.LedDynamic.LineFingerParam.SingleColor = _checkColorList[0];
+                    region.LedDynamic.LineFingerParam.SingleColor = colorList[0];
                     region.LedDynamic.LineFingerParam.IsSingleColor = true;
-                    Color _ColorStart = Color.FromArgb(255, 0, 0, 0);
+                    Color color = Color.FromArgb(255, 0, 0, 0);
                     // Index 0 stays opaque black, the colour of an idle cell.
-                    region.LedDynamic.LineFingerParam.MultiColours[0] = _ColorStart;
+                    region.LedDynamic.LineFingerParam.MultiColours[0] = color;
                     for (int n = 0; n < MAX_LINEFINGER_LED - 1; n++)
                     {
                         // Linear fade after the black slot. With MAX_LINEFINGER_LED = 5 and R =
                         // 200, entries 1..4 get R = 200, 150, 100, 50.
-                        double _stepR = (MAX_LINEFINGER_LED - 1 - n) / ((MAX_LINEFINGER_LED - 1) * 1.0);
-                        _ColorStart = Color.FromArgb(255,
-                            (byte)(region.LedDynamic.LineFingerParam.SingleColor.R * _stepR),
-                            (byte)(region.LedDynamic.LineFingerParam.SingleColor.G * _stepR),
-                            (byte)(region.LedDynamic.LineFingerParam.SingleColor.B * _stepR));
-                        region.LedDynamic.LineFingerParam.MultiColours[n + 1] = _ColorStart;
+                        double opacity = (MAX_LINEFINGER_LED - 1 - n) / ((MAX_LINEFINGER_LED - 1) * 1.0);
+                        color = Color.FromArgb(255,
+                            (byte)(region.LedDynamic.LineFingerParam.SingleColor.R * opacity),
+                            (byte)(region.LedDynamic.LineFingerParam.SingleColor.G * opacity),
+                            (byte)(region.LedDynamic.LineFingerParam.SingleColor.B * opacity));
+                        region.LedDynamic.LineFingerParam.MultiColours[n + 1] = color;
                     }
                 }
                 else
@@ -69,16 +69,16 @@ namespace BelteTor
 
             region.LedDynamic.LedTimer += interval;
             // false means no new frame; LedFramMatrix keeps its previous contents.
-            if (region.LedDynamic.LedTimer < _speed)
+            if (region.LedDynamic.LedTimer < framePeriod)
                 return false;
-            // Whole _speed steps are drained while at least one interval remains. If the timer
+            // Whole framePeriod steps are drained while at least one interval remains. If the timer
             // lands on exactly zero, the next call re-runs the colour setup above.
             while (region.LedDynamic.LedTimer >= interval)
             { 
-                region.LedDynamic.LedTimer -= _speed;
+                region.LedDynamic.LedTimer -= framePeriod;
             }
 
-            int _c1 = 0;
+            int keyId = 0;
             // ReactiveParams and LineFingerParams must be indexed the same way, with MatrixX *
             // MatrixY entries in row-major order.
             for (int i = 0; i < region.LedDynamic.ReactiveParams.Count; i++)
@@ -90,59 +90,59 @@ namespace BelteTor
                     region.LedDynamic.ReactiveParams[i].Step = -1;
                     // The pressed key splits its row into a left run (column + 1 cells, itself
                     // included) and a right run ending at the row's last cell. With MatrixY = 6
-                    // and _c1 = 8 (column 2), cells 8,7,6 get offsets 0,1,2 and cells 8..11 get
+                    // and keyId = 8 (column 2), cells 8,7,6 get offsets 0,1,2 and cells 8..11 get
                     // offsets 0..3. Offset is the distance from the key, so the sweep starts later
                     // further out.
-                    int _temp1 = _c1 % region.MatrixY + 1;
-                    int _temp2 = region.MatrixY - _c1 % region.MatrixY - 1;
-                    for (int k = 0; k < _temp1; k++)
+                    int leftCount = keyId % region.MatrixY + 1;
+                    int rightCount = region.MatrixY - keyId % region.MatrixY - 1;
+                    for (int k = 0; k < leftCount; k++)
                     {
-                        region.LedDynamic.LineFingerParams[_c1 - k].Offset = k;
-                        region.LedDynamic.LineFingerParams[_c1 - k].ColorId = 0;
+                        region.LedDynamic.LineFingerParams[keyId - k].Offset = k;
+                        region.LedDynamic.LineFingerParams[keyId - k].ColorId = 0;
                     }
 
-                    for (int k = 0; k <= _temp2; k++)
+                    for (int k = 0; k <= rightCount; k++)
                     {
-                        region.LedDynamic.LineFingerParams[_c1 + k].Offset = k;
-                        region.LedDynamic.LineFingerParams[_c1 + k].ColorId = 0;
+                        region.LedDynamic.LineFingerParams[keyId + k].Offset = k;
+                        region.LedDynamic.LineFingerParams[keyId + k].ColorId = 0;
                     }
                 }
 
-                _c1++;
+                keyId++;
             }
 
-            Color[] _LedFrame = new Color[region.MatrixX * region.MatrixY];
+            Color[] frame = new Color[region.MatrixX * region.MatrixY];
 
-            int _c = 0;
-            foreach (LedLineFingerParam _Param in region.LedDynamic.LineFingerParams)
+            int cellId = 0;
+            foreach (LedLineFingerParam ledLineFingerParam in region.LedDynamic.LineFingerParams)
             {
                 // Offset counts the delay down to -1 and stays there; the tick that passes 0 arms
                 // Step = 1.
-                if (_Param.Offset != -1)
+                if (ledLineFingerParam.Offset != -1)
                 {
-                    if (_Param.Offset == 0)
+                    if (ledLineFingerParam.Offset == 0)
                     {
-                        _Param.Step = 1;
+                        ledLineFingerParam.Step = 1;
                     }
 
-                    _Param.Offset--;
-                    _Param.Offset = _Param.Offset < -1 ? -1 : _Param.Offset;
+                    ledLineFingerParam.Offset--;
+                    ledLineFingerParam.Offset = ledLineFingerParam.Offset < -1 ? -1 : ledLineFingerParam.Offset;
                 }
 
                 // MOUSE LED LIGHT FILM
-                if (_Param.Offset == -1 && _Param.Step == 1)
+                if (ledLineFingerParam.Offset == -1 && ledLineFingerParam.Step == 1)
                 {
-                    _Param.ColorId++;
-                    if (_Param.ColorId >= MAX_LINEFINGER_LED)
+                    ledLineFingerParam.ColorId++;
+                    if (ledLineFingerParam.ColorId >= MAX_LINEFINGER_LED)
                     {
-                        _Param.Step = -1;
-                        _Param.Offset = -1;
-                        _Param.ColorId = 0;
+                        ledLineFingerParam.Step = -1;
+                        ledLineFingerParam.Offset = -1;
+                        ledLineFingerParam.ColorId = 0;
                     }
                 }
 
-                _LedFrame[_c] = region.LedDynamic.LineFingerParam.MultiColours[_Param.ColorId];
-                _c++;
+                frame[cellId] = region.LedDynamic.LineFingerParam.MultiColours[ledLineFingerParam.ColorId];
+                cellId++;
             }
 
             for (int i = 0; i < region.MatrixX; i++)
@@ -151,7 +151,7 @@ namespace BelteTor
                 {
                     // Frames are row-major: each of MatrixX rows holds MatrixY cells, index i *
                     // MatrixY + j.
-                    region.LedFramMatrix[i, j] = _LedFrame[i * region.MatrixY + j];
+                    region.LedFramMatrix[i, j] = frame[i * region.MatrixY + j];
                 }
             }
 
@@ -164,45 +164,45 @@ namespace BelteTor
         public virtual bool MultiLedEffectSingleLightUp(DeviceBase device, TgLedRegion region,
             ProfileLedParam ledParam)
         {
-            int _i = 0;
+            int keyId = 0;
             // LastFlag is 1 only on the call where the key was pressed; Flag counts presses.
-            foreach (LedReactiveParam _reactiveParam in region.LedDynamic.ReactiveParams)
+            foreach (LedReactiveParam ledReactiveParam in region.LedDynamic.ReactiveParams)
             {
-                if (_reactiveParam.Step == 0)
+                if (ledReactiveParam.Step == 0)
                 {
-                    _reactiveParam.Step = -1;
-                    region.LedDynamic.singleLightUpParams[_i].LastFlag = 1;
-                    region.LedDynamic.singleLightUpParams[_i].Flag++;
+                    ledReactiveParam.Step = -1;
+                    region.LedDynamic.singleLightUpParams[keyId].LastFlag = 1;
+                    region.LedDynamic.singleLightUpParams[keyId].Flag++;
                 }
                 else
                 {
-                    region.LedDynamic.singleLightUpParams[_i].LastFlag = 0;
+                    region.LedDynamic.singleLightUpParams[keyId].LastFlag = 0;
                 }
 
-                _i++;
+                keyId++;
             }
 
-            Color[] _LedFrame = new Color[region.MatrixX * region.MatrixY];
+            Color[] frame = new Color[region.MatrixX * region.MatrixY];
 
-            int _c = 0;
-            foreach (LedSingleLightUpParam _Param in region.LedDynamic.singleLightUpParams)
+            int cellId = 0;
+            foreach (LedSingleLightUpParam ledSingleLightUpParam in region.LedDynamic.singleLightUpParams)
             {
                 // A new random colour is drawn only on a press, so the key keeps its colour
                 // between presses.
-                if (_Param.Flag != 0 && _Param.LastFlag == 1)
+                if (ledSingleLightUpParam.Flag != 0 && ledSingleLightUpParam.LastFlag == 1)
                 {
-                    _Param.Colour = LedInterface.GetRandColor();
+                    ledSingleLightUpParam.Colour = LedInterface.GetRandColor();
                 }
 
-                _LedFrame[_c] = _Param.Colour;
-                _c++;
+                frame[cellId] = ledSingleLightUpParam.Colour;
+                cellId++;
             }
 
             for (int i = 0; i < region.MatrixX; i++)
             {
                 for (int j = 0; j < region.MatrixY; j++)
                 {
-                    region.LedFramMatrix[i, j] = _LedFrame[i * region.MatrixY + j];
+                    region.LedFramMatrix[i, j] = frame[i * region.MatrixY + j];
                 }
             }
 
@@ -213,36 +213,36 @@ namespace BelteTor
             int interval)
         {
             // MOUSE SPEED SETTINGS
-            int _speed = 0;
+            int framePeriod = 0;
             if (ledParam.Speed == 1)
-                _speed = 80;
+                framePeriod = 80;
             else if (ledParam.Speed == 3)
-                _speed = 40;
+                framePeriod = 40;
             else
-                _speed = 60;
+                framePeriod = 60;
 
             // init color
             if (region.LedDynamic.LedTimer == 0)
             {
                 region.LedDynamic.CartoonParam.colors = new Color[region.MatrixX + 1];
 
-                List<Color> _checkColorList = LedInterface.DataToColorArray(ledParam.ColorList);
-                if (_checkColorList.Count > 0)
+                List<Color> colorList = LedInterface.DataToColorArray(ledParam.ColorList);
+                if (colorList.Count > 0)
                 {
-                    region.LedDynamic.CartoonParam.SingleColor = _checkColorList[0];
+                    region.LedDynamic.CartoonParam.SingleColor = colorList[0];
                     region.LedDynamic.CartoonParam.IsSingleColor = true;
-                    Color _ColorStart = Color.FromArgb(255, 0, 0, 0);
-                    region.LedDynamic.CartoonParam.colors[0] = _ColorStart;
+                    Color color = Color.FromArgb(255, 0, 0, 0);
+                    region.LedDynamic.CartoonParam.colors[0] = color;
                     for (int n = 0; n < region.MatrixX; n++)
                     {
                         // colors has MatrixX + 1 entries, with black at index 0. With MatrixX = 4
                         // and R = 200, colors[1..4] get R = 200, 150, 100, 50.
-                        double _stepR = (region.MatrixX - n) / (region.MatrixX * 1.0);
-                        _ColorStart = Color.FromArgb(255,
-                            (byte)(region.LedDynamic.CartoonParam.SingleColor.R * _stepR),
-                            (byte)(region.LedDynamic.CartoonParam.SingleColor.G * _stepR),
-                            (byte)(region.LedDynamic.CartoonParam.SingleColor.B * _stepR));
-                        region.LedDynamic.CartoonParam.colors[n + 1] = _ColorStart;
+                        double opacity = (region.MatrixX - n) / (region.MatrixX * 1.0);
+                        color = Color.FromArgb(255,
+                            (byte)(region.LedDynamic.CartoonParam.SingleColor.R * opacity),
+                            (byte)(region.LedDynamic.CartoonParam.SingleColor.G * opacity),
+                            (byte)(region.LedDynamic.CartoonParam.SingleColor.B * opacity));
+                        region.LedDynamic.CartoonParam.colors[n + 1] = color;
                     }
                 }
                 else
@@ -261,17 +261,17 @@ namespace BelteTor
             }
 
             region.LedDynamic.LedTimer += interval;
-            if (region.LedDynamic.LedTimer < _speed)
+            if (region.LedDynamic.LedTimer < framePeriod)
                 return false;
-            // Whole _speed steps are drained, but the loop compares against interval, so the timer
-            // can end below zero. If it lands on exactly zero, the next call rebuilds the colour
-            // table (re-rolling random colours).
+            // Whole framePeriod steps are drained, but the loop compares against interval, so the
+            // timer can end below zero. If it lands on exactly zero, the next call rebuilds the
+            // colour table (re-rolling random colours).
             while (region.LedDynamic.LedTimer >= interval)
             {
-                region.LedDynamic.LedTimer -= _speed;
+                region.LedDynamic.LedTimer -= framePeriod;
             }
 
-            Color[] _LedFrame = new Color[region.MatrixX * region.MatrixY];
+            Color[] frame = new Color[region.MatrixX * region.MatrixY];
             // 初始计算中间步进的坐标， 以及最后一步按键爆发中心两向量的值
             if (region.LedDynamic.CartoonParam.Flag == 0)
             {
@@ -291,29 +291,29 @@ namespace BelteTor
                                                                  region.LedDynamic.CartoonParam.MidIds);
                 }
 
-                int _c = 0;
-                foreach (LedCarParam _Param in region.LedDynamic.LedCarParams)
+                int keyId = 0;
+                foreach (LedCarParam ledCarParam in region.LedDynamic.LedCarParams)
                 {
                     // The first MidIds cells of rows 0 and 1 and the last MidIds cells of the
                     // final two rows are delayed by their distance from the edge, so they light up
                     // moving inward.
                     for (int i = 0; i < region.LedDynamic.CartoonParam.MidIds; i++)
                     {
-                        if (_c == 0 + i || _c == region.MatrixY + i)
+                        if (keyId == 0 + i || keyId == region.MatrixY + i)
                         {
-                            _Param.Flag = 1;
-                            _Param.Offset = i;
+                            ledCarParam.Flag = 1;
+                            ledCarParam.Offset = i;
                         }
 
-                        if (_c == region.MatrixY * region.MatrixX - 1 - i ||
-                            _c == region.MatrixY * region.MatrixX - 1 - i - region.MatrixY)
+                        if (keyId == region.MatrixY * region.MatrixX - 1 - i ||
+                            keyId == region.MatrixY * region.MatrixX - 1 - i - region.MatrixY)
                         {
-                            _Param.Flag = 1;
-                            _Param.Offset = i;
+                            ledCarParam.Flag = 1;
+                            ledCarParam.Offset = i;
                         }
                     }
 
-                    _c++;
+                    keyId++;
                 }
 
                 //计算完毕
@@ -323,65 +323,65 @@ namespace BelteTor
             // 中间步进开始亮
             if (region.LedDynamic.CartoonParam.Flag == 1)
             {
-                int _c = 0;
-                int _c1 = 0;
-                foreach (LedCarParam _Param in region.LedDynamic.LedCarParams)
+                int cellId = 0;
+                int idleCount = 0;
+                foreach (LedCarParam ledCarParam in region.LedDynamic.LedCarParams)
                 {
-                    if (_Param.Offset != -1)
+                    if (ledCarParam.Offset != -1)
                     {
                         // 当最后一个step=0 说明下一个颜色生效
-                        if (_Param.Offset == 0)
+                        if (ledCarParam.Offset == 0)
                         {
-                            _Param.Step = 1;
+                            ledCarParam.Step = 1;
                         }
 
-                        _Param.Offset--;
-                        _Param.Offset = _Param.Offset < -1 ? -1 : _Param.Offset;
+                        ledCarParam.Offset--;
+                        ledCarParam.Offset = ledCarParam.Offset < -1 ? -1 : ledCarParam.Offset;
                     }
 
-                    if (_Param.Offset == -1)
+                    if (ledCarParam.Offset == -1)
                     {
-                        _c1++;
-                        if (_Param.Step == 1)
+                        idleCount++;
+                        if (ledCarParam.Step == 1)
                         {
-                            _Param.ColorId++;
+                            ledCarParam.ColorId++;
                             // Here ColorId wraps at MatrixX - 1, so the ramp shows at most index
                             // MatrixX - 2.
-                            if (_Param.ColorId >= region.MatrixX - 1)
+                            if (ledCarParam.ColorId >= region.MatrixX - 1)
                             {
-                                _Param.Step = -1;
-                                _Param.Offset = -1;
-                                _Param.ColorId = 0;
+                                ledCarParam.Step = -1;
+                                ledCarParam.Offset = -1;
+                                ledCarParam.ColorId = 0;
                             }
                         }
                     }
 
-                    _LedFrame[_c] = region.LedDynamic.CartoonParam.colors[_Param.ColorId];
-                    _c++;
+                    frame[cellId] = region.LedDynamic.CartoonParam.colors[ledCarParam.ColorId];
+                    cellId++;
                 }
 
-                // _c1 counts cells whose delay is over; when it equals every cell, the burst
+                // idleCount counts cells whose delay is over; when it equals every cell, the burst
                 // begins.
-                if (_c1 == region.MatrixX * region.MatrixY)
+                if (idleCount == region.MatrixX * region.MatrixY)
                 {
                     region.LedDynamic.CartoonParam.Flag = 2;
-                    int _c2 = 0;
-                    foreach (LedCarParam _Param in region.LedDynamic.LedCarParams)
+                    int keyId = 0;
+                    foreach (LedCarParam ledCarParam in region.LedDynamic.LedCarParams)
                     {
-                        foreach (int _ids in region.LedDynamic.CartoonParam.AllMidIds)
+                        foreach (int midId in region.LedDynamic.CartoonParam.AllMidIds)
                         {
-                            if (_c2 == _ids)
+                            if (keyId == midId)
                             {
-                                _Param.Step = 2;
+                                ledCarParam.Step = 2;
                                 // The modulo plus 1 keeps ColorId in 1..colors.Length - 1 so a
                                 // burst cell is never black. With 5 colours, id 10 gives 10 % 4 +
                                 // 1 = 3.
-                                _Param.ColorId = _ids % (region.LedDynamic.CartoonParam.colors.Length - 1) + 1;
-                                _Param.Flag = 0;
+                                ledCarParam.ColorId = midId % (region.LedDynamic.CartoonParam.colors.Length - 1) + 1;
+                                ledCarParam.Flag = 0;
                             }
                         }
 
-                        _c2++;
+                        keyId++;
                     }
                 }
             }
@@ -389,22 +389,22 @@ namespace BelteTor
             // 中间步进结束开始爆炸
             if (region.LedDynamic.CartoonParam.Flag == 2)
             {
-                int _c = 0;
-                foreach (LedCarParam _Param in region.LedDynamic.LedCarParams)
+                int cellId = 0;
+                foreach (LedCarParam ledCarParam in region.LedDynamic.LedCarParams)
                 {
-                    if (_Param.Step == 2)
+                    if (ledCarParam.Step == 2)
                     {
-                        _Param.Flag++;
+                        ledCarParam.Flag++;
                         // 降爆炸特效的频率为3
-                        if (_Param.Flag % 3 == 0)
+                        if (ledCarParam.Flag % 3 == 0)
                         {
-                            _Param.ColorId++;
-                            _Param.ColorId = _Param.ColorId % (region.LedDynamic.CartoonParam.colors.Length - 1) + 1;
+                            ledCarParam.ColorId++;
+                            ledCarParam.ColorId = ledCarParam.ColorId % (region.LedDynamic.CartoonParam.colors.Length - 1) + 1;
                         }
 
                         // Flag starts at 0 from the transition, so 39 ticks equal 13 colour
                         // changes. All burst cells reach 39 on the same tick.
-                        if (_Param.Flag == 39)
+                        if (ledCarParam.Flag == 39)
                         {
                             region.LedDynamic.CartoonParam.Flag = 3;
                             region.LedDynamic.CartoonParam.Offset = 0;
@@ -413,11 +413,11 @@ namespace BelteTor
                     else
                     {
                         // Cells outside the burst are held black.
-                        _Param.ColorId = 0;
+                        ledCarParam.ColorId = 0;
                     }
 
-                    _LedFrame[_c] = region.LedDynamic.CartoonParam.colors[_Param.ColorId];
-                    _c++;
+                    frame[cellId] = region.LedDynamic.CartoonParam.colors[ledCarParam.ColorId];
+                    cellId++;
                 }
             }
 
@@ -429,18 +429,18 @@ namespace BelteTor
                 for (int i = 0; i < region.MatrixX; i++)
                 {
                     // The left arm stops at column 0 once Offset reaches MidIds.
-                    int _off1 = region.LedDynamic.CartoonParam.MidIds - region.LedDynamic.CartoonParam.Offset > 0
+                    int leftOffset = region.LedDynamic.CartoonParam.MidIds - region.LedDynamic.CartoonParam.Offset > 0
                         ? region.LedDynamic.CartoonParam.Offset
                         : region.LedDynamic.CartoonParam.MidIds;
-                    int _off2 = region.LedDynamic.CartoonParam.MidIds + region.LedDynamic.CartoonParam.Offset >=
+                    int rightOffset = region.LedDynamic.CartoonParam.MidIds + region.LedDynamic.CartoonParam.Offset >=
                                 region.MatrixY
                         ? region.MatrixY - 1 - region.LedDynamic.CartoonParam.MidIds
                         : region.LedDynamic.CartoonParam.Offset;
-                    _LedFrame[region.MatrixY * i + region.LedDynamic.CartoonParam.MidIds - _off1] =
+                    frame[region.MatrixY * i + region.LedDynamic.CartoonParam.MidIds - leftOffset] =
                         region.LedDynamic.CartoonParam.colors[i + 1];
-                    if (region.MatrixY * i + region.LedDynamic.CartoonParam.MidIds + _off2 < _LedFrame.Length)
+                    if (region.MatrixY * i + region.LedDynamic.CartoonParam.MidIds + rightOffset < frame.Length)
                     {
-                        _LedFrame[region.MatrixY * i + region.LedDynamic.CartoonParam.MidIds + _off2] =
+                        frame[region.MatrixY * i + region.LedDynamic.CartoonParam.MidIds + rightOffset] =
                             region.LedDynamic.CartoonParam.colors[i + 1];
                     }
                 }
@@ -450,15 +450,15 @@ namespace BelteTor
                 if (region.LedDynamic.CartoonParam.Offset > region.LedDynamic.CartoonParam.MidIds)
                 {
                     region.LedDynamic.CartoonParam.Flag = 4;
-                    int _c = 0;
-                    foreach (LedCarParam _Param in region.LedDynamic.LedCarParams)
+                    int cellId = 0;
+                    foreach (LedCarParam ledCarParam in region.LedDynamic.LedCarParams)
                     {
-                        _Param.Offset = -1;
-                        _Param.Flag = -1;
-                        _Param.ColorId = 0;
-                        _Param.Step = -1;
-                        _LedFrame[_c] = region.LedDynamic.CartoonParam.colors[_Param.ColorId];
-                        _c++;
+                        ledCarParam.Offset = -1;
+                        ledCarParam.Flag = -1;
+                        ledCarParam.ColorId = 0;
+                        ledCarParam.Step = -1;
+                        frame[cellId] = region.LedDynamic.CartoonParam.colors[ledCarParam.ColorId];
+                        cellId++;
                     }
                 }
 
@@ -480,7 +480,7 @@ namespace BelteTor
             {
                 for (int j = 0; j < region.MatrixY; j++)
                 {
-                    region.LedFramMatrix[i, j] = _LedFrame[i * region.MatrixY + j];
+                    region.LedFramMatrix[i, j] = frame[i * region.MatrixY + j];
                 }
             }
 
