@@ -410,8 +410,8 @@ namespace BelteTor
 							if (bmp_tmp != null)
 								lock (s_bmpCaptureResizeLock)
 								{
-									var previous = s_bmpCaptureResize;
-									s_bmpCaptureResize = bmp_tmp;
+									var previous = _bmpCaptureResize;
+									_bmpCaptureResize = bmp_tmp;
 									if (previous != null)
 										previous.Dispose();
 								}
@@ -422,13 +422,13 @@ namespace BelteTor
 
 					//显示屏幕截图取灰度图
 					lock (s_bmpCaptureResizeLock)
-					if (s_bmpCaptureResize != null)
+					if (_bmpCaptureResize != null)
 					{
 						for (int row = 0; row < region.MatrixX; row++)
 						{
 							for (int column = 0; column < region.MatrixY; column++)
 							{
-								System.Drawing.Color buf = s_bmpCaptureResize.GetPixel(column, row);
+								System.Drawing.Color buf = _bmpCaptureResize.GetPixel(column, row);
 								// Rec. 601 luma weights; they sum to 1, so gray stays within
 								// 0..255 before the byte cast.
 								double gray = buf.R * 0.299 + buf.G * 0.587 + buf.B * 0.114;

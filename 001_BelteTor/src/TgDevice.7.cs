@@ -332,7 +332,7 @@ namespace BelteTor
                 if (bmp != null)
                 {
                     // Resizing runs on a background thread, and this call draws whatever
-                    // s_bmpCaptureResize held before. The frame therefore shows the previous
+                    // _bmpCaptureResize held before. The frame therefore shows the previous
                     // capture, and nothing is drawn until a first resize has finished.
                     var task = new TS.Thread(new TS.ThreadStart(() =>
                     {
@@ -342,8 +342,8 @@ namespace BelteTor
                         if (result != null)
                             lock (s_bmpCaptureResizeLock)
                             {
-                                var previous = s_bmpCaptureResize;
-                                s_bmpCaptureResize = result;
+                                var previous = _bmpCaptureResize;
+                                _bmpCaptureResize = result;
                                 if (previous != null)
                                     previous.Dispose();
                             }
@@ -352,14 +352,14 @@ namespace BelteTor
                     task.Start();
 
                     lock (s_bmpCaptureResizeLock)
-                    if (s_bmpCaptureResize != null)
+                    if (_bmpCaptureResize != null)
                     {
                         for (int i = 0; i < region.MatrixX; i++)
                         {
                             for (int j = 0; j < region.MatrixY; j++)
                             {
                                 // GetPixel takes (x, y), so the column j comes first.
-                                System.Drawing.Color d = s_bmpCaptureResize.GetPixel(j, i);
+                                System.Drawing.Color d = _bmpCaptureResize.GetPixel(j, i);
                                 region.LedFramMatrix[i, j] = Color.FromRgb(d.R, d.G, d.B);
                             }
                         }

@@ -154,7 +154,7 @@ namespace BelteTor
         #region 音频变量
         int _recordStopTime = 0;
         private static int s_raindropTempId;
-        private System.Drawing.Bitmap s_bmpCaptureResize;
+        private System.Drawing.Bitmap _bmpCaptureResize;
         /// <summary>
         /// 音频感应最大值
         /// </summary>
