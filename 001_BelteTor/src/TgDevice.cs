@@ -293,18 +293,18 @@ namespace BelteTor
             {
                 id = ProfileDefalut.LedParams[selectedId].ActiveEffect;
             }
-            bool b = true;
+            bool result = true;
             if (setCmd)
             {
                 // Effect 26 always sends a flag of 0 and leaves the stored profile flag unchanged.
                 // The region's Flag still takes the caller's value.
                 if (id == 26) { flag = 0; }
                 IsManualSetLed = true;
-                b = HidDevice.SetLedEffect(sel_profile, regionId, id, flag, speed, colorList);
+                result = HidDevice.SetLedEffect(sel_profile, regionId, id, flag, speed, colorList);
             }
             // Profile, backup, disk and region state change only when the device accepts the
             // command, or when setCmd is false.
-            if (b)
+            if (result)
             {
                 ProfileLedParam param = CurrentProfile.LedParams[selectedId];
                 param.ActiveEffect = effectId;
@@ -324,7 +324,7 @@ namespace BelteTor
                 // frame.
                 RegionList[selectedId].LedDynamic.LedTimer = 0;
             }
-            return b;
+            return result;
         }
         /// <summary>
         /// 设置部位灯效
@@ -415,7 +415,7 @@ namespace BelteTor
         /// <returns></returns>
         public virtual bool ParseKeyboardAudiovisualData(TgLedRegion region, double[] datas, Color[,] colors, Color[,] bgColors)
         {
-            bool b = false;
+            bool result = false;
             int dataCount = datas.Length;
             if (dataCount > 0)
             {
@@ -432,7 +432,7 @@ namespace BelteTor
                     }
                 }
             }
-            return b;
+            return result;
         }
 
         /// <summary>
@@ -442,7 +442,7 @@ namespace BelteTor
         /// <returns></returns>
         public virtual bool ParseKeyboardAudiovisualData_Side(TgLedRegion region, double[] datas, Color[,] colors, Color[,] bgColors)
         {
-            bool b = false;
+            bool result = false;
             int dataCount = datas.Length;
             var maxValue = FindMaxValue(datas);
 
@@ -452,21 +452,21 @@ namespace BelteTor
             {
                 region.Flag = (byte)(CurrentProfile.LedParams[1].Flag == 0 ? 1 : CurrentProfile.LedParams[1].Flag);
             }
-            int num = 0;
+            int barHeight = 0;
             if ((region.Flag == 1) || (region.Flag == 2))
             {
                 // The bar height is the peak value relative to _maxAudioData, times the row count.
                 // Example: a peak of 200 on 8 rows gives (int)(200 / 400 * 8) = 4. In Flag 1 the
-                // rows at or above num get background, and in Flag 2 the rows at or below num do.
-                // This writes into the caller's colors array.
-                num = (int)(maxValue / _maxAudioData * region.MatrixY);
+                // rows at or above barHeight get background, and in Flag 2 the rows at or below
+                // barHeight do. This writes into the caller's colors array.
+                barHeight = (int)(maxValue / _maxAudioData * region.MatrixY);
                 for (int i = 0; i < region.MatrixY; i++)
                 {
                     for (int j = 0; j < region.MatrixX; j++)
                     {
-                        if ((region.Flag == 1) && (num <= i))
+                        if ((region.Flag == 1) && (barHeight <= i))
                             colors[j, i] = bgColors[j, i];
-                        else if ((region.Flag == 2) && (num >= i))
+                        else if ((region.Flag == 2) && (barHeight >= i))
                             colors[j, i] = bgColors[j, i];
                     }
                 }
@@ -474,16 +474,16 @@ namespace BelteTor
             else if (region.Flag == 7)
             {
                 // Flag 7 grows symmetrically from the middle row. With 8 rows and a peak of 200,
-                // num = (int)(0.5 * 4) = 2, so rows at or below 2 and at or above 6 get background
-                // and rows 3 to 5 stay lit.
-                num = (int)(maxValue / _maxAudioData * (region.MatrixY / 2));
+                // barHeight = (int)(0.5 * 4) = 2, so rows at or below 2 and at or above 6 get
+                // background and rows 3 to 5 stay lit.
+                barHeight = (int)(maxValue / _maxAudioData * (region.MatrixY / 2));
                 for (int i = 0; i < region.MatrixY; i++)
                 {
                     for (int j = 0; j < region.MatrixX; j++)
                     {
-                        if (i <= region.MatrixY / 2 - num)
+                        if (i <= region.MatrixY / 2 - barHeight)
                             colors[j, i] = bgColors[j, i];
-                        else if (i >= region.MatrixY / 2 + num)
+                        else if (i >= region.MatrixY / 2 + barHeight)
                             colors[j, i] = bgColors[j, i];
                     }
                 }
@@ -500,7 +500,7 @@ namespace BelteTor
                     }
                 }
             }
-            return b;
+            return result;
         }
 
         /// <summary>
@@ -511,7 +511,7 @@ namespace BelteTor
         /// <returns></returns>
         public virtual bool ParseMouseAudiovisualData(TgLedRegion region, double[] datas, Color[,] colors, Color[,] bgColors)
         {
-            bool b = false;
+            bool result = false;
             int dataCount = datas.Length;
             if (dataCount > 0)
             {
@@ -524,16 +524,16 @@ namespace BelteTor
                         // and added. Example: a value of 25 gives 0.5, so red 200 over a
                         // background red of 100 gives (byte)(100 + 50) = 150. Row y reads
                         // datas[y], so datas must have at least MatrixY entries.
-                        var val = datas[y] / 50.0;
-                        val = val > 1d ? 1d : val;
-                        region.LedFramMatrix[x, y].R = (byte)Math.Min(255d, colors[x, y].R * val + bgColors[x, y].R * val);
-                        region.LedFramMatrix[x, y].G = (byte)Math.Min(255d, colors[x, y].G * val + bgColors[x, y].G * val);
-                        region.LedFramMatrix[x, y].B = (byte)Math.Min(255d, colors[x, y].B * val + bgColors[x, y].B * val);
+                        var level = datas[y] / 50.0;
+                        level = level > 1d ? 1d : level;
+                        region.LedFramMatrix[x, y].R = (byte)Math.Min(255d, colors[x, y].R * level + bgColors[x, y].R * level);
+                        region.LedFramMatrix[x, y].G = (byte)Math.Min(255d, colors[x, y].G * level + bgColors[x, y].G * level);
+                        region.LedFramMatrix[x, y].B = (byte)Math.Min(255d, colors[x, y].B * level + bgColors[x, y].B * level);
                         region.LedFramMatrix[x, y].A = 0xFF;
                     }
                 }
             }
-            return b;
+            return result;
         }
         /// <summary>
         /// 解析频谱数据
@@ -544,7 +544,7 @@ namespace BelteTor
         /// <returns></returns>
         public virtual bool ParseKeyboardAudioBloomData(TgLedRegion region, double[] datas, Color[][,] colors, Color[,] bgColors)
         {
-            bool b = false;
+            bool result = false;
             int dataCount = datas.Length;
             if (dataCount > 0)
             {
@@ -554,32 +554,32 @@ namespace BelteTor
                     // Each row overwrites the whole frame, so only the last row's bucket stays
                     // visible. A height below 1 copies nothing and leaves the previous frame in
                     // place.
-                    int results_1 = (int)((datas[dataCount - j - AudioParam.Offset] / AudioParam.Count) + AudioParam.Compense);
+                    int barHeight = (int)((datas[dataCount - j - AudioParam.Offset] / AudioParam.Count) + AudioParam.Compense);
                     // An odd MatrixX uses three colour frames and an even one uses four, so colors
                     // must hold at least that many frames for the width in use.
                     if (region.MatrixX % 2 != 0)
                     {
-                        if (results_1 >= 1 && results_1 < 2)
+                        if (barHeight >= 1 && barHeight < 2)
                             Array.Copy(colors[0], region.LedFramMatrix, region.LedFramMatrix.Length);
-                        else if (results_1 >= 2 && results_1 < 3)
+                        else if (barHeight >= 2 && barHeight < 3)
                             Array.Copy(colors[1], region.LedFramMatrix, region.LedFramMatrix.Length);
-                        else if (results_1 >= 3)
+                        else if (barHeight >= 3)
                             Array.Copy(colors[2], region.LedFramMatrix, region.LedFramMatrix.Length);
                     }
                     else
                     {
-                        if (results_1 >= 1 && results_1 < 2)
+                        if (barHeight >= 1 && barHeight < 2)
                             Array.Copy(colors[0], region.LedFramMatrix, region.LedFramMatrix.Length);
-                        else if (results_1 >= 2 && results_1 < 3)
+                        else if (barHeight >= 2 && barHeight < 3)
                             Array.Copy(colors[1], region.LedFramMatrix, region.LedFramMatrix.Length);
-                        else if (results_1 >= 3 && results_1 < 4)
+                        else if (barHeight >= 3 && barHeight < 4)
                             Array.Copy(colors[2], region.LedFramMatrix, region.LedFramMatrix.Length);
-                        else if (results_1 >= 4)
+                        else if (barHeight >= 4)
                             Array.Copy(colors[3], region.LedFramMatrix, region.LedFramMatrix.Length);
                     }
                 }
             }
-            return b;
+            return result;
         }
 
         /// <summary>
@@ -591,47 +591,47 @@ namespace BelteTor
         /// <returns></returns>
         public virtual bool ParseKeyboardAudioRisingGlow(TgLedRegion region, double[] datas, Color[][,] colors, Color[,] bgColors)
         {
-            bool b = false;
+            bool result = false;
             int dataCount = datas.Length;
             if (dataCount > 0)
             {
                 for (int j = 0; j < region.MatrixY; j++)
                 {
-                    int results_1 = (int)((datas[dataCount - j - AudioParam.Offset] / AudioParam.Count) + AudioParam.Compense);
+                    int barHeight = (int)((datas[dataCount - j - AudioParam.Offset] / AudioParam.Count) + AudioParam.Compense);
                     // An odd width uses five frames and an even width six, but the thresholds only
                     // differ in the last step. colors needs at least six frames whenever the width
                     // is even.
                     if (region.MatrixX % 2 != 0)
                     {
-                        if (results_1 >= 1 && results_1 < 2)
+                        if (barHeight >= 1 && barHeight < 2)
                             Array.Copy(colors[0], region.LedFramMatrix, region.LedFramMatrix.Length);
-                        else if (results_1 >= 2 && results_1 < 3)
+                        else if (barHeight >= 2 && barHeight < 3)
                             Array.Copy(colors[1], region.LedFramMatrix, region.LedFramMatrix.Length);
-                        else if (results_1 >= 3 && results_1 < 4)
+                        else if (barHeight >= 3 && barHeight < 4)
                             Array.Copy(colors[2], region.LedFramMatrix, region.LedFramMatrix.Length);
-                        else if (results_1 >= 4 && results_1 < 5)
+                        else if (barHeight >= 4 && barHeight < 5)
                             Array.Copy(colors[3], region.LedFramMatrix, region.LedFramMatrix.Length);
-                        else if (results_1 >= 5)
+                        else if (barHeight >= 5)
                             Array.Copy(colors[4], region.LedFramMatrix, region.LedFramMatrix.Length);
                     }
                     else
                     {
-                        if (results_1 >= 1 && results_1 < 2)
+                        if (barHeight >= 1 && barHeight < 2)
                             Array.Copy(colors[0], region.LedFramMatrix, region.LedFramMatrix.Length);
-                        else if (results_1 >= 2 && results_1 < 3)
+                        else if (barHeight >= 2 && barHeight < 3)
                             Array.Copy(colors[1], region.LedFramMatrix, region.LedFramMatrix.Length);
-                        else if (results_1 >= 3 && results_1 < 4)
+                        else if (barHeight >= 3 && barHeight < 4)
                             Array.Copy(colors[2], region.LedFramMatrix, region.LedFramMatrix.Length);
-                        else if (results_1 >= 4 && results_1 < 5)
+                        else if (barHeight >= 4 && barHeight < 5)
                             Array.Copy(colors[3], region.LedFramMatrix, region.LedFramMatrix.Length);
-                        else if (results_1 >= 5 && results_1 < 6)
+                        else if (barHeight >= 5 && barHeight < 6)
                             Array.Copy(colors[4], region.LedFramMatrix, region.LedFramMatrix.Length);
-                        else if (results_1 >= 6)
+                        else if (barHeight >= 6)
                             Array.Copy(colors[5], region.LedFramMatrix, region.LedFramMatrix.Length);
                     }
                 }
             }
-            return b;
+            return result;
         }
 
         /// <summary>
@@ -643,7 +643,7 @@ namespace BelteTor
         /// <returns></returns>
         public virtual bool ParseKeyboardAudioSiege(TgLedRegion region, double[] datas, Color[][,] colors, Color[,] bgColors)
         {
-            bool b = false;
+            bool result = false;
             int dataCount = datas.Length;
             if (dataCount > 0)
             {
@@ -651,22 +651,22 @@ namespace BelteTor
                 {
                     // colors must hold six frames. A height of 6 or more selects colors[5], and a
                     // height under 1 keeps the previous frame.
-                    int results_1 = (int)((datas[dataCount - j - AudioParam.Offset] / AudioParam.Count) + AudioParam.Compense);
-                    if (results_1 >= 1 && results_1 < 2)
+                    int barHeight = (int)((datas[dataCount - j - AudioParam.Offset] / AudioParam.Count) + AudioParam.Compense);
+                    if (barHeight >= 1 && barHeight < 2)
                         Array.Copy(colors[0], region.LedFramMatrix, region.LedFramMatrix.Length);
-                    else if (results_1 >= 2 && results_1 < 3)
+                    else if (barHeight >= 2 && barHeight < 3)
                         Array.Copy(colors[1], region.LedFramMatrix, region.LedFramMatrix.Length);
-                    else if (results_1 >= 3 && results_1 < 4)
+                    else if (barHeight >= 3 && barHeight < 4)
                         Array.Copy(colors[2], region.LedFramMatrix, region.LedFramMatrix.Length);
-                    else if (results_1 >= 4 && results_1 < 5)
+                    else if (barHeight >= 4 && barHeight < 5)
                         Array.Copy(colors[3], region.LedFramMatrix, region.LedFramMatrix.Length);
-                    else if (results_1 >= 5 && results_1 < 6)
+                    else if (barHeight >= 5 && barHeight < 6)
                         Array.Copy(colors[4], region.LedFramMatrix, region.LedFramMatrix.Length);
-                    else if (results_1 >= 6)
+                    else if (barHeight >= 6)
                         Array.Copy(colors[5], region.LedFramMatrix, region.LedFramMatrix.Length);
                 }
             }
-            return b;
+            return result;
         }
 
         /// <summary>
@@ -678,25 +678,25 @@ namespace BelteTor
         /// <returns></returns>
         public virtual bool ParseKeyboardAudioFieldExpand(TgLedRegion region, double[] datas, Color[][,] colors, Color[,] bgColors)
         {
-            bool b = false;
+            bool result = false;
             int dataCount = datas.Length;
             if (dataCount > 0)
             {
                 for (int j = 0; j < region.MatrixY; j++)
                 {
                     // Heights of 4 or more all map to colors[3], so colors must hold four frames.
-                    int results_1 = (int)((datas[dataCount - j - AudioParam.Offset] / AudioParam.Count) + AudioParam.Compense);
-                    if (results_1 >= 1 && results_1 < 2)
+                    int barHeight = (int)((datas[dataCount - j - AudioParam.Offset] / AudioParam.Count) + AudioParam.Compense);
+                    if (barHeight >= 1 && barHeight < 2)
                         Array.Copy(colors[0], region.LedFramMatrix, region.LedFramMatrix.Length);
-                    else if (results_1 >= 2 && results_1 < 3)
+                    else if (barHeight >= 2 && barHeight < 3)
                         Array.Copy(colors[1], region.LedFramMatrix, region.LedFramMatrix.Length);
-                    else if (results_1 >= 3 && results_1 < 4)
+                    else if (barHeight >= 3 && barHeight < 4)
                         Array.Copy(colors[2], region.LedFramMatrix, region.LedFramMatrix.Length);
-                    else if (results_1 >= 4)
+                    else if (barHeight >= 4)
                         Array.Copy(colors[3], region.LedFramMatrix, region.LedFramMatrix.Length);
                 }
             }
-            return b;
+            return result;
         }
 
         #endregion
