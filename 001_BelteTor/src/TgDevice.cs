@@ -415,7 +415,6 @@ namespace BelteTor
         /// <returns></returns>
         public virtual bool ParseKeyboardAudiovisualData(TgLedRegion region, double[] datas, Color[,] colors, Color[,] bgColors)
         {
-            bool result = false;
             int dataCount = datas.Length;
             if (dataCount > 0)
             {
@@ -432,7 +431,7 @@ namespace BelteTor
                     }
                 }
             }
-            return result;
+            return false;
         }
 
         /// <summary>
@@ -442,7 +441,6 @@ namespace BelteTor
         /// <returns></returns>
         public virtual bool ParseKeyboardAudiovisualData_Side(TgLedRegion region, double[] datas, Color[,] colors, Color[,] bgColors)
         {
-            bool result = false;
             int dataCount = datas.Length;
             var maxValue = FindMaxValue(datas);
 
@@ -500,7 +498,7 @@ namespace BelteTor
                     }
                 }
             }
-            return result;
+            return false;
         }
 
         /// <summary>
@@ -511,7 +509,6 @@ namespace BelteTor
         /// <returns></returns>
         public virtual bool ParseMouseAudiovisualData(TgLedRegion region, double[] datas, Color[,] colors, Color[,] bgColors)
         {
-            bool result = false;
             int dataCount = datas.Length;
             if (dataCount > 0)
             {
@@ -533,7 +530,7 @@ namespace BelteTor
                     }
                 }
             }
-            return result;
+            return false;
         }
         /// <summary>
         /// 解析频谱数据
@@ -544,7 +541,6 @@ namespace BelteTor
         /// <returns></returns>
         public virtual bool ParseKeyboardAudioBloomData(TgLedRegion region, double[] datas, Color[][,] colors, Color[,] bgColors)
         {
-            bool result = false;
             int dataCount = datas.Length;
             if (dataCount > 0)
             {
@@ -579,7 +575,7 @@ namespace BelteTor
                     }
                 }
             }
-            return result;
+            return false;
         }
 
         /// <summary>
@@ -591,7 +587,6 @@ namespace BelteTor
         /// <returns></returns>
         public virtual bool ParseKeyboardAudioRisingGlow(TgLedRegion region, double[] datas, Color[][,] colors, Color[,] bgColors)
         {
-            bool result = false;
             int dataCount = datas.Length;
             if (dataCount > 0)
             {
@@ -631,7 +626,7 @@ namespace BelteTor
                     }
                 }
             }
-            return result;
+            return false;
         }
 
         /// <summary>
@@ -643,7 +638,6 @@ namespace BelteTor
         /// <returns></returns>
         public virtual bool ParseKeyboardAudioSiege(TgLedRegion region, double[] datas, Color[][,] colors, Color[,] bgColors)
         {
-            bool result = false;
             int dataCount = datas.Length;
             if (dataCount > 0)
             {
@@ -666,7 +660,7 @@ namespace BelteTor
                         Array.Copy(colors[5], region.LedFramMatrix, region.LedFramMatrix.Length);
                 }
             }
-            return result;
+            return false;
         }
 
         /// <summary>
@@ -678,7 +672,6 @@ namespace BelteTor
         /// <returns></returns>
         public virtual bool ParseKeyboardAudioFieldExpand(TgLedRegion region, double[] datas, Color[][,] colors, Color[,] bgColors)
         {
-            bool result = false;
             int dataCount = datas.Length;
             if (dataCount > 0)
             {
@@ -696,7 +689,7 @@ namespace BelteTor
                         Array.Copy(colors[3], region.LedFramMatrix, region.LedFramMatrix.Length);
                 }
             }
-            return result;
+            return false;
         }
 
         #endregion
