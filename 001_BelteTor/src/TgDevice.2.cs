@@ -699,13 +699,13 @@ namespace BelteTor
             }
             if (obj != null)
             {
-                for (int a = 0; a < region.MatrixX; a++)
+                for (int x = 0; x < region.MatrixX; x++)
                 {
-                    for (int b = 0; b < region.MatrixY; b++)
+                    for (int y = 0; y < region.MatrixY; y++)
                     {
                         // MatrixColor is refilled with the base colour on every audio frame before
                         // the parse routines write into it.
-                        region.LedDynamic.AudiovisualizerParam.MatrixColor[a, b] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                        region.LedDynamic.AudiovisualizerParam.MatrixColor[x, y] = region.LedDynamic.AudiovisualizerParam.RandColor;
                     }
                 }
                 double[] datas = (obj as double[]);
@@ -1032,22 +1032,22 @@ namespace BelteTor
             double max = array[0];
             bool hasMax = false;
 
-            foreach (double num in array)
+            foreach (double value in array)
             {
-                if (double.IsNaN(num)) continue; // 跳过 NaN
+                if (double.IsNaN(value)) continue; // 跳过 NaN
 
                 if (!hasMax)
                 {
-                    max = num;
+                    max = value;
                     hasMax = true;
                     continue;
                 }
 
-                if (double.IsPositiveInfinity(num))
+                if (double.IsPositiveInfinity(value))
                     return double.PositiveInfinity; // 发现正无穷直接返回
 
-                if (num > max || double.IsNegativeInfinity(max))
-                    max = num;
+                if (value > max || double.IsNegativeInfinity(max))
+                    max = value;
             }
 
             return hasMax ? max : double.NaN;
