@@ -50,18 +50,18 @@ namespace BelteTor
                 region.LedDynamic.RuninglightParam.Flag -= WaveSpeed;
             }
 
-            int[] idary = new int[region.LedDynamic.RuninglightParam.Count];
+            int[] runIds = new int[region.LedDynamic.RuninglightParam.Count];
             for (int i = 0; i < region.LedDynamic.RuninglightParam.Count; i++)
             {
                 // Ids past the last LED are clamped to the last entry, so the tail keeps a valid
                 // index while it runs off the end.
                 if (region.LedDynamic.RuninglightParam.FirstId - i >= region.MatrixX * region.MatrixY)
                 {
-                    idary[i] = region.LedDynamic.RuninglightParam.Ids[region.MatrixX * region.MatrixY - 1];
+                    runIds[i] = region.LedDynamic.RuninglightParam.Ids[region.MatrixX * region.MatrixY - 1];
                 }
                 else if (region.LedDynamic.RuninglightParam.FirstId - i >= 0)
                 {
-                    idary[i] = region.LedDynamic.RuninglightParam.Ids[region.LedDynamic.RuninglightParam.FirstId - i];
+                    runIds[i] = region.LedDynamic.RuninglightParam.Ids[region.LedDynamic.RuninglightParam.FirstId - i];
                 }
             }
 
@@ -73,7 +73,7 @@ namespace BelteTor
                 for (int j = 0; j < region.MatrixY; j++)
                 {
 
-                    int index = Array.IndexOf(idary, Id);
+                    int index = Array.IndexOf(runIds, Id);
                     if (index >= 0)
                     {
                         // The tail fades linearly from the head at index 0. With Count 4 the
@@ -635,15 +635,15 @@ namespace BelteTor
 
                     // LoopId runs 0 to 9 and the next index wraps to 0 after 9, so LOOP_COLOR
                     // needs at least 10 entries.
-                    int Idx = region.LedDynamic.NeonParam.LoopId + 1;
+                    int nextLoopId = region.LedDynamic.NeonParam.LoopId + 1;
                     if (region.LedDynamic.NeonParam.LoopId >= 10)
                     {
                         region.LedDynamic.NeonParam.LoopId = 0;
-                        Idx = region.LedDynamic.NeonParam.LoopId + 1;
+                        nextLoopId = region.LedDynamic.NeonParam.LoopId + 1;
                     }
-                    if (Idx >= 10)
+                    if (nextLoopId >= 10)
                     {
-                        Idx = 0;
+                        nextLoopId = 0;
                     }
 
                     double a1 = MatrixYParam.LOOP_COLOR[region.LedDynamic.NeonParam.LoopId].A;
@@ -651,10 +651,10 @@ namespace BelteTor
                     double g1 = MatrixYParam.LOOP_COLOR[region.LedDynamic.NeonParam.LoopId].G;
                     double b1 = MatrixYParam.LOOP_COLOR[region.LedDynamic.NeonParam.LoopId].B;
 
-                    double a2 = MatrixYParam.LOOP_COLOR[Idx].A;
-                    double r2 = MatrixYParam.LOOP_COLOR[Idx].R;
-                    double g2 = MatrixYParam.LOOP_COLOR[Idx].G;
-                    double b2 = MatrixYParam.LOOP_COLOR[Idx].B;
+                    double a2 = MatrixYParam.LOOP_COLOR[nextLoopId].A;
+                    double r2 = MatrixYParam.LOOP_COLOR[nextLoopId].R;
+                    double g2 = MatrixYParam.LOOP_COLOR[nextLoopId].G;
+                    double b2 = MatrixYParam.LOOP_COLOR[nextLoopId].B;
 
                     byte cha;
                     byte chr;
@@ -663,7 +663,7 @@ namespace BelteTor
 
                     if (a2 > a1)
                     {
-                        // Moves linearly from LOOP_COLOR[LoopId] toward LOOP_COLOR[Idx] over
+                        // Moves linearly from LOOP_COLOR[LoopId] toward LOOP_COLOR[nextLoopId] over
                         // LOOP_COLOR_STEP[LoopId] steps. Each channel is split by direction so the
                         // difference stays positive. With a1 0, a2 255 and 20 steps, Step 10 gives
                         // 127.
