@@ -415,10 +415,7 @@ namespace BelteTor
 				{
 					for (int j = 0; j < region.MatrixY; j++)
 					{
-						Color[,] ledFramMatrix = region.LedFramMatrix;
-						Color result = (region.LedDynamic.AudiovisualizerParam.MatrixBgColor[i, j] = black);
-						int row = i;
-						ledFramMatrix[row, j] = result;
+						region.LedFramMatrix[i, j] = region.LedDynamic.AudiovisualizerParam.MatrixBgColor[i, j] = black;
 					}
 				}
 			}
