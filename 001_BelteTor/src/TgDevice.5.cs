@@ -39,7 +39,7 @@ namespace BelteTor
 
             // One frame per column of the region. Frame n lights the rightmost n+1 columns, so the
             // frames form a bar growing from the right edge.
-            Color[][,] allBmp = new Color[region.MatrixX][,];
+            Color[][,] frames = new Color[region.MatrixX][,];
 
 
             for (int j = 0; j < region.MatrixX; j++)
@@ -57,19 +57,19 @@ namespace BelteTor
             // bounds.
             if (iLedTg.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Static)
             {
-                for (int frameI = 0; frameI < allBmp.Length; frameI++)
+                for (int frameI = 0; frameI < frames.Length; frameI++)
                 {
                     // Each frame gets its own array, so later edits to one frame do not touch the
                     // others.
                     Color[,] colors = new Color[region.MatrixX, region.MatrixY];
                     //背景颜色
-                    Color bgColor1 = Color.FromRgb(0, 0, 0);
+                    Color bgColor = Color.FromRgb(0, 0, 0);
 
                     for (int j = 0; j < region.MatrixX; j++)
                     {
                         for (int i = 0; i < region.MatrixY; i++)
                         {
-                            colors[j, i] = bgColor1;
+                            colors[j, i] = bgColor;
                         }
                     }
 
@@ -79,60 +79,60 @@ namespace BelteTor
                     {
                         if (frameI == 0)
                         {
-                            for (int k2 = 0; k2 < region.MatrixY; k2++)
+                            for (int row = 0; row < region.MatrixY; row++)
                             {
                                 // Each lit column takes the same colour in every row.
-                                colors[region.MatrixX - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                         }
                         if(frameI == 1)
                         {
-                            for (int k2 = 0; k2 < region.MatrixY; k2++)
+                            for (int row = 0; row < region.MatrixY; row++)
                             {
-                                colors[region.MatrixX - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                         }
                         if (frameI == 2)
                         {
-                            for (int k2 = 0; k2 < region.MatrixY; k2++)
+                            for (int row = 0; row < region.MatrixY; row++)
                             {
-                                colors[region.MatrixX - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                         }
                         if (frameI == 3)
                         {
-                            for (int k2 = 0; k2 < region.MatrixY; k2++)
+                            for (int row = 0; row < region.MatrixY; row++)
                             {
-                                colors[region.MatrixX - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                         }
                         if (frameI == 4)
                         {
-                            for (int k2 = 0; k2 < region.MatrixY; k2++)
+                            for (int row = 0; row < region.MatrixY; row++)
                             {
-                                colors[region.MatrixX - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                         }
                         if (frameI == 5)
                         {
-                            for (int k2 = 0; k2 < region.MatrixY; k2++)
+                            for (int row = 0; row < region.MatrixY; row++)
                             {
-                                colors[region.MatrixX - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1 - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1 - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                         }
 
@@ -142,51 +142,51 @@ namespace BelteTor
                     {
                         if (frameI == 0)
                         {
-                            for (int k2 = 0; k2 < region.MatrixY; k2++)
+                            for (int row = 0; row < region.MatrixY; row++)
                             {
-                                colors[region.MatrixX - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                         }
                         if (frameI == 1)
                         {
-                            for (int k2 = 0; k2 < region.MatrixY; k2++)
+                            for (int row = 0; row < region.MatrixY; row++)
                             {
-                                colors[region.MatrixX - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                         }
                         if (frameI == 2)
                         {
-                            for (int k2 = 0; k2 < region.MatrixY; k2++)
+                            for (int row = 0; row < region.MatrixY; row++)
                             {
-                                colors[region.MatrixX - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                         }
                         if (frameI == 3)
                         {
-                            for (int k2 = 0; k2 < region.MatrixY; k2++)
+                            for (int row = 0; row < region.MatrixY; row++)
                             {
-                                colors[region.MatrixX - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                         }
                         if (frameI == 4)
                         {
-                            for (int k2 = 0; k2 < region.MatrixY; k2++)
+                            for (int row = 0; row < region.MatrixY; row++)
                             {
-                                colors[region.MatrixX - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                colors[region.MatrixX - 1 - 1 - 1 - 1 - 1, k2] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                colors[region.MatrixX - 1 - 1 - 1 - 1 - 1, row] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                         }
                     }
-                    allBmp[frameI] = colors;
+                    frames[frameI] = colors;
                 }
             }
             else if (iLedTg.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Wave)
@@ -225,11 +225,11 @@ namespace BelteTor
                     LedInterface.GetGradient(region.MatrixY, ref region.LedDynamic.WaveParam.Flag, 1, ref region.LedDynamic.WaveParam.Idx, ref region.LedDynamic.WaveParam.WaveColors, iLedTg.WaveColorTabel[region.ID]);
                 }
 
-                for (int frameI = 0; frameI < allBmp.Length; frameI++)
+                for (int frameI = 0; frameI < frames.Length; frameI++)
                 {
                     Color[,] colors = new Color[region.MatrixX, region.MatrixY];
                     //背景颜色
-                    Color bgColor1 = Color.FromRgb(0, 0, 0);
+                    Color bgColor = Color.FromRgb(0, 0, 0);
 
 
 
@@ -237,7 +237,7 @@ namespace BelteTor
                     {
                         for (int i = 0; i < region.MatrixY; i++)
                         {
-                            colors[j, i] = bgColor1;
+                            colors[j, i] = bgColor;
                         }
                     }
 
@@ -251,62 +251,62 @@ namespace BelteTor
                             {
                                 if (frameI == 0)
                                 {
-                                    for (int k2 = 0; k2 < region.MatrixY; k2++)
+                                    for (int row = 0; row < region.MatrixY; row++)
                                     {
-                                        // Row k2 takes gradient entry k2, so the colour varies
+                                        // Each row takes gradient entry row, so the colour varies
                                         // down each lit column while staying the same across the
                                         // lit columns.
-                                        colors[region.MatrixX - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
+                                        colors[region.MatrixX - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
                                     }
                                 }
                                 if (frameI == 1)
                                 {
-                                    for (int k2 = 0; k2 < region.MatrixY; k2++)
+                                    for (int row = 0; row < region.MatrixY; row++)
                                     {
-                                        colors[region.MatrixX - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
+                                        colors[region.MatrixX - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
                                     }
                                 }
                                 if (frameI == 2)
                                 {
-                                    for (int k2 = 0; k2 < region.MatrixY; k2++)
+                                    for (int row = 0; row < region.MatrixY; row++)
                                     {
-                                        colors[region.MatrixX - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
+                                        colors[region.MatrixX - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
                                     }
                                 }
                                 if (frameI == 3)
                                 {
-                                    for (int k2 = 0; k2 < region.MatrixY; k2++)
+                                    for (int row = 0; row < region.MatrixY; row++)
                                     {
-                                        colors[region.MatrixX - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
+                                        colors[region.MatrixX - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
                                     }
                                 }
                                 if (frameI == 4)
                                 {
-                                    for (int k2 = 0; k2 < region.MatrixY; k2++)
+                                    for (int row = 0; row < region.MatrixY; row++)
                                     {
-                                        colors[region.MatrixX - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
+                                        colors[region.MatrixX - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
                                     }
                                 }
                                 if (frameI == 5)
                                 {
-                                    for (int k2 = 0; k2 < region.MatrixY; k2++)
+                                    for (int row = 0; row < region.MatrixY; row++)
                                     {
-                                        colors[region.MatrixX - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1 - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
+                                        colors[region.MatrixX - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1 - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
                                     }
                                 }
                                 // Records the gradient colour for this row as the base colour of
@@ -325,47 +325,47 @@ namespace BelteTor
                             {
                                 if (frameI == 0)
                                 {
-                                    for (int k2 = 0; k2 < region.MatrixY; k2++)
+                                    for (int row = 0; row < region.MatrixY; row++)
                                     {
-                                        colors[region.MatrixX - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
+                                        colors[region.MatrixX - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
                                     }
                                 }
                                 if (frameI == 1)
                                 {
-                                    for (int k2 = 0; k2 < region.MatrixY; k2++)
+                                    for (int row = 0; row < region.MatrixY; row++)
                                     {
-                                        colors[region.MatrixX - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
+                                        colors[region.MatrixX - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
                                     }
                                 }
                                 if (frameI == 2)
                                 {
-                                    for (int k2 = 0; k2 < region.MatrixY; k2++)
+                                    for (int row = 0; row < region.MatrixY; row++)
                                     {
-                                        colors[region.MatrixX - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
+                                        colors[region.MatrixX - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
                                     }
                                 }
                                 if (frameI == 3)
                                 {
-                                    for (int k2 = 0; k2 < region.MatrixY; k2++)
+                                    for (int row = 0; row < region.MatrixY; row++)
                                     {
-                                        colors[region.MatrixX - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
+                                        colors[region.MatrixX - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
                                     }
                                 }
                                 if (frameI == 4)
                                 {
-                                    for (int k2 = 0; k2 < region.MatrixY; k2++)
+                                    for (int row = 0; row < region.MatrixY; row++)
                                     {
-                                        colors[region.MatrixX - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
-                                        colors[region.MatrixX - 1 - 1 - 1 - 1 - 1, k2] = region.LedDynamic.WaveParam.WaveColors[k2];
+                                        colors[region.MatrixX - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
+                                        colors[region.MatrixX - 1 - 1 - 1 - 1 - 1, row] = region.LedDynamic.WaveParam.WaveColors[row];
                                     }
                                 }
                                 region.LedDynamic.AudiovisualizerParam.MatrixColor[j, i] = region.LedDynamic.WaveParam.WaveColors[i];
@@ -374,7 +374,7 @@ namespace BelteTor
 
                     }
 
-                    allBmp[frameI] = colors;
+                    frames[frameI] = colors;
                 }
 
 
@@ -389,18 +389,18 @@ namespace BelteTor
                 {
                     for (int i = 0; i < region.MatrixY; i++)
                     {
-                        for (int frameI = 0; frameI < allBmp.Length; frameI++)
+                        for (int frameI = 0; frameI < frames.Length; frameI++)
                         {
                             // Only cells that are exactly opaque black, meaning still background,
                             // are dimmed. Lit cells keep their full colour.
-                            if (allBmp[frameI][j, i] == (Color)ColorConverter.ConvertFromString("#FF000000"))
+                            if (frames[frameI][j, i] == (Color)ColorConverter.ConvertFromString("#FF000000"))
                             {
                                 // Background is 30% of the base colour, truncated. For example, an
                                 // R value of 200 becomes 60 and 255 becomes 76. Alpha is left as
                                 // it was.
-                                allBmp[frameI][j, i].R = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[j, i].R * 0.3);
-                                allBmp[frameI][j, i].G = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[j, i].G * 0.3);
-                                allBmp[frameI][j, i].B = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[j, i].B * 0.3);
+                                frames[frameI][j, i].R = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[j, i].R * 0.3);
+                                frames[frameI][j, i].G = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[j, i].G * 0.3);
+                                frames[frameI][j, i].B = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[j, i].B * 0.3);
                             }
 
                             // The dimmed colour is stored both as the background matrix handed to
@@ -419,12 +419,12 @@ namespace BelteTor
             {
                 // Without sync the background and frame matrices are set to black, so unlit
                 // columns stay dark.
-                Color bgColor1 = Color.FromRgb(0, 0, 0);
+                Color bgColor = Color.FromRgb(0, 0, 0);
                 for (int j = 0; j < region.MatrixX; j++)
                 {
                     for (int i = 0; i < region.MatrixY; i++)
                     {
-                        region.LedFramMatrix[j, i] = region.LedDynamic.AudiovisualizerParam.MatrixBgColor[j, i] = bgColor1;
+                        region.LedFramMatrix[j, i] = region.LedDynamic.AudiovisualizerParam.MatrixBgColor[j, i] = bgColor;
                     }
                 }
             }
@@ -436,14 +436,14 @@ namespace BelteTor
             {
                 // If obj is not a double array, the "as" cast yields null and that null is passed
                 // on.
-                double[] PLtypeSystem = obj as double[];
+                double[] audioDatas = obj as double[];
 
                 // Only pure keyboards get the frames. A device that is also a mouse is skipped.
                 if (!(this is IMouse) && this is IKeyboard)
                 {
                     // The parser receives every prebuilt frame plus the background matrix.
                     // Choosing frames from the audio levels is left to it.
-                    ParseKeyboardAudioRisingGlow(region, PLtypeSystem, allBmp, region.LedDynamic.AudiovisualizerParam.MatrixBgColor);
+                    ParseKeyboardAudioRisingGlow(region, audioDatas, frames, region.LedDynamic.AudiovisualizerParam.MatrixBgColor);
                 }
             }
             #endregion
