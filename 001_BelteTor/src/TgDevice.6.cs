@@ -29,10 +29,10 @@ namespace BelteTor
                 region.LedDynamic.AudiovisualizerParam.RandColor = GetOneColorByProfile(ledParam);
                 region.LedDynamic.LedTimer++;
             }
-            ILedTg ledDynamics = this as ILedTg;
-            // There is one matrix per stage, six in all. The later loops rely on color.Length for
+            ILedTg led = this as ILedTg;
+            // There is one matrix per stage, six in all. The later loops rely on frames.Length for
             // the number of stages.
-            Color[][,] color = new Color[6][,];
+            Color[][,] frames = new Color[6][,];
             // Every cell first gets the single profile colour. In Static mode this is the base
             // that the synced background dims. In Wave mode it is overwritten per column further
             // down.
@@ -48,19 +48,19 @@ namespace BelteTor
 
             // The effect kind is looked up by the profile's AvsMode. Only the Static and Wave
             // kinds fill the stage matrices here.
-            if (ledDynamics.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Static)
+            if (led.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Static)
             {
-                for (int effectcount = 0; effectcount < color.Length; effectcount++)
+                for (int effectcount = 0; effectcount < frames.Length; effectcount++)
                 {
                     // Each stage gets its own fresh black matrix, so cells lit in one stage never
                     // carry over into another.
-                    Color[,] temp = new Color[region.MatrixX, region.MatrixY];
+                    Color[,] frame = new Color[region.MatrixX, region.MatrixY];
                     var defaultColor = Color.FromRgb(0, 0, 0);
                     for (int i = 0; i < region.MatrixX; i++)
                     {
                         for (int j = 0; j < region.MatrixY; j++)
                         {
-                            temp[i, j] = defaultColor;
+                            frame[i, j] = defaultColor;
                         }
                     }
                     // An even number of rows and an odd number of rows use different shapes. With
@@ -73,19 +73,19 @@ namespace BelteTor
                         {
                             // Stage 0 lights the center key and one key on each side. The center
                             // column must be at least 1 and at most MatrixY - 2.
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
                         }
                         if (effectcount == 1)
                         {
                             // Stage 1 widens this to five keys, so the center column must lie
                             // between 2 and MatrixY - 3.
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
                         }
                         if (effectcount == 2)
                         {
@@ -99,11 +99,11 @@ namespace BelteTor
                             {
                                 if ((device as TgKeyboard).MatrixIds[list[list.Count - 1].Row * region.MatrixY + list[list.Count - 1].Column + i] != 0)
                                 {
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column + i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column + i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                                     break;
                                 }
                             }
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             // The left scan runs while i is less than Column, so it never reaches
                             // column 0. It colours only the nearest cell to the left with a
                             // non-zero id.
@@ -112,7 +112,7 @@ namespace BelteTor
 
                                 if ((device as TgKeyboard).MatrixIds[list[list.Count - 1].Row * region.MatrixY + list[list.Count - 1].Column - i] != 0)
                                 {
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column - i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column - i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                                     break;
                                 }
                             }
@@ -126,98 +126,98 @@ namespace BelteTor
                             // This needs at least four rows.
                             for (int i = 0; i < region.MatrixY; i++)
                             {
-                                temp[region.MatrixX - 1, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[region.MatrixX - 1, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
-                            temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
 
                         }
                         if (effectcount == 4)
                         {
                             for (int i = 0; i < region.MatrixY; i++)
                             {
-                                temp[region.MatrixX - 1, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[region.MatrixX - 1, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                             // Stage 4 climbs the outer columns up to row MatrixX - 6, so it needs
                             // at least six rows. The first and last columns' position lists must
                             // hold an entry for each of those rows.
-                            temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             // Along the top row, only the first third of the columns is lit,
                             // rounded down. With 21 columns that is columns 0 to 6.
                             for (int i = 0; i < region.MatrixY / 3; i++)
                             {
-                                temp[0, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[0, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
-                            temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             // This mirrors the third on the right end of the top row. With 21
                             // columns it lights columns 20 down to 14.
                             for (int i = 0; i < region.MatrixY / 3; i++)
                             {
-                                temp[0, region.MatrixY - 1 - i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[0, region.MatrixY - 1 - i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                         }
                         if (effectcount == 5)
                         {
                             for (int i = 0; i < region.MatrixY; i++)
                             {
-                                temp[region.MatrixX - 1, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[region.MatrixX - 1, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
-                            temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             // Stage 5 lights the entire top row, which closes the outline.
                             for (int i = 0; i < region.MatrixY; i++)
                             {
-                                temp[0, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[0, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
-                            temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
                         }
                     }
                     if (region.MatrixX % 2 != 0)
                     {
                         if (effectcount == 0)
                         {
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
                         }
                         if (effectcount == 1)
                         {
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
                         }
                         // With an odd row count, stage 2 lights seven fixed cells, with no
                         // MatrixIds check. The center column must lie between 3 and MatrixY - 4.
                         if (effectcount == 2)
                         {
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1 + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1 - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1 + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1 - 1] = region.LedDynamic.AudiovisualizerParam.RandColor;
                         }
                         // Stage 3 climbs only two rows up the outer columns here, so at least
                         // three rows are needed.
@@ -225,12 +225,12 @@ namespace BelteTor
                         {
                             for (int i = 0; i < region.MatrixY; i++)
                             {
-                                temp[region.MatrixX - 1, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[region.MatrixX - 1, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
-                            temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
 
                         }
                         // Stages 4 and 5 climb four rows here, so at least five rows are needed.
@@ -238,50 +238,50 @@ namespace BelteTor
                         {
                             for (int i = 0; i < region.MatrixY; i++)
                             {
-                                temp[region.MatrixX - 1, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[region.MatrixX - 1, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
-                            temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             for (int i = 0; i < region.MatrixY / 3; i++)
                             {
-                                temp[0, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[0, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
-                            temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             for (int i = 0; i < region.MatrixY / 3; i++)
                             {
-                                temp[0, region.MatrixY - 1 - i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[0, region.MatrixY - 1 - i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                         }
                         if (effectcount == 5)
                         {
                             for (int i = 0; i < region.MatrixY; i++)
                             {
-                                temp[region.MatrixX - 1, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[region.MatrixX - 1, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
-                            temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             for (int i = 0; i < region.MatrixY; i++)
                             {
-                                temp[0, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[0, i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
-                            temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                            temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
                         }
                     }
 
-                    color[effectcount] = temp;
+                    frames[effectcount] = frame;
                 }
             }
-            else if (ledDynamics.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Wave)
+            else if (led.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Wave)
             {
                 // The interval is scaled with integer arithmetic, and the multiplication happens
                 // before the division. Speed 1 turns 50 into 100 / 3 = 33, and speed 3 turns 50
@@ -305,24 +305,24 @@ namespace BelteTor
                     // The gradient is built with MatrixY entries, one for each column. That is why
                     // every WaveColors lookup below is indexed by a column number and must stay
                     // below MatrixY.
-                    LedInterface.GetGradient(region.MatrixY, ref region.LedDynamic.WaveParam.Flag, 0, ref region.LedDynamic.WaveParam.Idx, ref region.LedDynamic.WaveParam.WaveColors, ledDynamics.WaveColorTabel[region.ID]);
+                    LedInterface.GetGradient(region.MatrixY, ref region.LedDynamic.WaveParam.Flag, 0, ref region.LedDynamic.WaveParam.Idx, ref region.LedDynamic.WaveParam.WaveColors, led.WaveColorTabel[region.ID]);
                 }
                 else
                 {
-                    LedInterface.GetGradient(region.MatrixY, ref region.LedDynamic.WaveParam.Flag, 1, ref region.LedDynamic.WaveParam.Idx, ref region.LedDynamic.WaveParam.WaveColors, ledDynamics.WaveColorTabel[region.ID]);
+                    LedInterface.GetGradient(region.MatrixY, ref region.LedDynamic.WaveParam.Flag, 1, ref region.LedDynamic.WaveParam.Idx, ref region.LedDynamic.WaveParam.WaveColors, led.WaveColorTabel[region.ID]);
                 }
                 // The stage layout is the same as in Static mode. Cell colours, however, come from
                 // the gradient entry for the cell's column, so the colouring lines up across all
                 // stages.
-                for (int effectcount = 0; effectcount < color.Length; effectcount++)
+                for (int effectcount = 0; effectcount < frames.Length; effectcount++)
                 {
-                    Color[,] temp = new Color[region.MatrixX, region.MatrixY];
+                    Color[,] frame = new Color[region.MatrixX, region.MatrixY];
                     var defaultColor = Color.FromRgb(0, 0, 0);
                     for (int i = 0; i < region.MatrixX; i++)
                     {
                         for (int j = 0; j < region.MatrixY; j++)
                         {
-                            temp[i, j] = defaultColor;
+                            frame[i, j] = defaultColor;
 
                         }
                     }
@@ -337,17 +337,17 @@ namespace BelteTor
                                 {
                                     // The center key and its neighbours take the gradient colours
                                     // of their own columns.
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1];
                                 }
                                 if (effectcount == 1)
                                 {
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1 + 1];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1 - 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1 + 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1 - 1];
                                 }
                                 if (effectcount == 2)
                                 {
@@ -358,17 +358,17 @@ namespace BelteTor
                                     {
                                         if ((device as TgKeyboard).MatrixIds[list[list.Count - 1].Row * region.MatrixY + list[list.Count - 1].Column + k] != 0)
                                         {
-                                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column + k] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + k];
+                                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column + k] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + k];
                                             break;
                                         }
                                     }
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column];
                                     for (int k = 1; k < list[list.Count - 1].Column; k++)
                                     {
 
                                         if ((device as TgKeyboard).MatrixIds[list[list.Count - 1].Row * region.MatrixY + list[list.Count - 1].Column - k] != 0)
                                         {
-                                            temp[list[list.Count - 1].Row, list[list.Count - 1].Column - k] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - k];
+                                            frame[list[list.Count - 1].Row, list[list.Count - 1].Column - k] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - k];
                                             break;
                                         }
                                     }
@@ -381,61 +381,61 @@ namespace BelteTor
                                         // The whole bottom row takes one gradient colour: the
                                         // entry for the column of the bottom row's first-column
                                         // key.
-                                        temp[region.MatrixX - 1, k] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[region.MatrixX - 1].Column];
+                                        frame[region.MatrixX - 1, k] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[region.MatrixX - 1].Column];
                                     }
-                                    temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
 
                                 }
                                 if (effectcount == 4)
                                 {
                                     for (int k = 0; k < region.MatrixY; k++)
                                     {
-                                        temp[region.MatrixX - 1, k] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[region.MatrixX - 1].Column];
+                                        frame[region.MatrixX - 1, k] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[region.MatrixX - 1].Column];
                                     }
-                                    temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column];
                                     // In this branch the top-row segments use the fixed profile
                                     // colour rather than the gradient.
                                     for (int k = 0; k < region.MatrixY / 3; k++)
                                     {
-                                        temp[0, k] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                        frame[0, k] = region.LedDynamic.AudiovisualizerParam.RandColor;
                                     }
-                                    temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1 - 1].Column];
                                     for (int k = 0; k < region.MatrixY / 3; k++)
                                     {
-                                        temp[0, region.MatrixY - 1 - k] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                        frame[0, region.MatrixY - 1 - k] = region.LedDynamic.AudiovisualizerParam.RandColor;
                                     }
                                 }
                                 if (effectcount == 5)
                                 {
                                     for (int k = 0; k < region.MatrixY; k++)
                                     {
-                                        temp[region.MatrixX - 1, k] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[region.MatrixX - 1].Column];
+                                        frame[region.MatrixX - 1, k] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[region.MatrixX - 1].Column];
                                     }
-                                    temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
                                     for (int k = 0; k < region.MatrixY; k++)
                                     {
-                                        temp[0, k] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                        frame[0, k] = region.LedDynamic.AudiovisualizerParam.RandColor;
                                     }
-                                    temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
                                 }
                                 // Each cell's base colour is set to the gradient entry for its
                                 // column. The synced background below therefore dims the moving
@@ -453,27 +453,27 @@ namespace BelteTor
                             {
                                 if (effectcount == 0)
                                 {
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1];
                                 }
                                 if (effectcount == 1)
                                 {
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1 + 1];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1 - 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1 + 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1 - 1];
                                 }
                                 if (effectcount == 2)
                                 {
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1 + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1 + 1 + 1];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1 + 1];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1 - 1];
-                                    temp[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1 - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1 - 1 - 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1 + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1 + 1 + 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1 + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1 + 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column + 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column + 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1 - 1];
+                                    frame[list[list.Count - 1].Row, list[list.Count - 1].Column - 1 - 1 - 1] = region.LedDynamic.WaveParam.WaveColors[list[list.Count - 1].Column - 1 - 1 - 1];
                                 }
                                 if (effectcount == 3)
                                 {
@@ -481,68 +481,68 @@ namespace BelteTor
                                     // column by column.
                                     for (int k = 0; k < region.MatrixY; k++)
                                     {
-                                        temp[region.MatrixX - 1, k] = region.LedDynamic.WaveParam.WaveColors[k];
+                                        frame[region.MatrixX - 1, k] = region.LedDynamic.WaveParam.WaveColors[k];
                                     }
-                                    temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
 
                                 }
                                 if (effectcount == 4)
                                 {
                                     for (int k = 0; k < region.MatrixY; k++)
                                     {
-                                        temp[region.MatrixX - 1, k] = region.LedDynamic.WaveParam.WaveColors[k];
+                                        frame[region.MatrixX - 1, k] = region.LedDynamic.WaveParam.WaveColors[k];
                                     }
-                                    temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
 
                                     // The left third of the top row takes gradient entries 0
                                     // onward.
                                     for (int k = 0; k < region.MatrixY / 3; k++)
                                     {
-                                        temp[0, k] = region.LedDynamic.WaveParam.WaveColors[k];
+                                        frame[0, k] = region.LedDynamic.WaveParam.WaveColors[k];
                                     }
-                                    temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
                                     // The right third reuses gradient entries 0 onward, in mirror
                                     // order from the right edge.
                                     for (int k = 0; k < region.MatrixY / 3; k++)
                                     {
-                                        temp[0, region.MatrixY - 1 - k] = region.LedDynamic.WaveParam.WaveColors[k];
+                                        frame[0, region.MatrixY - 1 - k] = region.LedDynamic.WaveParam.WaveColors[k];
                                     }
                                 }
                                 if (effectcount == 5)
                                 {
                                     for (int k = 0; k < region.MatrixY; k++)
                                     {
-                                        temp[region.MatrixX - 1, k] = region.LedDynamic.WaveParam.WaveColors[k];
+                                        frame[region.MatrixX - 1, k] = region.LedDynamic.WaveParam.WaveColors[k];
                                     }
-                                    temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
                                
                                     for (int k = 0; k < region.MatrixY; k++)
                                     {
-                                        temp[0, k] = region.LedDynamic.WaveParam.WaveColors[k];
+                                        frame[0, k] = region.LedDynamic.WaveParam.WaveColors[k];
                                     }
-                                    temp[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
-                                    temp[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1].Column];
+                                    frame[(region.MatrixX - 1) - 1 - 1 - 1 - 1, (device as TgKeyboard).lastColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column] = region.LedDynamic.WaveParam.WaveColors[(device as TgKeyboard).firstColumnKeypositions[(region.MatrixX - 1) - 1 - 1 - 1 - 1].Column];
                                 }
                                 region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j] = region.LedDynamic.WaveParam.WaveColors[j];
                             }
 
                         }
                     }
-                    color[effectcount] = temp;
+                    frames[effectcount] = frame;
                 }
             }
             // In synced mode, every cell still black in a stage is replaced by 30% of the base
@@ -554,19 +554,19 @@ namespace BelteTor
                 {
                     for (int Y = 0; Y < region.MatrixY; Y++)
                     {
-                        for (int i = 0; i < color.Length; i++)
+                        for (int i = 0; i < frames.Length; i++)
                         {
                             // The comparison is against opaque black. Color.FromRgb sets alpha to
                             // 255, so the default cells written above match it, while lit cells
                             // with any non-zero channel do not.
-                            if (color[i][X, Y] == (Color)ColorConverter.ConvertFromString("#FF000000"))
+                            if (frames[i][X, Y] == (Color)ColorConverter.ConvertFromString("#FF000000"))
                             {
                                 // Color is a struct, but an array element is a variable. The
                                 // channel is therefore written directly into the stored stage
                                 // matrix, not into a copy.
-                                color[i][X, Y].R = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[X, Y].R * 0.3);
-                                color[i][X, Y].G = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[X, Y].G * 0.3);
-                                color[i][X, Y].B = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[X, Y].B * 0.3);
+                                frames[i][X, Y].R = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[X, Y].R * 0.3);
+                                frames[i][X, Y].G = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[X, Y].G * 0.3);
+                                frames[i][X, Y].B = (byte)(region.LedDynamic.AudiovisualizerParam.MatrixColor[X, Y].B * 0.3);
                             }
                             // The frame buffer and the background matrix receive the same dimmed
                             // value in one chained assignment. Because this sits inside the stage
@@ -600,14 +600,14 @@ namespace BelteTor
             {
                 // The as operator yields null when obj is not a double[], and that null is passed
                 // on unchanged.
-                double[] args = obj as double[];
+                double[] audioDatas = obj as double[];
                  // Only devices that are keyboards and not mice hand their stages to the keyboard
                  // parser.
                  if (!(this is IMouse) && (this is IKeyboard))
                 {
                     // The parser receives all six stage matrices together with the background
                     // matrix that was filled above.
-                    this.ParseKeyboardAudioSiege(region, args, color, region.LedDynamic.AudiovisualizerParam.MatrixBgColor);
+                    this.ParseKeyboardAudioSiege(region, audioDatas, frames, region.LedDynamic.AudiovisualizerParam.MatrixBgColor);
                 }
             }
             // The method always reports success. No path in this method returns false.
