@@ -43,7 +43,7 @@ namespace BelteTor
 
                 region.LedDynamic.LedTimer += 1;
             }
-            ILedTg device1 = this as ILedTg;
+            ILedTg led = this as ILedTg;
             // MatrixColor is the background source that the sync step below reads. In Static mode
             // it is the single picked colour. The Wave branch overwrites it with the gradient.
             for (int i = 0; i < region.MatrixX; i++)
@@ -83,38 +83,38 @@ namespace BelteTor
             }
             // AvsMode indexes the device's effect table. Only Static and Wave build frames, so for
             // any other entry matrixs keeps null elements.
-            if (device1.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Static)
+            if (led.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Static)
             {
                 for (int k = 0; k < matrixs.Length; k++)
                 {
-                    Color[,] matrix_1 = new Color[region.MatrixX, region.MatrixY];
+                    Color[,] frame = new Color[region.MatrixX, region.MatrixY];
                     Color cOFF = Color.FromRgb(0, 0, 0);
                     for (int i = 0; i < region.MatrixX; i++)
                     {
                         for (int j = 0; j < region.MatrixY; j++)
                         {
-                            matrix_1[i, j] = cOFF;
+                            frame[i, j] = cOFF;
                         }
                     }
                     if (k == 0)
                     {
                         for (int j = 0; j < MidRowKeyPosition.Count; j++)
                         {
-                            matrix_1[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
                         }
                     }
                     if (k == 1)
                     {
                         for (int j = 0; j < MidRowKeyPosition.Count; j++)
                         {
-                            matrix_1[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             // Shape 1 writes two columns on each side of every middle key. Each
                             // middle key therefore needs at least two columns on both sides inside
                             // the matrix.
                             for (int i = 1; i <= 2; i++)
                             {
-                                matrix_1[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column - i] = region.LedDynamic.AudiovisualizerParam.RandColor;
-                                matrix_1[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column + i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column - i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column + i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                         }
                     }
@@ -122,17 +122,17 @@ namespace BelteTor
                     {
                         for (int j = 0; j < MidRowKeyPosition.Count; j++)
                         {
-                            matrix_1[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                            frame[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column] = region.LedDynamic.AudiovisualizerParam.RandColor;
 
                             // Shape 2 uses the neighbour distances measured from the last key for
                             // every middle key, so all bars get the same width.
                             for (int i = 1; i <= firstOffset; i++)
                             {
-                                matrix_1[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column - i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column - i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                             for (int i = 1; i <= lastOffset; i++)
                             {
-                                matrix_1[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column + i] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column + i] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
 
                         }
@@ -145,14 +145,14 @@ namespace BelteTor
                         {
                             for (int j = 1; j <= region.MatrixX; j++)
                             {
-                                matrix_1[region.MatrixX - j, z] = region.LedDynamic.AudiovisualizerParam.RandColor;
+                                frame[region.MatrixX - j, z] = region.LedDynamic.AudiovisualizerParam.RandColor;
                             }
                         }
                     }
-                    matrixs[k] = matrix_1;
+                    matrixs[k] = frame;
                 }
             }
-            else if (device1.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Wave)
+            else if (led.AvsEffect[ledParam.AvsMode] == LedEffectIndex.Wave)
             {
                 // Speed scales the time fed into the gradient. Speed 1 uses 2/3 of the interval
                 // and speed 3 uses 3/2; other values use the interval unchanged. For example,
@@ -180,7 +180,7 @@ namespace BelteTor
                     LedInterface.GetGradient(
                         region.MatrixY, ref (region.LedDynamic.WaveParam.Flag),
                         0, ref (region.LedDynamic.WaveParam.Idx),
-                        ref (region.LedDynamic.WaveParam.WaveColors), device1.WaveColorTabel[region.ID]
+                        ref (region.LedDynamic.WaveParam.WaveColors), led.WaveColorTabel[region.ID]
                         );
                 }
                 else
@@ -188,18 +188,18 @@ namespace BelteTor
                     LedInterface.GetGradient(
                         region.MatrixY, ref (region.LedDynamic.WaveParam.Flag),
                         1, ref (region.LedDynamic.WaveParam.Idx),
-                        ref (region.LedDynamic.WaveParam.WaveColors), device1.WaveColorTabel[region.ID]
+                        ref (region.LedDynamic.WaveParam.WaveColors), led.WaveColorTabel[region.ID]
                         );
                 }
                 for (int k = 0; k < matrixs.Length; k++)
                 {
-                    Color[,] matrix_1 = new Color[region.MatrixX, region.MatrixY];
+                    Color[,] frame = new Color[region.MatrixX, region.MatrixY];
                     Color cOFF = Color.FromRgb(0, 0, 0);
                     for (int i = 0; i < region.MatrixX; i++)
                     {
                         for (int j = 0; j < region.MatrixY; j++)
                         {
-                            matrix_1[i, j] = cOFF;
+                            frame[i, j] = cOFF;
                             // The wave gradient is indexed by column, so the background gets one
                             // colour per column, repeated on every row.
                             region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j] = region.LedDynamic.WaveParam.WaveColors[j];
@@ -213,7 +213,7 @@ namespace BelteTor
                         {
                             for (int j = 0; j < MidRowKeyPosition.Count; j++)
                             {
-                                matrix_1[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column] = region.LedDynamic.WaveParam.WaveColors[MidRowKeyPosition[j].Column];
+                                frame[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column] = region.LedDynamic.WaveParam.WaveColors[MidRowKeyPosition[j].Column];
                             }
                         }
                         if (k == 1)
@@ -221,16 +221,16 @@ namespace BelteTor
                             // This loop leaves out the last middle key, unlike shapes 0 and 2.
                             for (int j = 0; j < MidRowKeyPosition.Count - 1; j++)
                             {
-                                matrix_1[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column] = region.LedDynamic.WaveParam.WaveColors[MidRowKeyPosition[j].Column];
+                                frame[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column] = region.LedDynamic.WaveParam.WaveColors[MidRowKeyPosition[j].Column];
                                 // The symmetric spread uses the smaller of the two neighbour
                                 // distances, so the same width fits on both sides. The loop starts
                                 // at 0, so at most minOffset - 1 extra columns get lit on each
                                 // side.
                                 int minOffset = firstOffset > lastOffset ? lastOffset : firstOffset;
-                                for (int i1 = 0; i1 < minOffset; i1++)
+                                for (int offset = 0; offset < minOffset; offset++)
                                 {
-                                    matrix_1[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column - i1] = region.LedDynamic.WaveParam.WaveColors[MidRowKeyPosition[j].Column - i1];
-                                    matrix_1[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column + i1] = region.LedDynamic.WaveParam.WaveColors[MidRowKeyPosition[j].Column + i1];
+                                    frame[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column - offset] = region.LedDynamic.WaveParam.WaveColors[MidRowKeyPosition[j].Column - offset];
+                                    frame[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column + offset] = region.LedDynamic.WaveParam.WaveColors[MidRowKeyPosition[j].Column + offset];
                                 }
                             }
                         }
@@ -238,14 +238,14 @@ namespace BelteTor
                         {
                             for (int j = 0; j < MidRowKeyPosition.Count; j++)
                             {
-                                matrix_1[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column] = region.LedDynamic.WaveParam.WaveColors[MidRowKeyPosition[j].Column];
-                                for (int i1 = 1; i1 <= firstOffset; i1++)
+                                frame[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column] = region.LedDynamic.WaveParam.WaveColors[MidRowKeyPosition[j].Column];
+                                for (int offset = 1; offset <= firstOffset; offset++)
                                 {
-                                    matrix_1[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column - i1] = region.LedDynamic.WaveParam.WaveColors[MidRowKeyPosition[j].Column - i1];
+                                    frame[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column - offset] = region.LedDynamic.WaveParam.WaveColors[MidRowKeyPosition[j].Column - offset];
                                 }
-                                for (int i1 = 1; i1 <= lastOffset; i1++)
+                                for (int offset = 1; offset <= lastOffset; offset++)
                                 {
-                                    matrix_1[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column + i1] = region.LedDynamic.WaveParam.WaveColors[MidRowKeyPosition[j].Column + i1];
+                                    frame[MidRowKeyPosition[j].Row, MidRowKeyPosition[j].Column + offset] = region.LedDynamic.WaveParam.WaveColors[MidRowKeyPosition[j].Column + offset];
                                 }
                             }
                         }
@@ -255,12 +255,12 @@ namespace BelteTor
                             {
                                 for (int x = 1; x <= region.MatrixX; x++)
                                 {
-                                    matrix_1[region.MatrixX - x, j] = region.LedDynamic.WaveParam.WaveColors[j];
+                                    frame[region.MatrixX - x, j] = region.LedDynamic.WaveParam.WaveColors[j];
                                 }
                             }
                         }
                     }
-                    matrixs[k] = matrix_1;
+                    matrixs[k] = frame;
                 }
             }
 
@@ -309,11 +309,11 @@ namespace BelteTor
             // keyboards and not mice. Without levels, only the background is set.
             if (obj != null)
             {
-                double[] arr = obj as double[];
-                // arr is null when obj is not a double[]. It is passed on as is.
+                double[] audioDatas = obj as double[];
+                // audioDatas is null when obj is not a double[]. It is passed on as is.
                 if (!(this is IMouse) && this is IKeyboard)
                 {
-                    ParseKeyboardAudioFieldExpand(region, arr, matrixs, region.LedDynamic.AudiovisualizerParam.MatrixBgColor);
+                    ParseKeyboardAudioFieldExpand(region, audioDatas, matrixs, region.LedDynamic.AudiovisualizerParam.MatrixBgColor);
                 }
             }
             return true;
@@ -359,8 +359,8 @@ namespace BelteTor
                             for (int j = 0; j < region.MatrixY; j++)
                             {
                                 // GetPixel takes (x, y), so the column j comes first.
-                                System.Drawing.Color d = _bmpCaptureResize.GetPixel(j, i);
-                                region.LedFramMatrix[i, j] = Color.FromRgb(d.R, d.G, d.B);
+                                System.Drawing.Color pixel = _bmpCaptureResize.GetPixel(j, i);
+                                region.LedFramMatrix[i, j] = Color.FromRgb(pixel.R, pixel.G, pixel.B);
                             }
                         }
                     }
@@ -377,7 +377,7 @@ namespace BelteTor
         /// <param name="interval">刷新间隔</param>
         public virtual bool MultiLedEffectSwWaterfall(DeviceBase device, TgLedRegion region, ProfileLedParam ledParam, int interval)
         {
-            ILedTg device1 = this as ILedTg;
+            ILedTg led = this as ILedTg;
             // Speed 3 doubles the step here (4/2), which is faster than the 3/2 used in the audio
             // wave. Speed 1 uses 2/3.
             int runIntverval = 0;
@@ -402,7 +402,7 @@ namespace BelteTor
                   region.MatrixY, ref (region.LedDynamic.WaterfallParam.Flag),
                   0, ref (region.LedDynamic.WaterfallParam.Idx),
                   ref (region.LedDynamic.WaterfallParam.WaveColors),
-                  device1.WaterfallColorTabel[region.ID]);
+                  led.WaterfallColorTabel[region.ID]);
             }
             else
             {
@@ -410,7 +410,7 @@ namespace BelteTor
                   region.MatrixY, ref (region.LedDynamic.WaterfallParam.Flag),
                   1, ref (region.LedDynamic.WaterfallParam.Idx),
                   ref (region.LedDynamic.WaterfallParam.WaveColors),
-                  device1.WaterfallColorTabel[region.ID]);
+                  led.WaterfallColorTabel[region.ID]);
             }
             // WaveColors is indexed by row, so each row is one flat colour across all columns. The
             // vertical gradient must therefore supply at least MatrixX entries.
@@ -431,7 +431,7 @@ namespace BelteTor
         /// <param name="interval">刷新间隔</param>
         public virtual bool MultiLedEffectWaterfall(DeviceBase device, TgLedRegion region, ProfileLedParam ledParam, int interval)
         {
-            ILedTg device1 = this as ILedTg;
+            ILedTg led = this as ILedTg;
             int runIntverval = 0;
             if (ledParam.Speed == 1)
             {
@@ -452,7 +452,7 @@ namespace BelteTor
                 region.MatrixY, ref (region.LedDynamic.WaterfallParam.Flag),
                 0, ref (region.LedDynamic.WaterfallParam.Idx),
                 ref (region.LedDynamic.WaterfallParam.WaveColors),
-                device1.WaterfallColorTabel[region.ID]);
+                led.WaterfallColorTabel[region.ID]);
             for (int i = 0; i < region.MatrixX; i++)
             {
                 int x = i;
@@ -952,7 +952,7 @@ namespace BelteTor
                     region.LedDynamic.CollisionParam.OutLineArray[k + region.MatrixX - 2] = (i + 1) * region.MatrixY - 1;
                     k += 1;
                 }
-                bool flag = false;
+                bool onBorder = false;
                 // A start on the border picks a direction that leads away from it: the four
                 // corners get fixed diagonals, and other edge cells pick one of two at random.
                 // Direction values: 0 is down-right, 1 is down-left, 2 is up-left, 3 is up-right.
@@ -960,7 +960,7 @@ namespace BelteTor
                 {
                     if (region.LedDynamic.CollisionParam.FirstId == region.LedDynamic.CollisionParam.OutLineArray[i])
                     {
-                        flag = true;
+                        onBorder = true;
                         if (i == 0)
                         {
                             region.LedDynamic.CollisionParam.RunDirection = 2;//左上
@@ -1007,7 +1007,7 @@ namespace BelteTor
                 }
                 // RunDirectionType is set only for a start inside the border. Directions 1 and 3
                 // give type 0, and 0 and 2 give type 1.
-                if (!flag)
+                if (!onBorder)
                 {
                     random = new Random();
                     region.LedDynamic.CollisionParam.RunDirection = random.Next(0, 10000) % 4;
