@@ -67,10 +67,10 @@ namespace BelteTor
                     // each index being a random 16-bit value modulo the table length.
                     for (int i = 0; i < 7; ++i)
                     {
-                        byte[] rByte = new byte[2];
-                        new RNGCryptoServiceProvider().GetBytes(rByte);
-                        var rulong = BitConverter.ToUInt16(rByte, 0);
-                        region.LedDynamic.SnakeParam.ColorList.Add(MatrixYParam.RAINDROP_COLOR[rulong % MatrixYParam.RAINDROP_COLOR.Length]);
+                        byte[] randBytes = new byte[2];
+                        new RNGCryptoServiceProvider().GetBytes(randBytes);
+                        var rand = BitConverter.ToUInt16(randBytes, 0);
+                        region.LedDynamic.SnakeParam.ColorList.Add(MatrixYParam.RAINDROP_COLOR[rand % MatrixYParam.RAINDROP_COLOR.Length]);
                     }
                 }
             }
@@ -96,22 +96,22 @@ namespace BelteTor
             {
                 // Only free keys (Flag -1) are target candidates, so keys currently on the trail
                 // (Flag 1) are left out.
-                var zeroBlock = new List<int>();
-                var listdex = 0;
+                var freeKeys = new List<int>();
+                var keyId = 0;
                 foreach (var item in region.LedDynamic.LedAllIdsParams)
                 {
                     if (item.Flag == -1)
                     {
-                        zeroBlock.Add(listdex);
+                        freeKeys.Add(keyId);
                     }
-                    listdex++;
+                    keyId++;
                 }
                 
                 Random random = new Random();
                 // Needs at least one key with Flag -1; with none, the modulo by zero throws
                 // DivideByZeroException. The chosen key stays marked isNextPoint until its route
                 // ends.
-                region.LedDynamic.SnakeParam.PointId = zeroBlock[random.Next(0, 10000) % zeroBlock.Count];
+                region.LedDynamic.SnakeParam.PointId = freeKeys[random.Next(0, 10000) % freeKeys.Count];
                 region.LedDynamic.LedAllIdsParams[region.LedDynamic.SnakeParam.PointId].isNextPoint = true;
                 region.LedDynamic.SnakeParam.PointColor = GetRandColor();
 
@@ -729,10 +729,10 @@ namespace BelteTor
                 }
                 else
                 {
-                    byte[] rByte = new byte[2];
-                    new RNGCryptoServiceProvider().GetBytes(rByte);
-                    var rulong = BitConverter.ToUInt16(rByte, 0);
-                    region.LedDynamic.AreaReactive.Colour = MatrixYParam.RAINDROP_COLOR[rulong % MatrixYParam.RAINDROP_COLOR.Length];
+                    byte[] randBytes = new byte[2];
+                    new RNGCryptoServiceProvider().GetBytes(randBytes);
+                    var rand = BitConverter.ToUInt16(randBytes, 0);
+                    region.LedDynamic.AreaReactive.Colour = MatrixYParam.RAINDROP_COLOR[rand % MatrixYParam.RAINDROP_COLOR.Length];
                 }
             }
 
