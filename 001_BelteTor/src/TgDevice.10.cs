@@ -908,10 +908,10 @@ namespace BelteTor
 
 			int raindropId = 0;
 
-			// Temp is built fresh each tick, row-major, and copied into the frame below.
-			Color[] Temp = new Color[(region.MatrixX) * (region.MatrixY)];
+			// ledColors is built fresh each tick, row-major, and copied into the frame below.
+			Color[] ledColors = new Color[(region.MatrixX) * (region.MatrixY)];
 
-			LedInterface.RaindropRun(ref s_randropInfo, ref Temp, thisTg.RaindropColorTabel[region.ID], region.MatrixX, region.MatrixY, ref s_raindropTempId);
+			LedInterface.RaindropRun(ref s_randropInfo, ref ledColors, thisTg.RaindropColorTabel[region.ID], region.MatrixX, region.MatrixY, ref s_raindropTempId);
 
 			foreach (var e in region.LedDynamic.RaindropParams)
 			{
@@ -928,7 +928,7 @@ namespace BelteTor
 					// The colour id threads through the drops: each starts from the previous
 					// result and passes its own on.
 					e.ColorId = s_raindropTempId;
-					LedInterface.RaindropTrigger(ref s_randropInfo, ref Temp, thisTg.RaindropColorTabel[region.ID], y, x, region.MatrixX, region.MatrixY, ref e.ColorId);
+					LedInterface.RaindropTrigger(ref s_randropInfo, ref ledColors, thisTg.RaindropColorTabel[region.ID], y, x, region.MatrixX, region.MatrixY, ref e.ColorId);
 					s_raindropTempId = e.ColorId;
 					e.Step = -1;
 				}
@@ -940,7 +940,7 @@ namespace BelteTor
 			{
 				for (int j = 0; j < region.MatrixY; j++)
 				{
-					region.LedFramMatrix[i, j] = Temp[i * region.MatrixY + j];
+					region.LedFramMatrix[i, j] = ledColors[i * region.MatrixY + j];
 				}
 			}
 
@@ -1003,29 +1003,29 @@ namespace BelteTor
 			/*   region.LedDynamic.RuninglightParam.FirstId是否变化 ：变化是因为新生成了首位灯包含的shinning,首位灯的首位id增加1;
 			 * shinningid的数组长度不变；数组中shingningid组成的数组s所在的位置减少1 
 			 * */
-			int Dx = 0;
+			int Id = 0;
 			for (int i = 0; i < region.MatrixX; i++)
 			{
 				for (int j = 0; j < region.MatrixY; j++)
 				{
-					// Dx is the physical LED position. Ids maps trail order to positions, and
+					// Id is the physical LED position. Ids maps trail order to positions, and
 					// IndexOf returns the first slot naming this position.
-					int idx = Array.IndexOf(RuninglightIDs, Dx);
+					int idx = Array.IndexOf(RuninglightIDs, Id);
 					// Slot 0 gets 1.1 times R and each later slot 0.1 less. With R 200, slot 0 is
 					// 220, slot 1 is 200 and slot 5 is 120.
 					if (idx >= 0)
 					{
 
 						int bright = (int)((region.LedDynamic.RuninglightParam.Colour.R * (11 - idx)) / 10f);   //描述第一位led在单次执行的代码亮度
-						byte bright1 = (byte)(bright > 255 ? 255 : bright);  //3方程测试亮度开多倍亮度溢出会导致图像变黑
-						region.LedFramMatrix[i, j].R = region.LedFramMatrix[i, j].G = region.LedFramMatrix[i, j].B = bright1;  //按键发光条带的第一个led的id根据速度添加
+						byte clampedBright = (byte)(bright > 255 ? 255 : bright);  //3方程测试亮度开多倍亮度溢出会导致图像变黑
+						region.LedFramMatrix[i, j].R = region.LedFramMatrix[i, j].G = region.LedFramMatrix[i, j].B = clampedBright;  //按键发光条带的第一个led的id根据速度添加
 					}
 					else
 					{
 						region.LedFramMatrix[i, j] = Color.FromRgb(0, 0, 0);
 					}
 
-					Dx++;
+					Id++;
 				}
 			}
 			region.LedDynamic.RuninglightParam.FirstId++;
@@ -1118,17 +1118,17 @@ namespace BelteTor
 			Color color = thisTg.LedColor[region.ID];
 
 
-			Color[] Temp = new Color[(region.MatrixX) * (region.MatrixY)];
+			Color[] matrixColour = new Color[(region.MatrixX) * (region.MatrixY)];
 
-			// The last argument is true when ledParam.Flag is above 1. Temp is filled row-major
-			// and copied into the frame.
-			LedInterface.DiffusionRun(ref region.LedDynamic.DiffusionParam.Offset, ref Temp, color, region.MatrixX, region.MatrixY, ref region.LedDynamic.DiffusionParam.Flag, ref region.LedDynamic.DiffusionParam.ColorId, ledParam.Flag > 1);
+			// The last argument is true when ledParam.Flag is above 1. matrixColour is filled
+			// row-major and copied into the frame.
+			LedInterface.DiffusionRun(ref region.LedDynamic.DiffusionParam.Offset, ref matrixColour, color, region.MatrixX, region.MatrixY, ref region.LedDynamic.DiffusionParam.Flag, ref region.LedDynamic.DiffusionParam.ColorId, ledParam.Flag > 1);
 
 			for (int i = 0; i < region.MatrixX; i++)
 			{
 				for (int j = 0; j < region.MatrixY; j++)
 				{
-					region.LedFramMatrix[i, j] = Temp[i * region.MatrixY + j];
+					region.LedFramMatrix[i, j] = matrixColour[i * region.MatrixY + j];
 				}
 			}
 			return true;
