@@ -372,15 +372,15 @@ namespace BelteTor
 
 			if (obj != null)
 			{
-				double[] val = obj as double[];
+				double[] audioDatas = obj as double[];
 				// A device that is both mouse and keyboard gets only mouse parsing.
 				if (this is IMouse)
 				{
-					ParseMouseAudiovisualData(region, val, region.LedDynamic.AudiovisualizerParam.MatrixColor, region.LedDynamic.AudiovisualizerParam.MatrixBgColor);
+					ParseMouseAudiovisualData(region, audioDatas, region.LedDynamic.AudiovisualizerParam.MatrixColor, region.LedDynamic.AudiovisualizerParam.MatrixBgColor);
 				}
 				else if (this is IKeyboard)
 				{
-					ParseKeyboardAudiovisualData(region,val, region.LedDynamic.AudiovisualizerParam.MatrixColor, region.LedDynamic.AudiovisualizerParam.MatrixBgColor);
+					ParseKeyboardAudiovisualData(region,audioDatas, region.LedDynamic.AudiovisualizerParam.MatrixColor, region.LedDynamic.AudiovisualizerParam.MatrixBgColor);
 				}
 			}
 			return true;
@@ -406,12 +406,12 @@ namespace BelteTor
 						{
 							// Width is MatrixY and height is MatrixX, which is why GetPixel below
 							// takes (column, row).
-							Bitmap bmp_tmp = GIDPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
-							if (bmp_tmp != null)
+							Bitmap resized = GIDPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
+							if (resized != null)
 								lock (s_bmpCaptureResizeLock)
 								{
 									var previous = _bmpCaptureResize;
-									_bmpCaptureResize = bmp_tmp;
+									_bmpCaptureResize = resized;
 									if (previous != null)
 										previous.Dispose();
 								}
@@ -428,10 +428,10 @@ namespace BelteTor
 						{
 							for (int column = 0; column < region.MatrixY; column++)
 							{
-								System.Drawing.Color buf = _bmpCaptureResize.GetPixel(column, row);
+								System.Drawing.Color pixel = _bmpCaptureResize.GetPixel(column, row);
 								// Rec. 601 luma weights; they sum to 1, so gray stays within
 								// 0..255 before the byte cast.
-								double gray = buf.R * 0.299 + buf.G * 0.587 + buf.B * 0.114;
+								double gray = pixel.R * 0.299 + pixel.G * 0.587 + pixel.B * 0.114;
 								region.LedFramMatrix[row, column] = System.Windows.Media.Color.FromRgb((Byte)gray, (Byte)gray, (Byte)gray);
 							}
 						}
@@ -613,7 +613,7 @@ namespace BelteTor
 			{
 				region.LedDynamic.ScanParam.Flag -= SpeedCtrl;
 			}
-			int variblenum = region.MatrixX + region.MatrixY;
+			int maxFirstId = region.MatrixX + region.MatrixY;
 			if (region.LedDynamic.ScanParam.IsBackward)
 			{
 				for (int i = 0; i < region.MatrixX; i++)
@@ -684,7 +684,7 @@ namespace BelteTor
 				}
 				// FirstId bounces between -1 and MatrixX + MatrixY. A 4x6 region runs forward
 				// 0..10, then backward 9..-1.
-				if (region.LedDynamic.ScanParam.FirstId >= variblenum)
+				if (region.LedDynamic.ScanParam.FirstId >= maxFirstId)
 				{
 					region.LedDynamic.ScanParam.IsBackward = true;
 					region.LedDynamic.ScanParam.FirstId -= 1;
@@ -863,18 +863,18 @@ namespace BelteTor
 				region.LedDynamic.CollisionParam.OutLineArray = new int[2 * (region.MatrixY + region.MatrixX - 2)];
 				region.LedDynamic.CollisionParam.RunLedIds = new int[MAX_COLL_RUN_LED];
 				region.LedDynamic.CollisionParam.Colour = System.Windows.Media.Color.FromArgb(0xFF, 0xFF, 0xFF, 0xFF);
-				int temp = 0;
+				int outlineIndex = 0;
 				for (int i = 0; i < region.MatrixY; i++)
 				{
 					region.LedDynamic.CollisionParam.OutLineArray[i] = i;
 					region.LedDynamic.CollisionParam.OutLineArray[i + region.MatrixY] = region.MatrixY * (region.MatrixX - 1) + i;
-					temp += 2;
+					outlineIndex += 2;
 				}
 				for (int i = 1; i < region.MatrixX - 1; i++)
 				{
-					region.LedDynamic.CollisionParam.OutLineArray[temp] = i * region.MatrixY;
-					region.LedDynamic.CollisionParam.OutLineArray[temp + region.MatrixX - 2] = (i + 1) * region.MatrixY - 1;
-					temp++;
+					region.LedDynamic.CollisionParam.OutLineArray[outlineIndex] = i * region.MatrixY;
+					region.LedDynamic.CollisionParam.OutLineArray[outlineIndex + region.MatrixX - 2] = (i + 1) * region.MatrixY - 1;
+					outlineIndex++;
 				}
 				bool arrayFoundFlag = false;
 				for (int i = 0; i < region.LedDynamic.CollisionParam.OutLineArray.Length; i++)
