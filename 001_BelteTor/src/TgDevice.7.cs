@@ -338,12 +338,12 @@ namespace BelteTor
                     {
                         // The target size is MatrixY wide by MatrixX high, because rows map to
                         // image lines.
-                        var result = GIDPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
-                        if (result != null)
+                        var resized = GIDPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
+                        if (resized != null)
                             lock (s_bmpCaptureResizeLock)
                             {
                                 var previous = _bmpCaptureResize;
-                                _bmpCaptureResize = result;
+                                _bmpCaptureResize = resized;
                                 if (previous != null)
                                     previous.Dispose();
                             }
