@@ -630,14 +630,14 @@ namespace BelteTor
 							// Backward pass uses baseCount / MatrixX, so the front is darkest, the
 							// reverse of the forward gradient. The arithmetic is integer: R 200
 							// with MatrixX 4 gives 0, 50, 100, 150.
-							int valueRed = color.R * baseCount / region.MatrixX;
+							int value = color.R * baseCount / region.MatrixX;
 							// Rows are written flipped (MatrixX - i - 1), so the scan starts from
 							// the last row.
-							region.LedFramMatrix[region.MatrixX - i - 1, j].R = (byte)(valueRed > 255 ? 255 : valueRed);
-							valueRed = color.G * baseCount / region.MatrixX;
-							region.LedFramMatrix[region.MatrixX - i - 1, j].G = (byte)(valueRed > 255 ? 255 : valueRed);
-							valueRed = color.B * baseCount / region.MatrixX;
-							region.LedFramMatrix[region.MatrixX - i - 1, j].B = (byte)(valueRed > 255 ? 255 : valueRed);
+							region.LedFramMatrix[region.MatrixX - i - 1, j].R = (byte)(value > 255 ? 255 : value);
+							value = color.G * baseCount / region.MatrixX;
+							region.LedFramMatrix[region.MatrixX - i - 1, j].G = (byte)(value > 255 ? 255 : value);
+							value = color.B * baseCount / region.MatrixX;
+							region.LedFramMatrix[region.MatrixX - i - 1, j].B = (byte)(value > 255 ? 255 : value);
 						}
 						else
 						{
@@ -668,12 +668,12 @@ namespace BelteTor
 							Color color = region.LedDynamic.ScanParam.SingleColor;
 							// Forward pass fades behind the front. R 200 with MatrixX 4 gives 200,
 							// 150, 100, 50 for baseCount 0..3.
-							int valueRed = color.R * (region.MatrixX - baseCount) / region.MatrixX;
-							region.LedFramMatrix[region.MatrixX - i - 1, j].R = (byte)(valueRed > 255 ? 255 : valueRed);
-							valueRed = color.G * (region.MatrixX - baseCount) / region.MatrixX;
-							region.LedFramMatrix[region.MatrixX - i - 1, j].G = (byte)(valueRed > 255 ? 255 : valueRed);
-							valueRed = color.B * (region.MatrixX - baseCount) / region.MatrixX;
-							region.LedFramMatrix[region.MatrixX - i - 1, j].B = (byte)(valueRed > 255 ? 255 : valueRed);
+							int value = color.R * (region.MatrixX - baseCount) / region.MatrixX;
+							region.LedFramMatrix[region.MatrixX - i - 1, j].R = (byte)(value > 255 ? 255 : value);
+							value = color.G * (region.MatrixX - baseCount) / region.MatrixX;
+							region.LedFramMatrix[region.MatrixX - i - 1, j].G = (byte)(value > 255 ? 255 : value);
+							value = color.B * (region.MatrixX - baseCount) / region.MatrixX;
+							region.LedFramMatrix[region.MatrixX - i - 1, j].B = (byte)(value > 255 ? 255 : value);
 
 						}
 						else
