@@ -372,15 +372,15 @@ namespace BelteTor
 
 			if (obj != null)
 			{
-				double[] val = obj as double[];
+				double[] audioDatas = obj as double[];
 				// A device that is both mouse and keyboard gets only mouse parsing.
 				if (this is IMouse)
 				{
-					ParseMouseAudiovisualData(region, val, region.LedDynamic.AudiovisualizerParam.MatrixColor, region.LedDynamic.AudiovisualizerParam.MatrixBgColor);
+					ParseMouseAudiovisualData(region, audioDatas, region.LedDynamic.AudiovisualizerParam.MatrixColor, region.LedDynamic.AudiovisualizerParam.MatrixBgColor);
 				}
 				else if (this is IKeyboard)
 				{
-					ParseKeyboardAudiovisualData(region,val, region.LedDynamic.AudiovisualizerParam.MatrixColor, region.LedDynamic.AudiovisualizerParam.MatrixBgColor);
+					ParseKeyboardAudiovisualData(region,audioDatas, region.LedDynamic.AudiovisualizerParam.MatrixColor, region.LedDynamic.AudiovisualizerParam.MatrixBgColor);
 				}
 			}
 			return true;
@@ -406,12 +406,12 @@ namespace BelteTor
 						{
 							// Width is MatrixY and height is MatrixX, which is why GetPixel below
 							// takes (column, row).
-							Bitmap bmp_tmp = GIDPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
-							if (bmp_tmp != null)
+							Bitmap resized = GIDPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
+							if (resized != null)
 								lock (s_bmpCaptureResizeLock)
 								{
-									var previous = s_bmpCaptureResize;
-									s_bmpCaptureResize = bmp_tmp;
+									var previous = _bmpCaptureResize;
+									_bmpCaptureResize = resized;
 									if (previous != null)
 										previous.Dispose();
 								}
@@ -422,16 +422,16 @@ namespace BelteTor
 
 					//显示屏幕截图取灰度图
 					lock (s_bmpCaptureResizeLock)
-					if (s_bmpCaptureResize != null)
+					if (_bmpCaptureResize != null)
 					{
 						for (int row = 0; row < region.MatrixX; row++)
 						{
 							for (int column = 0; column < region.MatrixY; column++)
 							{
-								System.Drawing.Color buf = s_bmpCaptureResize.GetPixel(column, row);
+								System.Drawing.Color pixel = _bmpCaptureResize.GetPixel(column, row);
 								// Rec. 601 luma weights; they sum to 1, so gray stays within
 								// 0..255 before the byte cast.
-								double gray = buf.R * 0.299 + buf.G * 0.587 + buf.B * 0.114;
+								double gray = pixel.R * 0.299 + pixel.G * 0.587 + pixel.B * 0.114;
 								region.LedFramMatrix[row, column] = System.Windows.Media.Color.FromRgb((Byte)gray, (Byte)gray, (Byte)gray);
 							}
 						}
@@ -613,7 +613,7 @@ namespace BelteTor
 			{
 				region.LedDynamic.ScanParam.Flag -= SpeedCtrl;
 			}
-			int variblenum = region.MatrixX + region.MatrixY;
+			int maxFirstId = region.MatrixX + region.MatrixY;
 			if (region.LedDynamic.ScanParam.IsBackward)
 			{
 				for (int i = 0; i < region.MatrixX; i++)
@@ -630,14 +630,14 @@ namespace BelteTor
 							// Backward pass uses baseCount / MatrixX, so the front is darkest, the
 							// reverse of the forward gradient. The arithmetic is integer: R 200
 							// with MatrixX 4 gives 0, 50, 100, 150.
-							int valueRed = color.R * baseCount / region.MatrixX;
+							int value = color.R * baseCount / region.MatrixX;
 							// Rows are written flipped (MatrixX - i - 1), so the scan starts from
 							// the last row.
-							region.LedFramMatrix[region.MatrixX - i - 1, j].R = (byte)(valueRed > 255 ? 255 : valueRed);
-							valueRed = color.G * baseCount / region.MatrixX;
-							region.LedFramMatrix[region.MatrixX - i - 1, j].G = (byte)(valueRed > 255 ? 255 : valueRed);
-							valueRed = color.B * baseCount / region.MatrixX;
-							region.LedFramMatrix[region.MatrixX - i - 1, j].B = (byte)(valueRed > 255 ? 255 : valueRed);
+							region.LedFramMatrix[region.MatrixX - i - 1, j].R = (byte)(value > 255 ? 255 : value);
+							value = color.G * baseCount / region.MatrixX;
+							region.LedFramMatrix[region.MatrixX - i - 1, j].G = (byte)(value > 255 ? 255 : value);
+							value = color.B * baseCount / region.MatrixX;
+							region.LedFramMatrix[region.MatrixX - i - 1, j].B = (byte)(value > 255 ? 255 : value);
 						}
 						else
 						{
@@ -668,12 +668,12 @@ namespace BelteTor
 							Color color = region.LedDynamic.ScanParam.SingleColor;
 							// Forward pass fades behind the front. R 200 with MatrixX 4 gives 200,
 							// 150, 100, 50 for baseCount 0..3.
-							int valueRed = color.R * (region.MatrixX - baseCount) / region.MatrixX;
-							region.LedFramMatrix[region.MatrixX - i - 1, j].R = (byte)(valueRed > 255 ? 255 : valueRed);
-							valueRed = color.G * (region.MatrixX - baseCount) / region.MatrixX;
-							region.LedFramMatrix[region.MatrixX - i - 1, j].G = (byte)(valueRed > 255 ? 255 : valueRed);
-							valueRed = color.B * (region.MatrixX - baseCount) / region.MatrixX;
-							region.LedFramMatrix[region.MatrixX - i - 1, j].B = (byte)(valueRed > 255 ? 255 : valueRed);
+							int value = color.R * (region.MatrixX - baseCount) / region.MatrixX;
+							region.LedFramMatrix[region.MatrixX - i - 1, j].R = (byte)(value > 255 ? 255 : value);
+							value = color.G * (region.MatrixX - baseCount) / region.MatrixX;
+							region.LedFramMatrix[region.MatrixX - i - 1, j].G = (byte)(value > 255 ? 255 : value);
+							value = color.B * (region.MatrixX - baseCount) / region.MatrixX;
+							region.LedFramMatrix[region.MatrixX - i - 1, j].B = (byte)(value > 255 ? 255 : value);
 
 						}
 						else
@@ -684,7 +684,7 @@ namespace BelteTor
 				}
 				// FirstId bounces between -1 and MatrixX + MatrixY. A 4x6 region runs forward
 				// 0..10, then backward 9..-1.
-				if (region.LedDynamic.ScanParam.FirstId >= variblenum)
+				if (region.LedDynamic.ScanParam.FirstId >= maxFirstId)
 				{
 					region.LedDynamic.ScanParam.IsBackward = true;
 					region.LedDynamic.ScanParam.FirstId -= 1;
@@ -863,18 +863,18 @@ namespace BelteTor
 				region.LedDynamic.CollisionParam.OutLineArray = new int[2 * (region.MatrixY + region.MatrixX - 2)];
 				region.LedDynamic.CollisionParam.RunLedIds = new int[MAX_COLL_RUN_LED];
 				region.LedDynamic.CollisionParam.Colour = System.Windows.Media.Color.FromArgb(0xFF, 0xFF, 0xFF, 0xFF);
-				int temp = 0;
+				int outlineIndex = 0;
 				for (int i = 0; i < region.MatrixY; i++)
 				{
 					region.LedDynamic.CollisionParam.OutLineArray[i] = i;
 					region.LedDynamic.CollisionParam.OutLineArray[i + region.MatrixY] = region.MatrixY * (region.MatrixX - 1) + i;
-					temp += 2;
+					outlineIndex += 2;
 				}
 				for (int i = 1; i < region.MatrixX - 1; i++)
 				{
-					region.LedDynamic.CollisionParam.OutLineArray[temp] = i * region.MatrixY;
-					region.LedDynamic.CollisionParam.OutLineArray[temp + region.MatrixX - 2] = (i + 1) * region.MatrixY - 1;
-					temp++;
+					region.LedDynamic.CollisionParam.OutLineArray[outlineIndex] = i * region.MatrixY;
+					region.LedDynamic.CollisionParam.OutLineArray[outlineIndex + region.MatrixX - 2] = (i + 1) * region.MatrixY - 1;
+					outlineIndex++;
 				}
 				bool arrayFoundFlag = false;
 				for (int i = 0; i < region.LedDynamic.CollisionParam.OutLineArray.Length; i++)
