@@ -406,7 +406,7 @@ namespace BelteTor
 						{
 							// Width is MatrixY and height is MatrixX, which is why GetPixel below
 							// takes (column, row).
-							Bitmap resized = GIDPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
+							Bitmap resized = GdiPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
 							if (resized != null)
 								lock (s_bmpCaptureResizeLock)
 								{

@@ -338,7 +338,7 @@ namespace BelteTor
                     {
                         // The target size is MatrixY wide by MatrixX high, because rows map to
                         // image lines.
-                        var resized = GIDPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
+                        var resized = GdiPlus.ResizeImage(bmp, region.MatrixY, region.MatrixX, 0);
                         if (resized != null)
                             lock (s_bmpCaptureResizeLock)
                             {

@@ -9,7 +9,7 @@ namespace BelteTor
     /// <summary>
     /// access to screen capture and screen saver state
     /// </summary>
-    public class GIDPlus
+    public class GdiPlus
     {
         public const int SM_CXSCREEN = 0;
         public const int SM_CYSCREEN = 1;
@@ -148,13 +148,13 @@ namespace BelteTor
         {
             SIZE size;
             IntPtr hBitmap;
-            IntPtr hDC = GIDPlus.GetDC(GIDPlus.GetDesktopWindow());
-            IntPtr hMemDC = GIDPlus.CreateCompatibleDC(hDC);
+            IntPtr hDC = GdiPlus.GetDC(GdiPlus.GetDesktopWindow());
+            IntPtr hMemDC = GdiPlus.CreateCompatibleDC(hDC);
 
             // SM_CXSCREEN/SM_CYSCREEN give the primary monitor's size only, so other monitors are
             // not captured.
-            size.cx = GIDPlus.GetSystemMetrics(SM_CXSCREEN);
-            size.cy = GIDPlus.GetSystemMetrics(SM_CYSCREEN);
+            size.cx = GdiPlus.GetSystemMetrics(SM_CXSCREEN);
+            size.cy = GdiPlus.GetSystemMetrics(SM_CYSCREEN);
 
             hBitmap = CreateCompatibleBitmap(hDC, size.cx, size.cy);
 
@@ -162,15 +162,15 @@ namespace BelteTor
             {
                 // The old object is selected back before DeleteDC so the bitmap is no longer held
                 // by the memory DC when it is deleted.
-                IntPtr hOld = GIDPlus.SelectObject(hMemDC, hBitmap);
-                GIDPlus.BitBlt(hMemDC, 0, 0, size.cx, size.cy, hDC, 0, 0, SRCCOPY);
-                GIDPlus.SelectObject(hMemDC, hOld);
-                GIDPlus.DeleteDC(hMemDC);
-                GIDPlus.ReleaseDC(GIDPlus.GetDesktopWindow(), hDC);
+                IntPtr hOld = GdiPlus.SelectObject(hMemDC, hBitmap);
+                GdiPlus.BitBlt(hMemDC, 0, 0, size.cx, size.cy, hDC, 0, 0, SRCCOPY);
+                GdiPlus.SelectObject(hMemDC, hOld);
+                GdiPlus.DeleteDC(hMemDC);
+                GdiPlus.ReleaseDC(GdiPlus.GetDesktopWindow(), hDC);
                 // FromHbitmap copies the pixels into a GDI+ bitmap, so the GDI handle can be
                 // deleted right after. The caller owns and disposes the returned Bitmap.
                 Bitmap bmp = System.Drawing.Image.FromHbitmap(hBitmap);
-                GIDPlus.DeleteObject(hBitmap);
+                GdiPlus.DeleteObject(hBitmap);
                 GC.Collect();
 
                 return bmp;
@@ -179,5 +179,5 @@ namespace BelteTor
             return null;
         }   // End Function GetDesktopImage
 
-    }   // End Class GIDPlus
+    }   // End Class GdiPlus
 }
