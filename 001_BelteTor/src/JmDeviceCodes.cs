@@ -2,7 +2,8 @@ namespace BelteTor
 {
     /// <summary>
     /// LED speed codes JmDevice compares with ProfileLedParam.Speed. The values are those of the
-    /// Tg twin of the same audio-visualizer wave code (TGDevice.3.cs), which tests Speed 1 and 3.
+    /// Tg twin of the same audio-visualizer wave code (TgDevice.MultiPatternEffects.cs), which
+    /// tests Speed 1 and 3.
     /// </summary>
     public static class SpeedParam
     {
