@@ -39,8 +39,8 @@ namespace BelteTor
                     region.LedDynamic.LineFingerParam.MultiColours[0] = color;
                     for (int n = 0; n < MAX_LINEFINGER_LED - 1; n++)
                     {
-                        // Linear fade after the black slot. With MAX_LINEFINGER_LED = 5 and R =
-                        // 200, entries 1..4 get R = 200, 150, 100, 50.
+                        // Linear fade after the black slot. With MAX_LINEFINGER_LED = 6 and R =
+                        // 200, entries 1..5 get R = 200, 160, 120, 80, 40.
                         double opacity = (MAX_LINEFINGER_LED - 1 - n) / ((MAX_LINEFINGER_LED - 1) * 1.0);
                         color = Color.FromArgb(255,
                             (byte)(region.LedDynamic.LineFingerParam.SingleColor.R * opacity),
