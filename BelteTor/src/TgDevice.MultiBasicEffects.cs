@@ -664,10 +664,9 @@ namespace BelteTor
             // in a row gets the same colour.
             for (int y = 0; y < region.MatrixY; y++)
             {
-                int color = y;
                 for (int x = 0; x < region.MatrixX; x++)
                 {
-                    region.LedFramMatrix[x, y] = region.LedDynamic.WaveParam.WaveColors[color];
+                    region.LedFramMatrix[x, y] = region.LedDynamic.WaveParam.WaveColors[y];
                 }
             }
             return true;

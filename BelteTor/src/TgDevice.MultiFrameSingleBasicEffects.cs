@@ -889,10 +889,9 @@ namespace BelteTor
 			// entries.
 			for (int i = 0; i < region.MatrixY; i++)
 			{
-				var id = i;
 				for (int j = 0; j < region.MatrixX; j++)
 				{
-					region.LedFramMatrix[j, i] = region.LedDynamic.WaveParam.WaveColors[id];
+					region.LedFramMatrix[j, i] = region.LedDynamic.WaveParam.WaveColors[i];
 				}
 			}
 

@@ -598,12 +598,11 @@ namespace BelteTor
 
                 for (int j = 0; j < region.MatrixY; j++)
                 {
-                    int colorId = j;
                     for (int i = 0; i < region.MatrixX; i++)
                     {
                         // Every cell in row j takes WaveColors[j], so WaveColors must hold at
                         // least MatrixY entries.
-                        region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j] = region.LedDynamic.WaveParam.WaveColors[colorId];
+                        region.LedDynamic.AudiovisualizerParam.MatrixColor[i, j] = region.LedDynamic.WaveParam.WaveColors[j];
                     }
                 }
             }

@@ -416,10 +416,9 @@ namespace BelteTor
             // vertical gradient must therefore supply at least MatrixX entries.
             for (int i = 0; i < region.MatrixX; i++)
             {
-                int x = i;
                 for (int j = 0; j < region.MatrixY; j++)
                 {
-                    region.LedFramMatrix[i, j] = region.LedDynamic.WaterfallParam.WaveColors[x];
+                    region.LedFramMatrix[i, j] = region.LedDynamic.WaterfallParam.WaveColors[i];
                 }
             }
 
@@ -455,10 +454,9 @@ namespace BelteTor
                 led.WaterfallColorTabel[region.ID]);
             for (int i = 0; i < region.MatrixX; i++)
             {
-                int x = i;
                 for (int j = 0; j < region.MatrixY; j++)
                 {
-                    region.LedFramMatrix[i, j] = region.LedDynamic.WaterfallParam.WaveColors[x];
+                    region.LedFramMatrix[i, j] = region.LedDynamic.WaterfallParam.WaveColors[i];
                 }
             }
             return true;

@@ -333,12 +333,11 @@ namespace BelteTor
 
 				for (int j = 0; j < region.MatrixY; j++)
 				{
-					int waveIndex = j;
 					for (int c = 0; c < region.MatrixX; c++)
 					{
 						// WaveColors is indexed by column, so every row in a column gets the same
 						// colour and the list needs at least MatrixY entries.
-						region.LedDynamic.AudiovisualizerParam.MatrixColor[c, j] = region.LedDynamic.WaveParam.WaveColors[waveIndex];
+						region.LedDynamic.AudiovisualizerParam.MatrixColor[c, j] = region.LedDynamic.WaveParam.WaveColors[j];
 					}
 				}
 			}
@@ -476,11 +475,10 @@ namespace BelteTor
 
 			for (int j = 0; j < region.MatrixX; j++)
 			{
-				int waveIndex = j;
 				for (int c = 0; c < region.MatrixY; c++)
 				{
 					// WaveColors is indexed by row, so each row is a single colour.
-					region.LedFramMatrix[j, c] = region.LedDynamic.WaterfallParam.WaveColors[waveIndex];
+					region.LedFramMatrix[j, c] = region.LedDynamic.WaterfallParam.WaveColors[j];
 				}
 			}
 			return true;
