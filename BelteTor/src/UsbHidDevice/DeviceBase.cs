@@ -371,13 +371,12 @@ namespace BelteTor
                 string strName = "";
                 if (vvv > 0)
                 {
-                    // Names are UTF-16 in a 121-byte buffer (10 * 12 + 1). A leading zero byte is
-                    // skipped by decoding from offset 1. That read needs 1 + vvv <= 121, so vvv
-                    // must not exceed 120.
+                    // Names are UTF-16 in a 121-byte buffer (10 * 12 + 1). A leading zero byte
+                    // means the name is big-endian.
                     if (name[0] != 0)
                         strName = (System.Text.Encoding.Unicode.GetString(name, 0, (int)vvv));
                     else
-                        strName = (System.Text.Encoding.Unicode.GetString(name, 1, (int)vvv));
+                        strName = (System.Text.Encoding.BigEndianUnicode.GetString(name, 0, (int)vvv));
                 }
 
                 if ("" == strName)//empty name
@@ -672,7 +671,7 @@ namespace BelteTor
                     if (name[0] != 0)
                         strName = (System.Text.Encoding.Unicode.GetString(name, 0, (int)vvv));
                     else
-                        strName = (System.Text.Encoding.Unicode.GetString(name, 1, (int)vvv));
+                        strName = (System.Text.Encoding.BigEndianUnicode.GetString(name, 0, (int)vvv));
                 }
 
                 if ("" == strName)//empty name
