@@ -277,7 +277,7 @@ namespace BelteTor
                 LineColor = "#848484";
                 PointColor = "#FFFFFF";
                 ToolTipForground = "#FFFFFF";
-                ToolTipBackground = "#A0A0A0";
+                ToolTipBackground = "#2B2B2B";
             }
             else
             {
@@ -285,7 +285,7 @@ namespace BelteTor
                 LineColor = "#808080";
                 PointColor = "#C0C0C0";
                 ToolTipForground = "#000000";
-                ToolTipBackground = "#2B2B2B";
+                ToolTipBackground = "#A0A0A0";
             }
         }
 
