@@ -96,6 +96,8 @@ namespace BelteTor.Tests {
                 Assert.True(Open().SetSingleKey(new byte[] { 0x04, 0x2C }, new byte[] { 8, 17 }, new short[] { 0x0C, 0x1234 }));
                 Assert.Equal(new byte[] { 0x5C, 10, 0x23, 0xBD, 1, 0x04, 8, 0x0C, 0, 0x2C, 17, 0x34, 0x12, 0xFF },
                              dev.Written[0].Skip(1).Take(14));
+                Assert.True(Open().SetKeyAssign(0, 0x04, new byte[] { 0x11, 0x22, 0x33, 0x44 }));
+                Assert.Equal(new byte[] { 1, 0x04, 0x11, 0x22, 0x33, 0x44 }, dev.Written[1].Skip(5).Take(6));
             }
         }
 

@@ -1560,7 +1560,7 @@ namespace UsbHidDevice
             _package.Data = new byte[2 + paramData.Length];
             _package.Data[0] = 0x01;  //设置命令
             _package.Data[1] = key;
-            for (int i = 3; i < paramData.Length; i++)
+            for (int i = 0; i < paramData.Length; i++)
                 _package.Data[2 + i] = paramData[i];
             _package.Len = (byte)_package.Data.Length;
             _package.CheckSum = GetCheckSum(_package);
