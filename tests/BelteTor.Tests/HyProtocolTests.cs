@@ -290,6 +290,16 @@ namespace BelteTor.Tests {
         }
 
         [Fact]
+        public void ACommandTheDeviceNeverAnswersIsSentThreeTimesThenFails() {
+            using (var dev = new FakeHidDevice()) {
+                var send = System.Threading.Tasks.Task.Run(() => Open().SetProfileId(2));
+                Assert.True(send.Wait(30000));
+                Assert.False(send.Result);
+                Assert.Equal(3, dev.Written.Count);
+            }
+        }
+
+        [Fact]
         public void ReportRateWriteIsNotAnswered() {
             using (var dev = new FakeHidDevice()) {
                 // A reply would be a rejection: the write must not wait for one.

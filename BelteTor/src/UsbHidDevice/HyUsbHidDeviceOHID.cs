@@ -993,12 +993,10 @@ namespace UsbHidDevice
                                 }
                             }
 
-                            // On a read timeout or error the handle is reopened and the write
-                            // counter is reset, so the outer loop starts its attempts again from
-                            // zero.
+                            // On a read timeout or error the handle is reopened, and the outer loop
+                            // sends again while it has attempts left.
                             if (rv == UsbHidCtrl.ReadWriteResult.Timeout || rv == UsbHidCtrl.ReadWriteResult.Error)
                             {
-                                rerun = 0;
                                 _hyDevice.ReOpen();
                                 Thread.Sleep(500);
                                 DebugEx.DebugString(string.Format("===> ReadFile Fail, CMD data=0x{0:X2}, 0x{1:X2}, Command Info: {2}\n", backup[3], backup[5], Thread.CurrentThread.ManagedThreadId));
