@@ -419,6 +419,21 @@ namespace BelteTor.Tests {
         }
 
         [Fact]
+        public void DksRecordsAreReadIntoTheCallersListFourKeysAtATime() {
+            using (var dev = new FakeHidDevice()) {
+                dev.Reply = Answer(rsp => {
+                    for (int i = 0; i < rsp[2] / 15; i++) rsp[7 + 15 * i] = (byte)(rsp[5 + 15 * i] + 100);
+                });
+                List<byte> keys = Bytes(1, 5).ToList();
+                List<HyKeyParam> records = null;
+                Open().GetDKSKeysParam(keys, ref records);
+                Assert.Equal(keys, records.Select(r => r.KeyId));
+                Assert.Equal(keys.Select(k => (byte)(k + 100)), records.Select(r => r.DKS_Key1));
+                Assert.Equal(new byte[] { 60, 15 }, dev.Written.Select(r => r[2]));
+            }
+        }
+
+        [Fact]
         public void TravelCalibrationGivesBottomAndTopApart() {
             using (var dev = new FakeHidDevice()) {
                 dev.Reply = Answer(rsp => {

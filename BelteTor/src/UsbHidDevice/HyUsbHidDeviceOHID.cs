@@ -2938,9 +2938,9 @@ namespace UsbHidDevice
         /// <summary>
         /// Reads combo-key settings 4 keys at a time. Each key's reply is a 15-byte record: key ID
         /// at 0, four target keys at 2, 4, 6 and 8, four trigger conditions at 10 to 13, and
-        /// sensitivity at 14. The records are added to a new list created inside the method.
+        /// sensitivity at 14. The records are handed back in a new list.
         /// </summary>
-        public void GetDKSKeysParam(List<byte> keys, List<BelteTor.HyKeyParam> hyKeyParams)
+        public void GetDKSKeysParam(List<byte> keys, ref List<BelteTor.HyKeyParam> hyKeyParams)
         {
             hyKeyParams = new List<BelteTor.HyKeyParam>();
             var num_keys = keys.Count;
