@@ -565,11 +565,11 @@ namespace BelteTor
 			else if (functionId == 0x06)
 			{
 				int keyCount = 0;
-				byte[] keys = new byte[3];
-				byte[] mods = new byte[3];
+				byte[] keys = new byte[11];
+				byte[] mods = new byte[11];
 				// The low and high nibbles of data[0] both map onto the same four modifier codes
-				// (0x01, 0x02, 0x04, 0x08). The mods and keys arrays only have room for three
-				// entries in total across modifiers and keys, so a fourth entry overflows them.
+				// (0x01, 0x02, 0x04, 0x08). The mods and keys arrays have room for all entries:
+				// eight modifier bits and three keys.
 				if (data[0] != 0)
 				{
 					if ((data[0] & 0x01) == 0x01)
@@ -625,7 +625,7 @@ namespace BelteTor
 					int keyDataLength = keyCount * 6 + 2;
 					keyData = new byte[keyDataLength];
 					keyData[0] = (byte)(2 * keyCount);
-					for (int i = 0; i < 3; i++)
+					for (int i = 0; i < keyCount; i++)
 					{
 						if (mods[i]==0 || keys[i]==0) break;
 						keyData[i * 3 + 1] = keys[i];

@@ -734,11 +734,11 @@ namespace BelteTor
                 case (byte)TrenFunctionType.KEY_VALUE:
                     {
                         int keyCount = 0;
-                        byte[] down = new byte[3];
-                        byte[] key = new byte[3];
+                        byte[] down = new byte[10];
+                        byte[] key = new byte[10];
                         // data[0] is a modifier mask. Bits 0x10 to 0x80 are stored with the same
                         // codes as bits 0x01 to 0x08, so the two halves of each pair encode the
-                        // same way.
+                        // same way. The arrays hold all entries: eight modifier bits and two keys.
                         if (data[0] != 0)
                         {
                             if ((data[0] & 0x1) == 0x1)
@@ -815,9 +815,9 @@ namespace BelteTor
                             int keyDataLength = keyCount * 6 + 2;
                             keyData = new byte[keyDataLength];
                             // Two records per entry, one press and one release. The decoder reads
-                            // this byte as 0x2, 0x4 or 0x6.
+                            // back 0x2, 0x4 and 0x6, up to three entries.
                             keyData[0] = (byte)(2 * keyCount);
-                            for (int j = 0; j < 3; ++j)
+                            for (int j = 0; j < keyCount; ++j)
                             {
                                 // The first empty slot ends the list, because entries were packed
                                 // from index 0 with no gaps.
