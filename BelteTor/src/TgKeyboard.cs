@@ -876,8 +876,6 @@ namespace BelteTor
                             newLed.LedType = LedRegionType[i];
                         }
 
-                        newLed.LedType = LedRegionType[i];
-
                         // InitLedDynamicParam runs after LedType is set, and sorting comes next,
                         // before the software-only effects are added, so those stay at the end.
                         newLed.InitLedDynamicParam();
