@@ -54,7 +54,7 @@ namespace UiLibrary
         {
             if (!(bool)value)
             {
-                return ThemeColorIndex.Dark;
+                return Binding.DoNothing;
             }
             return Enum.Parse(typeof(ThemeColorIndex), parameter.ToString());
         }
