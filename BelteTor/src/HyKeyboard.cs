@@ -1449,11 +1449,11 @@ namespace BelteTor
                 else if (code == (short)HyDeviceBase.HID_FK_RGB_SPEEDH)//速度调节
                 {
                     functionId = 48;
+                    data[1] = 1;
                 }
                 else if (code == (short)HyDeviceBase.HID_FK_RGB_SPEEDL)
                 {
                     functionId = 48;
-                    data[1] = 1;
                 }
                 else if (code == (short)HyDeviceBase.HID_FK_RGB_COLOR)
                 {

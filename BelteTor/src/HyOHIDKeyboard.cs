@@ -1809,11 +1809,11 @@ namespace BelteTor
 					else if (keycode == (Int16)HyOHIDDeviceBase.HID_FK_RGB_SPEEDH)
 					{
 						functionId = (byte)HyOHIDKeyWorkMode.HY_OHID_RGB_SPEED;
+						data[1] = 1;
 					}
 					else if (keycode == (Int16)HyOHIDDeviceBase.HID_FK_RGB_SPEEDL)
 					{
 						functionId = (byte)HyOHIDKeyWorkMode.HY_OHID_RGB_SPEED;
-						data[1] = 1;
 					}
 					else if (keycode == (Int16)HyOHIDDeviceBase.HID_FK_RGB_COLOR)
 					{
