@@ -1982,9 +1982,9 @@ namespace BelteTor
                     }
                     break;
                 case 11:
-                    // If the upper nibble of byte 1 is set, the function is 209, otherwise 208.
+                    // If the 0x10 bit of byte 2 is set, the function is 209, otherwise 208.
                     // This matches the encoding in WelverenButtonToJm.
-                    functionId = (byte)(((keyData[1] & 0xF0) == 0) ? 208 : 209);
+                    functionId = (byte)(((keyData[2] & 0x10) == 0) ? 208 : 209);
                     param[0] = keyData[0];
                     param[1] = (byte)(keyData[1] & 0x0F);
                     break;
