@@ -773,7 +773,7 @@ namespace BelteTor
 				}
 				else if (183 == mediaCode)
 				{
-					Context = Language.GetText(LangKey.MemNextTrack);
+					Context = Language.GetText(LangKey.MemStop);
 				}
 				else if (182 == mediaCode)
 				{
@@ -781,7 +781,7 @@ namespace BelteTor
 				}
 				else if (181 == mediaCode)
 				{
-					Context = Language.GetText(LangKey.MemStop);
+					Context = Language.GetText(LangKey.MemNextTrack);
 				}
 				else if (111 == mediaCode)
 				{
