@@ -1189,9 +1189,8 @@ namespace BelteTor
 
                 ret = GetKeyAssignMultiFunc(profileId, NewKeys, 0, ref _listKeyParam);
 
-                // ret comes from the last Fn-layer batch only. Earlier failures are visible only
-                // as shorter lists.
-                ret = GetKeyAssignMultiFunc(profileId, NewKeys, 1, ref _lisFnKeyParam);
+                // Both layers are read; ret is true only when every batch of both was read.
+                ret &= GetKeyAssignMultiFunc(profileId, NewKeys, 1, ref _lisFnKeyParam);
             }
             else
             {
@@ -1428,6 +1427,7 @@ namespace BelteTor
         public bool GetKeyAssignMultiFunc(byte profileId, List<byte> newKeys, byte lawyer, ref List<ProfileKeyButtonParam> listKeyParam)
         {
             bool ret = false;
+            bool batchFailed = false;
             // Rounds up to whole batches of MAX_KEYASSIGN_LEN (6). For example, 14 keys gives 3
             // batches of 6, 6 and 2.
             int Count = newKeys.Count % MAX_KEYASSIGN_LEN == 0 ? newKeys.Count / MAX_KEYASSIGN_LEN : newKeys.Count / MAX_KEYASSIGN_LEN + 1;
@@ -1465,8 +1465,8 @@ namespace BelteTor
 
                 DebugEx.DebugString($"{(lawyer == 1 ? "Fn" : "Normal")} Get Assign Multi = {ret}, key id list = {keyids}");
 
-                // A failed batch adds nothing, so the list is shorter than newKeys. Later batches
-                // are still read.
+                // A failed batch adds nothing, so the list is shorter than newKeys, and the
+                // result is false. Later batches are still read.
                 if (ret)
                 {
                     for (int p = 0; p < KeyIds.Length; p++)
@@ -1486,13 +1486,13 @@ namespace BelteTor
                     {
                         DebugString(string.Format(" Get_Key_Assign Fail!!!, profileId={0}", profileId));
                     }
+                    batchFailed = true;
                 }
 
                 HighPrecisionTimer.Delay2(1);
             }
 
-            // Only the result of the last batch is returned.
-            return (ret);
+            return (ret && !batchFailed);
         }
         #endregion
 
