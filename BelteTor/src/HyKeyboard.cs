@@ -2633,6 +2633,7 @@ namespace BelteTor
         public void SaveButtonTraveFunc()
         {
             List<byte> buttons = new List<byte>();
+            List<byte> travels = new List<byte>();
             List<byte> quickbuttons = new List<byte>();
             foreach (HyKeyParam param in HyKeyParams)
             {
@@ -2641,6 +2642,7 @@ namespace BelteTor
                     case KEY_WORK_MODE.KB_MODE_NORMAL_SINGLE://单键
                         {
                             buttons.Add(param.KeyId);
+                            travels.Add(param.SingleTriggerTravel);
                             break;
                         }
                     case KEY_WORK_MODE.KB_MODE_NORMAL_DT://快捷键模式
@@ -2650,11 +2652,10 @@ namespace BelteTor
                         }
                 }
             }
-            // The collected single-travel keys are written with normal mode and high byte 0, not
-            // with their single travel.
+            // The collected single-travel keys are written back with their single travel.
             if (buttons.Count != 0)
             {
-                SaveKeysNormalTrigger(buttons);
+                SaveSingleKeyTriggerParam(buttons, travels);
             }
             if (quickbuttons.Count != 0)
             {
