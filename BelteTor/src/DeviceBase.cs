@@ -1328,7 +1328,10 @@ namespace BelteTor
                         CheckAndSetLed(ObscProfiles[selectedId]);
                     }
 
-                    oldId = ObscProfiles[oldSelId].ProfileId;
+                    if (ObscProfiles.Count > oldSelId)
+                    {
+                        oldId = ObscProfiles[oldSelId].ProfileId;
+                    }
                 }
 
                 SetProfileActive(profileId, oldId);

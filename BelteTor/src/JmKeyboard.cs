@@ -1714,8 +1714,10 @@ namespace BelteTor
                         });
                     }
 
-                    // This indexes ObscProfiles with oldSelId, so oldSelId must be a valid index.
-                    oldProfileId = ObscProfiles[oldSelId].ProfileId;
+                    if (ObscProfiles.Count > oldSelId)
+                    {
+                        oldProfileId = ObscProfiles[oldSelId].ProfileId;
+                    }
                 }
                 else
                 {

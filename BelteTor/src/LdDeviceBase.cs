@@ -683,8 +683,10 @@ namespace BelteTor
                         HidDevice.SetProfileActive(profileId);
                         SetKeyButtonDefault(ObscProfiles[selectedId]);
                     }
-                    // oldSelId must be a valid index here even when the range check above failed.
-                    oldProfileId = ObscProfiles[oldSelId].ProfileId;
+                    if (ObscProfiles.Count > oldSelId)
+                    {
+                        oldProfileId = ObscProfiles[oldSelId].ProfileId;
+                    }
                 }
                 else
                 {

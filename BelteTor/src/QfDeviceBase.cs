@@ -1127,7 +1127,10 @@ namespace BelteTor
                         //只写配置Param参数
                         SetKeyButtonDefault(ObscProfiles[selectedId]);
                     }
-                    lastId = ObscProfiles[oldSelId].ProfileId;
+                    if (ObscProfiles.Count > oldSelId)
+                    {
+                        lastId = ObscProfiles[oldSelId].ProfileId;
+                    }
                 }
                 else
                 {

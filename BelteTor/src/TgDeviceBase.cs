@@ -965,8 +965,12 @@ namespace BelteTor
                         CheckAndSetLed(ObscProfiles[selectedId]);
                     }
                     // activeId is the previous profile's device ID, passed so the implementation
-                    // can tell the old slot from the new one.
-                    activeId = ObscProfiles[oldSelId].ProfileId;
+                    // can tell the old slot from the new one. It stays 0 when the list no longer
+                    // holds the old selection.
+                    if (ObscProfiles.Count > oldSelId)
+                    {
+                        activeId = ObscProfiles[oldSelId].ProfileId;
+                    }
                 }
                 SetProfileActive(profileId, activeId);
                 if (ProfileSelectedChanged != null)
