@@ -203,6 +203,39 @@ namespace BelteTor.Tests {
             }
         }
 
+        [Fact]
+        public void ANameLongerThanTheBufferIsReadUpToTheBufferEnd() {
+            byte[] name = Enumerable.Range(1, 60).Select(i => (byte)i).ToArray();
+            using (var dev = new FakeHidDevice()) {
+                // Only the requests a full read needs are answered: one more fails the read.
+                dev.Reply = req => {
+                    if (dev.Written.Count > 3) return null;
+                    byte[] rsp = Status(req, READY);
+                    if (req[3] == 5) {
+                        if (req[7] == 0) rsp[7] = (byte)name.Length;
+                        else Array.Copy(name, req[8], rsp, 9, req[2] - 2);
+                    } else {
+                        if (dev.Written.Count == 1) rsp[8] = (byte)name.Length;
+                        else Array.Copy(name, req[9], rsp, 10, req[2] - 3);
+                    }
+                    return rsp;
+                };
+                var hid = Open();
+                byte[] profileName = new byte[50], macroName = new byte[50];
+                try {
+                    Assert.Equal(60u, hid.GetProfileName(2, ref profileName, profileName.Length));
+                    Assert.Equal(3, dev.Written.Count);
+                    dev.Written.Clear();
+                    Assert.Equal(60, hid.GetMacroName(1, ref macroName, (uint)macroName.Length));
+                } finally {
+                    hid.Free();
+                }
+                Assert.Equal(name.Take(50), profileName);
+                Assert.Equal(name.Take(50), macroName);
+                Assert.Equal(3, dev.Written.Count);
+            }
+        }
+
         // ---- keys ----
 
         [Fact]

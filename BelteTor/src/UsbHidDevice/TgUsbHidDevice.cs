@@ -3508,11 +3508,12 @@ namespace UsbHidDevice
                 else
                     readlength = toread;
 
-                // The chunk is cut at buf_size, and the returned length is still the full name
-                // length from the device.
-                if (index + readlength > buf_size)
+                // The chunk is cut at buf_size and the read ends with it; the returned length is
+                // still the full name length from the device.
+                if (index + readlength >= buf_size)
                 {
                     readlength = buf_size - index;
+                    toread = readlength;
                 }
 
                 _pkt[1] = this._selTargetDev;
@@ -3859,6 +3860,7 @@ namespace UsbHidDevice
                     else
                     {
                         DeviceBase.DebugString("create macro pos3 Fail!!!");
+                        return false;
                     }
                 }
                 else
@@ -3878,7 +3880,7 @@ namespace UsbHidDevice
 
             uint total = buf_size;
 
-            // Empty data is refused. Unlike CreatMacro, any chunk that is not ready ends the
+            // Empty data is refused. As in CreatMacro, any chunk that is not ready ends the
             // write with false.
             if (total < 1)
                 return false;
@@ -4790,11 +4792,12 @@ namespace UsbHidDevice
                 else
                     readlength = toread;
 
-                // The chunk is cut so it never writes past buf_size. Once the buffer is full,
-                // readlength becomes 0 and toread stops shrinking.
-                if (index + readlength > buf_size)
+                // The chunk is cut so it never writes past buf_size, and the read ends once the
+                // buffer is full.
+                if (index + readlength >= buf_size)
                 {
                     readlength = buf_size - index;
+                    toread = readlength;
                 }
 
                 // The payload is cleared before each chunk so that no data from the previous reply
