@@ -390,6 +390,34 @@ namespace BelteTor.Tests {
                 Assert.True(Open().SetKeyMacro(0xED, 0x10, 0x0123));
                 Assert.Equal(new byte[] { 6, 0xA0 }, dev.Written[0].Skip(2).Take(2));
                 Assert.Equal(new byte[] { 0x92, 0xC1, 0x23, 0x01, 0x10, 0x00 }, dev.Written[0].Skip(5).Take(6));
+                short len = 0, address = 0;
+                Assert.True(Open().GetKeyMacro(0xED, ref len, ref address));
+                Assert.Equal(new byte[] { 2, 0x20, 0x92, 0xC1 }, dev.Written[1].Skip(2).Take(2).Concat(dev.Written[1].Skip(5).Take(2)));
+            }
+        }
+
+        [Fact]
+        public void ToggleKeysAreWrittenAsThreeWordsLowByteFirst() {
+            using (var dev = new FakeHidDevice()) {
+                dev.Reply = Answer(rsp => { });
+                Assert.True(Open().SetTglFunction(new short[] { 0x0104, 0x05 }, new short[] { 0x0205, 0x06 }, new short[] { 300, 10 }));
+                Assert.Equal(new byte[] { 0x04, 0x01, 0x05, 0x02, 0x2C, 0x01, 0x05, 0, 0x06, 0, 10, 0 }, dev.Written[0].Skip(5).Take(12));
+            }
+        }
+
+        [Fact]
+        public void TheReceiversStatusFillsABufferOfTheReplysLength() {
+            using (var dev = new FakeHidDevice()) {
+                dev.Reply = req => {
+                    byte[] rsp = (byte[])req.Clone();
+                    rsp[1] = 0x02;
+                    rsp[2] = 4;
+                    new byte[] { 1, 1, 0x12, 0x34 }.CopyTo(rsp, 7);
+                    return rsp;
+                };
+                byte[] status = new byte[4];
+                Assert.True(Open().GetWirelessConnectStatus(ref status, status.Length));
+                Assert.Equal(new byte[] { 1, 1, 0x12, 0x34 }, status);
             }
         }
 

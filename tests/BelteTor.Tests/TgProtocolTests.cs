@@ -160,6 +160,26 @@ namespace BelteTor.Tests {
             }
         }
 
+        [Fact]
+        public void WirelessStatusFillsABufferOfTheReplysLength() {
+            using (var dev = new FakeHidDevice()) {
+                dev.Reply = req => {
+                    byte[] rsp = Status(req, READY);
+                    rsp[2] = 4;
+                    new byte[] { 1, 1, 0x12, 0x34 }.CopyTo(rsp, 7);
+                    return rsp;
+                };
+                var hid = Open();
+                byte[] status = new byte[4];
+                try {
+                    Assert.True(hid.GetWirelessConnectStatus(ref status, status.Length));
+                } finally {
+                    hid.Free();
+                }
+                Assert.Equal(new byte[] { 1, 1, 0x12, 0x34 }, status);
+            }
+        }
+
         // ---- profiles ----
 
         [Fact]

@@ -1991,8 +1991,7 @@ namespace UsbHidDevice
         #endregion
 
         /// <summary>
-        /// Reads colours back into key and color. The index advances by both i × 5 and offset += 5,
-        /// so entry i is read from report byte 5 + 10i.
+        /// Reads colours back into key and color: entry i from report byte 5 + 5i.
         /// </summary>
         public bool GetKeyRgb(ref byte[] key, ref System.Windows.Media.Color[] color)
         {
@@ -2022,7 +2021,6 @@ namespace UsbHidDevice
                     color[i].R = buffer[i * 5 + offset + 2];
                     color[i].G = buffer[i * 5 + offset + 3];
                     color[i].B = buffer[i * 5 + offset + 4];
-                    offset += 5;
                 }
             }
 
@@ -3310,8 +3308,7 @@ namespace UsbHidDevice
         }
 
         /// <summary>
-        /// Array.Copy counts elements of short arrays, not bytes. Each call therefore copies two
-        /// shorts into two byte slots, and values above 255 do not fit.
+        /// Six bytes per toggle key: key1, key2 and delay, each a 16-bit value low byte first.
         /// </summary>
         public bool SetTglFunction(short[] key1, short[] key2, short[] delay)
         {
@@ -3320,9 +3317,9 @@ namespace UsbHidDevice
             _package.Data = new byte[key1.Length * 6];
             for (int i = 0; i < key1.Length; i++)
             {
-                Array.Copy(key1, i, _package.Data, i * 6, 2);
-                Array.Copy(key2, i, _package.Data, i * 6 + 2, 2);
-                Array.Copy(delay, i, _package.Data, i * 6 + 4, 2);
+                Buffer.BlockCopy(key1, i * 2, _package.Data, i * 6, 2);
+                Buffer.BlockCopy(key2, i * 2, _package.Data, i * 6 + 2, 2);
+                Buffer.BlockCopy(delay, i * 2, _package.Data, i * 6 + 4, 2);
             }
             _package.Len = (byte)_package.Data.Length;
             _package.CheckSum = GetCheckSum(_package);
@@ -3578,8 +3575,8 @@ namespace UsbHidDevice
         }
 
         /// <summary>
-        /// Sends only the 2-byte key ID (Len 2). The address and length are read from report bytes
-        /// 7 to 8 and 9 to 10.
+        /// Sends only the 2-byte key ID (Len 2), widened as SetKeyMacro widens it. The address and
+        /// length are read from report bytes 7 to 8 and 9 to 10.
         /// </summary>
         public bool GetKeyMacro(byte key, ref short len, ref short address)
         {
@@ -3588,6 +3585,16 @@ namespace UsbHidDevice
             _package.Data = new byte[6];
             _package.Data[0] = key;
             _package.Data[1] = 0x00;
+            if (key == 0xED)
+            {
+                _package.Data[0] = 0x92;
+                _package.Data[1] = 0xC1;
+            }
+            else if (key == 0xEA)
+            {
+                _package.Data[0] = 0x83;
+                _package.Data[1] = 0xC1;
+            }
             _package.Len = 2;
             _package.CheckSum = GetCheckSum(_package);
 
@@ -3928,8 +3935,8 @@ namespace UsbHidDevice
 
         /// <summary>
         /// Status-header request for the currently selected target. Reply bytes are copied from
-        /// report byte 7 only while size is larger than the reply length, so a buffer no larger
-        /// than that length receives nothing.
+        /// report byte 7 only when size holds the whole reply, so a smaller buffer receives
+        /// nothing.
         /// </summary>
         public bool GetWirelessConnectStatus(ref byte[] buf, int size)
         {
@@ -3947,7 +3954,7 @@ namespace UsbHidDevice
                 {
                     for (int i = 0; i < buffer[IDX_LENGTH]; i++)
                     {
-                        if (size <= buffer[IDX_LENGTH])
+                        if (size < buffer[IDX_LENGTH])
                         {
                             break;
                         }

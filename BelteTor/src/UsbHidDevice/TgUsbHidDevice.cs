@@ -1296,10 +1296,10 @@ namespace UsbHidDevice
                 if ((_pkt[1] & 0x0F) == (byte)CMD_STATUS.CMD_S_READY)
                 {
                     // Byte 2 of the reply gives the number of status bytes. Nothing is copied
-                    // unless buf_size is larger than that count.
+                    // unless buf_size holds that count.
                     for (int i = 0; i < _pkt[2]; i++)
                     {
-                        if (buf_size <= _pkt[2]) break;
+                        if (buf_size < _pkt[2]) break;
 
                         buf[i] = _pkt[7 + i];
                     }
