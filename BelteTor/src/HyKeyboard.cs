@@ -1001,11 +1001,12 @@ namespace BelteTor
                     {
                         ProfileLedParam ledParamCopy = Clone(param);
                         byte effectId = ledParamCopy.ActiveEffect;
-                        // The colour list is checked and replaced on the original param. The clone
-                        // ledParamCopy taken above keeps the colours it had before.
+                        // A bad colour list is replaced on the original param and on the clone
+                        // ledParamCopy taken above, which the other effects send.
                         if (IsErrorColorList(param.HyLed.Colors))
                         {
                             param.HyLed.Colors = DefaultColorList.ToArray();
+                            ledParamCopy.HyLed.Colors = param.HyLed.Colors;
                         }
                         // Effect 0x0C needs bit 0 of ControlByte set to enable the static colour.
                         // If it is clear, the effect is written once with the bit set before the
@@ -1183,7 +1184,7 @@ namespace BelteTor
             }
             else if (functionId == 7)
             {
-                code = (short)((data[1]) | (data[1] << 8) | 0x1100);
+                code = (short)((data[1]) | (data[0] << 8) | 0x1100);
             }
             else if (functionId == 8)
             {

@@ -1482,9 +1482,9 @@ namespace BelteTor
 			}
 			else if (functionId == (int)HyOHIDKeyWorkMode.HY_OHID_CONSUMER)
 			{
-				// data[1] is placed in both the low and the high byte and then ORed with 0x1100;
-				// for example, data[1]=0x22 gives 0x3322.
-				value = (Int16)(data[1] | (data[1] << 8) | 0x1100);
+				// data[0] is the high byte and data[1] the low byte, ORed with 0x1100; for example,
+				// data[0]=0x00 and data[1]=0x22 give 0x1122.
+				value = (Int16)(data[1] | (data[0] << 8) | 0x1100);
 			}
 			else if (functionId == (int)HyOHIDKeyWorkMode.HY_OHID_DRAGON_JOYSTICK)
 			{
@@ -1574,7 +1574,7 @@ namespace BelteTor
 				}
 				else if (data[0] == 2)
 				{
-					if (data[2] == 0)
+					if (data[2] == 1)
 					{
 						value = (Int16)HyOHIDDeviceBase.HID_FK_RGB_ALL_LED_BRIGHTNESSH;
 					}

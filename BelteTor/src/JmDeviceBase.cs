@@ -879,9 +879,17 @@ namespace BelteTor
 			bool ret = false;
 			bool getting = true;
 			// Profiles are read on a separate STA background thread. The caller polls every 100 ms
-			// until that thread clears the flag, then returns its result.
+			// until that thread clears the flag, then returns its result; a read that throws
+			// returns false.
 			Thread getThread = new Thread(() => {
-				ret = GetProfilesJm();
+				try
+				{
+					ret = GetProfilesJm();
+				}
+				catch (Exception ex)
+				{
+					DebugString(ex.ToString());
+				}
 				getting = false; return;}) { IsBackground =true};
 			getThread.SetApartmentState(ApartmentState.STA);
 			getThread.Start();

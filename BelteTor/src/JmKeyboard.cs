@@ -3783,7 +3783,8 @@ namespace BelteTor
                                 int count;
                                 this.StandarJmMacro(dic.Key.macroData, out buf, out count);
                                 paraData = GetSpecialKeyData(newkeyId, paraData);
-                                if (SetKeyboardKeyAssign((short)newkeyId, paraData, false))
+                                // A macro with no button or key events has no data to write.
+                                if (buf != null && SetKeyboardKeyAssign((short)newkeyId, paraData, false))
                                 {
                                     byte[] macData = new byte[buf.Length + 31];
                                     for (int i2 = 0; i2 < 31; i2++)
@@ -3829,7 +3830,7 @@ namespace BelteTor
                                 int count;
                                 this.StandarJmMacro(dic.Key.macroData, out buf, out count);
                                 paraData = GetSpecialKeyData(newkeyId, paraData);
-                                if (SetKeyboardKeyAssign((short)newkeyId, paraData, true))
+                                if (buf != null && SetKeyboardKeyAssign((short)newkeyId, paraData, true))
                                 {
                                     byte[] macData = new byte[buf.Length + 31];
                                     for (int i2 = 0; i2 < 31; i2++)

@@ -643,11 +643,17 @@ namespace BelteTor
             bool ret = false;
             bool getting = true;
             // The read runs on a background STA thread while this thread waits in 100 ms steps,
-            // returning only once the read has finished. If the read throws, getting is never
-            // cleared and the wait never ends.
+            // returning only once the read has finished. A read that throws returns false.
             Thread thread = new Thread(() =>
             {
-                ret = this.GetProfilesLd();
+                try
+                {
+                    ret = this.GetProfilesLd();
+                }
+                catch (Exception ex)
+                {
+                    DebugString(ex.ToString());
+                }
                 getting = false;
             }
             );

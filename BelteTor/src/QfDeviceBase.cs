@@ -1083,14 +1083,22 @@ namespace BelteTor
 
         /// <summary>
         /// The read runs on a background STA thread while this thread polls every 100 ms. The call
-        /// blocks until GetProfilesQf finishes, whatever it returns.
+        /// blocks until GetProfilesQf finishes, whatever it returns; a read that throws returns
+        /// false.
         /// </summary>
         public override bool GetProfiles()
         {
             bool ret = false;
             bool isGetting = true;
             System.Threading.Thread thd = new System.Threading.Thread(new System.Threading.ThreadStart(() => {
-                ret = GetProfilesQf();
+                try
+                {
+                    ret = GetProfilesQf();
+                }
+                catch (Exception ex)
+                {
+                    DebugString(ex.ToString());
+                }
                 isGetting = false;
             }))
             {
